@@ -1,0 +1,17 @@
+using Telmero.Core.Data;
+using Telmero.Storage.Repository.Game;
+
+namespace Telmero.Core.Adapters
+{
+    /// <summary>
+    /// Returns no description; callers always get null.
+    /// </summary>
+    public class FamilarAdapter
+    {
+        public FamilarDescription GetFamilarDescription()
+        {
+            return null;
+
+        }
+    }
+}

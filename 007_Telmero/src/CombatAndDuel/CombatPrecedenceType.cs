@@ -1,0 +1,20 @@
+namespace Telmero.CombatAndDuel
+{
+    ///<summary>
+    ///Порядок дуэли.
+    ///</summary>
+    public enum CombatPrecedenceType : byte
+    {
+        /// <summary>
+        /// Undefined is zero. The members after it take 1 to 7 in declaration order.
+        /// </summary>
+        Undefined = 0,
+        Initiative,
+        InitiativeRounds,
+        InitiativeChallengedFirst,
+        InitiativeChallengerFirst,
+        ReplyInitiative,
+        ReplyChallengedFirst,
+        ReplyChallengerFirst
+    }
+}

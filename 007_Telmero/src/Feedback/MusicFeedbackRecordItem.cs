@@ -1,0 +1,16 @@
+#region
+
+using ContentModel;
+using Telmero.Queries;
+
+#endregion
+
+namespace Telmero.Feedback
+{
+    /// <summary>
+    /// Adds nothing to EffectFeedbackRecordItem; it keeps music effects as a type of their own.
+    /// </summary>
+    public class MusicFeedbackRecordItem : EffectFeedbackRecordItem
+    {
+    }
+}

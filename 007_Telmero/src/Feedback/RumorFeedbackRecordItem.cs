@@ -1,0 +1,16 @@
+using System.Global.ExtendedCollections;
+using ContentModel;
+using Telmero.GameSystems;
+using Telmero.Storage;
+using Telmero.Util;
+using Telmero.Wrappers;
+
+namespace Telmero.Feedback
+{
+    /// <summary>
+    /// Uses the base effect feedback text unchanged.
+    /// </summary>
+    public class RumorFeedbackRecordItem : EffectFeedbackRecordItem
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace Telmero.Resolving
+{
+    public interface IPlayerStepExecutor
+    {
+        /// <summary>
+        /// The executor's caller invokes this when a player step finishes.
+        /// </summary>
+        void Completed();
+    }
+}

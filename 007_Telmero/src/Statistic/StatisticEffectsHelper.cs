@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+using Telmero.Effects;
+using Telmero.Storage;
+using ContentModel;
+
+namespace Telmero.Statistic
+{
+    public class StatisticEffectsHelper
+    {
+        /// <summary>
+        /// Returns null, not an empty sequence, when the entity has no statistic record.
+        /// </summary>
+        public IEnumerable<EffectCondition> EnumerateEffectsConditions(PersistEntity entity, StatisticKey key, EffectType effectType)
+        {
+            EntityStatistic statistic = Repository.Game.StatisticSystem.GetEntityStatistic(entity);
+            if (statistic == null)
+            {
+                return null;
+            }
+            return statistic.GetEffectConditions(key, effectType);
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using Telmero.AI;
+using Telmero.Resolving;
+using ContentModel;
+using ContentModel.SpecialActionOptions;
+using Storage;
+
+namespace Telmero.Wrappers
+{
+    [Serializable]
+    public class SpecialActionDuelSaluteEx : SpecialActionBaseEx
+    {
+        public SpecialActionDuelSaluteEx()
+        { }
+    }
+}

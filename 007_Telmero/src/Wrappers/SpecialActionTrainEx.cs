@@ -1,0 +1,14 @@
+using System;
+using Telmero.ContentModel;
+using Telmero.Storage.Repository;
+
+namespace Telmero.Wrappers
+{
+    /// <summary>
+    /// Marker type; it adds no members to SpecialActionBaseEx.
+    /// </summary>
+    [Serializable]
+    public class SpecialActionTrainEx : SpecialActionBaseEx
+    {
+    }
+}

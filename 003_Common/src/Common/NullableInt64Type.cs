@@ -1,5 +1,7 @@
 using System;
 using System.Data;
+using System.Data.Common;
+using NHibernate.Engine;
 using NHibernate.SqlTypes;
 using NHibernate.UserTypes;
 
@@ -53,7 +55,7 @@ namespace Common
             }
         }
 
-        object IUserType.NullSafeGet(IDataReader rs, string[] names, object owner)
+        object IUserType.NullSafeGet(DbDataReader rs, string[] names, ISessionImplementor session, object owner)
         {
             object value = rs.GetValue(rs.GetOrdinal(names[0]));
             if (value == DBNull.Value)
@@ -65,7 +67,7 @@ namespace Common
             return (long?) value;
         }
 
-        void IUserType.NullSafeSet(IDbCommand cmd, object value, int index)
+        void IUserType.NullSafeSet(DbCommand cmd, object value, int index, ISessionImplementor session)
         {
             if (value == null)
             {

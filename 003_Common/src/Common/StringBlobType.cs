@@ -1,5 +1,7 @@
 using System;
 using System.Data;
+using System.Data.Common;
+using NHibernate.Engine;
 using System.Text;
 using NHibernate.SqlTypes;
 using NHibernate.UserTypes;
@@ -50,7 +52,7 @@ namespace Common
             get { return true; }
         }
 
-        object IUserType.NullSafeGet(IDataReader rs, string[] names, object owner)
+        object IUserType.NullSafeGet(DbDataReader rs, string[] names, ISessionImplementor session, object owner)
         {
             object value = rs.GetValue(rs.GetOrdinal(names[0]));
             // A database NULL reads back as an empty string, never as null.
@@ -61,7 +63,7 @@ namespace Common
             return Encoding.UTF8.GetString((byte[])value);
         }
 
-        void IUserType.NullSafeSet(IDbCommand cmd, object value, int index)
+        void IUserType.NullSafeSet(DbCommand cmd, object value, int index, ISessionImplementor session)
         {
             // Empty and null strings are both written as NULL, so an empty string round-trips as
             // NULL and then reads back as empty.

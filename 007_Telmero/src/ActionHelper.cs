@@ -1,5 +1,4 @@
 using Telmero.Storage;
-using Telmero.Storage.Repository.Game;
 using Telmero.Wrappers;
 using Common;
 using ContentModel;

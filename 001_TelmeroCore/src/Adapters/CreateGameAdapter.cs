@@ -9,7 +9,6 @@ using Storage;
 
 using Telmero.Core.Data;
 using Telmero.Storage;
-using Telmero.Storage.Repository.Game;
 using System.Windows;
 
 namespace Telmero.Core.Adapters

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Telmero.Core.Data;
-using Telmero.Storage.Repository.Game;
 
 using ContentModel;
 using Attribute = ContentModel.Attribute;

@@ -1,5 +1,4 @@
 using Telmero.Core.Data;
-using Telmero.Storage.Repository.Game;
 
 namespace Telmero.Core.Adapters
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Telmero.GameSystems;
-using Telmero.Storage.Repository.Game;
 using Telmero.Core.Data;
 
 using ContentModel;

@@ -1,7 +1,6 @@
 using System;
 
 using ContentModel;
-using Telmero.Storage.Repository.Game;
 
 namespace Telmero.Core.Data
 {

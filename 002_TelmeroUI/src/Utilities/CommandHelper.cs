@@ -1,7 +1,6 @@
 using System;
 using Telmero.Common.Commands;
 using Telmero.Common.View;
-using Telmero.Storage.Repository.Game;
 using Attribute = ContentModel.Attribute;
 
 namespace Telmero.UI.Utilities

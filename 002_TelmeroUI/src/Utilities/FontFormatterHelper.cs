@@ -1,5 +1,4 @@
 using System.Windows.Input;
-using Common.SystemVariables;
 using Telmero.UI.Views.Storyline;
 namespace Telmero.UI.Utilities
 {

@@ -8,9 +8,7 @@ using Telmero.Rimbal;
 using Telmero.Scheduler;
 using Telmero.Statistic;
 using Telmero.Storage;
-using Telmero.UI.Views.Summary;
 using ContentModel;
-using ContentModel.Descriptors;
 using System.Windows.Controls;
 using System.Windows;
 

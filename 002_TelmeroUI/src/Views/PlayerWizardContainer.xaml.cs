@@ -12,7 +12,6 @@ using Telmero.UI.Controls;
 using Telmero.Common.Commands;
 using Telmero.UI.Views.Wizard;
 using Telmero.Storage;
-using Telmero.Storage.Repository;
 using Telmero.GameSystems;
 using Telmero.Core.Adapters;
 

@@ -2,13 +2,11 @@ using System.Collections.Generic;
 
 using Telmero.CombatAndDuel;
 using Telmero.GameSystems;
-using Telmero.Objects.Systems;
 using Telmero.Resolving.Selectors;
 using Telmero.Storage;
 using Telmero.Wrappers;
 
 using ContentModel;
-using ContentModel.Entity;
 using System;
 
 namespace Telmero.AI

@@ -7,8 +7,6 @@ using ContentModel;
 using Telmero.Statistic;
 using Telmero.DateAndTime;
 using Telmero.Resolving;
-using Telmero.Rolling;
-using Telmero.Character;
 
 namespace Telmero.AI
 {

@@ -8,7 +8,6 @@ using Telmero.DateAndTime;
 using Telmero.GameSystems;
 using Telmero.Resolving.Selectors;
 using Telmero.Scheduler;
-using Telmero.Resolving.EffectProcessing;
 using Telmero.Storage;
 using Telmero.Wrappers;
 using Telmero.Vendetta;

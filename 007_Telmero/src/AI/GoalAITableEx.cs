@@ -4,7 +4,6 @@ using ContentModel;
 using Telmero.Statistic;
 using Telmero.Wrappers;
 using System.IO;
-using Telmero.Storage.Repository.Game;
 
 namespace Telmero.AI
 {

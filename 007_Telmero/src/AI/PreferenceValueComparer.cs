@@ -4,8 +4,6 @@ using Telmero.Scheduler;
 using Telmero.Storage;
 using ContentModel;
 using Telmero.Wrappers;
-using Telmero.Rolling;
-using Telmero.Character;
 using Telmero.DateAndTime;
 using Telmero.Statistic;
 

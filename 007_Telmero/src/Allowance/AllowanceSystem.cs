@@ -1,6 +1,5 @@
 using System;
 using Telmero.GameSystems;
-using Telmero.Repositories;
 using Telmero.Storage;
 using ContentModel;
 using Telmero.Statistic;

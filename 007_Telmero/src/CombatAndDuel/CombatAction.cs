@@ -2,11 +2,8 @@ using System;
 using Telmero.DateAndTime;
 using Telmero.AI;
 using ContentModel;
-using Telmero.Spellbook;
-using Telmero.Character;
 using Telmero.Statistic;
 using Telmero.Storage;
-using Telmero.Profile;
 
 
 namespace Telmero.CombatAndDuel

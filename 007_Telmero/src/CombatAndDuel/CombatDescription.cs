@@ -6,7 +6,6 @@ using ContentModel;
 using Telmero.Resolving;
 using Telmero.Storage;
 using Telmero.Wrappers;
-using Telmero.Storage.CompiledEffect;
 
 namespace Telmero.CombatAndDuel
 {

@@ -2,8 +2,6 @@ namespace Telmero.CombatAndDuel
 {
   using System;
   using Telmero.Storage;
-  using Telmero.Textifying;
-  using Common.Logging;
   using ContentModel;
 
   /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using Storage;
 using ContentModel;
-using Telmero.Storage.Repository.Game;
 
 namespace Telmero.CombatAndDuel
 {

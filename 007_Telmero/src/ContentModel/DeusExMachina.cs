@@ -1,6 +1,5 @@
 using System;
 
-using Telmero.Group;
 
 namespace ContentModel
 {

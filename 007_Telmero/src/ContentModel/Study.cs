@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using ContentModel;
-using Telmero.Storage.Repository;
 
 namespace ContentModel
 {

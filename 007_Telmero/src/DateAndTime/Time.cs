@@ -3,7 +3,6 @@ using System.Linq;
 using System.IO;
 using Telmero.Storage;
 using ContentModel;
-using Telmero.Storage.Repository.Game;
 using Telmero.Rimbal;
 
 namespace Telmero.DateAndTime {

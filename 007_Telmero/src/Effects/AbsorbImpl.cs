@@ -3,9 +3,7 @@ using ContentModel;
 using Telmero.GameSystems;
 using Telmero.Wrappers;
 using Telmero.DateAndTime;
-using Telmero.Repositories;
 using Telmero.Common;
-using Telmero.Location;
 using Telmero.Storage;
 
 namespace Telmero.Effects

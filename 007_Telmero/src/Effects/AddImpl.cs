@@ -6,7 +6,6 @@ using Telmero.GameSystems;
 using Telmero.Resolving;
 using Telmero.Statistic;
 using Telmero.Storage;
-using Telmero.Storage.Repository.Game;
 using Telmero.Wrappers;
 using Storage;
 using Action = ContentModel.Action;

@@ -1,10 +1,8 @@
 using System;
 using Telmero.Statistic;
-using Telmero.Time;
 using ContentModel;
 using Telmero.GameSystems;
 using Telmero.Storage;
-using Telmero.Storage.Repository.Game;
 using Telmero.Wrappers;
 
 namespace Telmero.Effects

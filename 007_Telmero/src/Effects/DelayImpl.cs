@@ -1,6 +1,5 @@
 using Storage;
 using ContentModel;
-using Telmero.Effect;
 using Telmero.Statistic;
 using System;
 using Telmero.Storage;

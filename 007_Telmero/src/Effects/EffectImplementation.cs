@@ -5,18 +5,12 @@ using Telmero.Storage;
 using Telmero.Wrappers;
 using Telmero.GameSystems;
 using Telmero.Common.Commands;
-using Telmero.Toast;
-using Telmero.Skill;
 using Telmero.Statistic;
 using Telmero.Objects;
-using Telmero.InteractiveSystem;
 using Telmero.CombatAndDuel;
 using Telmero.UI;
-using Telmero.LosSequence;
 using Telmero.AI;
-using Telmero.LossSequence;
 using Telmero.Rimbal;
-using Telmero.GameMode;
 
 namespace Telmero.Effects
 {

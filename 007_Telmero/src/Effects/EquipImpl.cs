@@ -5,7 +5,6 @@ using Telmero.Roll;
 using Telmero.Storage;
 using Telmero.Wrappers;
 using ContentModel;
-using ContentModel.Exceptions;
 using System;
 using System.Collections.Generic;
 

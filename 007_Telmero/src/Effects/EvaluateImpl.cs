@@ -4,13 +4,9 @@ using Telmero.Storage;
 using ContentModel;
 using Telmero.GameSystems;
 using System;
-using Telmero.Effect;
 using Telmero.Reprimand;
-using Telmero.Relations;
-using Telmero.Targets;
 using Telmero.Resolving;
 using Telmero.Wrappers;
-using Telmero.Resolving.Functions;
 
 namespace Telmero.Effects
 {

@@ -5,7 +5,6 @@ using Storage;
 using ContentModel;
 using Telmero.Common;
 using Telmero.Statistic;
-using Telmero.Storage.Repository.Game;
 using Telmero.Storage;
 using Telmero.Resolving;
 using Telmero.CombatAndDuel;

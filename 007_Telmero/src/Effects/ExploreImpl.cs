@@ -4,7 +4,6 @@ using Telmero.Roll;
 using Telmero.Storage;
 using Telmero.Wrappers;
 using ContentModel;
-using ContentModel.Exceptions;
 using System;
 
 namespace Telmero.Effects

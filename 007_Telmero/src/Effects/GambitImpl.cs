@@ -4,11 +4,9 @@ namespace Telmero.Effects
   using Telmero.Resolving;
   using Telmero.Statistic;
   using Telmero.Storage;
-  using Telmero.Textifying;
   using Telmero.Wrappers;
   using ContentModel;
   using Telmero.GameSystems;
-  using Common.Logging;
 
   /// <summary>
   /// Picks one effect at random from the column of the skill's reference table that matches the

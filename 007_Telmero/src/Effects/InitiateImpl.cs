@@ -3,7 +3,6 @@ using Telmero.Storage;
 using Telmero.Wrappers;
 using ContentModel;
 using Telmero.GameSystems;
-using Telmero.Generators;
 
 namespace Telmero.Effects
 {

@@ -3,13 +3,11 @@ using ContentModel;
 using Telmero.GameSystems;
 using Telmero.Resolving;
 using Telmero.Wrappers;
-using Telmero.Combat;
 using Telmero.Storage;
 using Telmero.Roll;
 using Telmero.Favor;
 using Telmero.Statistic;
 using Telmero.Feedback;
-using Telmero.Utilities;
 
 namespace Telmero.Effects
 {

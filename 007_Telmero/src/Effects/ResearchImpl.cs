@@ -4,8 +4,6 @@ using Telmero.GameSystems;
 using Telmero.Storage;
 using Storage;
 using ContentModel;
-using Telmero.Storage.Repository.Game;
-using Telmero.Storage.Repository.Resources;
 
 namespace Telmero.Effects
 {

@@ -3,7 +3,6 @@ namespace Telmero.Effects
   using System;
   using Telmero.Statistic;
   using Telmero.Wrappers;
-  using Common.Logging;
   using ContentModel;
   using global::Storage;
   using Telmero.Resolving;

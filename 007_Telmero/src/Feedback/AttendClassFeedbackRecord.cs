@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using Telmero.Effects;
-using Telmero.Queries;
 using Telmero.Wrappers;
 using Common;
 using ContentModel;

@@ -1,9 +1,7 @@
 using ContentModel;
 using Telmero.Inventory;
 using Telmero.Resolving;
-using Telmero.Utilities;
 using Telmero.Storage;
-using ContentModelHelpers;
 
 namespace Telmero.Feedback
 {

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using Telmero.Common;
-using Telmero.Common.Strings;
 using ContentModel;
 using Storage;
 

@@ -4,7 +4,6 @@ using ContentModel;
 using Telmero.Resolving;
 using Telmero.Wrappers;
 using Telmero.Effects;
-using Telmero.Common.Storable;
 using Telmero.Storage;
 using Telmero.Statistic;
 

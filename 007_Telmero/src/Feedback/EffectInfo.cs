@@ -1,4 +1,3 @@
-using Telmero.Sign;
 using Telmero.Effects;
 using Telmero.Wrappers;
 using Telmero.Rimbal;

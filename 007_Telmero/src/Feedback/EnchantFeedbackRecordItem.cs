@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Common.SystemVariables;
-using Common.XmlManipulation;
 using ContentModel;
 using Telmero.Wrappers;
 using Telmero.Storage;

@@ -1,7 +1,6 @@
 using Telmero.Inventory;
 using ContentModel;
 using Telmero.Wrappers;
-using Telmero.Utilities;
 using Telmero.Storage;
 
 namespace Telmero.Feedback

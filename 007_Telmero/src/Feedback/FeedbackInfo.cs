@@ -1,7 +1,6 @@
 using Telmero.Wrappers;
 using ContentModel;
 using System.IO;
-using ContentModel.Serializer;
 
 namespace Telmero.Feedback
 {

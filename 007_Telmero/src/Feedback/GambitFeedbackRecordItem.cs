@@ -6,8 +6,6 @@ using Telmero.GameSystems;
 using Telmero.Statistic;
 using Telmero.Effects;
 using Telmero.Roll;
-using Telmero.Combat;
-using Telmero.Utilities;
 using Telmero.Storage;
 
 namespace Telmero.Feedback

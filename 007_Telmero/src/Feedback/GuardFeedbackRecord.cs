@@ -1,5 +1,3 @@
-using Telmero.Group;
-using Telmero.Items;
 using Telmero.Wrappers;
 
 using ContentModel;

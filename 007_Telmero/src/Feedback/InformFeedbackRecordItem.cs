@@ -2,7 +2,6 @@
 
 using System.IO;
 using ContentModel;
-using Telmero.Queries;
 using Telmero.Wrappers;
 
 #endregion

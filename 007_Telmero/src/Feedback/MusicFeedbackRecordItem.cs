@@ -1,7 +1,6 @@
 #region
 
 using ContentModel;
-using Telmero.Queries;
 
 #endregion
 

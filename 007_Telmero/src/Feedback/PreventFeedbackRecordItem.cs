@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using ContentModel;
 using Telmero.Inventory;
 using Telmero.Resolving;
-using Telmero.Utilities;
 using Telmero.Storage;
 
 namespace Telmero.Feedback

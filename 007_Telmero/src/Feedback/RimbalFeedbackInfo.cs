@@ -3,9 +3,7 @@ using System.Linq;
 using System.Text;
 using Telmero.Wrappers;
 using Telmero.Rimbal;
-using Telmero.Characters;
 using Telmero.Objects;
-using Telmero.Exceptions;
 using Telmero.Storage;
 using ContentModel;
 

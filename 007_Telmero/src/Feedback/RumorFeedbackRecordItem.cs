@@ -1,8 +1,6 @@
-using System.Global.ExtendedCollections;
 using ContentModel;
 using Telmero.GameSystems;
 using Telmero.Storage;
-using Telmero.Util;
 using Telmero.Wrappers;
 
 namespace Telmero.Feedback

@@ -2,9 +2,7 @@ using ContentModel;
 using Telmero.Storage;
 using Telmero.Wrappers;
 using Telmero.UI;
-using Telmero.Characters;
 using Telmero.Feedback;
-using Telmero.Housing;
 
 namespace Telmero.Feedback
 {

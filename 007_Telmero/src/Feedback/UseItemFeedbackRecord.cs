@@ -2,11 +2,8 @@ using System;
 using System.Xml;
 using ContentModel;
 using Telmero.Storage;
-using Telmero.Item;
 using Telmero.Wrappers;
 using System.IO;
-using Telmero.Exceptions;
-using ValueTypes;
 
 namespace Telmero.Feedback
 {

@@ -5,7 +5,6 @@ using Telmero.Ability;
 using Telmero.Feedback;
 using Telmero.Statistic;
 using Telmero.Storage;
-using Telmero.Storage.Repository;
 using Telmero.Wrappers;
 using ContentModel;
 

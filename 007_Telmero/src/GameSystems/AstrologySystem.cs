@@ -7,7 +7,6 @@ namespace Telmero.GameSystems
 	using Telmero.DateAndTime;
 	using Telmero.Statistic;
 	using Telmero.Storage;
-	using Telmero.Storage.Repository;
 	using ContentModel;
 
 	/// <summary>

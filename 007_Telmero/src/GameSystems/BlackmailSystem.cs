@@ -2,10 +2,6 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using ContentModel;
-using Common.Commands;
-using Common.Diagnostics;
-using Common.SystemVariables;
-using Common.XmlManipulation;
 using Telmero.Storage;
 using Telmero.Wrappers;
 

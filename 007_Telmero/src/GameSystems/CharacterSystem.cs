@@ -4,17 +4,13 @@ namespace Telmero.GameSystems
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
-    using Telmero.Storage.Publish;
     using Telmero.Ability;
 
 
     using ContentModel;
     using Storage;
     using Statistic;
-    using Statistic.Complex;
-    using Statistic.Items;
     using Wrappers;
-    using StatisticObjects;
     using Inventory;
 
     /// <summary>

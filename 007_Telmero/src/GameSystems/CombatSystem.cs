@@ -7,7 +7,6 @@ using ContentModel;
 
 using Telmero.Common.Commands;
 using System.Xml.Serialization;
-using ContentModel.XmlHandling;
 using Common;
 using Telmero.CombatAndDuel;
 using Telmero.Storage;

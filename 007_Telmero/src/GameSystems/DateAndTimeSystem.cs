@@ -1,8 +1,6 @@
 using System;
 using Telmero.DateAndTime;
 using ContentModel;
-using Telmero.Storage.Repository.Game;
-using Telmero.Storage.Repository;
 using System.IO;
 
 

@@ -8,8 +8,6 @@ using Telmero.Statistic;
 using Telmero.Storage;
 using Telmero.Wrappers;
 using ContentModel;
-using ContentModel.Conditions;
-using ContentModel.DB;
 using Storage;
 
 namespace Telmero.GameSystems

@@ -4,7 +4,6 @@ using System.IO;
 using Telmero.DateAndTime;
 using Telmero.Statistic;
 using Telmero.Storage;
-using Telmero.Storage.Repository.Game;
 using ContentModel;
 
 namespace Telmero.GameSystems

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Telmero.Storage;
-using Telmero.Storage.Repository;
 using Telmero.Wrappers;
 using ContentModel;
 

@@ -1,21 +1,17 @@
 namespace Telmero.GameSystems
 {
-    using Telmero.Productivity;
     using System.Collections.Generic;
     using System;
     using Telmero.Resolving;
     using Telmero.Wrappers;
     using System.ComponentModel;
     using System.Threading;
-    using Telmero.Scenarios;
     using Telmero.DateAndTime;
     using ContentModel;
     using Telmero.Storage;
     using System.Linq;
-    using Telmero.Environment;
     using Telmero.Scheduler;
     using Telmero.Story;
-    using ContentManagerHM;
     using Telmero.Feedback;
     using Telmero.Common;
     using Telmero.Common.Commands;

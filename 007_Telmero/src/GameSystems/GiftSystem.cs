@@ -7,12 +7,7 @@ using Telmero.Resolving;
 using Telmero.Storage;
 using Telmero.DateAndTime;
 using Telmero.Wrappers;
-using Telmero.Roll.SkillTest;
-using Telmero.Schedule;
 using Telmero.Inventory;
-using Telmero.Storage.Repository;
-using Telmero.Storage.Repository.Game;
-using Telmero.ContentModel;
 using Telmero.Roll;
 using Telmero.Statistic;
 

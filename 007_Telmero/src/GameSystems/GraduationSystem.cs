@@ -1,5 +1,4 @@
 using System.IO;
-using Telmero.Constants;
 using Telmero.DateAndTime;
 using Telmero.Storage;
 using ContentModel;

@@ -2,9 +2,7 @@ using System;
 using Telmero.Inventory;
 using Telmero.Resolving;
 using Telmero.Storage;
-using Telmero.Storage.Repositories;
 using ContentModel;
-using ContentModel.Condition;
 
 
 namespace Telmero.GameSystems

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using OggVorbis;
-using Common.SystemVariables;
 using ContentModel;
 using Telmero.Common.Commands;
 using System.Threading;

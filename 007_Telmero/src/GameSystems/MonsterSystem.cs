@@ -2,10 +2,8 @@ using ContentModel;
 using System;
 using System.Collections.Generic;
 using Telmero.Storage;
-using ContentModel.Attributes;
 using Telmero.Statistic;
 using System.IO;
-using ContentModel.Serializer;
 
 namespace Telmero.GameSystems
 {

@@ -1,5 +1,4 @@
 using System;
-using Telmero.GameSystems.Prerequisites;
 using Telmero.Wrappers;
 using ContentModel;
 using Storage;

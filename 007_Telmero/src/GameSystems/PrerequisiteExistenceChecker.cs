@@ -6,11 +6,7 @@ using Telmero.Resolving;
 using Telmero.Storage;
 using Telmero.Wrappers;
 using ContentModel;
-using ContentModel.Helpers;
-using ContentModel.Reflection;
-using ContentModel.Resolvers;
 using Telmero.Statistic;
-using Telmero.WorldsMap;
 using System.Collections;
 
 namespace Telmero.GameSystems

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using Telmero.Statistic;
 using Telmero.Storage;
-using Telmero.Storage.Repositories;
 using Telmero.Wrappers;
 using ContentModel;
 

@@ -5,7 +5,6 @@ using Telmero.Statistic;
 using Telmero.Storage;
 using ContentModel;
 using Storage.Publish;
-using Telmero.Storage.CodeActions;
 using System.IO;
 
 namespace Telmero.GameSystems

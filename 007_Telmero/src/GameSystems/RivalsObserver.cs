@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using Telmero.Constants;
 using Telmero.DateAndTime;
 using Telmero.Storage;
 using ContentModel;

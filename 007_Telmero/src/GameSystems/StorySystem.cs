@@ -9,7 +9,6 @@ using Telmero.Statistic;
 using Telmero.Story;
 using Telmero.Storage;
 using ContentModel;
-using ContentModel.ExceptionHandling;
 using global::Common;
 using global::Common.Localization;
 using global::Storage;

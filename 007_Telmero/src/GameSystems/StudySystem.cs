@@ -8,9 +8,7 @@ namespace Telmero.GameSystems
   using Telmero.Resolving;
   using Telmero.Statistic;
   using Telmero.Storage;
-  using Telmero.Textifying;
   using Telmero.Wrappers;
-  using Common.Logging;
   using ContentModel;
 
   /// <summary>

@@ -5,7 +5,6 @@ namespace Telmero.Inventory
 	using Telmero.GameSystems;
 	using Telmero.Statistic;
 	using Telmero.Storage;
-	using Telmero.Storage.Repository;
 	using ContentModel;
 
 	/// <summary>

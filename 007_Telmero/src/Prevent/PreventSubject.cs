@@ -1,6 +1,5 @@
 namespace Telmero.Prevent
 {
-    using Telmero.Storage.Publish;
 
     using ContentModel;
 

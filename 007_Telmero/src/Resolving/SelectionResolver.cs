@@ -4,10 +4,8 @@ using System.IO;
 using Telmero.Resolving.Rules;
 using Telmero.Resolving.Strategy;
 using Telmero.Storage;
-using Telmero.Storage.Repositories;
 using Telmero.Wrappers;
 using ContentModel;
-using ContentModel.Condition;
 
 namespace Telmero.Resolving
 {

@@ -1,6 +1,5 @@
 using System;
 using Telmero.Statistic;
-using Telmero.Storage.Repository.Game;
 using System.IO;
 using ContentModel;
 

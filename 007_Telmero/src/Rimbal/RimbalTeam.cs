@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using ContentModel;
-using Telmero.Storage.Repository;
 using Telmero.Statistic;
 using Telmero.Storage;
 

@@ -2,8 +2,6 @@ using Telmero.GameSystems;
 using Telmero.Rimbal;
 using Telmero.Statistic;
 using Telmero.Storage;
-using Telmero.Storage.Repository;
-using Telmero.Storage.Repository.Game;
 using Telmero.Wrappers;
 using ContentModel;
 using System;

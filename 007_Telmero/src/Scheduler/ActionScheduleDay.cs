@@ -3,11 +3,7 @@ using System.Linq;
 using System.IO;
 using System.Collections.Generic;
 using Telmero.Storage;
-using Telmero.ContentModel.Wrappers;
-using Telmero.ContentModel;
-using Telmero.Storage.Repository;
 using Telmero.Wrappers;
-using Telmero.Wrappers.Properties;
 using Telmero.DateAndTime;
 using ExtStorage = Telmero.Storage;
 

@@ -3,7 +3,6 @@ using System.IO;
 using Telmero.Wrappers;
 using Telmero.Storage;
 using Telmero.DateAndTime;
-using Telmero.Conditions;
 using ContentModel;
 
 namespace Telmero.Statistic

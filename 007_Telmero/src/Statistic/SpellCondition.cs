@@ -4,8 +4,6 @@ using System.IO;
 using Telmero.DateAndTime;
 using Telmero.Storage;
 using ContentModel;
-using ContentModel.Attributes;
-using ContentModel.Condition;
 
 namespace Telmero.Statistic
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using Telmero.Inventory;
 using Telmero.Storage;
 using ContentModel;
-using ContentModel.Auxiliary;
 
 namespace Telmero.Statistic
 {

@@ -1,8 +1,5 @@
 using System;
 using System.IO;
-using Common.SystemVariables;
-using Common.XmlManipulation;
-using Common.Diagnostics;
 using ContentModel;
 
 namespace Telmero.Storage

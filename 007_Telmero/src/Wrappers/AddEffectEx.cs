@@ -4,10 +4,6 @@ using System.IO;
 
 using Common.Logger;
 
-using Telmero.Assets;
-using Telmero.Drawers;
-using Telmero.Group;
-using Telmero.Items;
 using Telmero.Resolving;
 using Telmero.Resolving.Rules;
 using Telmero.Storage;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ContentModel;
 using Telmero.Storage;
-using Telmero.Storage.Repository;
 using Telmero.Resolving;
 using System.IO;
 using Telmero.Wrappers;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Telmero.Storage;
-using Common.XmlManipulation;
 using ContentModel;
 
 namespace Telmero.Wrappers

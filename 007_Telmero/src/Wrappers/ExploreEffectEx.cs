@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using ContentModel;
-using ContentModel.Exceptions;
 
 namespace Telmero.Wrappers
 {

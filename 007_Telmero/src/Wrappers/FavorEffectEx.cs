@@ -2,7 +2,6 @@ using System;
 using Telmero.Storage;
 using Telmero.Favor;
 using Telmero.GameSystems;
-using Telmero.Storage.Publish;
 using ContentModel;
 using Telmero.Statistic;
 using Telmero.Resolving;

@@ -1,14 +1,9 @@
 using System;
 using Telmero.Resolving;
 using ContentModel;
-using ContentModel.Helpers;
-using ContentModel.Reflection;
-using ContentModel.Resolvers;
 using Telmero.Storage;
 using Telmero.GameSystems;
-using ContentModel.Conditions;
 using System.IO;
-using ContentModel.Serializer;
 
 namespace Telmero.Wrappers
 {

@@ -2,7 +2,6 @@ using System;
 using Telmero.AI;
 using Telmero.Resolving;
 using ContentModel;
-using ContentModel.SpecialActionOptions;
 using Storage;
 
 namespace Telmero.Wrappers

@@ -2,31 +2,15 @@ using System;
 using System.Collections.Generic;
 using ContentModel;
 using Telmero.Common.Commands;
-using Telmero.Common.Constant;
-using Telmero.Duel;
 using Telmero.Common.View;
 using Telmero.Storage;
-using Telmero.GameMode;
-using Telmero.ActivityFramework;
-using Telmero.Time;
 using Telmero.GameSystems;
-using Telmero.Toast;
 using Telmero.UI;
-using Telmero.LossSequence;
 using Telmero.Objects;
 using Telmero.Statistic;
-using Telmero.InteractiveSystem;
-using Telmero.ChoiceJournal;
 using Telmero.CombatAndDuel;
-using Telmero.MineSweeper;
-using Telmero.NPCFamily;
 using System.IO;
-using Telmero.OverTime;
-using Telmero.Bragging;
-using Telmero.Bravado;
-using Telmero.Conversation;
 using Telmero.Rimbal;
-using Telmero.ChosenRing;
 
 namespace Telmero.Wrappers
 {

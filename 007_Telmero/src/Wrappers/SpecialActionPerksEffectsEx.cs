@@ -1,6 +1,4 @@
 using System;
-using Telmero.ContentModel;
-using Telmero.Storage.Repository;
 
 namespace Telmero.Wrappers
 {

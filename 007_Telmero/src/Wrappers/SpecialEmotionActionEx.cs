@@ -1,8 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using Telmero.ContentModel;
-using Telmero.ContentModel.Wrappers;
-using Telmero.Storage.Repository;
 
 namespace Telmero.Wrappers
 {

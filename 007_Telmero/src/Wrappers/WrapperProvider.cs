@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Telmero.ContentModel;
-using Telmero.Storage.Repository;
 
 namespace Telmero.Wrappers
 {

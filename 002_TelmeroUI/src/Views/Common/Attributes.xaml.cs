@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using Telmero.Common.View;
 using Telmero.Core.Interfaces;
 using Telmero.Common.Commands;
-using Telmero.Core.Interfaces.Management;
 using Telmero.UI.Views.Calendar;
 using ContentModel;
 using Telmero.Wrappers;

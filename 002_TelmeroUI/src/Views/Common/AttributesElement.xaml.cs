@@ -8,7 +8,6 @@ using Telmero.Common.Commands;
 using Telmero.Statistic;
 using Telmero.Storage;
 using Telmero.UI.Utilities;
-using Telmero.UI.Commands;
 using ContentModel;
 using System.Windows.Media;
 

@@ -7,17 +7,10 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Telmero.Wrappers;
 using ContentModel;
-using Telmero.Control;
-using Telmero.ContentModel.Data;
-using Telmero.Engine;
-using Telmero.FrontSettings;
-using Telmero.GameLogic.Result;
 using Telmero.Game;
-using Telmero.Core.Interfaces.Management;
 using Telmero.Storage;
 using Telmero.UI.Controls;
 using Telmero.UI.Views.Calendar;
-using GameLogic;
 
 namespace Telmero.UI.Views.Common
 {

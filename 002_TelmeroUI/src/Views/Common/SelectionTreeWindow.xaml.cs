@@ -10,7 +10,6 @@ using System.Windows.Media.Effects;
 using Telmero.Storage;
 using Telmero.UI.Utilities;
 using ContentModel;
-using Telmero.UI.Views.PersonalityEditor.Elements;
 using Telmero.Objects;
 using System.Windows.Controls;
 

@@ -9,7 +9,6 @@ using System.Windows.Input;
 using System.Windows.Documents;
 using System.ComponentModel;
 using Telmero.UI.Utilities;
-using Telmero.Storage.Repository.Game;
 using ContentModel;
 using System.Windows.Data;
 

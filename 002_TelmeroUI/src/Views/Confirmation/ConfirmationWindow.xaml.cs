@@ -8,7 +8,6 @@ using Telmero.Core;
 using Telmero.Favor;
 using Telmero.GameSystems;
 using Telmero.Resolving;
-using Telmero.Storage.Repository;
 using Telmero.Wrappers;
 using System.Windows.Input;
 

@@ -14,7 +14,6 @@ using Telmero.UI.Controls;
 using Telmero.UI.Views.Common;
 using Telmero.GameSystems;
 using System.Windows.Media;
-using GameLogic;
 using Telmero.Scheduler;
 using Telmero.UI.Utilities;
 using Telmero.Favor;

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Telmero.Storage.Repository;
 using Telmero.Common.Commands;
 
 namespace Telmero.UI.Views.Confirmation

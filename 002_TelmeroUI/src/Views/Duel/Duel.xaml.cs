@@ -9,7 +9,6 @@ using System.Windows.Media.Imaging;
 using Telmero.Common;
 using Telmero.Common.Commands;
 using Telmero.Common.View;
-using Telmero.ContentModel;
 using Telmero.CombatAndDuel;
 using Telmero.Core.Interfaces;
 using Telmero.GameSystems;

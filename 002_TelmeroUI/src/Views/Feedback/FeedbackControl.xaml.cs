@@ -10,7 +10,6 @@ using Telmero.Storage;
 using Telmero.DateAndTime;
 using Telmero.UI.Views.LocationInventory;
 using Telmero.UI.Views.Common;
-using Telmero.UI.Graphics.Gallery;
 
 namespace Telmero.UI.Views.Feedback
 {

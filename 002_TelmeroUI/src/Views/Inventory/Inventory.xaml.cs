@@ -17,7 +17,6 @@ using Telmero.Statistic;
 using Telmero.Storage;
 using Telmero.UI.Controls;
 using Telmero.UI.Utilities;
-using Telmero.UI.Views.CommandTypes;
 using Telmero.UI.Views.Common;
 using Telmero.UI.Views.Shop;
 using Telmero.UI.Views.Common.DragManager;

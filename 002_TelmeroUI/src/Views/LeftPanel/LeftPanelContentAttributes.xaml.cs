@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Telmero.Storage;
-using Telmero.Information;
 using Telmero.UI.Views.Common;
 using Telmero.Common.Commands;
 using Telmero.Common.View;

@@ -6,15 +6,12 @@ using System.Windows.Controls;
 using Telmero.Storage;
 using ContentModel;
 using Telmero.Core.Interfaces;
-using Telmero.UI.Resources.Values;
 using System.Windows.Documents;
 using Telmero.DateAndTime;
 using Telmero.Common.View;
 using Telmero.Common.Commands;
-using Telmero.Core.Commands;
 using System.Windows.Media;
 using System.Windows.Input;
-using Telmero.UI.RichText.TextProcessors.Base;
 using ICommand = Telmero.Common.Commands.ICommand;
 
 namespace Telmero.UI.Views.LeftPanel

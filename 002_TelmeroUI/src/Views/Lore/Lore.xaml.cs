@@ -6,8 +6,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using Telmero.Common.Commands;
 using Telmero.Common.View;
-using Telmero.Core.Commands;
-using Telmero.UI.RichText;
 using Telmero.Core.Interfaces;
 using Telmero.UI.Utilities;
 using Telmero.Storage;

@@ -13,9 +13,7 @@ using Telmero.Common.Commands;
 
 using ContentModel;
 using Telmero.Core.Data;
-using Telmero.Core.Enums;
 using Telmero.Core.Adapters;
-using Telmero.Core.Style;
 using Telmero.UI.Controls;
 using System.ComponentModel;
 

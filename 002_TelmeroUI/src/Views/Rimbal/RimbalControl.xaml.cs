@@ -9,7 +9,6 @@ using ContentModel;
 using Telmero.Common.View;
 using Telmero.Common.Commands;
 using Telmero.Storage;
-using Telmero.Storage.Repository;
 using Telmero.Rimbal;
 using Telmero.DateAndTime;
 using Telmero.GameSystems;

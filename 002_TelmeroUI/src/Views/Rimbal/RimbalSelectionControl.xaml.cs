@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using ContentModel;
-using Common.Diagnostics;
 using Telmero.Common.Commands;
 using System.Collections;
 

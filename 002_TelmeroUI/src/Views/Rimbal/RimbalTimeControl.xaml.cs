@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Controls;
 using Telmero.DateAndTime;
-using Telmero.Storage.Repository.Game;
 
 namespace Telmero.UI.Views.Rimbal
 {

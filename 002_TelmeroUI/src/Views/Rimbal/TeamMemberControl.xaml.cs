@@ -2,7 +2,6 @@ using System;
 using System.Windows.Input;
 using Telmero.Common.Commands;
 using Telmero.Common.View;
-using Telmero.Logic.Descriptors;
 using Telmero.Rimbal;
 using Telmero.UI.Views.Information;
 using ContentModel;

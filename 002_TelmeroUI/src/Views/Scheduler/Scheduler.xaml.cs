@@ -11,7 +11,6 @@ using Telmero.Common.Commands;
 using Telmero.UI.Views.Calendar;
 using Telmero.GameSystems;
 using Telmero.Resolving;
-using Telmero.Storage.Repository;
 using Telmero.Storage;
 using Telmero.Wrappers;
 using Telmero.Feedback;

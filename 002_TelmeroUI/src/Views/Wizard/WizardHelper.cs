@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using Telmero.Core.Interfaces;
-using Telmero.Core.Logic;
 using Telmero.UI.Controls;
 using ContentModel;
 

@@ -2,7 +2,6 @@ using System;
 using System.Xml.Linq;
 using ContentModel;
 using Storage;
-using Telmero.Constants;
 
 namespace Telmero.Resolving.Constraints
 {

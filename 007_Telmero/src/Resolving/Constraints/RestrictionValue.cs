@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Linq;
 using Common.Logger;
-using Common.Utils;
 
 namespace Telmero.Resolving.Constraints
 {

@@ -4,8 +4,6 @@ using Common.Logger;
 
 using ContentModel;
 
-using Telmero.Group;
-using Telmero.Items;
 using Telmero.Storage;
 using Telmero.Wrappers;
 

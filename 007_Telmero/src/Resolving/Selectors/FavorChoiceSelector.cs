@@ -1,6 +1,5 @@
 using System;
 using Telmero.GameSystems;
-using Telmero.Storage.Repository.Game;
 using ContentModel;
 
 namespace Telmero.Resolving.Selectors

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Telmero.Storage;
 using Telmero.AI;
-using Telmero.Storage.Publish;
 using Telmero.Favor;
 using ContentModel;
 

@@ -1,5 +1,4 @@
 using System;
-using Telmero.Utilities;
 using Telmero.Wrappers;
 
 namespace Telmero.Resolving.Strategy

@@ -2,7 +2,6 @@
 
 using System.Collections.Generic;
 using Telmero.DateAndTime;
-using Telmero.Queries;
 using Telmero.Storage;
 using Telmero.Wrappers;
 using Common;

@@ -10,9 +10,6 @@ namespace Telmero.UI.Views.Information.CharacterInformation
     using Telmero.Core.Interfaces;
     using Telmero.Objects;
     using Telmero.Statistic;
-    using Telmero.Storage.Repository;
-    using Telmero.Storage.Systems.Information;
-    using Telmero.UI.Annotations;
     using Telmero.UI.Utilities;
 
     using ContentModel;

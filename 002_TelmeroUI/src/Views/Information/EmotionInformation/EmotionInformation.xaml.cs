@@ -1,14 +1,11 @@
 using System.Windows;
 using System.Windows.Controls;
-using Telmero.Common.SystemVariables;
 using Telmero.Common.View;
 using Telmero.Core.Interfaces;
 using Telmero.Storage;
 using Telmero.UI.Controls;
-using Telmero.UI.Controls.Tooltip;
 using Telmero.UI.Utilities;
 using Telmero.UI.Views.Common;
-using Telmero.UI.ApplicationContent;
 using ContentModel;
 using Telmero.Common.Commands;
 

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using Telmero.Core.Interfaces;
-using Telmero.Storage.Repository.Game;
 using Telmero.Wrappers;
 using Common;
 using ContentModel;

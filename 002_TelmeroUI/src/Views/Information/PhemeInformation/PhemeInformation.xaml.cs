@@ -1,21 +1,15 @@
 using System.Windows;
 using System.Windows.Controls;
-using Telmero.Common.SystemVariables;
 using Telmero.Common.View;
 using Telmero.Core.Interfaces;
-using Telmero.Extensions.Enum;
 using Telmero.Storage;
-using Telmero.Storage.Interfaces;
 using Telmero.UI.Utilities;
 using Telmero.UI.Views.Common;
 using ContentModel;
 using System.Collections.Generic;
-using Telmero.Magic;
 using System.Collections;
 using Telmero.Common.Commands;
 using Telmero.UI.Controls;
-using Telmero.UI.Controls.Tooltip;
-using Telmero.UI.ApplicationContent;
 
 namespace Telmero.UI.Views.Information.PhemeInformation
 {

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using Telmero.Common.SystemVariables;
 using Telmero.Common.View;
 using Telmero.Core.Interfaces;
 using Telmero.GameSystems;
@@ -14,7 +13,6 @@ using ContentModel;
 using Telmero.Common.Commands;
 using Telmero.Common;
 using Telmero.UI.Controls;
-using Telmero.UI.ApplicationContent;
 
 namespace Telmero.UI.Views.Information.SkillInformation
 {

@@ -10,7 +10,6 @@ using Telmero.Story;
 using Telmero.Storage;
 using ContentModel;
 using global::Common;
-using global::Common.Localization;
 using global::Storage;
 
 namespace Telmero.GameSystems

@@ -3,6 +3,7 @@ using System.Linq;
 using System.IO;
 using System.Collections.Generic;
 using Telmero.Storage;
+using ContentModel;
 using Telmero.Wrappers;
 using Telmero.DateAndTime;
 using ExtStorage = Telmero.Storage;

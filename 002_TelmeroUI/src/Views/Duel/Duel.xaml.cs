@@ -9,6 +9,7 @@ using System.Windows.Media.Imaging;
 using Telmero.Common;
 using Telmero.Common.Commands;
 using Telmero.Common.View;
+using ContentModel;
 using Telmero.CombatAndDuel;
 using Telmero.Core.Interfaces;
 using Telmero.GameSystems;

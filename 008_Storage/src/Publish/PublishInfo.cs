@@ -1,0 +1,36 @@
+using System;
+
+namespace Storage.Publish
+{
+	/// <summary>
+	/// The info file of a published content set: what content it is and the publisher's version.
+	/// A mod carries the Guid of the official content it is built on, and its own ModInfo.
+	/// </summary>
+	[Serializable]
+	public class PublishInfo
+	{
+		public PublishContentInfo Info { get; set; }
+
+		public Version Version { get; set; }
+	}
+
+	[Serializable]
+	public class PublishContentInfo
+	{
+		public Guid Guid { get; set; }
+
+		public string Name { get; set; }
+
+		public ModInfo ModInfo { get; set; }
+	}
+
+	[Serializable]
+	public class ModInfo
+	{
+		public Guid Guid { get; set; }
+
+		public string Name { get; set; }
+
+		public string Author { get; set; }
+	}
+}

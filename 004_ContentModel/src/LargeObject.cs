@@ -49,17 +49,7 @@ namespace ContentModel
 			int length = PersistEntitySerializer.ReadInt32(stream);
 			if (length >= 0)
 			{
-				content = new byte[length];
-				int offset = 0;
-				while (offset < length)
-				{
-					int read = stream.Read(content, offset, length - offset);
-					if (read <= 0)
-					{
-						throw new EndOfStreamException();
-					}
-					offset += read;
-				}
+				content = PersistEntitySerializer.ReadBytes(stream, length);
 			}
 			return true;
 		}

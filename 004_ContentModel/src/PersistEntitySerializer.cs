@@ -321,7 +321,7 @@ namespace ContentModel
 			stream.Write(bytes, 0, bytes.Length);
 		}
 
-		private static byte[] ReadBytes(Stream stream, int count)
+		internal static byte[] ReadBytes(Stream stream, int count)
 		{
 			byte[] bytes = new byte[count];
 			int offset = 0;

@@ -8,6 +8,7 @@ using ContentModel;
 
 namespace Telmero.AI
 {
+    using Roll = ContentModel.Roll;
     [Serializable]
     public class AICombatStudent : AICombat
     {

@@ -10,6 +10,7 @@ using Telmero.Resolving;
 
 namespace Telmero.AI
 {
+    using Ability = ContentModel.Ability;
     public class AIHelper
     {
 

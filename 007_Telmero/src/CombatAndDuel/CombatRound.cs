@@ -11,6 +11,7 @@ using Action = ContentModel.Action;
 
 namespace Telmero.CombatAndDuel
 {
+    using Ability = ContentModel.Ability;
 	/// <summary>
 	/// Персонаж в который будет добавлятся сделанный выбор в бою..
 	/// </summary>

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Storage;
 using ContentModel;
+using Telmero.Storage;
 
 namespace Telmero.CombatAndDuel
 {

@@ -1,6 +1,7 @@
 using System;
 using ContentModel;
 using Storage;
+using Telmero.Storage;
 
 namespace Telmero.DateAndTime
 {

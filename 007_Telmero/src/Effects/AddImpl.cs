@@ -13,6 +13,7 @@ using Attribute = ContentModel.Attribute;
 
 namespace Telmero.Effects
 {
+    using Ability = ContentModel.Ability;
     /// <summary>
     /// Effect that adds the resolved subject to the resolved target. The subject's runtime type
     /// picks the branch; the first matching branch decides the result, so the order of the type

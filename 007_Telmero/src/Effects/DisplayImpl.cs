@@ -2,6 +2,7 @@ using System;
 using Telmero.Storage;
 
 using ContentModel;
+using Telmero.GameSystems;
 using Telmero.Common;
 using Telmero.Common.Commands;
 using Telmero.Common.View;

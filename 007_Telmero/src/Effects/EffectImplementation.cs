@@ -8,7 +8,6 @@ using Telmero.Common.Commands;
 using Telmero.Statistic;
 using Telmero.Objects;
 using Telmero.CombatAndDuel;
-using Telmero.UI;
 using Telmero.AI;
 using Telmero.Rimbal;
 

@@ -6,6 +6,7 @@ using Telmero.GameSystems;
 
 namespace Telmero.Effects
 {
+    using Story = ContentModel.Story;
     [Serializable]
     public class InitiateImpl : EffectImpl
     {

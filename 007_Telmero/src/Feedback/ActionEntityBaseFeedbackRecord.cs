@@ -8,6 +8,7 @@ using Telmero.Wrappers;
 
 namespace Telmero.Feedback
 {
+    using Ability = ContentModel.Ability;
 	/// <summary>
 	/// Representa un registro de retroalimentación, donde se registran 
 	/// todos los cambios y efectos que origina un ActionEntityBase durante 

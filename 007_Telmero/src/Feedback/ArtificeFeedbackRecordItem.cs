@@ -7,6 +7,7 @@ using Telmero.Wrappers;
 
 namespace Telmero.Feedback
 {
+    using Ability = ContentModel.Ability;
 		/// <summary>
 		/// Feedback record for a crafted item, keeping the item and its abilities as guids so the
 		/// record can be saved without the objects.

@@ -6,6 +6,7 @@ using Telmero.Storage;
 
 namespace Telmero.Feedback
 {
+    using Ability = ContentModel.Ability;
 	public abstract class EffectSectionInfo 
 	{
 		private string _title = string.Empty;

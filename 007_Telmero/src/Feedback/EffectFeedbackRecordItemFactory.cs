@@ -9,6 +9,7 @@ using Telmero.Statistic;
 
 namespace Telmero.Feedback
 {
+    using Ability = ContentModel.Ability;
 	public static class EffectFeedbackRecordItemFactory
 	{
 		/// <summary>

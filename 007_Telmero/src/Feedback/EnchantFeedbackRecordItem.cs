@@ -7,6 +7,7 @@ using Telmero.Storage;
 
 namespace Telmero.Feedback
 {
+    using Ability = ContentModel.Ability;
 	public class EnchantFeedbackRecordItem : EffectFeedbackRecordItem
 	{
 		#region ItemGuid

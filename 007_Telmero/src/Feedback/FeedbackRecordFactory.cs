@@ -7,6 +7,7 @@ using Telmero.Wrappers;
 
 namespace Telmero.Feedback
 {
+    using Ability = ContentModel.Ability;
     public static class FeedbackRecordFactory
     {
         /// <summary>

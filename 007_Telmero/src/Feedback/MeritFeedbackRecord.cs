@@ -9,6 +9,7 @@ using Common;
 
 namespace Telmero.Feedback
 {
+    using Ability = ContentModel.Ability;
     /// <summary>
     /// Feedback for a merit award to a college, optionally listing abilities gained.
     /// </summary>

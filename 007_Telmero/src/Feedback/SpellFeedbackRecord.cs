@@ -1,7 +1,6 @@
 using ContentModel;
 using Telmero.Storage;
 using Telmero.Wrappers;
-using Telmero.UI;
 using Telmero.Feedback;
 
 namespace Telmero.Feedback

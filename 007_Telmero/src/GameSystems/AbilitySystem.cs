@@ -10,6 +10,7 @@ using ContentModel;
 
 namespace Telmero.GameSystems
 {
+    using static Telmero.Storage.Repository;
 	[System.Serializable]
 	public class AbilitySystem : FirstLevelSystem
 	{

@@ -15,6 +15,7 @@ using Storage.Publish;
 
 namespace Telmero.GameSystems
 {
+    using Roll = ContentModel.Roll;
     //
     // Требуемые параметры:
     // Персонаж, выполняющий крафт,

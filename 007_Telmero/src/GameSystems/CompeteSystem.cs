@@ -11,6 +11,7 @@ using ContentModel;
 
 namespace Telmero.GameSystems
 {
+    using Ability = ContentModel.Ability;
     [Serializable]
     public class CompeteSystem : BaseSystem
     {

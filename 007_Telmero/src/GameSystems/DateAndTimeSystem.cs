@@ -2,6 +2,7 @@ using System;
 using Telmero.DateAndTime;
 using ContentModel;
 using System.IO;
+using Telmero.Storage;
 
 
 namespace Telmero.GameSystems {

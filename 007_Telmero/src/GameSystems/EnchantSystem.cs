@@ -12,6 +12,7 @@ using Storage;
 
 namespace Telmero.GameSystems
 {
+    using Ability = ContentModel.Ability;
     /// <summary>
     /// Tracks enchantment state per item instance: potential phemes (chosen but not yet rolled),
     /// enchanted phemes (bound but not part of any ability) and ability phemes (consumed by a spell

@@ -7,6 +7,7 @@ using Action = ContentModel.Action;
 
 namespace Telmero.GameSystems
 {
+    using Ability = ContentModel.Ability;
     [Serializable]
     public class FamiliarSystem : BaseSystem
     {

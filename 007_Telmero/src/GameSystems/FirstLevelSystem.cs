@@ -5,6 +5,7 @@ using ContentModel;
 
 namespace Telmero.GameSystems
 {
+    using static Telmero.Storage.Repository;
 	[System.Serializable]
 	public class FirstLevelSystem : ContextStoreSystem
 	{

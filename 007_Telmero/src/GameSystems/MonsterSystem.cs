@@ -7,6 +7,7 @@ using System.IO;
 
 namespace Telmero.GameSystems
 {
+    using Ability = ContentModel.Ability;
   /// <summary>
   /// Keeps one template clone per content monster, keyed by the template's Guid, and spawns new
   /// monsters from those templates.

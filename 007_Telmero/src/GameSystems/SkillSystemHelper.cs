@@ -3,9 +3,12 @@ using ContentModel;
 using System.Linq;
 using Telmero.Effects;
 using Telmero.Statistic;
+using Telmero.Storage;
 
 namespace Telmero.GameSystems
 {
+    using Ability = ContentModel.Ability;
+    using EffectCondition = Telmero.Effects.EffectCondition;
     /// <summary>
     /// Представляет класс, предоставляющий расчет влияния таланта на список достигнутых навыков актера.
     /// </summary>

@@ -6,6 +6,7 @@ using Storage;
 
 namespace Telmero.Resolving
 {
+    using Ability = ContentModel.Ability;
     /// <summary>
     /// Static lookup from a queried type and an entity's object type to the statistic category used
     /// to resolve it; the table is built once, in the static constructor.

@@ -2,6 +2,7 @@ using System;
 using Telmero.Statistic;
 using System.IO;
 using ContentModel;
+using Telmero.Storage;
 
 namespace Telmero.Rimbal
 {

@@ -7,6 +7,7 @@ using Telmero.Storage;
 
 namespace Telmero.Rimbal
 {
+    using static Telmero.Storage.Repository;
 	[Serializable]
 	public class RimbalTeam : Player
 	{

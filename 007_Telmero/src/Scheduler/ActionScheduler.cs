@@ -17,6 +17,7 @@ using System.Linq;
 
 namespace Telmero.Scheduler
 {
+    using Ability = ContentModel.Ability;
     [Serializable]
     public class ActionScheduler : BaseSystem
     {

@@ -13,6 +13,7 @@ using System.Linq;
 
 namespace Telmero.Statistic
 {
+    using EffectCondition = Telmero.Effects.EffectCondition;
     /// <summary>
     /// Represents statistic object associated witch a particular entity.
     /// This class encapusulates the logic for calculating statistics characteristics

@@ -5,6 +5,7 @@ using ContentModel;
 
 namespace Telmero.Statistic
 {
+    using EffectCondition = Telmero.Effects.EffectCondition;
     public class StatisticEffectsHelper
     {
         /// <summary>

@@ -8,6 +8,7 @@ using ContentModel;
 
 namespace Telmero.Statistic
 {
+    using Ability = ContentModel.Ability;
 	[Serializable]
 	public static class StatisticKeyHelper
 	{

@@ -3,6 +3,7 @@ using ContentModel;
 
 namespace Telmero.Wrappers
 {
+    using Ability = ContentModel.Ability;
     [System.Serializable()]
     public class AbilityEx : PrerequisiteWrapperBase
     {

@@ -4,6 +4,7 @@ using ContentModel;
 
 namespace Telmero.Wrappers
 {
+    using Ability = ContentModel.Ability;
     #region EnchantEffectEx
 
     /// <summary>

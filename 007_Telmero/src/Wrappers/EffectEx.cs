@@ -9,6 +9,7 @@ using Telmero.Wrappers;
 
 namespace Telmero.Wrappers
 {
+    using static Telmero.Storage.Repository;
 	[Serializable]
 	public class EffectEx : WrapperBase
 	{

@@ -5,7 +5,6 @@ using Telmero.Common.Commands;
 using Telmero.Common.View;
 using Telmero.Storage;
 using Telmero.GameSystems;
-using Telmero.UI;
 using Telmero.Objects;
 using Telmero.Statistic;
 using Telmero.CombatAndDuel;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using ContentModel;
+using Telmero.Storage;
 
 namespace Telmero.Wrappers
 {

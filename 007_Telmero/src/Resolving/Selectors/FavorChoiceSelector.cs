@@ -1,6 +1,7 @@
 using System;
 using Telmero.GameSystems;
 using ContentModel;
+using Telmero.Storage;
 
 namespace Telmero.Resolving.Selectors
 {

@@ -9,6 +9,7 @@ using System.Linq;
 
 namespace Telmero.Resolving.Selectors
 {
+    using Ability = ContentModel.Ability;
     /// <summary>
     /// Default choice for computer-run characters: a random entity from the context.
     /// </summary>

@@ -82,7 +82,7 @@ namespace Telmero.Resolving.Strategy
         /// ends up under the same shared replacement prefix. A path matching none is parsed as it
         /// stands.
         /// </summary>
-        private SelectionInfo PrepareSelectionInfo(global::Telmero.Utilities.SelectionPath path)
+        private SelectionInfo PrepareSelectionInfo(SelectionPath path)
         {
             SelectionPath intPath = path;
             

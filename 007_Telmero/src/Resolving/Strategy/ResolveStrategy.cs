@@ -14,6 +14,8 @@ using Telmero.Wrappers;
 
 namespace Telmero.Resolving.Strategy
 {
+    using Ability = ContentModel.Ability;
+    using Story = ContentModel.Story;
     [Serializable]
     public class ResolveStrategyProvider
     {

@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
-using ContentModel;
 
-namespace Storage.Publish
+namespace ContentModel
 {
 	/// <summary>
 	/// The objects being read or written and the settings of the serializer: where references

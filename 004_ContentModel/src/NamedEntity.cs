@@ -4,7 +4,7 @@ using System.IO;
 namespace ContentModel
 {
 	/// <summary>
-	/// An entity with a name, which is also its display name.
+	/// An entity with a name, which is also its display name once it is set.
 	/// </summary>
 	[SerializableAttribute]
 	public class NamedEntity : PersistEntity
@@ -19,7 +19,7 @@ namespace ContentModel
 
 		protected override string GetDisplayName()
 		{
-			return Name;
+			return Name ?? base.GetDisplayName();
 		}
 
 		public override void SaveToStream(Stream stream)

@@ -17,6 +17,7 @@ namespace ContentModel
 		private short			_objectTypeId;
 		private bool			_isDestroyed;
 		private Visualization	_visualization;
+		private string			_displayName;
 
 		public virtual long Id
 		{
@@ -59,9 +60,13 @@ namespace ContentModel
 			get { return GetType().FullName; }
 		}
 
+		/// <summary>
+		/// A name set here is what GetDisplayName gives where a subclass has no name of its own.
+		/// </summary>
 		public string DisplayName
 		{
 			get { return GetDisplayName(); }
+			set { _displayName = value; }
 		}
 
 		public string GameDisplayName
@@ -76,7 +81,7 @@ namespace ContentModel
 
 		protected virtual string GetDisplayName()
 		{
-			return GetType().Name;
+			return _displayName ?? GetType().Name;
 		}
 
 		public static List<T> FilterDestroyed<T>(IEnumerable<T> entities) where T : PersistEntity

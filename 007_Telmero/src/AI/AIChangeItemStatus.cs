@@ -9,6 +9,8 @@ namespace Telmero.AI
         /// Added is zero, so it is the default.
         /// </summary>
         Added = 0,
-        Removed
+        Removed,
+        AddNew,
+        Changed
     }
 }

@@ -13,6 +13,7 @@ using Telmero.Wrappers;
 using Telmero.Vendetta;
 
 using ContentModel;
+using Telmero.Objects;
 
 namespace Telmero.AI
 {
@@ -916,7 +917,7 @@ namespace Telmero.AI
             RivalInfo rivalInfo = new RivalInfo(student, rival);
             // When the student has no vendettas, rival is null and is still passed to
             // GetInformationLevel.
-            if (Repository.Game.InformationSystem.GetInformationLevel(student, rival) == InformationLevel.NotSpreadRumor)
+            if (Repository.Game.InformationSystem.GetInformationLevel(student, rival) == InformationLevel.None)
             {
                 rivalInfo.IsIncognito = true;
             }

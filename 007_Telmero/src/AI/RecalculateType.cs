@@ -9,6 +9,7 @@ namespace Telmero.AI
         /// Add is zero, so it is the default recalculation.
         /// </summary>
         Add = 0,
-        Remove
+        Remove,
+        Reset
     }
 }

@@ -6,9 +6,9 @@ namespace Telmero.CombatAndDuel
     public enum CombatConditionType : byte
     {
         /// <summary>
-        /// Undefined is zero, so an unset condition reads as Undefined.
+        /// None is zero, so an unset condition reads as None.
         /// </summary>
-        Undefined = 0,
+        None = 0,
         SchoolOnly,
         SchoolProhibition,
         PhemeMaximum,

@@ -14,7 +14,6 @@ using Telmero.Statistic;
 using Telmero.Storage;
 using Telmero.Wrappers;
 using ContentModel;
-using Channel = ContentModel.Channel;
 using Range = Telmero.CombatAndDuel.Range;
 
 #endregion

@@ -6,9 +6,9 @@ namespace Telmero.CombatAndDuel
     public enum CombatExitType : byte
     {
         /// <summary>
-        /// Undefined is zero, so it is what an unset field holds.
+        /// None is zero, so it is what an unset field holds.
         /// </summary>
-        Undefined = 0,
+        None = 0,
         FirstBlood,
         Quietus,
         Wound

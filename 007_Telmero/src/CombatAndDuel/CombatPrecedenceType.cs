@@ -6,9 +6,9 @@ namespace Telmero.CombatAndDuel
     public enum CombatPrecedenceType : byte
     {
         /// <summary>
-        /// Undefined is zero. The members after it take 1 to 7 in declaration order.
+        /// None is zero. The members after it take 1 to 7 in declaration order.
         /// </summary>
-        Undefined = 0,
+        None = 0,
         Initiative,
         InitiativeRounds,
         InitiativeChallengedFirst,

@@ -8,7 +8,7 @@ namespace Telmero.CombatAndDuel
         /// <summary>
         /// Неизвестный вид
         /// </summary>
-        Undefined = 0,
+        None = 0,
 
         /// <summary>
         /// У Носового Платка.

@@ -9,6 +9,7 @@ namespace Telmero.CombatAndDuel
         /// The explicit values pin each action to its stored byte.
         /// </summary>
         Pace = 0,
-        Salute = 1
+        Salute = 1,
+        GoToStep
     }
 }

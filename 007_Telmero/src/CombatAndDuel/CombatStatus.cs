@@ -21,6 +21,7 @@ namespace Telmero.CombatAndDuel
         /// End and Cancel separate a combat that ran its course from one stopped early.
         /// </summary>
         End,   // бой закончился естественным образом
-        Cancel // бой окончился досрочно (дерись до первой крови например)
+        Cancel, // бой окончился досрочно (дерись до первой крови например)
+        None
     }
 }

@@ -37,7 +37,7 @@ namespace Telmero.DateAndTime
 		#endregion
 
 		private static readonly InnerDateStorage _innerDataStorage =
-			new InnerDateStorage(Repository.GetList<ContentModel.DateAM>());
+			new InnerDateStorage(Repository.GetList<ContentModel.DateAM>(null));
 
 		public static ContentModel.DateAM[] Dates { get { return _innerDataStorage.Dates; } }
 
@@ -132,7 +132,7 @@ namespace Telmero.DateAndTime
 			return weekDays;
 		}
 
-		public static bool IsWorkday(GeneralTime dateTime)
+		public static bool IsWorkday(this GeneralTime dateTime)
 		{
 			return dateTime.Date.DayOfWeek == ContentModel.DayOfWeekAM.Monday ||
 				dateTime.Date.DayOfWeek == ContentModel.DayOfWeekAM.Tuesday ||
@@ -161,7 +161,7 @@ namespace Telmero.DateAndTime
 		/// Places a year-less date into the study year: dates before the study start move forward a
 		/// year, and dates more than a year after it move back a year.
 		/// </summary>
-		public static GeneralTime GetGeneralTime(ContentModel.DateAM date)
+		public static GeneralTime GetGeneralTime(this ContentModel.DateAM date)
 		{
 			// if date not satisfy current year, but satisfies the next or prev year.
 
@@ -202,7 +202,7 @@ namespace Telmero.DateAndTime
 		/// Example: day index 350 plus 20 gives 370, so the result is next year, index 10. The
 		/// phase and tick are kept.
 		/// </summary>
-		public static GeneralTime AddDays(GeneralTime dateTime, int days)
+		public static GeneralTime AddDays(this GeneralTime dateTime, int days)
 		{
 			if (days == 0) { return new GeneralTime(dateTime); }
 

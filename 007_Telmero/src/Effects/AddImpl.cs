@@ -63,7 +63,7 @@ namespace Telmero.Effects
                             continue;
 
                         // Each grant gets its own permanent duration condition, saved before use.
-                        StatisticSystem.GetEntityStatistic(item).AddValue(StatisticKey.Abilities, RootDB.CreateAndSaveObject<PermanentDurationCondition>(), passive);
+                        Repository.Game.StatisticSystem.GetEntityStatistic(item).AddValue(StatisticKey.Abilities, Repository.Game.RootDB.CreateAndSaveObject<PermanentDurationCondition>(), passive);
                         SetFullInformationLevel(item, passive);
                     }
                 }
@@ -75,7 +75,7 @@ namespace Telmero.Effects
             {
                 foreach (PersistEntity item in effectEx.Targets)
                 {
-                    StatisticSystem.GetEntityStatistic(item).AddValue(StatisticKey.Actions, RootDB.CreateAndSaveObject<PermanentDurationCondition>(), passive);
+                    Repository.Game.StatisticSystem.GetEntityStatistic(item).AddValue(StatisticKey.Actions, Repository.Game.RootDB.CreateAndSaveObject<PermanentDurationCondition>(), passive);
                     SetFullInformationLevel(item, passive);
                 }
 
@@ -96,9 +96,9 @@ namespace Telmero.Effects
                 ((Character)passive).StudyClasses.Add((Clazz)active);
 
                 // These set-up calls run only after both membership lists hold the pair.
-                ExamSystem.StudySystem.CreateStudyBetweenCharacterAndClazz((Character)passive, (Clazz)active);
-                SkillSystem.InitializeClassSkill((Character)passive, (Clazz)active);
-                CharacterSystem.InitializeClazz((Character)passive, (Clazz)active);
+                Repository.Game.ExamSystem.StudySystem.CreateStudyBetweenCharacterAndClazz((Character)passive, (Clazz)active);
+                Repository.Game.SkillSystem.InitializeClassSkill((Character)passive, (Clazz)active);
+                Repository.Game.CharacterSystem.InitializeClazz((Character)passive, (Clazz)active);
 
                 // The new student learns every ability the class itself carries.
                 SetFullInformationLevelFromTarget((Character)passive, active, StatisticKey.Abilities);
@@ -116,7 +116,7 @@ namespace Telmero.Effects
                 ((College)active).Students.Add((Character)passive);
                 ((Character)passive).College = (College)active;
 
-                CharacterSystem.InitializeCollege((Character)passive);
+                Repository.Game.CharacterSystem.InitializeCollege((Character)passive);
 
                 SetFullInformationLevelFromTarget((Character)passive, active, StatisticKey.Abilities);
 
@@ -128,7 +128,7 @@ namespace Telmero.Effects
                 // Information is revealed before the membership attempt, so it is granted even
                 // when the clique system refuses the member.
                 SetFullInformationLevelFromTarget((Character)passive, active, StatisticKey.Abilities);
-                return CliqueSystem.AddMember(effectEx.Initiator as Character, (Character)passive, (Clique)active, innerContext.RollResult);
+                return Repository.Game.CliqueSystem.AddMember(effectEx.Initiator as Character, (Character)passive, (Clique)active, innerContext.RollResult);
             }
 
             if (passive is Emotion)
@@ -151,7 +151,7 @@ namespace Telmero.Effects
 
             if (passive is Familiar && active is Character)
             {
-                FamiliarSystem.AddFamiliar((Familiar)passive, (Character)active);
+                Repository.Game.FamiliarSystem.AddFamiliar((Familiar)passive, (Character)active);
                 return SystemExecutionResult.Success;
             }
 
@@ -213,7 +213,7 @@ namespace Telmero.Effects
                 foreach (PersistEntity item in effectEx.Targets)
                 {
                     if (item is Character)
-                        localResult = CombatSystem.AddPhemeToPalette((Character)item, (Pheme)passive);
+                        localResult = Repository.Game.CombatSystem.AddPhemeToPalette((Character)item, (Pheme)passive);
 
                     if (localResult == CombatStatus.Success)
                         result = SystemExecutionResult.Success;
@@ -229,7 +229,7 @@ namespace Telmero.Effects
                 foreach (PersistEntity item in effectEx.Targets)
                 {
                     if (item is AttributedActor)
-                        localResult = SkillSystem.AddSkill(initiator, (AttributedActor)item, (Skill)passive, effectEx.Magnitude, effectEx);
+                        localResult = Repository.Game.SkillSystem.AddSkill(initiator, (AttributedActor)item, (Skill)passive, effectEx.Magnitude, effectEx);
 
                     if (localResult != SystemExecutionResult.DefaultFailure)
                         result = localResult;
@@ -247,7 +247,7 @@ namespace Telmero.Effects
                 foreach (PersistEntity item in effectEx.Targets)
                 {
                     if (item is AttributedActor)
-                        localResult = SkillSystem.AddSkill(initiator, (AttributedActor)item, ((ActorSkill)passive).Skill, effectEx.Magnitude, effectEx);
+                        localResult = Repository.Game.SkillSystem.AddSkill(initiator, (AttributedActor)item, ((ActorSkill)passive).Skill, effectEx.Magnitude, effectEx);
 
                     if (localResult != SystemExecutionResult.DefaultFailure)
                         result = localResult;
@@ -260,10 +260,10 @@ namespace Telmero.Effects
             {
                 foreach (PersistEntity item in effectEx.Targets)
                 {
-                    StatisticSystem.GetEntityStatistic(item).AddValue(StatisticKey.Spells, RootDB.CreateAndSaveObject<PermanentDurationCondition>(), passive);
+                    Repository.Game.StatisticSystem.GetEntityStatistic(item).AddValue(StatisticKey.Spells, Repository.Game.RootDB.CreateAndSaveObject<PermanentDurationCondition>(), passive);
 
                     if (item is Character)
-                        InformationSystem.SetInformationLevel((Character)item, passive);
+                        Repository.Game.InformationSystem.SetInformationLevel((Character)item, passive);
                 }
 
                 return SystemExecutionResult.Success;
@@ -273,10 +273,10 @@ namespace Telmero.Effects
             {
                 foreach (PersistEntity item in effectEx.Targets)
                 {
-                    StatisticSystem.GetEntityStatistic(item).AddValue(StatisticKey.VisitationRights, RootDB.CreateAndSaveObject<PermanentDurationCondition>(), passive);
+                    Repository.Game.StatisticSystem.GetEntityStatistic(item).AddValue(StatisticKey.VisitationRights, Repository.Game.RootDB.CreateAndSaveObject<PermanentDurationCondition>(), passive);
 
                     if (item is Character)
-                        InformationSystem.Inform(initiator, (Character)item, passive);
+                        Repository.Game.InformationSystem.Inform(initiator, (Character)item, passive);
                 }
 
                 return SystemExecutionResult.Success;
@@ -311,7 +311,7 @@ namespace Telmero.Effects
                                 if (TerminalNodeHelper.IsAttributeTerminalNode(effectEx.ResolvingInfo.Target.TerminalNode.TerminalType))
                                 {
                                     var attrType = TerminalNodeHelper.GetAttributeType(effectEx.ResolvingInfo.Target.TerminalNode.TerminalType);
-                                    obj = SystemObjects.GetAttributeEntity(attrType);
+                                    obj = Repository.Game.SystemObjects.GetAttributeEntity(attrType);
                                 }
                                 else if (TerminalNodeHelper.IsEffectTerminalNode(effectEx.ResolvingInfo.Target.TerminalNode.TerminalType))
                                 {
@@ -319,7 +319,7 @@ namespace Telmero.Effects
                                 }
 
                                 if (obj != null)
-                                    RollSystem.BonusSystem.AddBonus(initiator, obj, effectEx.Magnitude);
+                                    Repository.Game.RollSystem.BonusSystem.AddBonus(initiator, obj, effectEx.Magnitude);
                             }
                         }
                         else
@@ -334,14 +334,14 @@ namespace Telmero.Effects
                                 if (item is Attribute)
                                 {
                                     var attrType = ((Attribute)item).Type;
-                                    obj = SystemObjects.GetAttributeEntity(attrType);
+                                    obj = Repository.Game.SystemObjects.GetAttributeEntity(attrType);
                                 }
                                 else
                                 {
                                     obj = item;
                                 }
 
-                                RollSystem.BonusSystem.AddBonus(initiator, obj, effectEx.Magnitude);
+                                Repository.Game.RollSystem.BonusSystem.AddBonus(initiator, obj, effectEx.Magnitude);
                             }
                         }
 
@@ -359,7 +359,7 @@ namespace Telmero.Effects
                         // Friendship and rivalry need a relation selection carrying two
                         // characters. Any other target shape fails.
                         if (effectEx.ResolvingInfo.Target is SelectionRelationItemResolveInfo)
-                            return CliqueSystem.AddFriendship(effectEx.Initiator as Character, (Character)effectEx.ResolvingInfo.Target.Entity, (Character)((SelectionRelationItemResolveInfo)effectEx.ResolvingInfo.Target).SecondEntity, innerContext.RollResult);
+                            return Repository.Game.CliqueSystem.AddFriendship(effectEx.Initiator as Character, (Character)effectEx.ResolvingInfo.Target.Entity, (Character)((SelectionRelationItemResolveInfo)effectEx.ResolvingInfo.Target).SecondEntity, innerContext.RollResult);
 
                         return SystemExecutionResult.DefaultFailure;
                     }
@@ -367,7 +367,7 @@ namespace Telmero.Effects
                     {
                         if (effectEx.ResolvingInfo.Target is SelectionRelationItemResolveInfo)
                         {
-                            VendettaSystem.EnterToVendetta((Character)effectEx.ResolvingInfo.Target.Entity, (Character)((SelectionRelationItemResolveInfo)effectEx.ResolvingInfo.Target).SecondEntity);
+                            Repository.Game.VendettaSystem.EnterToVendetta((Character)effectEx.ResolvingInfo.Target.Entity, (Character)((SelectionRelationItemResolveInfo)effectEx.ResolvingInfo.Target).SecondEntity);
                             return SystemExecutionResult.Success;
                         }
 
@@ -382,12 +382,12 @@ namespace Telmero.Effects
         #region Private Methods
         private void AddMemoryToCharacter(PersistEntity memory, PersistEntity character)
         {
-            StatisticSystem.GetEntityStatistic(character).AddValue(StatisticKey.Memories, RootDB.CreateAndSaveObject<PermanentDurationCondition>(), memory);
+            Repository.Game.StatisticSystem.GetEntityStatistic(character).AddValue(StatisticKey.Memories, Repository.Game.RootDB.CreateAndSaveObject<PermanentDurationCondition>(), memory);
         }
 
         private void AddNicknameToCharacter(PersistEntity nickname, PersistEntity character)
         {
-            StatisticSystem.GetEntityStatistic(character).AddValue(StatisticKey.Nicknames, RootDB.CreateAndSaveObject<PermanentDurationCondition>(), nickname);
+            Repository.Game.StatisticSystem.GetEntityStatistic(character).AddValue(StatisticKey.Nicknames, Repository.Game.RootDB.CreateAndSaveObject<PermanentDurationCondition>(), nickname);
         }
 
         /// <summary>
@@ -405,11 +405,11 @@ namespace Telmero.Effects
                 if (IsValidActionEntityBase(item, initiator, effectEx.ResolvingInfo.Target))
                     targetEntity = StatisticKeyHelper.GetSynchronizingEntity(initiator, targetEntity);
 
-                var stat = StatisticSystem.GetEntityStatistic(targetEntity);
+                var stat = Repository.Game.StatisticSystem.GetEntityStatistic(targetEntity);
                 var currValue = stat.GetBaseValue(key);
 
                 if (currValue < effectEx.Magnitude)
-                    stat.ChangeValue(key, RootDB.CreateAndSaveObject<PermanentDurationCondition>(), effectEx.Magnitude - currValue);
+                    stat.ChangeValue(key, Repository.Game.RootDB.CreateAndSaveObject<PermanentDurationCondition>(), effectEx.Magnitude - currValue);
             }
 
             return SystemExecutionResult.Success;
@@ -417,7 +417,7 @@ namespace Telmero.Effects
 
         private SystemExecutionResult AddEmotionToCharacter(PersistEntity initiator, Character character, Emotion emotion)
         {
-            return EmotionSystem.AddEmotionalState(initiator, character, emotion);
+            return Repository.Game.EmotionSystem.AddEmotionalState(initiator, character, emotion);
         }
 
         private SystemExecutionResult AddMonsterToLocation(Monster monster, Location location, int magnitude)
@@ -429,12 +429,12 @@ namespace Telmero.Effects
             {
                 for (int i = 0; i < magnitude; i++)
                 {
-                    var newMonster = MonsterSystem.CreateMonster(monster);
+                    var newMonster = Repository.Game.MonsterSystem.CreateMonster(monster);
 
                     if (newMonster != null)
                     {
                         // The new monster is saved before the location's list references it.
-                        RootDB.SaveObject(newMonster);
+                        Repository.Game.RootDB.SaveObject(newMonster);
                         location.Monsters.Add(newMonster);
                     }
                 }
@@ -461,7 +461,7 @@ namespace Telmero.Effects
 
             if (target is Character || target is Monster || target is Familiar)
             {
-                AbilitySystem.AddPersistentAbilityToStatistic(target, RootDB.CreateAndSaveObject<PermanentDurationCondition>(), ability);
+                Repository.Game.AbilitySystem.AddPersistentAbilityToStatistic(target, Repository.Game.RootDB.CreateAndSaveObject<PermanentDurationCondition>(), ability);
                 return;
             }
 
@@ -469,11 +469,11 @@ namespace Telmero.Effects
             {
                 foreach (Character item in ((Clazz)target).Characters)
                 {
-                    var condition = RootDB.CreateAndSaveObject<ClazzAbilityCondition>();
+                    var condition = Repository.Game.RootDB.CreateAndSaveObject<ClazzAbilityCondition>();
                     condition.Clazz = (Clazz)target;
                     condition.Character = item;
 
-                    AbilitySystem.AddPersistentAbilityToStatistic(item, condition, ability);
+                    Repository.Game.AbilitySystem.AddPersistentAbilityToStatistic(item, condition, ability);
                 }
 
                 return;
@@ -483,11 +483,11 @@ namespace Telmero.Effects
             {
                 foreach (Character item in ((College)target).Students)
                 {
-                    var condition = RootDB.CreateAndSaveObject<CollegeAbilityCondition>();
+                    var condition = Repository.Game.RootDB.CreateAndSaveObject<CollegeAbilityCondition>();
                     condition.College = (College)target;
                     condition.Character = item;
 
-                    AbilitySystem.AddPersistentAbilityToStatistic(item, condition, ability);
+                    Repository.Game.AbilitySystem.AddPersistentAbilityToStatistic(item, condition, ability);
                 }
 
                 return;
@@ -497,18 +497,18 @@ namespace Telmero.Effects
             {
                 foreach (Character item in ((Clique)target).Characters)
                 {
-                    var condition = RootDB.CreateAndSaveObject<CliqueAbilityCondition>();
+                    var condition = Repository.Game.RootDB.CreateAndSaveObject<CliqueAbilityCondition>();
                     condition.Clique = (Clique)target;
                     condition.Character = item;
 
-                    AbilitySystem.AddPersistentAbilityToStatistic(item, condition, ability);
+                    Repository.Game.AbilitySystem.AddPersistentAbilityToStatistic(item, condition, ability);
                 }
 
                 return;
             }
 
             if (target is ItemInstance)
-                StatisticSystem.GetEntityStatistic(target).AddValue(StatisticKey.Abilities, RootDB.CreateAndSaveObject<PermanentDurationCondition>(), ability);
+                Repository.Game.StatisticSystem.GetEntityStatistic(target).AddValue(StatisticKey.Abilities, Repository.Game.RootDB.CreateAndSaveObject<PermanentDurationCondition>(), ability);
         }
         #endregion
 
@@ -521,7 +521,7 @@ namespace Telmero.Effects
         {
             if (target is Character)
             {
-                InformationSystem.SetInformationLevel((Character)target, ability);
+                Repository.Game.InformationSystem.SetInformationLevel((Character)target, ability);
                 return;
             }
 
@@ -529,7 +529,7 @@ namespace Telmero.Effects
             {
                 foreach (Character item in ((Clazz)target).Characters)
                 {
-                    InformationSystem.SetInformationLevel(item, ability);
+                    Repository.Game.InformationSystem.SetInformationLevel(item, ability);
                 }
 
                 return;
@@ -539,7 +539,7 @@ namespace Telmero.Effects
             {
                 foreach (Character item in ((College)target).Students)
                 {
-                    InformationSystem.SetInformationLevel(item, ability);
+                    Repository.Game.InformationSystem.SetInformationLevel(item, ability);
                 }
 
                 return;
@@ -549,7 +549,7 @@ namespace Telmero.Effects
             {
                 foreach (Character item in ((Clique)target).Characters)
                 {
-                    InformationSystem.SetInformationLevel(item, ability);
+                    Repository.Game.InformationSystem.SetInformationLevel(item, ability);
                 }
 
                 return;
@@ -560,7 +560,7 @@ namespace Telmero.Effects
                 var character = ((Familiar)target).Character;
 
                 if (character != null)
-                    InformationSystem.SetInformationLevel(character, ability);
+                    Repository.Game.InformationSystem.SetInformationLevel(character, ability);
             }
         }
 
@@ -569,11 +569,11 @@ namespace Telmero.Effects
         /// </summary>
         private void SetFullInformationLevelFromTarget(Character character, PersistEntity target, StatisticKey key)
         {
-            var entityStat = StatisticSystem.GetEntityStatistic(target);
+            var entityStat = Repository.Game.StatisticSystem.GetEntityStatistic(target);
 
             foreach (PersistEntity item in entityStat.GetValues(key))
             {
-                InformationSystem.SetInformationLevel(character, item);
+                Repository.Game.InformationSystem.SetInformationLevel(character, item);
             }
         }
         #endregion

@@ -30,10 +30,10 @@ namespace Telmero.Effects
             else
                 magnitude = ex.Magnitude;
 
-            AstrologySystem.AstrologyExecute((Character)ex.Initiator, magnitude, innerContext.Condition);
+            Repository.Game.AstrologySystem.AstrologyExecute((Character)ex.Initiator, magnitude, innerContext.Condition);
             // This is read after the execute call, so it records the dominant constellations as
             // they stand after this effect has been applied.
-            ex.DomenantConstellations = AstrologySystem.GetDominantConstellations();
+            ex.DomenantConstellations = Repository.Game.AstrologySystem.GetDominantConstellations();
             return SystemExecutionResult.Success;
         }
 

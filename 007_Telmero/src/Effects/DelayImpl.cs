@@ -5,6 +5,7 @@ using System;
 using Telmero.Storage;
 using Telmero.Resolving;
 using Telmero.GameSystems;
+using Telmero.Wrappers;
 namespace Telmero.Effects
 {
     [Serializable]

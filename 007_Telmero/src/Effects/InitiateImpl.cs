@@ -3,6 +3,7 @@ using Telmero.Storage;
 using Telmero.Wrappers;
 using ContentModel;
 using Telmero.GameSystems;
+using Storage;
 
 namespace Telmero.Effects
 {

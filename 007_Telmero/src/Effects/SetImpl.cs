@@ -1,5 +1,7 @@
 namespace Telmero.Effects
 {
+  using Action = ContentModel.Action;
+  using Attribute = ContentModel.Attribute;
   using System;
   using Telmero.Statistic;
   using Telmero.Wrappers;

@@ -18,7 +18,7 @@ namespace Telmero.Feedback
 
         private Guid _initiator = Guid.Empty;
 
-        private PhaseAM _phase = PhaseAM.Actions;
+        private PhaseAM _phase = PhaseAM.None;
 
         #endregion
 

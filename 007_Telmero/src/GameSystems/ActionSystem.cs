@@ -806,7 +806,7 @@ namespace Telmero.GameSystems
                 {
                     if (!context.Condition.Check())
                     {
-                        this.RemoveContext(context, ContextState.Finished);
+                        this.RemoveContext(context, ContextState.Started);
                         context.Destroy();
                     }
                 }

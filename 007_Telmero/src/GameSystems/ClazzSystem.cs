@@ -155,9 +155,9 @@ namespace Telmero.GameSystems
 		{
 			if (character == null)
 				return;
-			// Built at AM so it matches the phase used in the calendar keys.
+			// Built in the morning so it matches the phase used in the calendar keys.
 			GeneralTime currentDate = new GeneralTime(Repository.Game.DateAndTimeSystem.CurrentDateTime.Year,
-			                                          Repository.Game.DateAndTimeSystem.CurrentDateTime.Date, PhaseAM.AM);
+			                                          Repository.Game.DateAndTimeSystem.CurrentDateTime.Date, PhaseAM.Morning);
 			Dictionary<GeneralTime, List<Skill>> timeSkills;
 			if (_clazzSkillCalendar.TryGetValue(studyClass, out timeSkills))
 			{
@@ -219,14 +219,14 @@ namespace Telmero.GameSystems
 			for (int i = 0; i <= 2 * variance; i++)
 			{
 				result = start.AddDays(i);
-				if (result.Date.DayOfWeek != DayOfWeekAM.Sun && result.Date.DayOfWeek != DayOfWeekAM.Sat &&
-						result.Date.DayOfWeek != DayOfWeekAM.Fri)
+				if (result.Date.DayOfWeek != DayOfWeekAM.Sunday && result.Date.DayOfWeek != DayOfWeekAM.Saturday &&
+						result.Date.DayOfWeek != DayOfWeekAM.Friday)
 					generalTimes.Add(result);
 			}
 			if (generalTimes.Count == 0)
 			{
-				while (result.Date.DayOfWeek == DayOfWeekAM.Sun || result.Date.DayOfWeek == DayOfWeekAM.Sat ||
-							 result.Date.DayOfWeek == DayOfWeekAM.Fri)
+				while (result.Date.DayOfWeek == DayOfWeekAM.Sunday || result.Date.DayOfWeek == DayOfWeekAM.Saturday ||
+							 result.Date.DayOfWeek == DayOfWeekAM.Friday)
 					result = result.AddDays(1);
 				generalTimes.Add(result);
 			}

@@ -7,6 +7,7 @@ using Telmero.Roll;
 using Telmero.Statistic;
 using Telmero.Storage;
 using ContentModel;
+using Telmero.Objects;
 
 namespace Telmero.GameSystems
 {

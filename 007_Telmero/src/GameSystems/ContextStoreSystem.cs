@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using Telmero.Storage;
 using ContentModel;
+using Telmero.Wrappers;
 
 namespace Telmero.GameSystems
 {

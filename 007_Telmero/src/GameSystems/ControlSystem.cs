@@ -10,6 +10,7 @@ using ContentModel;
 
 namespace Telmero.GameSystems
 {
+    using EffectCondition = Telmero.Effects.EffectCondition;
     [System.Serializable]
     public class ControlSystem : BaseSystem
     {

@@ -112,7 +112,7 @@ namespace Telmero.GameSystems
 
         /// <summary>
         /// Called on each update. Contexts whose condition was destroyed are dropped. Contexts that
-        /// are due for a check and fail it are marked Completed and their condition is destroyed.
+        /// are due for a check and fail it are taken out of the started set and their condition is destroyed.
         /// </summary>
         public void Update()
         {
@@ -136,7 +136,7 @@ namespace Telmero.GameSystems
                     {
                         // The context is removed before its condition is destroyed. On the next
                         // pass the IsDestroyed branch would drop it in any case.
-                        RemoveContext(context, ContextState.Completed);
+                        RemoveContext(context, ContextState.Started);
                         context.Condition.Destroy();
                     }
                 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Telmero.Storage;
 using Common;
 using ContentModel;
+using Telmero.Objects;
 using Action = ContentModel.Action;
 
 namespace Telmero.GameSystems
@@ -96,16 +97,16 @@ namespace Telmero.GameSystems
             }
 
             // Reveals the familiar, the Bond skill and each child bond skill to the new owner;
-            // existing non-NotHave levels are left alone.
+            // existing non-None levels are left alone.
             InformationSystem informationSystem = Repository.Game.InformationSystem;
             informationSystem.SetInformationLevel(character, familiar);
-            if (informationSystem.GetInformationLevel(character, _bond) == InformationLevel.NotHave)
+            if (informationSystem.GetInformationLevel(character, _bond) == InformationLevel.None)
             {
                 informationSystem.SetInformationLevel(character, _bond);
             }
             foreach (Skill bondSkill in _bond.ChildSkills)
             {
-                if (informationSystem.GetInformationLevel(character, bondSkill) == InformationLevel.NotHave)
+                if (informationSystem.GetInformationLevel(character, bondSkill) == InformationLevel.None)
                 {
                     informationSystem.SetInformationLevel(character, bondSkill);
                 }

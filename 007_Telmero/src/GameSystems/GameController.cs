@@ -308,7 +308,7 @@ namespace Telmero.GameSystems
         public static void EndGame()
         {
             // The end story and autosave run only when the current date is the 28th of June.
-            if (Repository.Game.DateAndTimeSystem.CurrentDateTime.Date == DateAndTimeHelper.GetDate(MonthAM.Jun, DaysAM.Days28))
+            if (Repository.Game.DateAndTimeSystem.CurrentDateTime.Date == DateAndTimeHelper.GetDate(MonthAM.June, DaysAM.Days28))
             {
                 Repository.Game.StorySystem.StartEndStory(Repository.Game.SystemObjects.Player);
                 Repository.Game.StorySystem.End();

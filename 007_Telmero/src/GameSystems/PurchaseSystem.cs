@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Telmero.Storage;
 using Common;
 using ContentModel;
+using Telmero.Objects;
 
 namespace Telmero.GameSystems
 {
@@ -40,11 +41,11 @@ namespace Telmero.GameSystems
                 }
             }
 
-            if (Repository.Game.NowDateTime.Phase == PhaseAM.Forenoon)
+            if (Repository.Game.NowDateTime.Phase == PhaseAM.Morning)
             {
                 UpdateMerchants();
             }
-            if ((Repository.Game.NowDateTime.Date.Day == DaysAM.OneDay || Repository.Game.NowDateTime.Date.Day == DaysAM.FifteenDay) && Repository.Game.NowDateTime.Phase == PhaseAM.Forenoon)
+            if ((Repository.Game.NowDateTime.Date.Day == DaysAM.FirstAutumn || Repository.Game.NowDateTime.Date.Day == DaysAM.FifteenDay) && Repository.Game.NowDateTime.Phase == PhaseAM.Morning)
             {
                 UpdateCatalogs();
             }
@@ -138,7 +139,7 @@ namespace Telmero.GameSystems
 
             // Catalog orders unlock the item's information at purchase time, and again on
             // delivery.
-            if (Repository.Game.InformationSystem.GetInformationLevel(character, item) == InformationLevel.NotHave)
+            if (Repository.Game.InformationSystem.GetInformationLevel(character, item) == InformationLevel.None)
             {
                 Repository.Game.InformationSystem.SetInformationLevel(character, item);
             }

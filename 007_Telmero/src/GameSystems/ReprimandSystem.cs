@@ -44,7 +44,7 @@ namespace Telmero.GameSystems
       {
         ReprimandLowRelationship(item);
         // The hall-session quiz runs only on Saturdays.
-        if (Repository.Game.NowDateTime.Date.DayOfWeek == DayOfWeekAM.Sat)
+        if (Repository.Game.NowDateTime.Date.DayOfWeek == DayOfWeekAM.Saturday)
         {
           TryExcuseFromHallSession(item);
         }

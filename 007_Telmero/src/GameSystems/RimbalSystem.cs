@@ -157,9 +157,9 @@ namespace Telmero.GameSystems
                 return new RimbalGameResult(null, RimbalResult.Error);
 
             RimbalGameResult result = _currentGame.NextPlay(play);
-            // Tie, Victory and Fail end the match, so it is dropped and a new StartGame call
+            // Draw, Victory and Fail end the match, so it is dropped and a new StartGame call
             // becomes possible. The statistic update in EndGame is not made on this path.
-            if (result.Result == RimbalResult.Tie || result.Result == RimbalResult.Victory ||
+            if (result.Result == RimbalResult.Draw || result.Result == RimbalResult.Victory ||
                 result.Result == RimbalResult.Fail)
             {
                 _currentGame = null;

@@ -381,10 +381,10 @@ namespace Telmero.GameSystems
 							targetPower = roll.Threshold;
 							break;
 						case RollType.Static:
-							targetPower = GetOwnersRoll(RollOwnerType.Opposition, context);
+							targetPower = GetOwnersRoll(RollOwnerType.Target, context);
 							break;
 						case RollType.Active:
-							targetPower = GetOwnersRoll(RollOwnerType.Opposition, context);
+							targetPower = GetOwnersRoll(RollOwnerType.Target, context);
 							break;
 						case RollType.Complex:
 							targetPower = roll.Threshold;							

@@ -9,6 +9,7 @@ using ContentModel;
 
 namespace Telmero.GameSystems
 {
+    using EffectCondition = Telmero.Effects.EffectCondition;
 	[Serializable]
 	public class SpellSystem : FirstLevelSystem
 	{
@@ -110,7 +111,7 @@ namespace Telmero.GameSystems
 				if (context.Condition.NeedCheck(Repository.Game.DateAndTimeSystem.CurrentTimer.CurrentTime) && !context.Condition.Check())
 				{
 					// An expired context is removed from the started set before it is destroyed.
-					RemoveContext(context, ContextState.Expired);
+					RemoveContext(context, ContextState.Started);
 					context.Destroy();
 				}
 			}

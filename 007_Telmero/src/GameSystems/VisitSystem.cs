@@ -191,7 +191,7 @@ namespace Telmero.GameSystems
                     {
                         gfi.MorningLocationGuid = location.Guid;
                     }
-                    else if (Repository.Game.NowDateTime.Phase == PhaseAM.Day)
+                    else if (Repository.Game.NowDateTime.Phase == PhaseAM.Afternoon)
                     {
                         gfi.AfternoonLocationGuid = location.Guid;
                     }

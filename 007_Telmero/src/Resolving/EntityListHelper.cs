@@ -223,7 +223,7 @@ namespace Telmero.Resolving
 
                     // Returns null, not an empty list, when no key or no statistic exists, so
                     // callers must check for null.
-                    if( key == Telmero.Statistic.StatisticKey.Empty ) return null;
+                    if( key == Telmero.Statistic.StatisticKey.Unknown ) return null;
 
                     Telmero.Statistic.EntityStatistic entityStatistic = Telmero.Storage.Repository.Game.StatisticSystem.GetEntityStatistic( entity );
 

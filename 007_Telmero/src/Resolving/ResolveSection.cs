@@ -13,6 +13,11 @@ namespace Telmero.Resolving
         Subject = 0,
         Object,
         Target,
-        None
+        None,
+        Condition,
+        EncapsulatedTarget,
+        Options,
+        Secondary,
+        Source
     }
 }

@@ -237,12 +237,12 @@ namespace Telmero.Rimbal
         }
 
         /// <summary>
-        /// A ball in Port forces Score and a ball at PortRivalTeam forces Move, whichever team
+        /// A ball in the player team's port forces Score and a ball at PortRivalTeam forces Move, whichever team
         /// holds it.
         /// </summary>
         private RimbalRoundPlay GetSpecialDeffenseCaseResult()
         {
-            if (_game.BallPosition == RimbalBallPosition.Port)
+            if (_game.BallPosition == RimbalBallPosition.PortPlayerTeam)
             {
                 return CreateRoundPlay(RimbalTeamPlayType.Score);
             }
@@ -535,7 +535,7 @@ namespace Telmero.Rimbal
                 return CreateRoundPlay(RimbalTeamPlayType.Move);
             }
 
-            if (_game.BallPosition == RimbalBallPosition.Port)
+            if (_game.BallPosition == RimbalBallPosition.PortPlayerTeam)
             {
                 return CreateRoundPlay(RimbalTeamPlayType.Score);
             }
@@ -688,7 +688,7 @@ namespace Telmero.Rimbal
         /// </summary>
         private bool NeedMove()
         {
-            if (_game.BallPosition == RimbalBallPosition.Port)
+            if (_game.BallPosition == RimbalBallPosition.PortPlayerTeam)
             {
                 return false;
             }

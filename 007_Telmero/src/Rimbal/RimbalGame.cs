@@ -253,7 +253,7 @@ namespace Telmero.Rimbal
 
 				_rimbalAITeam.Initialize();
 
-				_lastGameResult = new RimbalGameResult(null, RimbalResult.Continue);
+				_lastGameResult = new RimbalGameResult(null, RimbalResult.NextRound);
 				return _lastGameResult;
 			}
 
@@ -338,7 +338,7 @@ namespace Telmero.Rimbal
 				}
 			}
 
-			this._lastGameResult = new RimbalGameResult(null, RimbalResult.Continue);
+			this._lastGameResult = new RimbalGameResult(null, RimbalResult.NextRound);
 			return this._lastGameResult;
 
 		}
@@ -1185,7 +1185,7 @@ namespace Telmero.Rimbal
 			return new RimbalGameResult(winnerTeam, RimbalResult.Victory);
 		}
 		/// <summary>
-		/// Equal scores before order 14 return Continue, but End still resets the timer, so the
+		/// Equal scores before order 14 return NextRound, but End still resets the timer, so the
 		/// match clock goes back to its start.
 		/// </summary>
 		private RimbalGameResult EndGame()
@@ -1199,7 +1199,7 @@ namespace Telmero.Rimbal
 			else if (this.PlayerTeamScore == this.AITeamScore)
 			{
 				this.End();
-				return new RimbalGameResult(null, RimbalResult.Continue);
+				return new RimbalGameResult(null, RimbalResult.NextRound);
 			}
 			else if (this.PlayerTeamScore > this.AITeamScore)
 			{

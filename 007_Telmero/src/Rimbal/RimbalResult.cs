@@ -15,6 +15,7 @@ namespace Telmero.Rimbal
         NextRound,
         Victory,
         Fail,
-        Beaten //разбит всухую
+        Beaten, //разбит всухую
+        Error
     }
 }

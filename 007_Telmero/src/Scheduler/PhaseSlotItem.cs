@@ -16,7 +16,7 @@ namespace Telmero.Scheduler
 		/// Phase1 is the phase used when nothing else sets one, and so the phase a freshly created
 		/// item starts with.
 		/// </summary>
-		PhaseAM _phase = PhaseAM.Phase1; 
+		PhaseAM _phase = PhaseAM.Morning; 
 		PrerequisiteWrapperBase _action;
 
 		public PhaseAM Phase

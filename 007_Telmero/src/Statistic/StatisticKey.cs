@@ -117,6 +117,37 @@ namespace Telmero.Statistic
         /// <summary>
         /// Anything appended after Location must stay at or below 255, which is the byte limit.
         /// </summary>
-        Location
+        Location,
+        Allowance,
+        DurabilityStep,
+        Hits,
+        VitalityStep,
+        abilityStats,
+        aiEffectStats,
+        aiGoalStats,
+        aiinterestsStats,
+        aipersonaltableStats,
+        aistudiesStats,
+        aitableStats,
+        aivendettaStats,
+        attributeStats,
+        characterStats,
+        classStats,
+        collegeStats,
+        familiarStats,
+        goalAITableStats,
+        instructorStats,
+        itemInstanceStats,
+        itemStats,
+        locationStats,
+        meritStats,
+        monsterStats,
+        paletteStats,
+        phemeStats,
+        queryActionStats,
+        regionLocationStats,
+        skillStats,
+        spellStats,
+        studyStats
     }
 }

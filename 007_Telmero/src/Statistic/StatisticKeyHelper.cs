@@ -121,8 +121,8 @@ namespace Telmero.Statistic
 						{
 							// A missing goal or vendetta table contributes nothing instead of
 							// throwing.
-							goals.AddRange(CastToEnumerable(stateBag.GoalAI == null ? new GoalAIGoal[] { } : stateBag.GoalAI.Goals));
-							goals.AddRange(CastToEnumerable(stateBag.VendettaAI == null ? new VendettaAIGoal[] { } : stateBag.VendettaAI.Goals));
+							goals.AddRange(CastToEnumerable(stateBag.GoalAI == null ? new List<GoalAIGoal>() : stateBag.GoalAI.Goals));
+							goals.AddRange(CastToEnumerable(stateBag.VendettaAI == null ? new List<VendettaAIGoal>() : stateBag.VendettaAI.Goals));
 						}
 					}
 

@@ -26,6 +26,7 @@ using ContentModel;
 
 namespace Telmero.Storage
 {
+    using EffectCondition = Telmero.Effects.EffectCondition;
     /// <summary>
     /// Maps stored type numbers to fresh game-side objects when a save is rebuilt. Each number must
     /// keep naming the same class for as long as saves that hold it exist. Renumbering a case, or

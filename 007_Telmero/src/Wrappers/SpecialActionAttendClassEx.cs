@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using Telmero.GameSystems;
 using Telmero.Storage;
 using ContentModel;
-using Area=ContentModel.Area;
-using Criteria=ContentModel.Criteria;
-using Scene=ContentModel.Scene;
 
 #region Namespace Telmero.Wrappers
 

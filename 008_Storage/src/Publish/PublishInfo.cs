@@ -12,6 +12,14 @@ namespace Storage.Publish
 		public PublishContentInfo Info { get; set; }
 
 		public Version Version { get; set; }
+
+		/// <summary>
+		/// How many entities and how many resource files the set holds; a new game counts its
+		/// progress steps by them.
+		/// </summary>
+		public int ObjectsCount { get; set; }
+
+		public int ResourceCount { get; set; }
 	}
 
 	[Serializable]

@@ -18,6 +18,7 @@ namespace Telmero.Resolving.Constraints
         Any,
         AnyCombat,
         AnyRival,
-        AnyPositive
+        AnyPositive,
+        RandomOrNothing
     }
 }

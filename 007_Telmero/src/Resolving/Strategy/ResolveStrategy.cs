@@ -324,7 +324,7 @@ namespace Telmero.Resolving.Strategy
             else
             {
                 StatisticKey statisticKey = ResolverKeyHelper.GetKey(query.QueryResolveType, entity);
-                if (statisticKey == StatisticKey.NONE)
+                if (statisticKey == StatisticKey.Unknown)
                     return;
 
                 EntityStatistic statistic = Repository.Game.StatisticSystem.GetEntityStatistic(entity);

@@ -231,6 +231,11 @@ namespace ContentModel
 			}
 		}
 
+		public static void WriteDictionary<TKey>(IDictionary<TKey, int> dictionary, Stream stream)
+		{
+			WriteDictionary<TKey, int>(dictionary, stream);
+		}
+
 		public static void ReadDictionary<TKey>(IDictionary<TKey, int> dictionary, Stream stream)
 		{
 			ReadDictionary<TKey, int>(dictionary, stream);

@@ -179,7 +179,7 @@ namespace Telmero.AI
                 if (action == null)
                     action = GetAIAction(attackActions, addPhemeActions.Count > 0);
 
-                if (action == null && Repository.Game.CombatSystem.CurrentCombat.Range != CombatRange.Short)
+                if (action == null && Repository.Game.CombatSystem.CurrentCombat.Range != Range.Melee)
                     action = GetAIAction(decreaseRangeActions, addPhemeActions.Count > 0);
 
                 // A spell chosen through the use-ability action becomes the pending spell, so

@@ -44,7 +44,7 @@ namespace Telmero.AI
         {
             // Picks one of the allowed actions at random, without weighting by confidence.
             PrerequisiteWrapperBase baseObject = RootDB.GetRandomObject(actions) as PrerequisiteWrapperBase;
-            return GameSystems.CombatAIHelper.GetActionEx(this.CombatantMonster.Monster, this.ResolveAIOption(baseObject));
+            return CombatAIHelper.GetActionEx(this.CombatantMonster.Monster, this.ResolveAIOption(baseObject));
         }
 
         /// <summary>

@@ -29,7 +29,7 @@ namespace Telmero.AI
             ActionEntityBase action = GetValidAIOption( actions );
             // The chosen entity is mapped back to its AI option and resolved before being wrapped
             // as an ActionEx.
-            ActionEntityBase aiOption = ResolveAIOption( AIHelper.GetAIOptionUsingAction( actions, action ) );
+            PrerequisiteWrapperBase aiOption = ResolveAIOption( AIHelper.GetAIOptionUsingAction( actions, action ) );
             return CombatAIHelper.GetActionEx( _combatant.Actor, aiOption );
         }
 

@@ -456,7 +456,7 @@ namespace Telmero.CombatAndDuel
 			snapshot.Clear();
 
 			AttributedActor actor = _combatant.Actor;
-			IEnumerable<Action> actions = Repository.Game.CharacterSystem.GetValues<Action>(actor, StatisticKey.Actions);
+			IEnumerable<Action> actions = Repository.Game.CharacterSystem.GetValues(actor, StatisticKey.Actions).OfType<Action>();
 			foreach (Action action in actions)
 			{
 				if (action.DuelUse && Repository.Game.InformationSystem.GetInformationLevel(actor) == Objects.InformationLevel.Full)
@@ -480,7 +480,7 @@ namespace Telmero.CombatAndDuel
 			snapshot.Clear();
 
 			AttributedActor actor = _combatant.Actor;
-			IEnumerable<Spell> spells = Repository.Game.CharacterSystem.GetValues<Spell>(actor, StatisticKey.Spells);
+			IEnumerable<Spell> spells = Repository.Game.CharacterSystem.GetValues(actor, StatisticKey.Spells).OfType<Spell>();
 
 			foreach (Spell spell in spells)
 			{
@@ -560,7 +560,7 @@ namespace Telmero.CombatAndDuel
 			}
 
 			Character character = (Character)_combatant.Actor;
-			IEnumerable<Ability> abilities = Repository.Game.CharacterSystem.GetValues<Ability>(character, StatisticKey.Abilities);
+			IEnumerable<Ability> abilities = Repository.Game.CharacterSystem.GetValues(character, StatisticKey.Abilities).OfType<Ability>();
 
 			foreach (Ability ability in abilities)
 			{
@@ -594,7 +594,7 @@ namespace Telmero.CombatAndDuel
 			}
 
 			Familiar familiar = character.Familiar;
-			IEnumerable<Action> actions = Repository.Game.StatisticSystem.GetEntityStatistic(familiar).GetValues<Action>(StatisticKey.Actions);
+			IEnumerable<Action> actions = Repository.Game.StatisticSystem.GetEntityStatistic(familiar).GetValues(StatisticKey.Actions).OfType<Action>();
 
 			foreach (Action action in actions)
 			{
@@ -626,7 +626,7 @@ namespace Telmero.CombatAndDuel
 			}
 
 			Familiar familiar = character.Familiar;
-			IEnumerable<Ability> abilities = Repository.Game.StatisticSystem.GetEntityStatistic(familiar).GetValues<Ability>(StatisticKey.Abilities);
+			IEnumerable<Ability> abilities = Repository.Game.StatisticSystem.GetEntityStatistic(familiar).GetValues(StatisticKey.Abilities).OfType<Ability>();
 
 			foreach (Ability ability in abilities)
 			{

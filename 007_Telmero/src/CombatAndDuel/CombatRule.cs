@@ -30,7 +30,7 @@ namespace Telmero.CombatAndDuel
         bool _allowMovement = true;
 
         /// <summary>
-        /// Any CombatPreliminaryType is accepted, including Undefined. Values without a case in
+        /// Any CombatPreliminaryType is accepted, including None. Values without a case in
         /// Prepare keep the field defaults: Melee range, a null cycle and movement allowed.
         /// </summary>
         public CombatRule(CombatPreliminaryType type)

@@ -82,7 +82,7 @@ namespace Telmero.Effects
             }
             else
             {
-                ItemType type = Repository.Game.ArtificingSystem.GetItemSelectByAI(character, out confidence);
+                ItemEx type = Repository.Game.ArtificingSystem.GetItemSelectByAI(character, out confidence);
                 artificeEffEx.ItemInstance = Repository.Game.ArtificingSystem.ArtificeItem(character, type);
             }
 

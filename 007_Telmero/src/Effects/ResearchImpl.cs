@@ -35,7 +35,7 @@ namespace Telmero.Effects
                 {
                     // The gained-level flag and required points are written back to the context so
                     // callers can read them after execution.
-                    researchContext.IsGainedLevel = ResearchSystem.ResearchSkill(initiator, initiator, (Skill)(Topic)subject, innerContext.Power, researchContext, out necessaryPoints);
+                    researchContext.IsGainedLevel = Repository.Game.ResearchSystem.ResearchSkill(initiator, initiator, (Skill)(Topic)subject, innerContext.Power, researchContext, out necessaryPoints);
                     researchContext.NecessaryPoints = necessaryPoints;
                     
                     if (!researchContext.IsGainedLevel)

@@ -1,5 +1,6 @@
 namespace Telmero.Effects
 {
+  using Telmero.CombatAndDuel;
   using Action = ContentModel.Action;
   using Attribute = ContentModel.Attribute;
   using System;
@@ -184,7 +185,7 @@ namespace Telmero.Effects
           case StatisticKey.Range:
             {
               // Range is set on the combat itself, with no target.
-              if (Repository.Game.CombatSystem.SetRange(effectEx.Magnitude) == SystemExecutionResult.Success)
+              if (Repository.Game.CombatSystem.SetRange(effectEx.Magnitude) == CombatStatus.Success)
               {
                 return SystemExecutionResult.Success;
               }

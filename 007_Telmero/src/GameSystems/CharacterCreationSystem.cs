@@ -512,7 +512,7 @@ namespace Telmero.GameSystems
             Repository.Game.CharacterSystem.InitializeCharacter(Player);
             // Character initialization and stress maximum come before skills, familiar and
             // background effects.
-            Repository.Game.StressSystem.ExpandStressMaximum(Player, Player);
+            Repository.Game.StressSystem.ExpandStressMaximum(Player, Player, 0);
 
             var defaultsSkill = Repository.FindObject<Skill>(entity => ((Skill)entity).Name == "School Survival");
             if (defaultsSkill != null)
@@ -523,7 +523,7 @@ namespace Telmero.GameSystems
                 foreach (Skill skill in defaultsSkill.ChildSkills)
                 {
                     Repository.Game.InformationSystem.Inform(Player, Player, skill);
-                    Repository.Game.SkillSystem.AddSkill(Player, Player, skill, 1);
+                    Repository.Game.SkillSystem.AddSkill(Player, Player, skill, 1, null);
                 }
             }
             // Pamela is the default familiar, added only when no familiar was chosen.

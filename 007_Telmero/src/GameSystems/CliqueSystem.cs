@@ -418,14 +418,14 @@ namespace Telmero.GameSystems
 						foreach (var character in clique.Characters)
 							clique.NeutralCharacters.Add(character);
 
-						clique.FirstInfightingCharacter = lowestRelationship.FirstActor;
-						clique.SecondInfightingCharacter = lowestRelationship.SecondActor;
+						clique.FirstInfightingCharacter = (Character)lowestRelationship.FirstActor;
+						clique.SecondInfightingCharacter = (Character)lowestRelationship.SecondActor;
 
-						clique.FirstFactionCharacters.Add(lowestRelationship.FirstActor);
-						clique.SecondFactionCharacters.Add(lowestRelationship.SecondActor);
+						clique.FirstFactionCharacters.Add((Character)lowestRelationship.FirstActor);
+						clique.SecondFactionCharacters.Add((Character)lowestRelationship.SecondActor);
 
-						clique.NeutralCharacters.Remove(lowestRelationship.FirstActor);
-						clique.NeutralCharacters.Remove(lowestRelationship.SecondActor);
+						clique.NeutralCharacters.Remove((Character)lowestRelationship.FirstActor);
+						clique.NeutralCharacters.Remove((Character)lowestRelationship.SecondActor);
 
 						Repository.Game.RelationshipSystem.ExpandRelationshipLevel(lowestRelationship.FirstActor, lowestRelationship.SecondActor, -1);
 						clique.HasInfighting = true;

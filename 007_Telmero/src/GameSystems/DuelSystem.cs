@@ -191,7 +191,7 @@ namespace Telmero.GameSystems
             Duel duel = GetDuelForDuelist(GetDuelist(itemResolveInfo));
             if (duel == null)
                 return SystemExecutionResult.DefaultFailure;
-            if (duel.SetDuelType(terminalNode) != SetDuelStatus.Success)
+            if (duel.SetDuelType(terminalNode) != DuelStatus.Success)
                 return SystemExecutionResult.DefaultFailure;
             return SystemExecutionResult.Success;
         }
@@ -201,7 +201,7 @@ namespace Telmero.GameSystems
             Duel duel = GetDuelForDuelist(GetDuelist(itemResolveInfo));
             if (duel == null)
                 return SystemExecutionResult.DefaultFailure;
-            if (duel.SetCombatHour(terminalNode) != SetHourStatus.Success)
+            if (duel.SetCombatHour(terminalNode) != DuelStatus.Success)
                 return SystemExecutionResult.DefaultFailure;
             // A duel scheduled for the current moment marks both duelists and both seconds as
             // attending.
@@ -220,7 +220,7 @@ namespace Telmero.GameSystems
             Duel duel = GetDuelForDuelist(GetDuelist(itemResolveInfo));
             if (duel == null)
                 return SystemExecutionResult.DefaultFailure;
-            if (duel.SetChallengedSecond(entity as Character) != SecondStatus.Success)
+            if (duel.SetChallengedSecond(entity as Character) != DuelStatus.Success)
                 return SystemExecutionResult.DefaultFailure;
             return SystemExecutionResult.Success;
         }
@@ -230,7 +230,7 @@ namespace Telmero.GameSystems
             Duel duel = GetDuelForDuelist(GetDuelist(itemResolveInfo));
             if (duel == null)
                 return SystemExecutionResult.DefaultFailure;
-            if (duel.SetChallengerSecond(entity as Character) != SecondStatus.Success)
+            if (duel.SetChallengerSecond(entity as Character) != DuelStatus.Success)
                 return SystemExecutionResult.DefaultFailure;
             return SystemExecutionResult.Success;
         }
@@ -274,7 +274,7 @@ namespace Telmero.GameSystems
             }
             if (!duel.ChallengerAttendance && !duel.ChallengedAttendance)
                 return SystemExecutionResult.DefaultFailure;
-            if (Repository.Game.CombatSystem.ProcessCombat(duel) != SystemExecutionResult.Success)
+            if (Repository.Game.CombatSystem.ProcessCombat(duel) != CombatStatus.Success)
                 return SystemExecutionResult.DefaultFailure;
 
             return SystemExecutionResult.Success;

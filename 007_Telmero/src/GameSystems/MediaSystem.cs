@@ -35,7 +35,7 @@ namespace Telmero.GameSystems
 		public static void InitMusicList()
 		{
             _playlist.Clear();
-            _playlist.AddRange(Repository.GetList(typeof(Music), null)
+            _playlist.AddRange(Repository.GetList(typeof(Music), (FilterCollectionDelegate)null)
                                                    .Select(p => CreateAudioStream(p))
                                                    .ToList());
 		}

@@ -131,7 +131,7 @@ namespace Telmero.Rimbal
         {
             RimbalRoundPlay roundPlay = null;
 
-            if (_game.BallPossession.PossessionType == RimbalBallPossessionType.Team)
+            if (_game.BallPossession.PossessionType == RimbalPossessionType.Team)
             {
                 if (_game.BallPossession.Team == _team)
                 {

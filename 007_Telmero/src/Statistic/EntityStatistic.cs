@@ -564,7 +564,7 @@ namespace Telmero.Statistic
             {
                 if (statKey.Condition.Finalizer != null)
                 {
-                    statKey.Condition.Finalizer();
+                    statKey.Condition.Finalizer.Invoke();
                 }
                 statKey.Condition.Destroy();
             }

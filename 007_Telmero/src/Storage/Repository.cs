@@ -52,7 +52,7 @@ namespace Telmero.Storage
             return null;
         }
 
-        public static ICollection GetList(Type objectType)
+        public static List<PersistEntity> GetList(Type objectType)
         {
             return _rootObject.RootDB.GetList(objectType);
         }
@@ -72,6 +72,12 @@ namespace Telmero.Storage
             where T : PersistEntity
         {
             return _rootObject.RootDB.GetList<T>(filterFunction);
+        }
+
+        public static List<T> GetList<T>()
+            where T : PersistEntity
+        {
+            return GetList<T>(null);
         }
 
         public static T FindObject<T>(FilterCollectionDelegate filterFunction)

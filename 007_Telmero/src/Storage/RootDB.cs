@@ -86,7 +86,7 @@ namespace Telmero.Storage
         /// Results are keyed in a dictionary so an entity listed under several types appears once;
         /// order of the returned keys is not guaranteed.
         /// </summary>
-        public ICollection GetList(Type objectType)
+        public List<PersistEntity> GetList(Type objectType)
         {
             Dictionary<PersistEntity, bool> result = new Dictionary<PersistEntity, bool>();
 
@@ -145,14 +145,14 @@ namespace Telmero.Storage
             }
 
 
-            return result.Keys;
+            return new List<PersistEntity>(result.Keys);
         }
 
         private bool IsContentModelType(Type objectType)
         {
-            // Classification rests only on the assembly name prefix; a type from any assembly
-            // whose name starts with "ContentModel" counts as content.
-            return objectType.Assembly.FullName.StartsWith("ContentModel");
+            // The content model is the namespace ContentModel, which shares the GameLogic
+            // assembly with the game's own types.
+            return objectType.Namespace == typeof(PersistEntity).Namespace;
         }
 
         public List<PersistEntity> GetList(Type objectType, Filter filter)

@@ -27,7 +27,11 @@ namespace Telmero.Wrappers
             /// <summary>
             /// Presence target.
             /// </summary>
-            Presence
+            Presence,
+            /// <summary>
+            /// The player picks the target.
+            /// </summary>
+            Picker
         }
 
         /// <summary>

@@ -66,7 +66,7 @@ namespace Telmero.Wrappers
                     return;
                 }
 
-                _leftPrerequisiteInfo = Storage.Repository.Game.ResolvingSystem.Resolve(NormalizeInitiator(Initiator), PrerequisiteItem.LeftPrerequisite);
+                _leftPrerequisiteInfo = Storage.Repository.Game.ResolvingSystem.Resolve(NormalizeInitiator(Initiator), PrerequisiteItem.LeftPrerequisite, null);
 
                 if (_leftPrerequisiteInfo == null)
                 {
@@ -85,7 +85,7 @@ namespace Telmero.Wrappers
                         return;
                     }
 
-                    _rightPrerequisiteInfo = Storage.Repository.Game.ResolvingSystem.Resolve(NormalizeInitiator(Initiator), PrerequisiteItem.RightPrerequisite);
+                    _rightPrerequisiteInfo = Storage.Repository.Game.ResolvingSystem.Resolve(NormalizeInitiator(Initiator), PrerequisiteItem.RightPrerequisite, null);
 
                     if (_rightPrerequisiteInfo == null && PrerequisiteItem.Value == 0)
                     {
@@ -99,7 +99,7 @@ namespace Telmero.Wrappers
                     {
                         // Here the initiator is cast directly to Character, so a familiar
                         // initiator is not mapped to its owner as it is above.
-                        _rightPrerequisiteInfo = Storage.Repository.Game.ResolvingSystem.Resolve(Initiator as ContentModel.Character, PrerequisiteItem.RightPrerequisite);
+                        _rightPrerequisiteInfo = Storage.Repository.Game.ResolvingSystem.Resolve(Initiator as ContentModel.Character, PrerequisiteItem.RightPrerequisite, null);
                         if (_rightPrerequisiteInfo == null)
                         {
                             ResolveStatus = ResolveStatus.Failure;

@@ -41,7 +41,7 @@ namespace Telmero.Wrappers
         /// </summary>
         public override void Resolve()
         {
-            _effect = WrapperProvider.WrapEffect(Initiator, PhemeEffect.Effect);
+            _effect = WrapperProvider.WrapEffect(Initiator, PhemeEffect.Effect, null);
             ResolveStatus = _effect.ResolveStatus;
         }
 

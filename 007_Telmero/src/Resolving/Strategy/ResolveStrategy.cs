@@ -319,7 +319,7 @@ namespace Telmero.Resolving.Strategy
             // the values come from the parent's statistics under the key for that type.
             if (entity == null)
             {
-                list = Repository.GetList(query.QueryResolveType.Type, null);
+                list = Repository.GetList(query.QueryResolveType.Type, (FilterCollectionDelegate)null);
             }
             else
             {

@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+
+namespace ContentModel
+{
+	/// <summary>
+	/// A sound played by a Music effect whose subject is a sound. Its bytes (an Ogg Vorbis stream)
+	/// are a large object, kept like a Visualization's picture.
+	/// </summary>
+	[SerializableAttribute]
+	public class Sound : NamedEntity
+	{
+		private byte[] _content;
+		private bool _contentLoaded;
+
+		public virtual byte[] Content
+		{
+			get
+			{
+				if (!_contentLoaded)
+				{
+					_content = LargeObject.ReadFile(Guid);
+					_contentLoaded = true;
+				}
+				return _content;
+			}
+			set
+			{
+				_content = value;
+				_contentLoaded = true;
+			}
+		}
+
+		public override void SaveToStream(Stream stream)
+		{
+			base.SaveToStream(stream);
+			LargeObject.Write(Guid, Content, stream);
+		}
+
+		public override void LoadFromStream(Stream stream)
+		{
+			base.LoadFromStream(stream);
+			_contentLoaded = LargeObject.Read(stream, out _content);
+		}
+	}
+}

@@ -5,6 +5,7 @@ using System.Linq;
 using Telmero.Core.Data;
 
 using ContentModel;
+using Telmero.Storage;
 using Attribute = ContentModel.Attribute;
 
 namespace Telmero.Core.Adapters
@@ -39,11 +40,11 @@ namespace Telmero.Core.Adapters
         {
             add
             {
-                CharacterCreationSystem.CommonPointsChanged += value;
+                Repository.Game.CharacterCreationSystem.CommonPointsChanged += value;
             }
             remove
             {
-                CharacterCreationSystem.CommonPointsChanged -= value;
+                Repository.Game.CharacterCreationSystem.CommonPointsChanged -= value;
             }
         }
 
@@ -54,7 +55,7 @@ namespace Telmero.Core.Adapters
         public CreatePlayerAdapter()
         {
             CreateAttributesDescription();
-            _backgroundTypes = CharacterCreationSystem.GetBackgroundTypes();
+            _backgroundTypes = Repository.Game.CharacterCreationSystem.GetBackgroundTypes();
             _currentType = null;
             NextBackgroundType();
         }
@@ -71,7 +72,7 @@ namespace Telmero.Core.Adapters
         {
             get
             {
-                return CharacterCreationSystem.AttributesPoints;
+                return Repository.Game.CharacterCreationSystem.AttributesPoints;
             }
         }
 
@@ -79,7 +80,7 @@ namespace Telmero.Core.Adapters
         {
             get
             {
-                return CharacterCreationSystem.CommonPoints;
+                return Repository.Game.CharacterCreationSystem.CommonPoints;
             }
         }
 
@@ -87,7 +88,7 @@ namespace Telmero.Core.Adapters
         {
             get
             {
-                return CharacterCreationSystem.Player;
+                return Repository.Game.CharacterCreationSystem.Player;
             }
         }
 
@@ -203,7 +204,7 @@ namespace Telmero.Core.Adapters
             if (type == null)
                 return;
 
-            List<Background> bgs = CharacterCreationSystem.GetBackgrounds(type);
+            List<Background> bgs = Repository.Game.CharacterCreationSystem.GetBackgrounds(type);
 
             BackgroundDescription backgroundDesc;
 
@@ -280,7 +281,7 @@ namespace Telmero.Core.Adapters
 
             foreach (BackgroundDescription desc in _backgrounds)
             {
-                desc.IsBackgroundEnabled = CharacterCreationSystem.IsEnabledBackground(desc.Background);
+                desc.IsBackgroundEnabled = Repository.Game.CharacterCreationSystem.IsEnabledBackground(desc.Background);
             }
         }
 

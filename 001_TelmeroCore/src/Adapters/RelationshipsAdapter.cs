@@ -5,6 +5,7 @@ using Telmero.GameSystems;
 using Telmero.Core.Data;
 
 using ContentModel;
+using Telmero.Storage;
 
 namespace Telmero.Core.Adapters
 {
@@ -17,7 +18,7 @@ namespace Telmero.Core.Adapters
         public List<RelationshipDescription> GetRelationshipDescriptionsList(Actor actor)
         {
             List<Relationship> relationships =
-               RelationshipSystem.GetRelationships(actor);
+               Repository.Game.RelationshipSystem.GetRelationships(actor);
 
             List<RelationshipDescription> list = new List<RelationshipDescription>();
             foreach (Relationship r in relationships)
@@ -26,7 +27,7 @@ namespace Telmero.Core.Adapters
                     r.FirstActor;
                 // The level is taken with the other person as the first argument and the actor as
                 // the second.
-                int relLvl = RelationshipSystem.GetRelationshipLevel(person,
+                int relLvl = Repository.Game.RelationshipSystem.GetRelationshipLevel(person,
                     actor);
 
                 RelationshipDescription descr = new RelationshipDescription()
@@ -34,7 +35,7 @@ namespace Telmero.Core.Adapters
                     Person = person,
                     Name = person.DisplayName,
                     Level = relLvl,
-                    IsPlayer = person == SystemObjects.Player,
+                    IsPlayer = person == Repository.Game.SystemObjects.Player,
                     IsInstructor = person is Instructor
                 };
 

@@ -1,6 +1,7 @@
 using System;
 
 using ContentModel;
+using Telmero.Storage;
 
 namespace Telmero.Core.Data
 {
@@ -24,11 +25,11 @@ namespace Telmero.Core.Data
             set
             {
                 if (value)
-                    CharacterCreationSystem.SelectBackground(Background);
+                    Repository.Game.CharacterCreationSystem.SelectBackground(Background);
                 else
-                    CharacterCreationSystem.DeselectBackground(Background);
+                    Repository.Game.CharacterCreationSystem.DeselectBackground(Background);
 
-                bool __value = CharacterCreationSystem.IsSelectedBackground(_background);
+                bool __value = Repository.Game.CharacterCreationSystem.IsSelectedBackground(_background);
 
                 if (__value != _WasSelected)
                 {
@@ -79,7 +80,7 @@ namespace Telmero.Core.Data
         {
             _background = background;
             // Reads the current selection so a new wrapper matches earlier choices.
-            _WasSelected = CharacterCreationSystem.IsSelectedBackground(_background);
+            _WasSelected = Repository.Game.CharacterCreationSystem.IsSelectedBackground(_background);
         }
 
         public string DisplayName

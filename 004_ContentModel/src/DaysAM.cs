@@ -11,7 +11,6 @@ namespace ContentModel
 		EighthAutumn	= 8,
 		FifteenDay		= 15,
 		Day20			= 20,
-		Days28			= 28,
-		Day45			= 45
+		Days28			= 28
 	}
 }

@@ -22,11 +22,22 @@ namespace ContentModel
 			.OrderBy(p => p.FullName, StringComparer.Ordinal)
 			.ToArray();
 
-		private Dictionary<Type, short> _typeIds;
+		private readonly Dictionary<Type, short> _typeIds = new Dictionary<Type, short>();
+		private int _typesCount = -1;
 
+		/// <summary>
+		/// How many numbers name a type, abstract ones included.
+		/// </summary>
 		public int PersistEntityTypesCount
 		{
-			get { return TypeIds.Count; }
+			get
+			{
+				if (_typesCount < 0)
+				{
+					ScanTypes(null);
+				}
+				return _typesCount;
+			}
 		}
 
 		public PersistEntity GetObject(short id)
@@ -48,9 +59,13 @@ namespace ContentModel
 		public short GetObjectTypeId<T>() where T : PersistEntity
 		{
 			short id;
-			if (!TypeIds.TryGetValue(typeof(T), out id))
+			if (!_typeIds.TryGetValue(typeof(T), out id))
 			{
-				throw new ArgumentException("The type " + typeof(T) + " has no persisted type number.");
+				ScanTypes(typeof(T));
+				if (!_typeIds.TryGetValue(typeof(T), out id))
+				{
+					throw new ArgumentException("The type " + typeof(T) + " has no persisted type number.");
+				}
 			}
 			return id;
 		}
@@ -66,35 +81,43 @@ namespace ContentModel
 		}
 
 		/// <summary>
-		/// Built once by asking GetObjectEx for every number; numbers of abstract types, which
-		/// throw, are left out.
+		/// Asks GetObjectEx for every number and notes the type of each entity it makes, the lowest
+		/// number of a type winning. A number whose type cannot be made (an abstract type, or one
+		/// whose constructor needs a running game) still counts; its type is noted by a later scan,
+		/// made when a type is asked for that no scan has seen.
 		/// </summary>
-		private Dictionary<Type, short> TypeIds
+		private void ScanTypes(Type wanted)
 		{
-			get
+			int count = 0;
+			for (int id = 0; id < ContentTypeIdBase + ContentTypes.Length; id++)
 			{
-				if (_typeIds == null)
+				PersistEntity entity;
+				try
 				{
-					Dictionary<Type, short> typeIds = new Dictionary<Type, short>();
-					for (int id = 0; id < ContentTypeIdBase + ContentTypes.Length; id++)
-					{
-						PersistEntity entity;
-						try
-						{
-							entity = GetObjectEx((short)id);
-						}
-						catch (MemberAccessException)
-						{
-							continue;
-						}
-						if (entity != null && !typeIds.ContainsKey(entity.GetType()))
-						{
-							typeIds.Add(entity.GetType(), (short)id);
-						}
-					}
-					_typeIds = typeIds;
+					entity = GetObjectEx((short)id);
 				}
-				return _typeIds;
+				catch (Exception)
+				{
+					count++;
+					continue;
+				}
+				if (entity == null)
+				{
+					continue;
+				}
+				count++;
+				if (!_typeIds.ContainsKey(entity.GetType()))
+				{
+					_typeIds.Add(entity.GetType(), (short)id);
+				}
+				if (entity.GetType() == wanted)
+				{
+					break;
+				}
+			}
+			if (wanted == null)
+			{
+				_typesCount = count;
 			}
 		}
 	}

@@ -9,7 +9,7 @@ namespace ContentBuilder
         /// <summary>
         /// The calendar: twelve months of thirty days, the first day a Monday.
         /// </summary>
-        private void AddCalendarPart()
+        private void Add00CalendarPart()
         {
             int order = 0;
             for (int month = 1; month <= 12; month++)

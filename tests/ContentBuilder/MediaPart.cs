@@ -8,7 +8,7 @@ namespace ContentBuilder
         /// <summary>
         /// One track of the content's own music: the silent placeholder track.
         /// </summary>
-        private void AddMediaPart()
+        private void Add00MediaPart()
         {
             string track = Path.Combine(Path.GetDirectoryName(typeof(ContentSet).Assembly.Location), "Silence.ogg");
             Add<Music>("Music.Silence", p =>

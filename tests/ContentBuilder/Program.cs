@@ -35,15 +35,26 @@ namespace ContentBuilder
             CustomSerializer.Serialize(typeObjects, Path.Combine(folder, BasePublicator.HeaderFileName),
                 Path.Combine(folder, BasePublicator.DataFileName));
 
+            // The content's Guid is that of its data, so a changed set is never taken for a cache
+            // built from an older one.
             var info = new PublishInfo
             {
-                Info = new PublishContentInfo { Guid = ContentSet.GuidOf("OfficialContent"), Name = "Telmero" },
+                Info = new PublishContentInfo { Guid = GuidOfFiles(Path.Combine(folder, BasePublicator.HeaderFileName), Path.Combine(folder, BasePublicator.DataFileName)), Name = "Telmero" },
                 Version = new Version(1, 0, 0, 0),
                 ObjectsCount = set.Entities.Count(),
                 ResourceCount = Directory.GetFiles(resources).Length
             };
             CustomSerializer.Serialize(info, Path.Combine(folder, BasePublicator.InfoFileName));
             Console.WriteLine("{0} entities of {1} types written to {2}", info.ObjectsCount, typeObjects.Count, folder);
+        }
+
+        private static Guid GuidOfFiles(params string[] fileNames)
+        {
+            using (var md5 = System.Security.Cryptography.MD5.Create())
+            {
+                byte[] bytes = fileNames.SelectMany(File.ReadAllBytes).ToArray();
+                return new Guid(md5.ComputeHash(bytes));
+            }
         }
     }
 }

@@ -30,6 +30,11 @@ namespace Telmero.Core
             _views[CommandEnum.PersonPrefs] = ViewIdentity.PersonPrefs;
             _views[CommandEnum.Shedule] = ViewIdentity.Schedule;
             _views[CommandEnum.StorySelection] = ViewIdentity.StoryList;
+            _views[CommandEnum.ShowWizard1] = ViewIdentity.Wizard1;
+            _views[CommandEnum.ShowWizard2] = ViewIdentity.Wizard2;
+            _views[CommandEnum.ShowWizard3] = ViewIdentity.Wizard3;
+            _views[CommandEnum.ShowWizard4] = ViewIdentity.Wizard4;
+            _views[CommandEnum.ShowWizard5] = ViewIdentity.Wizard5;
         }
 
         /// <summary>

@@ -18,6 +18,10 @@ namespace ContentModel
 		private IList<Instructor>					_instructors;
 		private IList<Clazz>						_classes;
 		private IList<Ability>						_abilities;
+		private Visualization						_blazonCentralPanel;
+		private Visualization						_blazonRightPanel;
+		private Visualization						_blazonColor;
+		private Visualization						_decoration;
 
 		public virtual string Description
 		{
@@ -95,6 +99,33 @@ namespace ContentModel
 			set { _abilities = value; }
 		}
 
+		/// <summary>
+		/// Pictures of the college's crest (central and right panel, colour) and its decoration.
+		/// </summary>
+		public virtual Visualization BlazonCentralPanel
+		{
+			get { return _blazonCentralPanel; }
+			set { _blazonCentralPanel = value; }
+		}
+
+		public virtual Visualization BlazonRightPanel
+		{
+			get { return _blazonRightPanel; }
+			set { _blazonRightPanel = value; }
+		}
+
+		public virtual Visualization BlazonColor
+		{
+			get { return _blazonColor; }
+			set { _blazonColor = value; }
+		}
+
+		public virtual Visualization Decoration
+		{
+			get { return _decoration; }
+			set { _decoration = value; }
+		}
+
 		public override void SaveToStream(Stream stream)
 		{
 			base.SaveToStream(stream);
@@ -106,6 +137,10 @@ namespace ContentModel
 			PersistEntitySerializer.WritePersistEntityList<Instructor>(_instructors, stream);
 			PersistEntitySerializer.WritePersistEntityList<Clazz>(_classes, stream);
 			PersistEntitySerializer.WritePersistEntityList<Ability>(_abilities, stream);
+			PersistEntitySerializer.WritePersistEntity(_blazonCentralPanel, stream);
+			PersistEntitySerializer.WritePersistEntity(_blazonRightPanel, stream);
+			PersistEntitySerializer.WritePersistEntity(_blazonColor, stream);
+			PersistEntitySerializer.WritePersistEntity(_decoration, stream);
 		}
 
 		public override void LoadFromStream(Stream stream)
@@ -119,6 +154,10 @@ namespace ContentModel
 			_instructors = PersistEntitySerializer.ReadPersistEntityList<Instructor>(stream);
 			_classes = PersistEntitySerializer.ReadPersistEntityList<Clazz>(stream);
 			_abilities = PersistEntitySerializer.ReadPersistEntityList<Ability>(stream);
+			_blazonCentralPanel = PersistEntitySerializer.ReadPersistEntity<Visualization>(stream);
+			_blazonRightPanel = PersistEntitySerializer.ReadPersistEntity<Visualization>(stream);
+			_blazonColor = PersistEntitySerializer.ReadPersistEntity<Visualization>(stream);
+			_decoration = PersistEntitySerializer.ReadPersistEntity<Visualization>(stream);
 		}
 
 		/// <summary>

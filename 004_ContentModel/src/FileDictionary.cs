@@ -49,7 +49,8 @@ namespace ContentModel
         {
         	if(indexStream != null)
     			indexStream.Close();
-            if (File.Exists(indexFileName))
+            // An index file left empty (a cache with no strings to flush) is started anew.
+            if (File.Exists(indexFileName) && new FileInfo(indexFileName).Length > 0)
             {
                 // Open the stream and read it back.
                 indexStream = File.Open(indexFileName, FileMode.Open, FileAccess.ReadWrite, FileShare.None);

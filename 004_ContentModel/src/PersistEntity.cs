@@ -151,7 +151,12 @@ namespace ContentModel
 			{
 				return;
 			}
-			PersistentRepository.StringCache[GetFileTextKey(fieldName)] = text;
+			// A null text is not stored: the cache cannot write it, and a key never stored reads
+			// back as null.
+			if (text != null)
+			{
+				PersistentRepository.StringCache[GetFileTextKey(fieldName)] = text;
+			}
 			text = null;
 		}
 

@@ -77,20 +77,20 @@ namespace Telmero
                 case Key.C:
                 case Key.I:
                 case Key.O:
-                    CommandDispatcher.Instance.SendCommand(null, new Command(CommandEnum.OpenWindow, new ShortCutParams() { Key = e.Key}));
+                    CommandDispatcher.Instance.SendCommand(null, new Command(CommandEnum.OnKeyPressed, new ShortCutParams() { Key = e.Key}));
                     break;
                 case Key.F1:
                 case Key.F2:
                 case Key.F3:
                 case Key.F4:
                 case Key.F5:
-                    var action = SlotParams.SlotActionEnum.Activate;
+                    var action = SlotParams.SlotActionEnum.Restore;
                     // Ctrl plus F1 to F5 configures the slot; the key alone activates it.
                     if(Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
                     {
-                        action = SlotParams.SlotActionEnum.Configure;
+                        action = SlotParams.SlotActionEnum.Store;
                     }
-                    CommandDispatcher.Instance.SendCommand(null, new Command(CommandEnum.SlotActivate, new SlotParams() { SlotAction = action, Key = e.Key }));
+                    CommandDispatcher.Instance.SendCommand(null, new Command(CommandEnum.SaveSlot, new SlotParams() { SlotAction = action, Key = e.Key }));
                     break;
 
                 default:
@@ -156,7 +156,7 @@ namespace Telmero
 
             var version = Assembly.GetExecutingAssembly().GetName().Version;
             var gameEnvironment = new GameEnvironment();
-            var publish = GameCache.GetFilePublishInfo(Path.Combine(gameEnvironment.OfficialContentLocation, Storage.Publish.BasePublicator.InfoFileName));
+            var publish = GameCache.GetFilePublishInfo(Path.Combine(gameEnvironment.OfficialContentLocation, global::Storage.Publish.BasePublicator.InfoFileName));
             // A publish file without a version is shown as 0.0.0.0.
             var publishVersion = publish.Version ?? new System.Version(0, 0, 0, 0);
             var content = publish.Info.Name;
@@ -208,7 +208,7 @@ namespace Telmero
 
         private void GetSelectionTreeProvider(object state)
         {
-            var provider = Storage.SelectionTreeProvider.Instance;
+            var provider = global::Storage.SelectionTreeProvider.Instance;
         }
 
         private static void StartPlaylist(object state)
@@ -253,6 +253,9 @@ namespace Telmero
             switch (command.CommandKey)
             {
                 case CommandEnum.Welcome:
+                // The create-game screen's back button and the wizard's back from its first page.
+                case CommandEnum.BACK:
+                case CommandEnum.SelectMainMenu:
                     _mainContainer.ContainerView = (IContainerView)ViewDispatcher.Instance.GetView(ViewIdentity.Welcome);
                     break;
 
@@ -291,6 +294,8 @@ namespace Telmero
                     }
                     break;
                 case CommandEnum.StartGame:
+                // The wizard's last page starts the new game under this name.
+                case CommandEnum.ShowMainContent:
                     var mainContainerStory = (IContainerView)ViewDispatcher.Instance.GetView(ViewIdentity.Root);
                     // Root is cached, so every StartGame calls Initialize again on the same
                     // instance.
@@ -298,6 +303,8 @@ namespace Telmero
                     _mainContainer.ContainerView = mainContainerStory;
                     break;
                 case CommandEnum.PlayerCreation:
+                // Sent by the create-game screen once the new game is built.
+                case CommandEnum.START:
                     _mainContainer.ContainerView = (IContainerView)ViewDispatcher.Instance.GetView(ViewIdentity.Creation);
                     break;
                 case CommandEnum.WaitWindow:

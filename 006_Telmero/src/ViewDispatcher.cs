@@ -85,14 +85,19 @@ namespace Telmero
                     return new CreateGameContainer();
                 case ViewIdentity.Creation:
                     return new PlayerWizardContainer();
+                case ViewIdentity.Wizard1:
                 case ViewIdentity.NameGreeting:
                     return new PlayerStep1();
+                case ViewIdentity.Wizard2:
                 case ViewIdentity.Home:
                     return new PlayerStep2();
+                case ViewIdentity.Wizard3:
                 case ViewIdentity.Allegation:
                     return new PlayerStep3();
+                case ViewIdentity.Wizard4:
                 case ViewIdentity.Summary:
                     return new PlayerStep4();
+                case ViewIdentity.Wizard5:
                 case ViewIdentity.Conclusion:
                     return new PlayerStep5();
                 case ViewIdentity.Root:

@@ -159,13 +159,13 @@ namespace Storage
 				case SelectionNodeType.SelectionRule:
 					node = new SelectionRuleNode(parentNode, this, element);
 					break;
-				// Predefined and random terminals have no class of their own yet, so they are
-				// built as terminal link nodes too.
 				case SelectionNodeType.TerminalNodeLink:
 				case SelectionNodeType.TerminalNodeLinkRand:
+					node = new SelectionTerminalLinkNode(nodeType, parentNode, this, element);
+					break;
 				case SelectionNodeType.TerminalNodePred:
 				case SelectionNodeType.TerminalNodeRand:
-					node = new SelectionTerminalLinkNode(nodeType, parentNode, this, element);
+					node = new SelectionTerminalNode(nodeType, parentNode, this, element);
 					break;
 				default:
 					node = new SelectionNode(nodeType, parentNode, this, element);

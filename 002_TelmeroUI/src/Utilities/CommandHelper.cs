@@ -2,6 +2,7 @@ using System;
 using Telmero.Common.Commands;
 using Telmero.Common.View;
 using Attribute = ContentModel.Attribute;
+using Telmero.Storage;
 
 namespace Telmero.UI.Utilities
 {
@@ -22,7 +23,7 @@ namespace Telmero.UI.Utilities
             if (dataObject is ContentModel.AttributeType)
             {
                 var atype = (ContentModel.AttributeType)dataObject;
-                ShowShortInfo(viewSource, atype.ToString(), InformationSystem.GetNamedLoreText(atype.ToString()));
+                ShowShortInfo(viewSource, atype.ToString(), Repository.Game.InformationSystem.GetNamedLoreText(atype.ToString()));
                 return;
             }
             // An Attribute is forwarded as its Type, so it shows the same popup as clicking the
@@ -57,19 +58,19 @@ namespace Telmero.UI.Utilities
                 // fallback keys it by Name instead.
                 var instance = dataObject as ContentModel.PersistEntity;
                 ShowShortInfo(viewSource, instance.GameDisplayName,
-                              InformationSystem.GetNamedLoreText(instance.GameDisplayName));
+                              Repository.Game.InformationSystem.GetNamedLoreText(instance.GameDisplayName));
                 return;
             }
             else if (dataObject is ContentModel.MonsterType)
             {
                 var monsterType = dataObject as ContentModel.MonsterType;
-                ShowShortInfo(viewSource, monsterType.GameDisplayName, InformationSystem.GetNamedLoreText(monsterType.GameDisplayName));
+                ShowShortInfo(viewSource, monsterType.GameDisplayName, Repository.Game.InformationSystem.GetNamedLoreText(monsterType.GameDisplayName));
                 return;
             }
             else if (dataObject is ContentModel.PhemeSpellType)
             {
                 var phemeSpellType = dataObject as ContentModel.PhemeSpellType;
-                ShowShortInfo(viewSource, phemeSpellType.GameDisplayName, InformationSystem.GetNamedLoreText(phemeSpellType.GameDisplayName));
+                ShowShortInfo(viewSource, phemeSpellType.GameDisplayName, Repository.Game.InformationSystem.GetNamedLoreText(phemeSpellType.GameDisplayName));
                 return;
             }
             else if (dataObject is ContentModel.Relationship)
@@ -180,7 +181,7 @@ namespace Telmero.UI.Utilities
                 // The header uses GameDisplayName, while the lore is looked up by Name.
                 var namedEntity = dataObject as ContentModel.NamedEntity;
                 ShowShortInfo(viewSource, namedEntity.GameDisplayName,
-                              InformationSystem.GetNamedLoreText(namedEntity.Name));
+                              Repository.Game.InformationSystem.GetNamedLoreText(namedEntity.Name));
                 return;
             }
             

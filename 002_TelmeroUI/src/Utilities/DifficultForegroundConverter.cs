@@ -28,8 +28,8 @@ namespace Telmero.UI.Utilities
 
 		private ContentModel.PhaseAM TryGetPhase()
 		{
-			ContentModel.ActionScheduler scheduler = Storage.Repository.Game.ActionScheduler;
-			ContentModel.DaySchedule daySchedule = scheduler.GetDaySchedule(
+			Telmero.Scheduler.ActionScheduler scheduler = Storage.Repository.Game.ActionScheduler;
+			Telmero.Scheduler.ActionScheduleDay daySchedule = scheduler.GetDaySchedule(
 					Storage.Repository.Game.SystemObjects.Player,
 					DateAndTimeHelper.GetGeneralTime(DateAndTimeHelper.AddDays(Storage.Repository.Game.NowDateTime, 1).Date));
 
@@ -45,7 +45,7 @@ namespace Telmero.UI.Utilities
 
 		/// <summary>
 		/// Impossible and VeryDifficult share one colour. Every call builds a new brush except for
-		/// NormalDifficult.
+		/// Normal. Automatic, like None, gets the grey.
 		/// </summary>
 		public static Brush GetExitBrush(ActionDifficult difficult)
 		{
@@ -55,16 +55,16 @@ namespace Telmero.UI.Utilities
 				case ActionDifficult.VeryDifficult:
 					return new SolidColorBrush(Color.FromRgb(18, 85, 0));
 
-				case ActionDifficult.ReallyDifficult:
+				case ActionDifficult.Hard:
 					return new SolidColorBrush(Color.FromRgb(0, 35, 200));
 
-				case ActionDifficult.NormalDifficult:
+				case ActionDifficult.Normal:
 					return Brushes.Black;
 
-				case ActionDifficult.NotDifficult:
+				case ActionDifficult.Easy:
 					return new SolidColorBrush(Color.FromRgb(185, 0, 0));
 
-				case ActionDifficult.VeryNotDifficult:
+				case ActionDifficult.Trivial:
 					return new SolidColorBrush(Color.FromRgb(120, 0, 125));
 			}
 

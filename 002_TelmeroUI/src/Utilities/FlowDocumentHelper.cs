@@ -16,6 +16,7 @@ using Color = System.Windows.Media.Color;
 
 namespace Telmero.UI.Utilities
 {
+  using Ability = ContentModel.Ability;
   /// <summary>
   /// Appends blocks to one FlowDocument. Clicked entries pass their Tag to
   /// CommandHelper.SendLinkCommand along with the IView given at construction.

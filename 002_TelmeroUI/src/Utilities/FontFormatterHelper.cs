@@ -1,5 +1,6 @@
 using System.Windows.Input;
 using Telmero.UI.Views.Storyline;
+using static Common.SystemVariables;
 namespace Telmero.UI.Utilities
 {
 	public class FontFormatterHelper

@@ -14,6 +14,8 @@ using System.Windows;
 
 namespace Telmero.UI.Utilities
 {
+    using Ability = ContentModel.Ability;
+    using EffectCondition = Telmero.Effects.EffectCondition;
     /// <summary>
     /// Builds tooltip FlowDocuments. Each public Get method assigns _conditions first, because
     /// AddSpells, AddAbilities and AddActions all read it.
@@ -88,7 +90,7 @@ namespace Telmero.UI.Utilities
                     documentHelper.AddBodyText("Skill Level at Maximum");
                 else
                 {
-                    var points = Repository.Game.StatisticSystem.GetEntityValue(actorSkill, StatisticKey.SkillPoints);
+                    var points = Repository.Game.StatisticSystem.GetEntityValue(actorSkill, StatisticKey.SkillStep);
                     var total = Repository.Game.SkillSystem.GetNextLevelStepNumber(actorSkill);
                     documentHelper.AddBodyText(String.Format("Needed for next level: {0} of {1}", points, total));
                 }
@@ -115,11 +117,11 @@ namespace Telmero.UI.Utilities
 
             var documentHelper = new FlowDocumentHelper(new FlowDocument(), null);
 
-            if(key == StatisticKey.Vitality)
+            if(key == StatisticKey.VitalityLevel)
             {
                 var statistic = Repository.Game.StatisticSystem.GetEntityStatistic(player);
                 var maximum = statistic.GetValue(StatisticKey.VitalityMaximum);
-                var vitality = statistic.GetValue(StatisticKey.Vitality);
+                var vitality = statistic.GetValue(StatisticKey.VitalityLevel);
                 documentHelper.AddBodyText(String.Format("Your current Vitality is {0}. Your Vitality Maximum is {1}.", vitality, maximum));
             }
             AddSpells(documentHelper);

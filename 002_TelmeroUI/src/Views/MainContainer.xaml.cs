@@ -20,6 +20,7 @@ using System.Windows.Controls;
 using Telmero.UI.Views.Confirmation;
 using ContentModel;
 using System.Windows.Threading;
+using Telmero.Storage;
 
 namespace Telmero.UI.Views {
     public partial class MainContainer : UserControl, IMainContainerView {
@@ -75,7 +76,7 @@ namespace Telmero.UI.Views {
                         _rightPanel.ClearContent();
                         Point location = _rightPanel.PointToScreen(new Point(0, 0));
                         var dialog = new ConfirmationWindow {
-                            Owner = App.Current.MainWindow,
+                            Owner = Application.Current.MainWindow,
                             Left = location.X + 006 - 20,
                             Top = location.Y + 018,
                             Confirmations = (command.Param as ConfirmationParam).Confirmations,
@@ -97,7 +98,7 @@ namespace Telmero.UI.Views {
                     });
                     Point location = _rightPanel.PointToScreen(new Point(0, 0));
                     var dialog = new LoadWindow {
-                        Owner = App.Current.MainWindow,
+                        Owner = Application.Current.MainWindow,
                         Left = location.X + 006,
                         Top = location.Y + 018
                     };
@@ -114,7 +115,7 @@ namespace Telmero.UI.Views {
                     });
                     Point location = _rightPanel.PointToScreen(new Point(0, 0));
                     var dialog = new SaveWindow {
-                        Owner = App.Current.MainWindow,
+                        Owner = Application.Current.MainWindow,
                         Left = location.X + 006,
                         Top = location.Y + 018
                     };
@@ -278,13 +279,13 @@ namespace Telmero.UI.Views {
                     }
 
                     switch (param.SlotAction) {
-                        case SlotParams.SlotActionEnum.SaveToSlot: {
-                            ActionScheduler.SaveSlot(param.GetSlotIndex());
+                        case SlotParams.SlotActionEnum.Store: {
+                            Repository.Game.ActionScheduler.SaveSlot(param.GetSlotIndex());
                         }
                         break;
 
-                        case SlotParams.SlotActionEnum.LoadFromSlot: {
-                            ActionScheduler.LoadSlot(param.GetSlotIndex());
+                        case SlotParams.SlotActionEnum.Restore: {
+                            Repository.Game.ActionScheduler.LoadSlot(param.GetSlotIndex());
                         }
                         break;
                     }
@@ -398,7 +399,7 @@ namespace Telmero.UI.Views {
                 _isNewGameStart = p.IsNewGame;
             }
 
-            ArtChache.Initialize(SystemObjects.Player);
+            ArtChache.Initialize(Repository.Game.SystemObjects.Player);
         }
         #endregion
 
@@ -443,7 +444,7 @@ namespace Telmero.UI.Views {
 
             //Set up story for new game
             if (_isNewGameStart) {
-                StorySystem.StartInitiateStory(SystemObjects.Player);
+                Repository.Game.StorySystem.StartInitiateStory(Repository.Game.SystemObjects.Player);
             }
 
             CommandParam param = new CommandParam();
@@ -455,7 +456,7 @@ namespace Telmero.UI.Views {
         }
 
         private void SendUpdateCommand() {
-            GeneralTime time = DateAndTimeSystem.CurrentDateTime;
+            GeneralTime time = Repository.Game.DateAndTimeSystem.CurrentDateTime;
             // Skips the Refresh broadcast when the current time equals the last one shown. The
             // first call sends Refresh unless the time is null, since _shownTime starts null.
             if (_shownTime == time) {
@@ -489,7 +490,7 @@ namespace Telmero.UI.Views {
 
                     var dialog = new EnchantWindow {
                         EnchantParam = command.Param as CommandParam,
-                        Owner = App.Current.MainWindow,
+                        Owner = Application.Current.MainWindow,
                     };
 
                     // Offsets are relative to this control's screen origin. For example, an origin
@@ -509,7 +510,7 @@ namespace Telmero.UI.Views {
 
                     var dialog = new ArtificingWindow {
                         ArtificeParam = command.Param as CommandParam,
-                        Owner = App.Current.MainWindow
+                        Owner = Application.Current.MainWindow
                     };
 
                     Point location = PointToScreen(new Point(0, 0));
@@ -569,7 +570,7 @@ namespace Telmero.UI.Views {
 
         private void ShowDisplayWindow(ICommand command) {
             var window = new DisplayWindow {
-                Owner = App.Current.MainWindow
+                Owner = Application.Current.MainWindow
             };
             // The window is built and positioned before the switch. A command key not handled
             // below never shows it.
@@ -660,7 +661,7 @@ namespace Telmero.UI.Views {
             if (_selectedButtonIndex != 2) {
                 ResetState();
                 var p = new CommandParam();
-                p.SetValue("Mode", InventoryMode.Browse);
+                p.SetValue("Mode", InventoryMode.SetInventory);
                 CommandDispatcher.Instance.SendCommand(this,
                                                        new Command(CommandEnum.DisplayInventory, p));
             }

@@ -10,6 +10,7 @@ using Telmero.Core.Interfaces;
 using Telmero.Common.View;
 using Telmero.UI.Controls;
 using Telmero.Common.Commands;
+using ICommand = Telmero.Common.Commands.ICommand;
 using Telmero.UI.Views.Wizard;
 using Telmero.Storage;
 using Telmero.GameSystems;
@@ -61,8 +62,8 @@ namespace Telmero.UI.Views
         }
 
         /// <summary>
-        /// Only the page-switch commands and UpdateCommand are handled here. Any other command is
-        /// ignored.
+        /// Only the page-switch commands and the pages' state reports are handled here. Any other
+        /// command is ignored.
         /// </summary>
         public void Process(IView source, ICommand command)
         {
@@ -75,8 +76,20 @@ namespace Telmero.UI.Views
                 case CommandEnum.ShowWizard5:
                     SetContentView(ViewHelper.GetViewIdentity(command.CommandKey));
                     break;
+                // The pages report their state under these names as well.
                 case CommandEnum.UpdateCommand:
+                case CommandEnum.UpdateView:
+                case CommandEnum.UpdateWizardParameters:
+                case CommandEnum.WizardSetParams:
                     OnUpdateCommand(command);
+                    break;
+                // Page 3 leaves past its last background type to page 4, and before its first
+                // back to page 2.
+                case CommandEnum.NewGame:
+                    SetContentView(ViewIdentity.Wizard4);
+                    break;
+                case CommandEnum.GoToStart:
+                    SetContentView(ViewIdentity.Wizard2);
                     break;
             }
         }

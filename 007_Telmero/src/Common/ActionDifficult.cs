@@ -13,6 +13,12 @@ namespace Telmero.Common
         Normal,
         Easy,
         Trivial,
-        Automatic
+        Automatic,
+        /// <summary>
+        /// Not a rating of any roll: None stands for no action at all, and VeryDifficult is a
+        /// colour step the UI keeps beside Impossible. Nothing in the game logic returns them.
+        /// </summary>
+        None,
+        VeryDifficult
     }
 }

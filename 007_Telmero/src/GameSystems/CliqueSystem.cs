@@ -515,7 +515,7 @@ namespace Telmero.GameSystems
 				var inOutParam = new CommandParam();
 				inOutParam.SetValue("CliqueName", defaultCliqueName);
 
-				var command = new Command { CommandKey = CommandEnum.SettingPlayerCliqueName, Param = inOutParam };
+				var command = new Command { CommandKey = CommandEnum.ShowCliqueNameConfirmation, Param = inOutParam };
 				CommandDispatcher.Instance.SendCommand(null, command);
 
 				return (string)inOutParam.GetValue("CliqueName");

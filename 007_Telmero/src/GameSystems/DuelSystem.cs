@@ -240,7 +240,7 @@ namespace Telmero.GameSystems
             Duel duel = GetDuelForDuelist(GetDuelist(itemResolveInfo));
             if (duel == null)
                 return SystemExecutionResult.DefaultFailure;
-            if (duel.SetLocation(entity as Location) != DuelStatus.Failure)
+            if (duel.SetLocation(entity as Location) != DuelStatus.Success)
                 return SystemExecutionResult.DefaultFailure;
             return SystemExecutionResult.Success;
         }

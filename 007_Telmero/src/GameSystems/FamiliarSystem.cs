@@ -90,6 +90,15 @@ namespace Telmero.GameSystems
             if (needRename)
             {
                 character.Familiar = familiar;
+                // The player names the familiar in the familiar name confirmation, which writes
+                // the name back into the same param.
+                if (character == Repository.Game.SystemObjects.Player)
+                {
+                    var inOutParam = new Telmero.Common.Commands.CommandParam();
+                    inOutParam.SetValue(Telmero.Common.Commands.CommandParam.FamilarNameKey, familiar.Name);
+                    Telmero.Common.Commands.CommandDispatcher.Instance.SendCommand(null, new Telmero.Common.Commands.Command { CommandKey = Telmero.Common.Commands.CommandEnum.ShowFamilarNameConfirmation, Param = inOutParam });
+                    familiar.Name = inOutParam.GetStringValue(Telmero.Common.Commands.CommandParam.FamilarNameKey);
+                }
             }
             else
             {

@@ -17,7 +17,11 @@ namespace Telmero.Resolving
         Condition,
         EncapsulatedTarget,
         Options,
-        Secondary,
+        /// <summary>
+        /// The section of the actor a selection is attached to, the effect's resolved target
+        /// (ResolveProcessingState keeps it under Target).
+        /// </summary>
+        Secondary = Target,
         Source
     }
 }

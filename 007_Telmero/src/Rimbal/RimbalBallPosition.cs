@@ -18,7 +18,17 @@ namespace Telmero.Rimbal
         /// <summary>
         /// Положение мяча, при котором активных/пассивных команд нет
         /// </summary>
-        Tabula 
+        Tabula,
 
+        /// <summary>
+        /// Field spots the rimbal UI draws the ball at; the game logic never moves the ball to
+        /// them.
+        /// </summary>
+        Center,
+        Center1_2,
+        Center2_2,
+        Left1_2,
+        Left2_2,
+        Middle2_2
     }
 }

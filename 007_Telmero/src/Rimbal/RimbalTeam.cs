@@ -373,8 +373,10 @@ namespace Telmero.Rimbal
 
 		private AttributeType GetRandomAttributeType()
 		{
-			Array attrTypes = Enum.GetValues(typeof(AttributeType));
-			return (AttributeType)attrTypes.GetValue(RandomGenerator.Next(attrTypes.Length));
+			// Only the seven attributes that have a statistic can lose a point.
+			AttributeType[] attrTypes = { AttributeType.Fitness, AttributeType.Finesse, AttributeType.Charm, AttributeType.Strength,
+				AttributeType.Intelligence, AttributeType.Insight, AttributeType.Luck };
+			return attrTypes[RandomGenerator.Next(attrTypes.Length)];
 		}
 
 		private ActorSkill GetRandomSubSkill(ActorSkill parentSkill)

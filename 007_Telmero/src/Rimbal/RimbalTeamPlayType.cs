@@ -21,6 +21,19 @@ namespace Telmero.Rimbal
         Check,
         Foul,
         Guard,
-        Fatigue
+        Fatigue,
+        /// <summary>
+        /// Play types the rimbal UI names; no team play of these types is created by the game
+        /// logic.
+        /// </summary>
+        Offence,
+        Defence,
+        Heal,
+        Recover,
+        Block,
+        Cure,
+        Attack,
+        UseCommandItem,
+        Combo
     }
 }

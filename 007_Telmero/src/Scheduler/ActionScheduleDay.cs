@@ -177,6 +177,24 @@ namespace Telmero.Scheduler
             return null;
         }
 
+        /// <summary>
+        /// The phase the player is choosing an action for on this day: the first of morning,
+        /// afternoon and evening whose slot exists and can still be changed (see
+        /// CanChangeAction). None when every slot is fixed.
+        /// </summary>
+        public PhaseAM GetCurrentSelectionPhase()
+        {
+            PhaseAM[] phases = new PhaseAM[] { PhaseAM.Morning, PhaseAM.Afternoon, PhaseAM.Evening };
+            foreach (PhaseAM phase in phases)
+            {
+                if (GetSchedulerItem(phase) != null && CanChangeAction(phase))
+                {
+                    return phase;
+                }
+            }
+            return PhaseAM.None;
+        }
+
         public void ResetDefaultActions(bool setDetention)
         {
             ResetDefaultActions(PhaseAM.Morning, setDetention);

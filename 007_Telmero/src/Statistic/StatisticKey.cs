@@ -11,7 +11,7 @@ namespace Telmero.Statistic
         /// </summary>
         Unknown = 0,
         /// <summary>
-        /// Scalar stats run from 1 through 50, ending at MeritTotal. Values 51 to 127 are unused,
+        /// Scalar stats run from 1 through 68, ending at KnapsackMass. Values 69 to 127 are unused,
         /// so new scalar keys can be added here without renumbering.
         /// </summary>
         Strength,
@@ -64,6 +64,28 @@ namespace Telmero.Statistic
         Range,
         ExtraCredit,
         MeritTotal,
+        Allowance,
+        DurabilityStep,
+        Hits,
+        VitalityStep,
+        /// <summary>
+        /// Scalar keys named by the UI's attribute and status panels. Nothing in the game logic
+        /// sets them, so they read 0 unless an effect modifies them.
+        /// </summary>
+        Perception,
+        Knowledge,
+        Mind,
+        Agility,
+        Endurance,
+        Force,
+        Will,
+        Condition,
+        SightCondition,
+        SightExtension,
+        SightVariability,
+        HearingRange,
+        SmellRange,
+        KnapsackMass,
         /// <summary>
         /// This explicit 128 starts a second block. The following members count up from it, ending
         /// with Location at 174.
@@ -118,10 +140,6 @@ namespace Telmero.Statistic
         /// Anything appended after Location must stay at or below 255, which is the byte limit.
         /// </summary>
         Location,
-        Allowance,
-        DurabilityStep,
-        Hits,
-        VitalityStep,
         abilityStats,
         aiEffectStats,
         aiGoalStats,
@@ -148,6 +166,10 @@ namespace Telmero.Statistic
         regionLocationStats,
         skillStats,
         spellStats,
-        studyStats
+        studyStats,
+        /// <summary>
+        /// Key the location selection tooltip asks effects for; nothing sets it.
+        /// </summary>
+        CMLocationDescription
     }
 }

@@ -6,6 +6,7 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Telmero.UI.Controls;
+using TextBlock = System.Windows.Controls.TextBlock;
 using Telmero.Wrappers;
 using Telmero.Common.Commands;
 using Telmero.Storage;

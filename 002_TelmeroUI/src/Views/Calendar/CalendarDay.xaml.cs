@@ -61,7 +61,7 @@ namespace Telmero.UI.Views.Calendar
                 {
                     dayCaption.Color = Brushes.Blue;
                 }
-                else if ((_day.Date.Date.DayOfWeek == DayOfWeekAM.saturday) || (_day.Date.Date.DayOfWeek == DayOfWeekAM.sunday))
+                else if ((_day.Date.Date.DayOfWeek == DayOfWeekAM.Saturday) || (_day.Date.Date.DayOfWeek == DayOfWeekAM.Sunday))
                 {
                     dayCaption.Color = Brushes.Green;
                 }

@@ -100,7 +100,7 @@ namespace Telmero.UI.Views.Calendar
     {
       this._phemesListBox.Items.Clear();
 
-      List<PersistEntity> pheme = Repository.Game.CharacterSystem.GetValues(Repository.Game.SystemObjects.Player, StatisticKey.KnownPhemes);
+      List<PersistEntity> pheme = Repository.Game.CharacterSystem.GetValues(Repository.Game.SystemObjects.Player, StatisticKey.Phemes);
 
       if (pheme.Count > 0)
       {

@@ -37,7 +37,7 @@ namespace Telmero.UI.Views.Clock
 			get { return ViewIdentity.Clock; }
 		}
 
-		public Common.View.IViewState ViewState
+		public Telmero.Common.View.IViewState ViewState
 		{
 			get { return null; }
 			set
@@ -56,7 +56,7 @@ namespace Telmero.UI.Views.Clock
 		/// <summary>
 		/// The display refreshes only when a WizardSetParams command reaches this view.
 		/// </summary>
-		public void Process (Common.View.IView source, Common.Commands.ICommand command)
+		public void Process (Telmero.Common.View.IView source, Telmero.Common.Commands.ICommand command)
 		{
 			switch (command.CommandKey)
 			{
@@ -66,7 +66,7 @@ namespace Telmero.UI.Views.Clock
 			}
 		}
 
-		public void Initialize (Common.Commands.ICommandParam param)
+		public void Initialize (Telmero.Common.Commands.ICommandParam param)
 		{
 		}
 
@@ -152,38 +152,38 @@ namespace Telmero.UI.Views.Clock
 			string _moonSource = "";
 			switch (moonPhase)
 			{
-				case MoonPhase.None:
+				case MoonPhase.NewFirst:
 					_moonSource =
 						"/Telmero.UI;component/Images/Base-Clock/Clock_Icones_Moon/Clock_Icones_Right_None.png";
 					break;
-				case MoonPhase.New:
+				case MoonPhase.NewSecond:
 					_moonSource =
 						"/Telmero.UI;component/Images/Base-Clock/Clock_Icones_Moon/Clock_Icones_Left_None.png";
 					break;
-				case MoonPhase.Crescent_1:
+				case MoonPhase.RiseFirstQuarter:
 					_moonSource =
 						"/Telmero.UI;component/Images/Base-Clock/Clock_Icones_Moon/Clock_Icones_Left_OneQuarter.png";
 					break;
-				case MoonPhase.Crescent_2:
+				case MoonPhase.RiseHalf:
 					_moonSource =
 						"/Telmero.UI;component/Images/Base-Clock/Clock_Icones_Moon/Clock_Icones_left_Half.png";
 					break;
-				case MoonPhase.Crescent_3:
+				case MoonPhase.RiseSecondQuarter:
 					_moonSource =
 						"/Telmero.UI;component/Images/Base-Clock/Clock_Icones_Moon/Clock_Icones_left_Three_Quarter.png";
 					break;
 				case MoonPhase.Full:
 					_moonSource = "/Telmero.UI;component/Images/Base-Clock/Clock_Icones_Moon/Clock_Icones_Full.png";
 					break;
-				case MoonPhase.Decrescent_1:
+				case MoonPhase.WaneFirstQuarter:
 					_moonSource =
 						"/Telmero.UI;component/Images/Base-Clock/Clock_Icones_Moon/Clock_Icones_Right_Three_Quarter.png";
 					break;
-				case MoonPhase.Decrescent_2:
+				case MoonPhase.WaneHalf:
 					_moonSource =
 						"/Telmero.UI;component/Images/Base-Clock/Clock_Icones_Moon/Clock_Icones_Right_Half.png";
 					break;
-				case MoonPhase.Decrescent_3:
+				case MoonPhase.WaneSecondQuarter:
 					_moonSource =
 						"/Telmero.UI;component/Images/Base-Clock/Clock_Icones_Moon/Clock_Icones_Right_OneQuarter.png";
 					break;
@@ -259,7 +259,7 @@ namespace Telmero.UI.Views.Clock
 
 		private string GetDateName (DateAM date)
 		{
-			if (date.DayOfWeek == DayOfWeekAM.DayOfRest)
+			if (date.DayOfWeek == DayOfWeekAM.none)
 			{
 				return "H";
 			}

@@ -91,8 +91,8 @@ namespace Telmero.UI.Views.Common
 		/// </summary>
 		private Brush ColorStress(PersonalizedActor actor)
 		{
-			if (Storage.Repository.Game.StatisticSystem.GetEntityStatistic(actor).GetValue(StatisticKey.Stress_Current) >
-				Storage.Repository.Game.StatisticSystem.GetEntityStatistic(actor).GetValue(StatisticKey.Stress_Max))
+			if (Storage.Repository.Game.StatisticSystem.GetEntityStatistic(actor).GetValue(StatisticKey.StressLevel) >
+				Storage.Repository.Game.StatisticSystem.GetEntityStatistic(actor).GetValue(StatisticKey.StressMaximum))
 			{
 				return Brushes.Red;
 			}
@@ -103,8 +103,8 @@ namespace Telmero.UI.Views.Common
 		/// </summary>
 		private Brush ColorVitality(PersonalizedActor actor)
 		{
-			if (Storage.Repository.Game.StatisticSystem.GetEntityStatistic(actor).GetValue(StatisticKey.Vitality_Current) <
-				Storage.Repository.Game.StatisticSystem.GetEntityStatistic(actor).GetValue(StatisticKey.Vitality_Max))
+			if (Storage.Repository.Game.StatisticSystem.GetEntityStatistic(actor).GetValue(StatisticKey.VitalityLevel) <
+				Storage.Repository.Game.StatisticSystem.GetEntityStatistic(actor).GetValue(StatisticKey.VitalityMaximum))
 			{
 				return Brushes.Red;
 			}
@@ -119,7 +119,7 @@ namespace Telmero.UI.Views.Common
 			if (actor is Character)
 			{
 				Inventory inv = Storage.Repository.Game.InventorySystem.GetInventory((Character)actor);
-				if (Storage.Repository.Game.StatisticSystem.GetEntityStatistic(actor).GetValue(StatisticKey.Status_CarriedSize) > inv.SizeLimit)
+				if (Storage.Repository.Game.StatisticSystem.GetEntityStatistic(actor).GetValue(StatisticKey.Size) > inv.SizeLimit)
 				{
 					return Brushes.Red;
 				}
@@ -131,7 +131,7 @@ namespace Telmero.UI.Views.Common
 			if (actor is Character)
 			{
 				Inventory inv = Storage.Repository.Game.InventorySystem.GetInventory((Character)actor);
-				if (Storage.Repository.Game.StatisticSystem.GetEntityStatistic(actor).GetValue(StatisticKey.Status_CarriedConcealability) > inv.ConcealabilityLimit)
+				if (Storage.Repository.Game.StatisticSystem.GetEntityStatistic(actor).GetValue(StatisticKey.Concealability) > inv.ConcealabilityLimit)
 				{
 					return Brushes.Red;
 				}
@@ -140,14 +140,14 @@ namespace Telmero.UI.Views.Common
 		}
 		private string TooltipStress(PersonalizedActor actor)
 		{
-			int max = Storage.Repository.Game.StatisticSystem.GetEntityStatistic(actor).GetValue(StatisticKey.Stress_Max);
-			int current = Storage.Repository.Game.StatisticSystem.GetEntityStatistic(actor).GetValue(StatisticKey.Stress_Current);
+			int max = Storage.Repository.Game.StatisticSystem.GetEntityStatistic(actor).GetValue(StatisticKey.StressMaximum);
+			int current = Storage.Repository.Game.StatisticSystem.GetEntityStatistic(actor).GetValue(StatisticKey.StressLevel);
 			return string.Format("Your current Stress is {0}. Your Stress Maximum is {1}.", current, max);
 		}
 		private string TooltipVitality(PersonalizedActor actor)
 		{
-			int max = Storage.Repository.Game.StatisticSystem.GetEntityStatistic(actor).GetValue(StatisticKey.Vitality_Max);
-			int current = Storage.Repository.Game.StatisticSystem.GetEntityStatistic(actor).GetValue(StatisticKey.Vitality_Current);
+			int max = Storage.Repository.Game.StatisticSystem.GetEntityStatistic(actor).GetValue(StatisticKey.VitalityMaximum);
+			int current = Storage.Repository.Game.StatisticSystem.GetEntityStatistic(actor).GetValue(StatisticKey.VitalityLevel);
 			return string.Format("Your current Vitality is {0}. Your Vitality Maximum is {1}.", current, max);
 		}
 		/// <summary>

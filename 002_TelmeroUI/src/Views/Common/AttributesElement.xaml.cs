@@ -127,37 +127,37 @@ namespace Telmero.UI.Views.Common
             switch (StatisticKey)
             {
                 case StatisticKey.Perception:
-                    content = AttributeType.Knowledge;
+                    content = AttributeType.Intelligence;
                     break;
                 case StatisticKey.Knowledge:
-                    content = AttributeType.Perception;
+                    content = AttributeType.Insight;
                     break;
                 case StatisticKey.Mind:
-                    content = AttributeType.Mind;
+                    content = AttributeType.Intelligence;
                     break;
                 case StatisticKey.Agility:
-                    content = AttributeType.Agility;
+                    content = AttributeType.Finesse;
                     break;
                 case StatisticKey.Endurance:
-                    content = AttributeType.Endurance;
+                    content = AttributeType.Fitness;
                     break;
                 case StatisticKey.Force:
-                    content = AttributeType.Force;
+                    content = AttributeType.Strength;
                     break;
                 case StatisticKey.Will:
-                    content = AttributeType.Will;
+                    content = AttributeType.Resolve;
                     break;
-                case StatisticKey.Stress:
+                case StatisticKey.StressLevel:
                     // Lore entries are looked up by their name string.
                     content = Repository.Game.InformationSystem.GetNamedLore("Stress");
                     break;
-                case StatisticKey.Vitality:
+                case StatisticKey.VitalityLevel:
                     content = Repository.Game.InformationSystem.GetNamedLore("Vitality");
                     break;
-                case StatisticKey.Encumbrance:
+                case StatisticKey.Size:
                     content = Repository.Game.InformationSystem.GetNamedLore("Encumbrance");
                     break;
-                case StatisticKey.Concealment:
+                case StatisticKey.Concealability:
                     content = Repository.Game.InformationSystem.GetNamedLore("Concealment");
                     break;
                 case StatisticKey.Condition:

@@ -7,6 +7,7 @@ using System.Windows.Input;
 using Telmero.UI.Utilities;
 using ContentModel;
 using Telmero.UI.Controls;
+using TextBlock = System.Windows.Controls.TextBlock;
 
 namespace Telmero.UI.Views.Common
 {

@@ -196,7 +196,7 @@ namespace Telmero.UI.Views.Common
                     ValueIsVisible = true;
                 else
                 {
-                    if (Repository.Game.InformationSystem.GetInformationLevel(Repository.Game.SystemObjects.Player, secondSelectedObject) == InformationLevel.Complete)
+                    if (Repository.Game.InformationSystem.GetInformationLevel(Repository.Game.SystemObjects.Player, secondSelectedObject) == InformationLevel.Full)
                     {
                         ValueIsVisible = true;
                     }

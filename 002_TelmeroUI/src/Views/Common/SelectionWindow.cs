@@ -11,6 +11,7 @@ using System.ComponentModel;
 using Telmero.UI.Utilities;
 using ContentModel;
 using System.Windows.Data;
+using Telmero.Storage;
 
 namespace Telmero.UI.Views.Common
 {   
@@ -151,7 +152,7 @@ namespace Telmero.UI.Views.Common
                 };
                 Grid.SetColumn(tb, 0);
                 TextBlock tb2 = new TextBlock() { 
-                    Text = (ExamSystem.StudySystem.GetStudyLevel(SystemObjects.Player, c)).ToString(), 
+                    Text = (Repository.Game.ExamSystem.StudySystem.GetStudyLevel(Repository.Game.SystemObjects.Player, c)).ToString(), 
                     DataContext = c, 
                     VerticalAlignment = VerticalAlignment.Center, 
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch, 

@@ -101,7 +101,7 @@ namespace Telmero.UI.Views.Confirmation
                 int actionNumber = 1;
                 foreach (ActionEx action in this.Actions)
                 {
-                    var ctrl = new ActionControl(_centralWidth, action, _confirmations, ActionScheduler.GetScheduleItem((PhaseAM)(byte)actionNumber));
+                    var ctrl = new ActionControl(_centralWidth, action, _confirmations, Repository.Game.ActionScheduler.GetScheduleItem((PhaseAM)(byte)actionNumber));
                     ctrl.Changed += ctrl_Changed;
                     ctrl.WayChanged += ctrl_WayChanged;
                     // Additional options stay off for special actions, except ability or spell

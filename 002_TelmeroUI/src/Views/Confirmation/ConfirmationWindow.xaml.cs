@@ -10,6 +10,7 @@ using Telmero.GameSystems;
 using Telmero.Resolving;
 using Telmero.Wrappers;
 using System.Windows.Input;
+using Telmero.Storage;
 
 namespace Telmero.UI.Views.Confirmation
 {
@@ -163,12 +164,12 @@ namespace Telmero.UI.Views.Confirmation
                 case Key.F4:
                 case Key.F5:
                     {
-                        SlotParams.SlotActionEnum action = SlotParams.SlotActionEnum.UseAction;
+                        SlotParams.SlotActionEnum action = SlotParams.SlotActionEnum.Restore;
 
                         // Ctrl with F1–F5 assigns the slot; the key alone uses it.
                         if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
                         {
-                            action = SlotParams.SlotActionEnum.SetAction;
+                            action = SlotParams.SlotActionEnum.Store;
                         }
 
                         DoSlotAction(action, e.Key);
@@ -185,7 +186,7 @@ namespace Telmero.UI.Views.Confirmation
         /// </summary>
         public void Update(SlotParams.SlotActionEnum action)
         {
-            if (action == SlotParams.SlotActionEnum.UseAction)
+            if (action == SlotParams.SlotActionEnum.Restore)
             {
                 GameController.ResolveNextDay();
                 Confirmations = GameController.GetChoicesForResolve();

@@ -11,6 +11,7 @@ using System.Collections;
 using Common.Logger;
 using System.Windows.Input;
 using Telmero.UI.Controls;
+using TextBlock = System.Windows.Controls.TextBlock;
 using Telmero.UI.Views.Common;
 using Telmero.GameSystems;
 using System.Windows.Media;
@@ -20,6 +21,8 @@ using Telmero.Favor;
 
 namespace Telmero.UI.Views.Confirmation
 {
+    using Clique = ContentModel.Clique;
+    using Ability = ContentModel.Ability;
     public partial class EffectControl : UserControl
     {
         private ActionEx _actionEx = null;
@@ -90,7 +93,7 @@ namespace Telmero.UI.Views.Confirmation
             if (actionEx != null)
             {
                 // Without an action the name stays black, since no difficulty can be computed.
-                double diff = Repository.Game.ActionSystem.GetExecutionDifficult(actionEx, _playerChoice.EffectEx, _schedulerItem);
+                var diff = Repository.Game.ActionSystem.GetExecutionDifficult(actionEx, _playerChoice.EffectEx, _schedulerItem);
                 difficultyBrush = DifficultForegroundConverter.GetExitBrush(diff);
             }
             _actionName.Text = _playerChoice.EffectEx.GameDisplayName;

@@ -52,12 +52,12 @@ namespace Telmero.UI.Views.Confirmation
 
         public void DoSaveSlot(Key key)
         {
-            this.Confirmation.DoSlotAction(SlotParams.SlotActionEnum.SaveSlot, key);
+            this.Confirmation.DoSlotAction(SlotParams.SlotActionEnum.Store, key);
         }
 
         public void DoLoadSlot(Key key)
         {
-            this.Confirmation.DoSlotAction(SlotParams.SlotActionEnum.LoadSlot, key);
+            this.Confirmation.DoSlotAction(SlotParams.SlotActionEnum.Restore, key);
         }
     }
 }

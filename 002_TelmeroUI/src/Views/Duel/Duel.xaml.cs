@@ -244,11 +244,11 @@ namespace Telmero.UI.Views.Duel
 		/// </summary>
 		private List<ItemInstance> GetItemsForGift(Monster monster)
 		{
-			Inventory.Inventory inventory = Repository.Game.InventorySystem.GetInventory(Repository.Game.SystemObjects.Player);
+			Telmero.Inventory.Inventory inventory = Repository.Game.InventorySystem.GetInventory(Repository.Game.SystemObjects.Player);
 			var choices = new List<ItemInstance>();
 
-			// Only Intermediate information narrows the choices to the monster's preferences
-			if (Repository.Game.InformationSystem.GetInformationLevel(Repository.Game.SystemObjects.Player, monster) == InformationLevel.Intermediate)
+			// Only Full information narrows the choices to the monster's preferences
+			if (Repository.Game.InformationSystem.GetInformationLevel(Repository.Game.SystemObjects.Player, monster) == InformationLevel.Full)
 			{
 				foreach (GiftPreference preference in monster.GiftPreferences)
 				{
@@ -317,7 +317,7 @@ namespace Telmero.UI.Views.Duel
 
 			CommandDispatcher.Instance.IsSynchro = false;
 			CommandParam parameters = new CommandParam();
-			if (combatStatus == CombatStatus.NonFinished)
+			if (combatStatus == CombatStatus.Success)
 			{
 				parameters.SetValue("EndDuel", false);
 				parameters.SetValue("Duel", null);
@@ -664,7 +664,7 @@ namespace Telmero.UI.Views.Duel
 						result.AddRange(
 							from phemeEx in spellEx.AdditionalPhemes
 							where !Repository.Game.PreventSystem.IsPhemePrevented(character, phemeEx.Pheme)
-							select phemeEx);
+							select phemeEx.Pheme);
 					}
 				}
 

@@ -9,6 +9,7 @@ using Telmero.CombatAndDuel;
 using Telmero.Feedback;
 using Telmero.Storage;
 using Telmero.UI.Controls;
+using TextBlock = System.Windows.Controls.TextBlock;
 using Telmero.UI.Utilities;
 using ContentModel;
 

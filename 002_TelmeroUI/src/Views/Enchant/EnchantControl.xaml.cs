@@ -11,6 +11,7 @@ using ContentModel;
 
 namespace Telmero.UI.Views.Enchant
 {
+    using Ability = ContentModel.Ability;
     public partial class EnchantControl : UserControl
     {
         public event EventHandler Enchanted;

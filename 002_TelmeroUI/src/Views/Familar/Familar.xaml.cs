@@ -141,7 +141,7 @@ namespace Telmero.UI.Views.Familar
             if (IsFullInformationAccessed(familar))
             {
                 documentHelper.AddHeader("Spells");
-                List<PersistEntity> spells = Repository.Game.CharacterSystem.GetValues(familar, StatisticKey.Spell);
+                List<PersistEntity> spells = Repository.Game.CharacterSystem.GetValues(familar, StatisticKey.Spells);
                 // Sorted in place by display name before listing.
                 spells.Sort(CompareEntities);
                 documentHelper.AddList(spells, true);
@@ -153,7 +153,7 @@ namespace Telmero.UI.Views.Familar
             if (IsFullInformationAccessed(familar))
             {
                 documentHelper.AddHeader("Phemes");
-                List<PersistEntity> phemes = Repository.Game.CharacterSystem.GetValues(familar, StatisticKey.Pheme);
+                List<PersistEntity> phemes = Repository.Game.CharacterSystem.GetValues(familar, StatisticKey.Phemes);
                 phemes.Sort(CompareEntities);
                 documentHelper.AddList(phemes, true);
             }
@@ -164,7 +164,7 @@ namespace Telmero.UI.Views.Familar
             if (IsFullInformationAccessed(familar))
             {
                 documentHelper.AddHeader("Abilities");
-                List<PersistEntity> abilities = Repository.Game.CharacterSystem.GetValues(familar, StatisticKey.Ability);
+                List<PersistEntity> abilities = Repository.Game.CharacterSystem.GetValues(familar, StatisticKey.Abilities);
                 abilities.Sort(CompareEntities);
                 documentHelper.AddList(abilities, true);
 
@@ -216,12 +216,12 @@ namespace Telmero.UI.Views.Familar
             if (Repository.Game.InformationSystem.IsPropertyAvailable(familar, "Attributes"))
             {
                 documentHelper.AddHeader("Attributes");
-                TableRowGroup tableGroup = documentHelper.AddLinksTable(familar.Attributes);
+                TableRowGroup tableGroup = documentHelper.AddLinksTable((System.Collections.ICollection)familar.Attributes);
                 object informationObjective = Repository.Game.InformationSystem.GetNamedLore("Stress");
                 FlowDocumentHelper.ParameterCell stressParam1 = 
                     new FlowDocumentHelper.ParameterCell("Stress", informationObjective, true);
                 FlowDocumentHelper.ParameterCell stressParam2 =
-                    new FlowDocumentHelper.ParameterCell(Repository.Game.StatisticSystem.GetEntityStatistic(familar).GetValue(StatisticKey.Stress).ToString(),
+                    new FlowDocumentHelper.ParameterCell(Repository.Game.StatisticSystem.GetEntityStatistic(familar).GetValue(StatisticKey.StressLevel).ToString(),
                         null, false);
                 documentHelper.AddLinkTableRow(tableGroup, new FlowDocumentHelper.ParameterCell[2]
                 {
@@ -245,7 +245,7 @@ namespace Telmero.UI.Views.Familar
         private static bool IsFullInformationAccessed(PersistEntity entity)
         {
             return Repository.Game.InformationSystem.GetInformationLevel(Repository.Game.SystemObjects.Player as ContentModel.Character,
-                entity) == InformationLevel.FullInformation;
+                entity) == InformationLevel.Full;
         }
 
         #region IFontFormatter Members

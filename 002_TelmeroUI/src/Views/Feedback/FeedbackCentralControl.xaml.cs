@@ -358,7 +358,7 @@ namespace Telmero.UI.Views.Feedback
 
             private XmlNode CreateParentApprovalElement(XmlElement element)
             {
-                object parentApproval = Repository.Game.StatisticSystem.GetEntityValue(Repository.Game.SystemObjects.Player, StatisticKey.ParentApproval);
+                object parentApproval = Repository.Game.StatisticSystem.GetEntityValue(Repository.Game.SystemObjects.Player, StatisticKey.ParentalApproval);
                 element.InnerText = string.Format("Parent Approval: {0}", parentApproval);
                 return element;
             }
@@ -458,7 +458,7 @@ namespace Telmero.UI.Views.Feedback
 
                     nameCell.Blocks.Add(this.GetFormattedParagraph(college.DisplayName));
                     // The merit value is shown through its ToString, with no extra formatting.
-                    valueCell.Blocks.Add(this.GetFormattedParagraph(Repository.Game.StatisticSystem.GetEntityValue(college, StatisticKey.CollegiateMerit).ToString()));
+                    valueCell.Blocks.Add(this.GetFormattedParagraph(Repository.Game.StatisticSystem.GetEntityValue(college, StatisticKey.MeritTotal).ToString()));
                 }
             }
 

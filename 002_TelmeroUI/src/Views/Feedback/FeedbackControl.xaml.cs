@@ -3,6 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Telmero.UI.Utilities;
 using Telmero.Common.Commands;
+using ICommand = Telmero.Common.Commands.ICommand;
 using Telmero.Core.Interfaces;
 using Telmero.Common.View;
 using Telmero.Feedback;

@@ -13,6 +13,7 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.Windows.Media.TextFormatting;
 using Telmero.UI.Controls;
+using TextBlock = System.Windows.Controls.TextBlock;
 using System.Windows.Threading;
 using Common;
 using ContentModel;

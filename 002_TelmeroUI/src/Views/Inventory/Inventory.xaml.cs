@@ -16,6 +16,7 @@ using Telmero.Inventory;
 using Telmero.Statistic;
 using Telmero.Storage;
 using Telmero.UI.Controls;
+using TextBlock = System.Windows.Controls.TextBlock;
 using Telmero.UI.Utilities;
 using Telmero.UI.Views.Common;
 using Telmero.UI.Views.Shop;

@@ -37,6 +37,7 @@ using ICommand = Telmero.Common.Commands.ICommand;
 
 namespace Telmero.UI.Views.LeftPanel
 {
+	using Ability = ContentModel.Ability;
 	/// <summary>
 	/// Interaction logic for LeftPanelContentAbilities.xaml
 	/// </summary>
@@ -146,14 +147,14 @@ namespace Telmero.UI.Views.LeftPanel
 			emotions.Sort(CompareEntities);
 			CreateList(agendaDocument, "EMOTIONS", emotions);
 
-			List<PersistEntity> abilities = characterSystem.GetValues(player, Statistic.StatisticKey.Possession);
+			List<PersistEntity> abilities = characterSystem.GetValues(player, Statistic.StatisticKey.Abilities);
 			// Abilities merge Possession values with persistent abilities, then sort once, so both
 			// kinds are ordered together by display name.
 			abilities.AddRange(characterSystem.GetPersistentAbilities(player).OfType<PersistEntity>());
 			abilities.Sort(CompareEntities);
 			CreateList(agendaDocument, "ABILITIES", abilities);
 
-			List<PersistEntity> actions = characterSystem.GetValues(player, Statistic.StatisticKey.Action);
+			List<PersistEntity> actions = characterSystem.GetValues(player, Statistic.StatisticKey.Actions);
 			actions.Sort(CompareEntities);
 			CreateList(agendaDocument, "ACTIONS", actions);
 

@@ -205,7 +205,7 @@ namespace Telmero.UI.Views.LeftPanel
                             EntityStatistic statistic = Repository.Game.StatisticSystem.GetEntityStatistic(item);
                             // Integer division truncates toward zero and the sign is then dropped,
                             // e.g. -12 gives 3 and 3 gives 0.
-                            int durabilityMagnitude = statistic.GetValue(StatisticKey.DurabilityMagnitude) / 4;
+                            int durabilityMagnitude = statistic.GetValue(StatisticKey.Durability) / 4;
                             if(durabilityMagnitude < 0)
                                 durabilityMagnitude *= -1;
 

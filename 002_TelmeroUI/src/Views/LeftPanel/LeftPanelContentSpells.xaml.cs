@@ -33,7 +33,7 @@ namespace Telmero.UI.Views.LeftPanel
 
         public Telmero.Common.View.ViewIdentity ViewIdentity
         {
-            get { return Common.View.ViewIdentity.LeftPanelContentSpell; }
+            get { return Telmero.Common.View.ViewIdentity.LeftPanelContentSpell; }
         }
 
         /// <summary>
@@ -117,7 +117,7 @@ namespace Telmero.UI.Views.LeftPanel
             {
                 List<PersistEntity> entities;
 
-                entities = Repository.Game.CharacterSystem.GetValues(player, StatisticKey.ActivedSpells);
+                entities = Repository.Game.CharacterSystem.GetValues(player, StatisticKey.Spells);
                 // Sorted by display name with the culture-sensitive string.Compare.
                 entities.Sort(new System.Comparison<PersistEntity>(CompareEntities));
 
@@ -127,7 +127,7 @@ namespace Telmero.UI.Views.LeftPanel
             {
                 List<PersistEntity> entities;
 
-                entities = Repository.Game.CharacterSystem.GetValues(player, StatisticKey.ActivedPheme);
+                entities = Repository.Game.CharacterSystem.GetValues(player, StatisticKey.Phemes);
                 entities.Sort(new System.Comparison<PersistEntity>(CompareEntities));
 
                 CreateList(doc, "PHEMES", entities);

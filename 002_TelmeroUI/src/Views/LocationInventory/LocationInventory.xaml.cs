@@ -7,6 +7,7 @@ using Telmero.Core.Interfaces;
 using Telmero.Inventory;
 using Telmero.Storage;
 using Telmero.UI.Controls;
+using TextBlock = System.Windows.Controls.TextBlock;
 using Telmero.UI.Views.Common;
 using Telmero.UI.Views.Common.DragManager;
 using ContentModel;
@@ -94,7 +95,7 @@ namespace Telmero.UI.Views.LocationInventory
             if(_location != null)
             {
                 Player player = Repository.Game.SystemObjects.Player;
-                Inventory.Inventory playerInventory = Repository.Game.InventorySystem.GetInventory(player);
+                Telmero.Inventory.Inventory playerInventory = Repository.Game.InventorySystem.GetInventory(player);
                 _headerTextBlock.Text = _location.GameDisplayName;
 
                 // Unhook the manager that is being replaced so it no longer drives this view's

@@ -15,6 +15,7 @@ using ContentModel;
 using Telmero.Core.Data;
 using Telmero.Core.Adapters;
 using Telmero.UI.Controls;
+using TextBlock = System.Windows.Controls.TextBlock;
 using System.ComponentModel;
 
 using ICommand = Telmero.Common.Commands.ICommand;

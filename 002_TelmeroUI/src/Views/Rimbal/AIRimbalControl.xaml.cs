@@ -37,7 +37,7 @@ namespace Telmero.UI.Views.Rimbal
         {
             this.UpdateAttribute(this._strength, AttributeType.Strength);
             this.UpdateAttribute(this._luck, AttributeType.Luck);
-            this.UpdateAttribute(this._intellege, AttributeType.Intellege);
+            this.UpdateAttribute(this._intellege, AttributeType.Intelligence);
             this.UpdateAttribute(this._insight, AttributeType.Insight);
 
             this.UpdateAttribute(this._fitness, AttributeType.Fitness);

@@ -112,7 +112,7 @@ namespace Telmero.UI.Views.Rimbal
         {
             UpdateAttribute(_strength, AttributeType.Strength);
             UpdateAttribute(_luck, AttributeType.Luck);
-            UpdateAttribute(_intellege, AttributeType.Intellect);
+            UpdateAttribute(_intellege, AttributeType.Intelligence);
             UpdateAttribute(_insight, AttributeType.Insight);
 
             UpdateAttribute(_fitness, AttributeType.Fitness);
@@ -257,9 +257,9 @@ namespace Telmero.UI.Views.Rimbal
             switch (teamPlay.PlayType)
             {
                 case RimbalTeamPlayType.Spell:
-                    // Spells come from the chosen character's rimbal spell statistic. With no
+                    // Spells come from the chosen character's spell statistic. With no
                     // spells the target is cleared.
-                    List<PersistEntity> spells = Repository.Game.CharacterSystem.GetValues(character, StatisticKey.RimbalSpellList);
+                    List<PersistEntity> spells = Repository.Game.CharacterSystem.GetValues(character, StatisticKey.Spells);
                     if (spells.Count > 0)
                     {
                         _keyPlayTarget.SourceObjects = spells;

@@ -164,7 +164,7 @@ namespace Telmero.UI.Views.Rimbal
             rimbalRulesWindow.Left = (System.Windows.SystemParameters.FullPrimaryScreenWidth - rimbalRulesWindow.Width) / 2 + 1;
             rimbalRulesWindow.Top = 500;
             rimbalRulesWindow.WindowStartupLocation = WindowStartupLocation.Manual;
-            rimbalRulesWindow.Owner = App.Current.MainWindow;
+            rimbalRulesWindow.Owner = Application.Current.MainWindow;
             // This is modal, so the caller waits until the window is closed.
             rimbalRulesWindow.ShowDialog();
         }
@@ -211,7 +211,7 @@ namespace Telmero.UI.Views.Rimbal
             RimbalGameResult result = _playerTeam.Go();
 
             // The field is redrawn only when the round succeeded.
-            if(result.Result == RimbalResult.Success)
+            if(result.Result == RimbalResult.NextRound)
             {
                 UpdateBall();
                 UpdateScore();
@@ -224,7 +224,7 @@ namespace Telmero.UI.Views.Rimbal
             CommandDispatcher.Instance.SendCommand(null, new Command { CommandKey = CommandEnum.UpdateCommand });
             ShowFeedBack(result, timeBeforeRound);
 
-            if (result.Result != RimbalResult.Success)
+            if (result.Result != RimbalResult.NextRound)
             {
                 EndRimbal();
                 return;

@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Telmero.UI.Controls;
+using TextBlock = System.Windows.Controls.TextBlock;
 using ContentModel;
 
 namespace Telmero.UI.Views.Rimbal

@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Controls;
 using Telmero.DateAndTime;
+using Telmero.Storage;
 
 namespace Telmero.UI.Views.Rimbal
 {
@@ -21,7 +22,7 @@ namespace Telmero.UI.Views.Rimbal
         /// </summary>
         public void Update()
         {
-            RimbalTime time = RimbalSystem.CurrentGame.Time;
+            RimbalTime time = Repository.Game.RimbalSystem.CurrentGame.Time;
             Int32 counter = 1;
             for (; counter < time.Order; counter++)
                 if (counter <= 13)

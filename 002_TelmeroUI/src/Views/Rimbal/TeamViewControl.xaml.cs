@@ -44,7 +44,7 @@ namespace Telmero.UI.Views.Rimbal
             List<ContentModel.Character> players = _team.FieldPlayers;
             for (rowNumber = 0; rowNumber < players.Count; rowNumber++)
             {
-                AppendMember(players[rowNumber], players[rowNumber] == _team.Captain, GetPlayerType(players[rowNumber], PlayerType.FieldPlayer), rowNumber + 1);
+                AppendMember(players[rowNumber], players[rowNumber] == _team.Captain, GetPlayerType(players[rowNumber], PlayerType.Default), rowNumber + 1);
             }
             _reserved.HorizontalAlignment = _teamCaption.HorizontalAlignment;
             Grid.SetRow(_reserved, rowNumber+1);
@@ -53,13 +53,13 @@ namespace Telmero.UI.Views.Rimbal
             int reservedRow = 0;
             for (reservedRow = 0; reservedRow < _team.Reserved.Count; reservedRow++)
             {
-                AppendMember(_team.Reserved[reservedRow], false, GetPlayerType(_team.Reserved[reservedRow], PlayerType.Reserved), rowNumber + 2 + reservedRow);
+                AppendMember(_team.Reserved[reservedRow], false, GetPlayerType(_team.Reserved[reservedRow], PlayerType.Reserve), rowNumber + 2 + reservedRow);
             }
             // After its loop, reservedRow equals Reserved.Count, so penalised players start right
             // after the last reserve.
             for (int penaltedRow = 0; penaltedRow < _team.Penalted.Count; penaltedRow++)
             {
-                AppendMember(_team.Penalted[penaltedRow], false, GetPlayerType(_team.Penalted[penaltedRow], PlayerType.Penalted), rowNumber + 2 + reservedRow + penaltedRow);
+                AppendMember(_team.Penalted[penaltedRow], false, GetPlayerType(_team.Penalted[penaltedRow], PlayerType.Penalty), rowNumber + 2 + reservedRow + penaltedRow);
             }
             Grid.SetRow(_teamName, 10);
             Grid.SetColumn(_teamName, 1);
@@ -73,7 +73,7 @@ namespace Telmero.UI.Views.Rimbal
         {
             if (_team.Red.Contains(character))
             {
-                return PlayerType.Red;
+                return PlayerType.Injure;
             }
             return playerType;
         }

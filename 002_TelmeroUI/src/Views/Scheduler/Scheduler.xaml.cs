@@ -8,6 +8,7 @@ using Telmero.Core.Interfaces;
 using Telmero.Common.View;
 using Telmero.UI.Controls;
 using Telmero.Common.Commands;
+using ICommand = Telmero.Common.Commands.ICommand;
 using Telmero.UI.Views.Calendar;
 using Telmero.GameSystems;
 using Telmero.Resolving;

@@ -177,7 +177,7 @@ namespace Telmero.UI.Views.Shop {
             _itemDescription.Document = this.GetFlowDocument(null);
 
             // Отображает текущее количество денег игрока
-            _yourMoneyLabel.Text = String.Format("{0} $", Repository.Game.StatisticSystem.GetEntityValue(currentPlayer, StatisticKey.PlayerKey_Money).ToString());
+            _yourMoneyLabel.Text = String.Format("{0} $", Repository.Game.StatisticSystem.GetEntityValue(currentPlayer, StatisticKey.Money).ToString());
             this.UpdateItemsForBuyInformation();
         }
 
@@ -280,7 +280,7 @@ namespace Telmero.UI.Views.Shop {
                 }
             }
             // Money is read back from the statistic system because the purchases changed it.
-            _yourMoneyLabel.Text = String.Format("{0} $", Repository.Game.StatisticSystem.GetEntityValue(currentPlayer, StatisticKey.PlayerKey_Money).ToString());
+            _yourMoneyLabel.Text = String.Format("{0} $", Repository.Game.StatisticSystem.GetEntityValue(currentPlayer, StatisticKey.Money).ToString());
             this.UpdateLists();
             this.UpdateItemsForBuyInformation();
         }
@@ -318,7 +318,7 @@ namespace Telmero.UI.Views.Shop {
             this.SoldItems(player, ItemsForSoldInKnapsack);
             this.SoldItems(player, ItemsForSoldInWardrobe);
             this.SoldItems(player, ItemsForSoldInPaperdoll);
-            _yourMoneyLabel.Text = String.Format("{0} $", Repository.Game.StatisticSystem.GetEntityValue(player, StatisticKey.PlayerKey_Money).ToString());
+            _yourMoneyLabel.Text = String.Format("{0} $", Repository.Game.StatisticSystem.GetEntityValue(player, StatisticKey.Money).ToString());
             this.UpdateLists();
             this.UpdateItemsForSoldInformation();
         }

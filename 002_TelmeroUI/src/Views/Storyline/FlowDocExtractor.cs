@@ -16,6 +16,7 @@ using ContentModel;
 
 namespace Telmero.UI.Views.Storyline
 {
+    using Lore = ContentModel.Lore;
     using Story = ContentModel.Story;
 
     /// <summary>
@@ -98,7 +99,7 @@ namespace Telmero.UI.Views.Storyline
             {
                 switch (_contentType)
                 {
-                    case StoryResult.Initial:
+                    case StoryResult.Default:
                         ParseContent(story.Text);
                         break;
                     case StoryResult.Success:
@@ -447,7 +448,7 @@ namespace Telmero.UI.Views.Storyline
         {
             switch (contentType)
             {
-                case StoryResult.Initial:
+                case StoryResult.Default:
                     return story.GetActorLink(linkId);
                 case StoryResult.Success:
                     return story.GetSuccessActorLink(linkId);
@@ -462,7 +463,7 @@ namespace Telmero.UI.Views.Storyline
         {
             switch (contentType)
             {
-                case StoryResult.Initial:
+                case StoryResult.Default:
                     return story.GetLoreLink(linkId);
                 case StoryResult.Success:
                     return story.GetSuccessLoreLink(linkId);

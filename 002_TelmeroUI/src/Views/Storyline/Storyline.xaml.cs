@@ -16,6 +16,7 @@ using Telmero.Story;
 using Telmero.Storage;
 using Telmero.Objects;
 using Telmero.UI.Controls;
+using TextBlock = System.Windows.Controls.TextBlock;
 
 namespace Telmero.UI.Views.Storyline
 {

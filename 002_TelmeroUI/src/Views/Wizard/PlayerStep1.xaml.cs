@@ -5,6 +5,7 @@ using System.Windows.Input;
 using System.Linq;
 using ContentModel;
 using Telmero.Common.Commands;
+using ICommand = Telmero.Common.Commands.ICommand;
 using Telmero.Common.View;
 using Telmero.Core.Interfaces;
 using Telmero.Core.Adapters;
@@ -57,6 +58,8 @@ namespace Telmero.UI.Views.Wizard
             switch (command.CommandKey)
             {
                 case CommandEnum.SAVE_WIZARD_DATA:
+                // What the wizard sends this page before it moves on to page 2.
+                case CommandEnum.ShowWizard2:
                     SaveData();
                     break;
             }

@@ -77,11 +77,13 @@ namespace Telmero.UI.Views.Wizard
             switch (command.CommandKey)
             {
                 case CommandEnum.GoNext:
+                case CommandEnum.WizardNext:
                     result = _adapter.NextBackgroundType();
                     if(result == false)
                         CommandDispatcher.Instance.SendCommand(this, new Command(CommandEnum.NewGame));
                     break;
                 case CommandEnum.GoBack:
+                case CommandEnum.WizardBack:
                     result = _adapter.PreviousBackgroundType();
                     if(result == false)
                         CommandDispatcher.Instance.SendCommand(this, new Command(CommandEnum.GoToStart));

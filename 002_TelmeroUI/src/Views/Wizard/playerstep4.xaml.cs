@@ -36,7 +36,7 @@ namespace Telmero.UI.Views.Wizard
 			get { return ViewIdentity.PlayerStep4; }
 		}
 
-		public Common.View.IViewState ViewState
+		public Telmero.Common.View.IViewState ViewState
 		{
 			get { return null; }
 			set
@@ -52,17 +52,19 @@ namespace Telmero.UI.Views.Wizard
 			}
 		}
 
-		public void Process (Common.View.IView source, Common.Commands.ICommand command)
+		public void Process (Telmero.Common.View.IView source, Telmero.Common.Commands.ICommand command)
 		{
 			switch (command.CommandKey)
 			{
 				case CommandEnum.WizardNextViewActivated:
+				// What the wizard sends this page before it moves on to page 5.
+				case CommandEnum.ShowWizard5:
 					SaveSelection();
 					break;
 			}
 		}
 
-		public void Initialize (Common.Commands.ICommandParam param)
+		public void Initialize (Telmero.Common.Commands.ICommandParam param)
 		{
 		}
 
@@ -98,7 +100,7 @@ namespace Telmero.UI.Views.Wizard
 			// Detached while the list is replaced. Assigning SelectedValue afterwards raises the
 			// event when the value changes, and that fills the class boxes.
 			cmbBoxCollege.SelectionChanged -= cmbBoxCollege_SelectionChanged;
-			cmbBoxCollege.ItemsSource = Repository.Game.RootDB.GetList<College>();
+			cmbBoxCollege.ItemsSource = Repository.GetList<College>();
 			cmbBoxCollege.SelectionChanged += cmbBoxCollege_SelectionChanged;
 			cmbBoxCollege.SelectedValue = player.College;
 

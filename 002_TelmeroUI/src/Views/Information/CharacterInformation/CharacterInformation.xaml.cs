@@ -1,5 +1,6 @@
 namespace Telmero.UI.Views.Information.CharacterInformation
 {
+    using static Telmero.Storage.Repository;
     using System;
     using System.Collections.Generic;
     using System.Windows;
@@ -206,7 +207,7 @@ namespace Telmero.UI.Views.Information.CharacterInformation
         {
             if (IsFullInformationAccessed(character))
             {
-                var entities = Game.CharacterSystem.GetValues(character, StatisticKey.CharacterClasses);
+                var entities = Game.CharacterSystem.GetValues(character, StatisticKey.Classes);
                 entities.Sort(this.CompareEntities);
                 this.CreateEntityList(documentHelper, "Classes", entities, true);
             }
@@ -216,7 +217,7 @@ namespace Telmero.UI.Views.Information.CharacterInformation
         {
             if (IsFullInformationAccessed(character))
             {
-                var entities = Game.CharacterSystem.GetValues(character, StatisticKey.UnlockedActions);
+                var entities = Game.CharacterSystem.GetValues(character, StatisticKey.Actions);
                 entities.Sort(this.CompareEntities);
                 this.CreateEntityList(documentHelper, "Actions", entities, true);
             }
@@ -226,7 +227,7 @@ namespace Telmero.UI.Views.Information.CharacterInformation
         {
             if (IsFullInformationAccessed(character))
             {
-                var entities = Game.CharacterSystem.GetValues(character, StatisticKey.UnlockedAbilities);
+                var entities = Game.CharacterSystem.GetValues(character, StatisticKey.Abilities);
                 entities.Sort(this.CompareEntities);
                 this.CreateEntityList(documentHelper, "Abilities", entities, true);
             }
@@ -246,7 +247,7 @@ namespace Telmero.UI.Views.Information.CharacterInformation
         {
             if (IsFullInformationAccessed(character))
             {
-                var entities = Game.CharacterSystem.GetValues(character, StatisticKey.KnownSpells);
+                var entities = Game.CharacterSystem.GetValues(character, StatisticKey.Spells);
                 entities.Sort(this.CompareEntities);
                 this.CreateEntityList(documentHelper, "Spells", entities, true);
             }
@@ -256,7 +257,7 @@ namespace Telmero.UI.Views.Information.CharacterInformation
         {
             if (IsFullInformationAccessed(character))
             {
-                var entities = Game.CharacterSystem.GetValues(character, StatisticKey.KnownPheme);
+                var entities = Game.CharacterSystem.GetValues(character, StatisticKey.Phemes);
                 entities.Sort(this.CompareEntities);
                 this.CreateEntityList(documentHelper, "Phemes", entities, true);
             }
@@ -266,7 +267,7 @@ namespace Telmero.UI.Views.Information.CharacterInformation
         {
             if (IsFullInformationAccessed(character))
             {
-                var entities = Game.CharacterSystem.GetValues(character, StatisticKey.KnownItems);
+                var entities = Game.CharacterSystem.GetValues(character, StatisticKey.ItemTemplates);
                 entities.Sort(this.CompareEntities);
                 this.CreateEntityList(documentHelper, "Items", entities, true);
             }
@@ -279,12 +280,12 @@ namespace Telmero.UI.Views.Information.CharacterInformation
             if (Game.InformationSystem.IsPropertyAvailable(character, "Attributes"))
             {
                 documentHelper.AddHeader("Attributes");
-                var collection = documentHelper.AddLinksTable(character.Attributes);
+                var collection = documentHelper.AddLinksTable((System.Collections.ICollection)character.Attributes);
                 // Stress is added as an extra row of the attributes table: its label links to the
                 // lore entry named "Stress", and its value is read from the character's
                 // statistics.
                 object stress = Game.InformationSystem.GetNamedLore("Stress");
-                documentHelper.AddLinkTableRow(collection, new[] { new FlowDocumentHelper.ParameterCell("Stress", stress, true), new FlowDocumentHelper.ParameterCell(Game.StatisticSystem.GetEntityStatistic(character).GetValue(StatisticKey.CharacterStress).ToString(), null, false) }, 0);
+                documentHelper.AddLinkTableRow(collection, new[] { new FlowDocumentHelper.ParameterCell("Stress", stress, true), new FlowDocumentHelper.ParameterCell(Game.StatisticSystem.GetEntityStatistic(character).GetValue(StatisticKey.StressLevel).ToString(), null, false) }, 0);
             }
         }
 
@@ -318,7 +319,7 @@ namespace Telmero.UI.Views.Information.CharacterInformation
         /// </summary>
         private static bool IsFullInformationAccessed(PersistEntity entity)
         {
-            return Game.InformationSystem.GetInformationLevel(Game.SystemObjects.Player, entity) == InformationLevel.FullInformationAccessed;
+            return Game.InformationSystem.GetInformationLevel(Game.SystemObjects.Player, entity) == InformationLevel.Full;
         }
 
         /// <summary>

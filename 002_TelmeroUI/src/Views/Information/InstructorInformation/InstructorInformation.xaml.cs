@@ -203,7 +203,7 @@ namespace Telmero.UI.Views.Information.InstructorInformation
 			// Classes depend on the Full information level, not on a per-property check.
 			if (Repository.Game.InformationSystem.GetInformationLevel(_instructor) == InformationLevel.Full)
 			{
-				List<PersistEntity> clazzes = Repository.Game.CharacterSystem.GetValues(_instructor, StatisticKey.Disciplines);
+				List<PersistEntity> clazzes = Repository.Game.CharacterSystem.GetValues(_instructor, StatisticKey.Classes);
 				clazzes.Sort(CompareEntities);
 				// Classes and skills are clickable entries; gift preferences are not.
 				CreateEntityList<PersistEntity>(documentHelper, "Classes", clazzes, true);

@@ -9,6 +9,7 @@ using ContentModel;
 using Telmero.Common.View;
 using Telmero.Common.Commands;
 using Telmero.UI.Utilities;
+using Telmero.Storage;
 
 namespace Telmero.UI.Views.Information.LocationInformation
 {
@@ -63,7 +64,7 @@ namespace Telmero.UI.Views.Information.LocationInformation
 
             if (_location != null)
             {
-                var region = VisitSystem.GetRegion(this._location);
+                var region = Repository.Game.VisitSystem.GetRegion(this._location);
 
                 _headerTextBlock.Text = this._location.GameDisplayName;
                 if (this._location.Visualization != null)

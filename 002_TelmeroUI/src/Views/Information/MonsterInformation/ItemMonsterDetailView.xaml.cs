@@ -23,7 +23,7 @@ namespace Telmero.UI.Views.Information.MonsterInformation
 
         public Telmero.Common.View.ViewIdentity ViewIdentity
         {
-            get { return Common.View.ViewIdentity.InformationMonster; }
+            get { return Telmero.Common.View.ViewIdentity.InformationMonster; }
         }
 
         public IViewState ViewState { get; set; }
@@ -113,22 +113,22 @@ namespace Telmero.UI.Views.Information.MonsterInformation
                 if (IsPropertyAvailable("Attributes"))
                 {
                     builder.AddHeader("Attributes");
-                    builder.AddList(_monster.Attributes, true);
+                    builder.AddList((System.Collections.ICollection)_monster.Attributes, true);
                 }
                 if (IsPropertyAvailable("Abilities"))
                 {
                     builder.AddHeader("Abilities");
-                    builder.AddList(_monster.Abilities, true);
+                    builder.AddList((System.Collections.ICollection)_monster.Abilities, true);
                 }
                 if (IsPropertyAvailable("Skills"))
                 {
                     builder.AddHeader("Skills");
-                    builder.AddList(_monster.Skills, true);
+                    builder.AddList((System.Collections.ICollection)_monster.Skills, true);
                 }
                 if (IsPropertyAvailable("GiftPreferences"))
                 {
                     builder.AddHeader("Gift Preferences");
-                    builder.AddList(_monster.GiftPreferences, true);
+                    builder.AddList((System.Collections.ICollection)_monster.GiftPreferences, true);
                 }
                 builder.AddText(" ");
             }

@@ -11,6 +11,7 @@ using Telmero.UI.Utilities;
 using Telmero.UI.Views.Common;
 using ContentModel;
 using Telmero.Common.Commands;
+using ICommand = Telmero.Common.Commands.ICommand;
 using Telmero.Common;
 using Telmero.UI.Controls;
 

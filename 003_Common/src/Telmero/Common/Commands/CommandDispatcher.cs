@@ -96,8 +96,8 @@ namespace Telmero.Common.Commands
             CommandResult = null;
 
             // Without a WPF application nothing is processed, and a synchronous send returns at
-            // once.
-            if (Application.Current == null) return;
+            // once. Where WPF itself is missing (Mono) there is no application either.
+            if (!IsApplicationRunning()) return;
             if (synchronious) IsSynchro = true;
 
             if (_mainWindow != null)
@@ -119,6 +119,31 @@ namespace Telmero.Common.Commands
                                                                    }));
                 }
             }
+        }
+
+        private static bool IsApplicationRunning()
+        {
+            try
+            {
+                return HasCurrentApplication();
+            }
+            catch (System.IO.FileNotFoundException)
+            {
+                return false;
+            }
+            catch (TypeLoadException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Kept apart so that only this method needs PresentationFramework when it is compiled.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static bool HasCurrentApplication()
+        {
+            return Application.Current != null;
         }
 
         private void Window_Closed(object sender, EventArgs e)

@@ -168,7 +168,6 @@ namespace Telmero.Common.Commands
         SHOW_PHEME,
         SHOW_REFERENCES,
         SHOW_SKILLS,
-        SlotActivate,
         SlotLoaded,
         Sound,
         START,

@@ -1,0 +1,87 @@
+using ContentModel;
+using Attribute = ContentModel.Attribute;
+
+namespace ContentBuilder
+{
+    public partial class ContentSet
+    {
+        private static readonly AttributeType[] DuelRimbalAttributes =
+        {
+            AttributeType.Fitness, AttributeType.Finesse, AttributeType.Charm, AttributeType.Strength,
+            AttributeType.Intelligence, AttributeType.Insight, AttributeType.Luck
+        };
+
+        private static readonly string[] RimbalSubskills =
+        {
+            "Move", "Score", "Cast", "Spell", "Strike", "Interfere", "Control", "Check", "Foul", "Guard", "Fatigue"
+        };
+
+        /// <summary>
+        /// Duel and rimbal: the Rimbal skill with a subskill for each play, the Duel skill the combat
+        /// rolls read, and two colleges of students, seven in the first (the player joins it as its
+        /// eighth) and eight in the second, so each college fields a rimbal team of eight.
+        /// </summary>
+        private void Add40DuelRimbalPart()
+        {
+            Skill rimbal = Add<Skill>("40.Skill.Rimbal", p => p.Name = "Rimbal");
+            foreach (string name in RimbalSubskills)
+            {
+                Skill sub = Add<Skill>("40.Skill.Rimbal." + name, p => { p.Name = name; p.Parent = rimbal; });
+                rimbal.ChildSkills.Add(sub);
+            }
+            Skill duel = Add<Skill>("40.Skill.Duel", p => p.Name = "Duel");
+
+            AddDuelRimbalCollege("Rimbal North", 7, rimbal, duel);
+            AddDuelRimbalCollege("Rimbal South", 8, rimbal, duel);
+        }
+
+        private void AddDuelRimbalCollege(string name, int students, Skill rimbal, Skill duel)
+        {
+            // The students' AI tables, empty: their owners only play, they plan nothing.
+            var personal = Add<PersonalAITable>("40.AI.Personal." + name, p => p.Name = name + " Personal");
+            var studies = Add<StudiesAITable>("40.AI.Studies." + name, p => p.Name = name + " Studies");
+            var interests = Add<InterestsAITable>("40.AI.Interests." + name, p => p.Name = name + " Interests");
+            var vendetta = Add<VendettaAITable>("40.AI.Vendetta." + name, p => p.Name = name + " Vendetta");
+            var goal = Add<GoalAITable>("40.AI.Goal." + name, p => p.Name = name + " Goal");
+            College college = Add<College>("40.College." + name, p => p.Name = name);
+            for (int i = 1; i <= students; i++)
+            {
+                string key = "40.Student." + name + "." + i;
+                int number = i;
+                Student student = Add<Student>(key, p =>
+                {
+                    p.Name = name + " Student " + number;
+                    p.FirstName = "Student" + number;
+                    p.Surname = name;
+                    p.College = college;
+                    p.Courage = number;
+                    p.PersonalAI = personal;
+                    p.StudiesAI = studies;
+                    p.InterestsAI = interests;
+                    p.VendettaAI = vendetta;
+                    p.GoalAI = goal;
+                });
+                foreach (AttributeType type in DuelRimbalAttributes)
+                {
+                    AttributeType attributeType = type;
+                    student.Attributes.Add(Add<Attribute>(key + ".Attribute." + type, p =>
+                    {
+                        p.Type = attributeType;
+                        p.Value = 5;
+                        p.Actor = student;
+                    }));
+                }
+                // Power gives the vitality (twice its value) that injuries and combat wear down.
+                student.Attributes.Add(Add<Attribute>(key + ".Attribute.Power", p =>
+                {
+                    p.Type = AttributeType.Power;
+                    p.Value = 5;
+                    p.Actor = student;
+                }));
+                student.Skills.Add(Add<MonsterSkill>(key + ".Skill.Rimbal", p => { p.Skill = rimbal; p.Value = 1; }));
+                student.Skills.Add(Add<MonsterSkill>(key + ".Skill.Duel", p => { p.Skill = duel; p.Value = 1; }));
+                college.Students.Add(student);
+            }
+        }
+    }
+}

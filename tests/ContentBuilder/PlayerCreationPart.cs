@@ -1,0 +1,35 @@
+using ContentModel;
+
+namespace ContentBuilder
+{
+    public partial class ContentSet
+    {
+        /// <summary>
+        /// What the player wizard lists: two background types with their backgrounds (a free, a
+        /// paid and a negative-cost one), the default college Vernin with its class and one class
+        /// more (with their exam dates), and the "School Survival" skill with one child skill,
+        /// which a new player learns.
+        /// </summary>
+        private void Add10PlayerCreationPart()
+        {
+            var origin = Add<BackgroundType>("PlayerCreation10.Origin", p => { p.Name = "Origin"; });
+            var family = Add<BackgroundType>("PlayerCreation10.Family", p => { p.Name = "Family"; });
+            Add<Background>("PlayerCreation10.Farmland", p => { p.Name = "Farmland"; p.Description = "Grown up on a farm."; p.BackgroundType = origin; p.BackgroundCost = 0; });
+            Add<Background>("PlayerCreation10.Harbour", p => { p.Name = "Harbour"; p.Description = "Grown up by the sea."; p.BackgroundType = origin; p.BackgroundCost = 0; });
+            Add<Background>("PlayerCreation10.Nobility", p => { p.Name = "Nobility"; p.Description = "Born to a noble house."; p.BackgroundType = origin; p.BackgroundCost = 6; });
+            Add<Background>("PlayerCreation10.Merchants", p => { p.Name = "Merchants"; p.Description = "A family of traders."; p.BackgroundType = family; p.BackgroundCost = 2; });
+            Add<Background>("PlayerCreation10.Debts", p => { p.Name = "Debts"; p.Description = "The family owes much."; p.BackgroundType = family; p.BackgroundCost = -2; });
+
+            // A class needs its exam dates: the exam calendar is made from them.
+            DateAM midterm = Get<DateAM>("Date.4.1");
+            DateAM final = Get<DateAM>("Date.8.1");
+            var vernin = Add<College>("PlayerCreation10.Vernin", p => { p.Name = "Vernin"; p.Description = "The college of the north tower."; });
+            vernin.Classes.Add(Add<Clazz>("PlayerCreation10.Basics", p => { p.Name = "Basics"; p.Description = "What every first year learns."; p.MidtermDate = midterm; p.FinalDate = final; }));
+            Add<Clazz>("PlayerCreation10.Herbs", p => { p.Name = "Herbs"; p.Description = "Plants and their uses."; p.MidtermDate = midterm; p.FinalDate = final; });
+
+            var survival = Add<Skill>("PlayerCreation10.SchoolSurvival", p => { p.Name = "School Survival"; p.Description = "Getting by at school."; });
+            var sneaking = Add<Skill>("PlayerCreation10.Sneaking", p => { p.Name = "Sneaking"; p.Description = "Moving unseen."; p.Parent = survival; });
+            survival.ChildSkills.Add(sneaking);
+        }
+    }
+}

@@ -1,0 +1,125 @@
+using System.Linq;
+using ContentModel;
+using Telmero.Statistic;
+using Telmero.Storage;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Job 8, items: the calls the Shop, Inventory, Artificing and Enchant screens make for the
+    /// player, with the merchant, ring, silver wire, amulet and Shine spell of the content.
+    /// </summary>
+    public class ItemTests
+    {
+        private static Catalog Merchant(RootObject game)
+        {
+            return game.PurchaseSystem.GetAvailiableMerchants(game.SystemObjects.Player).Single(p => p.Name == "Merchant");
+        }
+
+        private static ItemInstance OnSale(RootObject game, string name)
+        {
+            return game.PurchaseSystem.GetAvailiableItems(Merchant(game)).Single(p => p.Name == name);
+        }
+
+        private static void SetMoney(RootObject game, int money)
+        {
+            game.StatisticSystem.GetEntityStatistic(game.SystemObjects.Player).SetValue(StatisticKey.Money, money);
+        }
+
+        [Fact]
+        public void ItemIsBoughtMovedArtificedAndEnchanted()
+        {
+            RootObject game = NewGame.Create();
+            Player player = game.SystemObjects.Player;
+            var inventory = game.InventorySystem.GetInventory(player);
+            SetMoney(game, 100);
+
+            // Shop: buy the ring and the wire.
+            ItemInstance ring = OnSale(game, "Ring");
+            ItemInstance wire = OnSale(game, "Silver wire");
+            Assert.True(game.PurchaseSystem.CanBuyItem(player, ring));
+            game.PurchaseSystem.BuyItem(Merchant(game), player, ring);
+            game.PurchaseSystem.BuyItem(Merchant(game), player, wire);
+            Assert.Equal(85, game.StatisticSystem.GetEntityValue(player, StatisticKey.Money));
+            Assert.Equal(new[] { ring }, inventory.Paperdoll);
+            Assert.Equal(new[] { wire }, inventory.Backpack);
+            Assert.DoesNotContain(ring, game.PurchaseSystem.GetAvailiableItems(Merchant(game)));
+
+            // Inventory: the ring goes from the paperdoll to the wardrobe, as a drag does.
+            inventory.RemoveItemFromPaperdoll(ring);
+            inventory.AddItemToWardrobe(ring);
+            Assert.Empty(inventory.Paperdoll);
+            Assert.Equal(new[] { ring }, inventory.Wardrobe);
+
+            // Artificing: the amulet, once known, is made from the wire.
+            game.InformationSystem.Inform(player, player, Repository.GetList<Item>().Single(p => p.Name == "Amulet"));
+            var amulet = game.ArtificingSystem.GetItemExsForArtifice(player).Single();
+            // The wire in the backpack is chosen as the ingredient when the list is built.
+            Assert.Equal(new[] { wire }, game.ArtificingSystem.GetItemInstancesForIngredients(player, amulet));
+            Assert.Equal(new[] { wire }, amulet.Ingredients);
+            Assert.False(game.ArtificingSystem.CanSelectIngredient(amulet, wire));
+            ItemInstance made = game.ArtificingSystem.ArtificeItem(player, amulet);
+            Assert.Equal("Amulet", made.Name);
+            // Quality: the roll's margin 3 plus the wire's quality 2 less the amulet's 1; worth:
+            // 20 times the finishing margin 10, over 10.
+            Assert.Equal(4, made.Quality);
+            Assert.Equal(20, made.Worth);
+            Assert.Equal(new[] { made }, inventory.Backpack);
+            Assert.True(wire.IsDestroyed, "wire destroyed");
+
+            // Enchanting: the ring takes the Glow pheme and then the Shine spell made of it.
+            Pheme glow = Repository.GetList<Pheme>().Single(p => p.Name == "Glow");
+            Spell shine = Repository.GetList<Spell>().Single(p => p.Name == "Shine");
+            game.InformationSystem.Inform(player, player, glow);
+            Assert.Contains(glow, game.EnchantSystem.GetPhemesForEnchant(player));
+            game.EnchantSystem.AddPotentialPheme(glow, ring);
+            Assert.Equal(new[] { glow }, game.EnchantSystem.GetPotentialPhemes(ring));
+            Ability ability = game.EnchantSystem.EnchantSpell(player, ring, shine);
+            Assert.Equal("Shine", ability.Name);
+            Assert.Equal(3, ability.Charge);
+            Assert.Contains(ring.Abilities, p => p.Ability == ability);
+        }
+
+        [Fact]
+        public void AnItemCostingAllTheMoneyCannotBeBought()
+        {
+            RootObject game = NewGame.Create();
+            ItemInstance ring = OnSale(game, "Ring");
+
+            SetMoney(game, 10);
+            Assert.False(game.PurchaseSystem.CanBuyItem(game.SystemObjects.Player, ring));
+            SetMoney(game, 11);
+            Assert.True(game.PurchaseSystem.CanBuyItem(game.SystemObjects.Player, ring));
+        }
+
+        [Fact]
+        public void ABoughtItemIsNotRestocked()
+        {
+            RootObject game = NewGame.Create();
+            SetMoney(game, 100);
+            ItemInstance ring = OnSale(game, "Ring");
+            game.PurchaseSystem.BuyItem(Merchant(game), game.SystemObjects.Player, ring);
+
+            // The morning restock tops the merchant up from its catalog.
+            game.PurchaseSystem.Initialize();
+
+            Assert.DoesNotContain(ring, game.PurchaseSystem.GetAvailiableItems(Merchant(game)));
+        }
+
+        [Fact]
+        public void AnItemHoldsNoMorePhemesThanItsQuality()
+        {
+            RootObject game = NewGame.Create();
+            ItemInstance ring = OnSale(game, "Ring");
+            Pheme glow = Repository.GetList<Pheme>().Single(p => p.Name == "Glow");
+
+            for (int i = 0; i < 4; i++)
+            {
+                game.EnchantSystem.AddPotentialPheme(glow, ring);
+            }
+
+            Assert.Equal(3, game.EnchantSystem.GetPotentialPhemes(ring).Count);
+        }
+    }
+}

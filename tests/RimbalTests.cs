@@ -1,0 +1,94 @@
+using System.Linq;
+using ContentModel;
+using Telmero.GameSystems;
+using Telmero.Rimbal;
+using Telmero.Storage;
+using Xunit;
+
+namespace Tests
+{
+    public class RimbalTests
+    {
+        private static RootObject StartPlayerIn(string collegeName)
+        {
+            RootObject game = NewGame.Create();
+            game.CharacterCreationSystem.Initialize();
+            game.SystemObjects.Player.Name = "Ann";
+            game.SystemObjects.Player.College = College(collegeName);
+            game.CharacterCreationSystem.StartGame();
+            GameController.AISyncEvent.WaitOne();
+            return game;
+        }
+
+        private static College College(string name)
+        {
+            return Repository.GetList<College>().First(p => p.Name == name);
+        }
+
+        [Fact]
+        public void AGameIsPlayedRoundByRoundToItsResult()
+        {
+            RootObject game = StartPlayerIn("Rimbal North");
+
+            // As the Rimbal effect (RimbalImpl) starts it.
+            RimbalGameResult result = game.RimbalSystem.StartGame(College("Rimbal North"), College("Rimbal South"));
+            Assert.Equal(RimbalResult.NextRound, result.Result);
+            RimbalGame match = game.RimbalSystem.CurrentGame;
+            Assert.Same(game.SystemObjects.Player, match.PlayerTeam.Captain);
+            Assert.Equal(6, match.PlayerTeam.FieldPlayers.Count);
+            Assert.Equal(6, match.AITeam.FieldPlayers.Count);
+
+            // As PlayerRimbalControl.Go sends them to the current game: the first team play
+            // offered, Move while the ball is short of the rival port, then Score there.
+            int rounds = 0;
+            while (result.Result == RimbalResult.NextRound && rounds < 1000)
+            {
+                var plays = match.GetPossiblePlayerTeamPlayList();
+                var play = new RimbalRoundPlay { Forfeiture = false, Team = match.PlayerTeam, TeamPlay = plays[0] };
+                result = match.NextPlay(play);
+                rounds++;
+            }
+
+            Assert.True(result.Result == RimbalResult.Victory || result.Result == RimbalResult.Draw, result.Result + " after " + rounds + " rounds");
+            if (result.Result == RimbalResult.Victory)
+            {
+                Assert.Contains(result.Winner, new[] { match.PlayerTeam, match.AITeam });
+            }
+            Assert.Same(result, match.LastGameResult);
+            Assert.Same(game.DateAndTimeSystem.GeneralTimer, game.DateAndTimeSystem.CurrentTimer);
+
+            // RimbalImpl reads the result, then ends the game.
+            game.RimbalSystem.End();
+            Assert.Null(game.RimbalSystem.CurrentGame);
+        }
+
+        [Fact]
+        public void StartGameIsRefusedForOneCollegeTwiceAndWhileAGameRuns()
+        {
+            RootObject game = StartPlayerIn("Rimbal North");
+
+            Assert.Equal(RimbalResult.Error, game.RimbalSystem.StartGame(College("Rimbal North"), College("Rimbal North")).Result);
+            Assert.Null(game.RimbalSystem.CurrentGame);
+
+            Assert.Equal(RimbalResult.NextRound, game.RimbalSystem.StartGame(College("Rimbal North"), College("Rimbal South")).Result);
+            Assert.Equal(RimbalResult.Error, game.RimbalSystem.StartGame(College("Rimbal South"), College("Rimbal North")).Result);
+        }
+
+        [Fact]
+        public void AForfeitEndsTheGameForTheOtherTeam()
+        {
+            RootObject game = StartPlayerIn("Rimbal North");
+            game.RimbalSystem.StartGame(College("Rimbal North"), College("Rimbal South"));
+            RimbalTeam ai = game.RimbalSystem.CurrentGame.AITeam;
+
+            // As the view's forfeit button sends it.
+            RimbalGameResult result = game.RimbalSystem.CurrentGame.NextPlay(new RimbalRoundPlay { Forfeiture = true });
+
+            Assert.Equal(RimbalResult.Victory, result.Result);
+            Assert.Same(ai, result.Winner);
+            Assert.Equal(0, game.RimbalSystem.CurrentGame.PlayerTeamScore);
+            game.RimbalSystem.End();
+            Assert.Null(game.RimbalSystem.CurrentGame);
+        }
+    }
+}

@@ -57,7 +57,7 @@ namespace Tests
             SetUpDuel(game, Student(1), Student(2));
         }
 
-        [Fact(Skip = "The combat's initiative rolls AttributeType.Channel, which StatisticKeyHelper.GetAttributeStatisticKey has no statistic for (ArgumentOutOfRangeException); left to the lead")]
+        [Fact]
         public void ADuelIsFoughtAndEndsWithAWinner()
         {
             RootObject game = StartGame();

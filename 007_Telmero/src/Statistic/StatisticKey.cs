@@ -11,7 +11,7 @@ namespace Telmero.Statistic
         /// </summary>
         Unknown = 0,
         /// <summary>
-        /// Scalar stats run from 1 through 68, ending at KnapsackMass. Values 69 to 127 are unused,
+        /// Scalar stats run from 1 through 74, ending at Resolve. Values 75 to 127 are unused,
         /// so new scalar keys can be added here without renumbering.
         /// </summary>
         Strength,
@@ -86,6 +86,12 @@ namespace Telmero.Statistic
         HearingRange,
         SmellRange,
         KnapsackMass,
+        Channel,
+        Cunning,
+        DuelCapability,
+        Enviroment,
+        Power,
+        Resolve,
         /// <summary>
         /// This explicit 128 starts a second block. The following members count up from it, ending
         /// with Location at 174.

@@ -490,6 +490,17 @@ namespace Telmero.Statistic
 						((AttributedActor)entity).SetAttributeValue(AttributeType.Strength, value);
 					}
 					break;
+				case StatisticKey.Channel:
+				case StatisticKey.Cunning:
+				case StatisticKey.DuelCapability:
+				case StatisticKey.Enviroment:
+				case StatisticKey.Power:
+				case StatisticKey.Resolve:
+					if (entity is AttributedActor)
+					{
+						((AttributedActor)entity).SetAttributeValue(RollAttributes[key], value);
+					}
+					break;
 				case StatisticKey.Courage:
 					if (entity is Student)
 					{
@@ -768,6 +779,17 @@ namespace Telmero.Statistic
 					if (entity is AttributedActor)
 					{
 						return ((AttributedActor)entity).GetAttributeValue(AttributeType.Strength);
+					}
+					break;
+				case StatisticKey.Channel:
+				case StatisticKey.Cunning:
+				case StatisticKey.DuelCapability:
+				case StatisticKey.Enviroment:
+				case StatisticKey.Power:
+				case StatisticKey.Resolve:
+					if (entity is AttributedActor)
+					{
+						return ((AttributedActor)entity).GetAttributeValue(RollAttributes[key]);
 					}
 					break;
 				case StatisticKey.Courage:
@@ -1273,6 +1295,19 @@ namespace Telmero.Statistic
 			return entity;
 		}
 
+		/// <summary>
+		/// The attributes that rolls name besides the seven main ones, by their statistic.
+		/// </summary>
+		private static readonly Dictionary<StatisticKey, AttributeType> RollAttributes = new Dictionary<StatisticKey, AttributeType>
+		{
+			{ StatisticKey.Channel, AttributeType.Channel },
+			{ StatisticKey.Cunning, AttributeType.Cunning },
+			{ StatisticKey.DuelCapability, AttributeType.DuelСapability },
+			{ StatisticKey.Enviroment, AttributeType.Enviroment },
+			{ StatisticKey.Power, AttributeType.Power },
+			{ StatisticKey.Resolve, AttributeType.Resolve }
+		};
+
 		public static StatisticKey GetAttributeStatisticKey(AttributeType attributeType)
 		{
 			switch (attributeType)
@@ -1292,6 +1327,13 @@ namespace Telmero.Statistic
 				case AttributeType.Luck:
 					return StatisticKey.Luck;
 				default:
+					foreach (KeyValuePair<StatisticKey, AttributeType> pair in RollAttributes)
+					{
+						if (pair.Value == attributeType)
+						{
+							return pair.Key;
+						}
+					}
 					throw new ArgumentOutOfRangeException("attributeType");
 			}
 		}

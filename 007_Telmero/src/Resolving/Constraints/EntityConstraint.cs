@@ -54,8 +54,9 @@ namespace Telmero.Resolving.Constraints
 
         private void Initialize(XElement xElement)
         {
-            // Type.GetType returns null when the named type does not exist in ContentModel.
-            _entityType = Type.GetType(String.Format("ContentModel.{0}, ContentModel", xElement.Attribute("type").Value));
+            // Type.GetType returns null when the named type does not exist in ContentModel, which
+            // is part of this assembly.
+            _entityType = Type.GetType(String.Format("ContentModel.{0}", xElement.Attribute("type").Value));
             _randomConstraintType = ParseConstraintType(xElement.Attribute("default_constraint_type").Value);
             
             Constraint constraint;

@@ -52,9 +52,9 @@ namespace Telmero.Resolving.Constraints
 
         private void Initialize(XElement xElement)
         {
-            // The type name is resolved within the ContentModel assembly; an unknown name gives
-            // null, so Apply then filters nothing.
-            _entityType = Type.GetType(string.Format("ContentModel.{0}, ContentModel", xElement.Attribute("type").Value));
+            // The type name is resolved within the ContentModel namespace of this assembly; an
+            // unknown name gives null, so Apply then filters nothing.
+            _entityType = Type.GetType(string.Format("ContentModel.{0}", xElement.Attribute("type").Value));
             _id = int.Parse(xElement.Attribute("id").Value);
            
             foreach (var element in xElement.Descendants("value"))

@@ -8,10 +8,8 @@ namespace Storage
 	/// selection fails when no entity comes out.
 	/// </summary>
 	[SerializableAttribute]
-	public class SelectionTerminalLinkNode : SelectionNode, ISelectionTerminalNode
+	public class SelectionTerminalLinkNode : SelectionTerminalNode
 	{
-		private string _terminalType = String.Empty;
-
 		public SelectionTerminalLinkNode()
 		{
 		}
@@ -19,48 +17,6 @@ namespace Storage
 		public SelectionTerminalLinkNode(SelectionNodeType nodeType, SelectionNode parentNode, SelectionTree selectionTree, XmlElement element)
 			: base(nodeType, parentNode, selectionTree, element)
 		{
-		}
-
-		public virtual string TerminalType
-		{
-			get { return _terminalType; }
-		}
-
-		/// <summary>
-		/// Walks up the parents; for example a duel phase node under a duel day node gives the
-		/// day node.
-		/// </summary>
-		public virtual ISelectionTerminalNode PreviousTerminalNode
-		{
-			get
-			{
-				for (SelectionNode node = ParentNode; node != null; node = node.ParentNode)
-				{
-					ISelectionTerminalNode terminalNode = node as ISelectionTerminalNode;
-					if (terminalNode != null)
-					{
-						return terminalNode;
-					}
-				}
-				return null;
-			}
-		}
-
-		/// <summary>
-		/// The terminal type comes from "terminal-type"; without it the node's text is used.
-		/// </summary>
-		protected override void ParseElement(XmlElement element)
-		{
-			base.ParseElement(element);
-
-			_terminalType = element.HasAttribute("terminal-type") ? element.GetAttribute("terminal-type") : Text;
-		}
-
-		protected override void CopyFields(SelectionNode newNode)
-		{
-			base.CopyFields(newNode);
-
-			((SelectionTerminalLinkNode)newNode)._terminalType = _terminalType;
 		}
 	}
 }

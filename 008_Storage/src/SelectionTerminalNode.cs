@@ -26,6 +26,10 @@ namespace Storage
 			get { return _terminalType; }
 		}
 
+		/// <summary>
+		/// Walks up the parents; for example a duel phase node under a duel day node gives the
+		/// day node.
+		/// </summary>
 		public virtual ISelectionTerminalNode PreviousTerminalNode
 		{
 			get

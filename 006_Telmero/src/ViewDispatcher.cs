@@ -103,14 +103,17 @@ namespace Telmero
                 case ViewIdentity.Root:
                     return new MainContainer();
                 case ViewIdentity.Scheduler:
+                case ViewIdentity.Project:
                     return new UI.Views.Scheduler.Scheduler();
                 case ViewIdentity.CharacterControlScheduler:
+                case ViewIdentity.Map:
                     return new Telmero.UI.Views.CharacterControlScheduler.CharacterControlScheduler();
                 case ViewIdentity.Story:
                     return new UI.Views.Storyline.Storyline();
                 case ViewIdentity.Menu:
                     return new UI.Views.Menu.Menu();
                 case ViewIdentity.EntityInformation:
+                case ViewIdentity.RightPanel_EntityInformation:
                     return new UI.Views.EntityInformation.EntityInformation();
                 case ViewIdentity.Relations:
                     return new UI.Views.Relations.Relations();
@@ -122,22 +125,30 @@ namespace Telmero
                     return new UI.Views.Clique.Clique();
 
                 case ViewIdentity.EntityActionBaseInformation:
+                case ViewIdentity.RightPanel_Action:
+                case ViewIdentity.RightPanel_Spell:
                     return new UI.Views.Information.ActionEntityBaseInformation.ActionEntityBaseInformation();
                 case ViewIdentity.LocationInformation:
+                case ViewIdentity.RightPanel_Location:
                     return new UI.Views.Information.LocationInformation.LocationInformation();
                 // Same type as EntityActionBaseInformation, but it is cached under its own key, so
                 // the two identities get two separate instances.
                 case ViewIdentity.EntityBaseInformation:
                     return new UI.Views.Information.ActionEntityBaseInformation.ActionEntityBaseInformation();
                 case ViewIdentity.CharacterInformation:
+                case ViewIdentity.RightPanel_Characters:
                     return new UI.Views.Information.CharacterInformation.CharacterInformation();
                 case ViewIdentity.InstructInformation:
+                case ViewIdentity.RightPanel_Instructors:
                     return new UI.Views.Information.InstructorInformation.InstructorInformation();
                 case ViewIdentity.ItemInformation:
+                case ViewIdentity.RightPanel_Inventories:
                     return new UI.Views.Information.ItemInformation.ItemInformation();
                 case ViewIdentity.MonsterInformation:
+                case ViewIdentity.RightPanel_Monsters:
                     return new UI.Views.Information.MonsterInformation.MonsterInformation();
                 case ViewIdentity.PhemeInformation:
+                case ViewIdentity.RightPanel_Information:
                     return new UI.Views.Information.PhemeInformation.PhemeInformation();
                 case ViewIdentity.Inventory:
                     return new UI.Views.Inventory.Inventory();
@@ -153,6 +164,7 @@ namespace Telmero
                     return new UI.Views.Confirmation.ConfirmationControl();
 
                 case ViewIdentity.EmotionInformation:
+                case ViewIdentity.RightPanel_Emotion:
                     return new UI.Views.Information.EmotionInformation.EmotionInformation();
                 case ViewIdentity.SkillInformation:
                     return new UI.Views.Information.SkillInformation.SkillInformation();

@@ -62,6 +62,7 @@ namespace Telmero.UI.Views {
                 case CommandEnum.DisplayCraftman:
                 case CommandEnum.DisplayHaunt:
                 case CommandEnum.Feedback:
+                case CommandEnum.ShowInformation:
                 case CommandEnum.OpenAnswerBook: {
                     _rightPanel.Process(source, command);
                 }
@@ -181,6 +182,13 @@ namespace Telmero.UI.Views {
                 }
                 break;
 
+                //Story: StorySystem waits until the Storyline view answers the step
+                case CommandEnum.StoryStep: {
+                    AllowButtons(-1, false);
+                    ReloadPanel(source, Telmero.Common.View.ViewIdentity.Story, command);
+                }
+                break;
+
                 //Sake Team
                 case CommandEnum.DisplayParty: {
                     AllowButtons(-1, false);
@@ -201,6 +209,7 @@ namespace Telmero.UI.Views {
                 }
                 break;
 
+                case CommandEnum.ClearEmbed:
                 case CommandEnum.Embed: {
                     _rightPanel.Process(source, command);
                 }
@@ -208,7 +217,9 @@ namespace Telmero.UI.Views {
 
                 //DISPLAY TEXT
                 case CommandEnum.DisplayText:
+                case CommandEnum.MESSAGE:
                 case CommandEnum.DisplayConfirmMessage:
+                case CommandEnum.ProposeDuel:
                 case CommandEnum.DisplayDuelGift:
                 case CommandEnum.DisplaySidesConfirmation: {
                     ShowDisplayWindow(command);
@@ -580,6 +591,7 @@ namespace Telmero.UI.Views {
 
             switch (command.CommandKey) {
                 case CommandEnum.DisplayText:
+                case CommandEnum.MESSAGE:
                     window.Context = ((CommandParam)command.Param).GetStringValue("Text");
                     window.ShowDialog();
                     break;
@@ -614,6 +626,7 @@ namespace Telmero.UI.Views {
                 }
                 break;
 
+                case CommandEnum.ProposeDuel:
                 case CommandEnum.DisplayConfirmMessage: {
                     var param = command.Param as CommandParam;
 

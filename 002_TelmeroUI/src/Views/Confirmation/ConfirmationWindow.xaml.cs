@@ -205,7 +205,7 @@ namespace Telmero.UI.Views.Confirmation
 
         public void DoSlotAction(SlotParams.SlotActionEnum action, Key key)
         {
-            CommandDispatcher.Instance.SendCommand(null, new Command(CommandEnum.DoSlotAction, new SlotParams
+            CommandDispatcher.Instance.SendCommand(null, new Command(CommandEnum.SaveSlot, new SlotParams
             {
                 SlotAction = action,
                 Key = key

@@ -202,7 +202,7 @@ namespace Telmero.UI.Views.Duel
 						param.SetValue("DuelCharacter", challenged.Actor);
 						param.SetValue("ItemsList", items);
 
-						CommandDispatcher.Instance.SendCommand(this, new Command(CommandEnum.OpenDuelGiftView, param));
+						CommandDispatcher.Instance.SendCommand(this, new Command(CommandEnum.DisplayDuelGift, param));
 
 						var gift = param.GetValue("DuelGift") as ItemInstance;
 						Visibility = Visibility.Visible;

@@ -32,6 +32,11 @@ namespace Telmero.UI.Views.Enchant
 
         }
 
+        private void _close_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             // Alt+F4 does not close this window. Closing it any other way goes ahead.

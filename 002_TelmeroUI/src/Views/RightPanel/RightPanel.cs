@@ -125,6 +125,7 @@ namespace Telmero.UI.Views.RightPanel
             switch (command.CommandKey)
             {
                 case CommandEnum.RELOAD_INFORMATION:
+                case CommandEnum.ShowInformation:
                     ReloadInformation(command);
                     break;
                 case CommandEnum.SHOW_CHARACTER_PROFILE:
@@ -151,6 +152,7 @@ namespace Telmero.UI.Views.RightPanel
                 case CommandEnum.SHOW_SKILLS:
                     ReloadPanel(ViewIdentity.RightPanel_Skills, command);
                     break;
+                case CommandEnum.Embed:
                 case CommandEnum.EMBED_RIGHT:
                     // Embedding replaces the content without recording history. The embedded
                     // element is then not the current history item's view, so its scroll offset is

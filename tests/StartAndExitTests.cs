@@ -56,6 +56,12 @@ namespace Tests
         /// </summary>
         private static PublishInfo WindowLoaded()
         {
+            // A game started by an earlier test loads its music on a pool thread; that is let
+            // finish first, so it cannot add the content's music after the reset.
+            if (Telmero.Storage.Repository.Game != null)
+            {
+                Assert.True(WaitFor(() => Field<List<AudioStream>>("_playlist").Count > 0));
+            }
             MediaSystem.Shutdown();
             MediaSystem.ClearContentPlayList();
             MediaSystem.Disable = false;

@@ -94,17 +94,23 @@ namespace Tests
         }
 
         [Fact]
-        public void ABoughtItemIsNotRestocked()
+        public void ABoughtItemIsNotRestockedAndASoldOneIs()
         {
             RootObject game = NewGame.Create();
             SetMoney(game, 100);
             ItemInstance ring = OnSale(game, "Ring");
+            ItemInstance wire = OnSale(game, "Silver wire");
             game.PurchaseSystem.BuyItem(Merchant(game), game.SystemObjects.Player, ring);
+            game.PurchaseSystem.BuyItem(Merchant(game), game.SystemObjects.Player, wire);
+            int money = game.StatisticSystem.GetEntityValue(game.SystemObjects.Player, StatisticKey.Money);
+            game.PurchaseSystem.SellItem(Merchant(game), game.SystemObjects.Player, wire);
+            Assert.True(game.StatisticSystem.GetEntityValue(game.SystemObjects.Player, StatisticKey.Money) > money);
 
             // The morning restock tops the merchant up from its catalog.
             game.PurchaseSystem.Initialize();
 
             Assert.DoesNotContain(ring, game.PurchaseSystem.GetAvailiableItems(Merchant(game)));
+            Assert.Contains(wire, game.PurchaseSystem.GetAvailiableItems(Merchant(game)));
         }
 
         [Fact]

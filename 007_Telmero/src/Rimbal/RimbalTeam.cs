@@ -373,10 +373,8 @@ namespace Telmero.Rimbal
 
 		private AttributeType GetRandomAttributeType()
 		{
-			// Only the seven attributes that have a statistic can lose a point.
-			AttributeType[] attrTypes = { AttributeType.Fitness, AttributeType.Finesse, AttributeType.Charm, AttributeType.Strength,
-				AttributeType.Intelligence, AttributeType.Insight, AttributeType.Luck };
-			return attrTypes[RandomGenerator.Next(attrTypes.Length)];
+			Array attrTypes = Enum.GetValues(typeof(AttributeType));
+			return (AttributeType)attrTypes.GetValue(RandomGenerator.Next(attrTypes.Length));
 		}
 
 		private ActorSkill GetRandomSubSkill(ActorSkill parentSkill)

@@ -490,17 +490,6 @@ namespace Telmero.Statistic
 						((AttributedActor)entity).SetAttributeValue(AttributeType.Strength, value);
 					}
 					break;
-				case StatisticKey.Channel:
-				case StatisticKey.Cunning:
-				case StatisticKey.DuelCapability:
-				case StatisticKey.Enviroment:
-				case StatisticKey.Power:
-				case StatisticKey.Resolve:
-					if (entity is AttributedActor)
-					{
-						((AttributedActor)entity).SetAttributeValue(RollAttributes[key], value);
-					}
-					break;
 				case StatisticKey.Courage:
 					if (entity is Student)
 					{
@@ -779,17 +768,6 @@ namespace Telmero.Statistic
 					if (entity is AttributedActor)
 					{
 						return ((AttributedActor)entity).GetAttributeValue(AttributeType.Strength);
-					}
-					break;
-				case StatisticKey.Channel:
-				case StatisticKey.Cunning:
-				case StatisticKey.DuelCapability:
-				case StatisticKey.Enviroment:
-				case StatisticKey.Power:
-				case StatisticKey.Resolve:
-					if (entity is AttributedActor)
-					{
-						return ((AttributedActor)entity).GetAttributeValue(RollAttributes[key]);
 					}
 					break;
 				case StatisticKey.Courage:
@@ -1295,19 +1273,6 @@ namespace Telmero.Statistic
 			return entity;
 		}
 
-		/// <summary>
-		/// The attributes that rolls name besides the seven main ones, by their statistic.
-		/// </summary>
-		private static readonly Dictionary<StatisticKey, AttributeType> RollAttributes = new Dictionary<StatisticKey, AttributeType>
-		{
-			{ StatisticKey.Channel, AttributeType.Channel },
-			{ StatisticKey.Cunning, AttributeType.Cunning },
-			{ StatisticKey.DuelCapability, AttributeType.DuelСapability },
-			{ StatisticKey.Enviroment, AttributeType.Enviroment },
-			{ StatisticKey.Power, AttributeType.Power },
-			{ StatisticKey.Resolve, AttributeType.Resolve }
-		};
-
 		public static StatisticKey GetAttributeStatisticKey(AttributeType attributeType)
 		{
 			switch (attributeType)
@@ -1326,14 +1291,21 @@ namespace Telmero.Statistic
 					return StatisticKey.Insight;
 				case AttributeType.Luck:
 					return StatisticKey.Luck;
+				case AttributeType.Unknown:
+					return StatisticKey.Unknown;
+				case AttributeType.Channel:
+					return StatisticKey.Channel;
+				case AttributeType.Cunning:
+					return StatisticKey.Cunning;
+				case AttributeType.DuelСapability:
+					return StatisticKey.DuelCapability;
+				case AttributeType.Enviroment:
+					return StatisticKey.Enviroment;
+				case AttributeType.Power:
+					return StatisticKey.Power;
+				case AttributeType.Resolve:
+					return StatisticKey.Resolve;
 				default:
-					foreach (KeyValuePair<StatisticKey, AttributeType> pair in RollAttributes)
-					{
-						if (pair.Value == attributeType)
-						{
-							return pair.Key;
-						}
-					}
 					throw new ArgumentOutOfRangeException("attributeType");
 			}
 		}

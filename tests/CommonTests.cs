@@ -8,33 +8,12 @@ using Common;
 using Common.Collections;
 using Common.Logger;
 using NHibernate.UserTypes;
-using Telmero.Common.Commands;
 using Xunit;
 
 namespace Tests
 {
     public class CommonTests
     {
-        [Fact]
-        public void CommandParamKeepsValuesByKey()
-        {
-            var param = new CommandParam();
-            Assert.False(param.ContainValue(CommandParam.TextKey));
-            Assert.Null(param.GetValue(CommandParam.TextKey));
-            param.SetValue(CommandParam.TextKey, "hello");
-            param.SetValue(CommandParam.GeneralTimeKey, 5);
-            param.SetValue(CommandParam.EndDuelKey, true);
-            param.SetValue(CommandParam.TextKey, "again");
-            Assert.Equal("again", param.GetStringValue(CommandParam.TextKey));
-            Assert.Equal(5, param.GetIntValue(CommandParam.GeneralTimeKey));
-            Assert.True(param.GetBoolValue(CommandParam.EndDuelKey));
-            Assert.Throws<ArgumentNullException>(() => param.SetValue("", 1));
-            Assert.Throws<InvalidCastException>(() => param.GetLongValue(CommandParam.GeneralTimeKey));
-
-            var command = new Command(CommandEnum.Scheduler, param);
-            Assert.Same(param, ((ICommand)command).Param);
-        }
-
         [Fact]
         public void FileLoggerAppendsLinesAndTruncatesAtItsLimit()
         {

@@ -97,7 +97,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// F1..F5 store tomorrow's plan in a slot and Ctrl+F1..F5 put it back; an empty slot
+        /// Ctrl+F1..F5 store tomorrow's plan in a slot and F1..F5 put it back; an empty slot
         /// changes nothing.
         /// </summary>
         [Fact]

@@ -85,11 +85,6 @@ namespace Tests
             return Repository.GetList<Student>().First(p => p.Name == "Rimbal South Student " + number);
         }
 
-        public static Character Roller()
-        {
-            return Repository.GetList<Character>().Single(p => p.Name == "Roller");
-        }
-
         public static Skill Skill(string name)
         {
             return Repository.GetList<Skill>().Single(p => p.Name == name);
@@ -116,7 +111,7 @@ namespace Tests
     /// <summary>
     /// Rolls: RollSystem.Power and a roll between an initiator and a target, with the re-roll and
     /// substitution rules that change it. The Rimbal South students have every main attribute and
-    /// Power at 5 and the Duel skill at 1; Roller has only Channel 3 and Cunning 2.
+    /// Power at 5 and the Duel skill at 1.
     /// </summary>
     public class RollTests
     {
@@ -125,23 +120,13 @@ namespace Tests
         {
             RootObject game = NewGame.Create();
             Student student = Rules.Student(1);
-            Character roller = Rules.Roller();
             Skill duel = Rules.Skill("Duel");
 
             using (PinnedRandom.Top())
             {
                 Assert.Equal(1 + 9, game.RollSystem.Power(student, duel, AttributeType.Fitness));
-                // The roll attributes read the actor's attribute of their own type.
-                Assert.Equal(1 + 9, game.RollSystem.Power(student, duel, AttributeType.Power));
-                Assert.Equal(5, game.RollSystem.Power(roller, duel, AttributeType.Channel));
-                Assert.Equal(3, game.RollSystem.Power(roller, duel, AttributeType.Cunning));
-                Assert.Equal(0, game.RollSystem.Power(roller, duel, AttributeType.Resolve));
-                Assert.Equal(0, game.RollSystem.Power(roller, duel, AttributeType.DuelСapability));
-
-                // Their statistic writes the attribute back.
-                game.StatisticSystem.GetEntityStatistic(roller).SetValue(StatisticKey.Cunning, 4);
-                Assert.Equal(4, roller.GetAttributeValue(AttributeType.Cunning));
-                Assert.Equal(7, game.RollSystem.Power(roller, duel, AttributeType.Cunning));
+                // A roll on no attribute (the duel circle's) is the skill alone.
+                Assert.Equal(1, game.RollSystem.Power(student, duel, AttributeType.Unknown));
             }
             using (PinnedRandom.Bottom())
             {

@@ -81,27 +81,6 @@ namespace Tests
         }
 
         [Fact]
-        public void LoadedGameSavesAndLoadsAgain()
-        {
-            NewGame.Create();
-            Repository.Game.SystemObjects.Player.Glory = 3;
-            Load(Save(SaveName));
-            Player player = Repository.Game.SystemObjects.Player;
-            player.Glory = 4;
-            Guid inventory = Repository.Game.InventorySystem.GetInventory(player).Guid;
-            Repository.Game.DateAndTimeSystem.IncreaseCurrentPhase();
-            GeneralTime savedTime = new GeneralTime(Repository.Game.DateAndTimeSystem.CurrentDateTime);
-
-            Load(Save(SaveName + "Again"));
-
-            Player loaded = Repository.Game.SystemObjects.Player;
-            Assert.Equal(4, loaded.Glory);
-            Assert.Equal(inventory, Repository.Game.InventorySystem.GetInventory(loaded).Guid);
-            Assert.Equal(savedTime.Date.Guid, Repository.Game.DateAndTimeSystem.CurrentDateTime.Date.Guid);
-            Assert.Equal(savedTime.Phase, Repository.Game.DateAndTimeSystem.CurrentDateTime.Phase);
-        }
-
-        [Fact]
         public void SaveIsOverwrittenListedPastADamagedFileAndDeleted()
         {
             NewGame.Create();

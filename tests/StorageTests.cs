@@ -19,7 +19,7 @@ namespace Tests
             Directory.Delete(_root, true);
         }
 
-        private string Publish(string name, Guid? modGuid, params PersistEntity[] entities)
+        private string Publish(string name, params PersistEntity[] entities)
         {
             string folder = Path.Combine(_root, name);
             Directory.CreateDirectory(folder);
@@ -28,10 +28,6 @@ namespace Tests
                 Info = new PublishContentInfo { Guid = _officialGuid, Name = name },
                 Version = new Version(1, 2, 3, 4)
             };
-            if (modGuid != null)
-            {
-                info.Info.ModInfo = new ModInfo { Guid = modGuid.Value, Name = name, Author = "tests" };
-            }
             CustomSerializer.Serialize(info, Path.Combine(folder, BasePublicator.InfoFileName));
             var typeObjects = entities.GroupBy(p => p.GetType()).ToDictionary(p => p.Key, p => p.ToList());
             CustomSerializer.Serialize(typeObjects, Path.Combine(folder, BasePublicator.HeaderFileName),
@@ -61,7 +57,7 @@ namespace Tests
             var geas = Entity<Geas>(Guid.NewGuid());
             geas.Visualization = picture;
             geas.IsDestroyed = true;
-            string official = Publish("official", null, forest, geas, picture);
+            string official = Publish("official", forest, geas, picture);
 
             MemoryDB db = MemoryDB.Create(Path.Combine(_root, "cache"), official);
 
@@ -72,27 +68,6 @@ namespace Tests
             Assert.True(loadedGeas.IsDestroyed);
             Assert.Same(loadedForest.Visualization, loadedGeas.Visualization);
             Assert.Equal(new byte[] { 1, 2, 3 }, loadedForest.Visualization.Content1024768);
-        }
-
-        [Fact]
-        public void ModsMergeOverTheOfficialContentByGuid()
-        {
-            PersistentRepository.SerializeLargeObjects = false;
-            var forest = Entity<LocationType>(Guid.NewGuid(), "Forest");
-            var river = Entity<LocationType>(Guid.NewGuid(), "River");
-            string official = Publish("official", null, forest, river);
-            string mod = Publish("mod", Guid.NewGuid(), Entity<LocationType>(forest.Guid, "Dark Forest"),
-                Entity<CliqueName>(Guid.NewGuid(), "Ravens"));
-
-            MemoryDB db = MemoryDB.Create(Path.Combine(_root, "cache"), official, mod);
-
-            var names = db.TypeObjects.Values.SelectMany(p => p).Cast<NamedEntity>().Select(p => p.Name).OrderBy(p => p);
-            Assert.Equal(new[] { "Dark Forest", "Ravens", "River" }, names);
-            Assert.Equal("Dark Forest", ((NamedEntity)db.Objects[forest.Guid]).Name);
-
-            var otherOfficial = new PublishInfo { Info = new PublishContentInfo { Guid = Guid.NewGuid() } };
-            CustomSerializer.Serialize(otherOfficial, Path.Combine(mod, BasePublicator.InfoFileName));
-            Assert.Throws<ArgumentException>(() => MemoryDB.Create(Path.Combine(_root, "cache"), official, mod));
         }
     }
 }

@@ -49,8 +49,7 @@ namespace ContentModel
         {
         	if(indexStream != null)
     			indexStream.Close();
-            // An index file left empty (a cache with no strings to flush) is started anew.
-            if (File.Exists(indexFileName) && new FileInfo(indexFileName).Length > 0)
+            if (File.Exists(indexFileName))
             {
                 // Open the stream and read it back.
                 indexStream = File.Open(indexFileName, FileMode.Open, FileAccess.ReadWrite, FileShare.None);

@@ -124,6 +124,13 @@ namespace ContentModel
 			_visualization	= PersistEntitySerializer.ReadPersistEntity<Visualization>(stream);
 		}
 
+		/// <summary>
+		/// An additional load hook for data a subclass keeps after its own fields.
+		/// </summary>
+		public virtual void LoadFromStreamMore(Stream stream)
+		{
+		}
+
 		public virtual void Dispose()
 		{
 			_visualization = null;

@@ -1,5 +1,3 @@
-using OggVorbisPlayer;
-
 namespace Telmero.GameSystems
 {
     /// <summary>

@@ -57,14 +57,14 @@ namespace Telmero.GameSystems {
         #region Публичные методы
 
         /// <summary>
-        /// The start of study is one day before the given date at night of year 1657; the
+        /// The start of study is one day before the given date in phase DnevPered of year 1657; the
         /// current time is a copy of it, so moving the clock never changes the stored start.
         /// </summary>
         public override void Initialize() {
             _generalTimer = Repository.Game.RootDB.CreateAndSaveObject<GeneralTimer>();
             _rimbalTimer = Repository.Game.RootDB.CreateAndSaveObject<RimbalTimer>();
             _duelTimer = Repository.Game.RootDB.CreateAndSaveObject<DuelTimer>();
-            _studyBeginDateTime = DateAndTimeHelper.AddDays(new GeneralTime(1657, DateAndTimeHelper.GetDate(MonthAM.September, DaysAM.FirstAutumn), PhaseAM.Night), -1);
+            _studyBeginDateTime = DateAndTimeHelper.AddDays(new GeneralTime(1657, DateAndTimeHelper.GetDate(MonthAM.September, DaysAM.Day45), PhaseAM.DnevPered), -1);
             CurrentTimer = _generalTimer;
             CurrentDateTime = new GeneralTime(_studyBeginDateTime);
         }

@@ -2,7 +2,6 @@
 
 using Telmero.Storage;
 using ContentModel;
-using OggVorbisPlayer;
 
 #endregion
 

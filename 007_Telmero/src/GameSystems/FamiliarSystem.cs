@@ -4,6 +4,7 @@ using Telmero.Storage;
 using Common;
 using ContentModel;
 using Telmero.Objects;
+using Telmero.Common.Commands;
 using Action = ContentModel.Action;
 
 namespace Telmero.GameSystems
@@ -94,10 +95,10 @@ namespace Telmero.GameSystems
                 // the name back into the same param.
                 if (character == Repository.Game.SystemObjects.Player)
                 {
-                    var inOutParam = new Telmero.Common.Commands.CommandParam();
-                    inOutParam.SetValue(Telmero.Common.Commands.CommandParam.FamilarNameKey, familiar.Name);
-                    Telmero.Common.Commands.CommandDispatcher.Instance.SendCommand(null, new Telmero.Common.Commands.Command { CommandKey = Telmero.Common.Commands.CommandEnum.ShowFamilarNameConfirmation, Param = inOutParam });
-                    familiar.Name = inOutParam.GetStringValue(Telmero.Common.Commands.CommandParam.FamilarNameKey);
+                    var inOutParam = new CommandParam();
+                    inOutParam.SetValue(CommandParam.FamilarNameKey, familiar.Name);
+                    CommandDispatcher.Instance.SendCommand(null, new Command(CommandEnum.ShowFamilarNameConfirmation, inOutParam));
+                    familiar.Name = inOutParam.GetStringValue(CommandParam.FamilarNameKey);
                 }
             }
             else

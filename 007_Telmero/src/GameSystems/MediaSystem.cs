@@ -169,11 +169,6 @@ namespace Telmero.GameSystems
 
 		public static void Shutdown()
 		{
-			// The timer is disarmed too, or WaitStream would start the next track.
-			if (_audioContextTimer != null)
-			{
-				_audioContextTimer.Change(Timeout.Infinite, 0);
-			}
 			if (_audioContext != null)
 			{
 				ExceptionManager.Log("_audioContext is shutdowning...");

@@ -45,7 +45,7 @@ namespace Telmero.GameSystems
             {
                 UpdateMerchants();
             }
-            if ((Repository.Game.NowDateTime.Date.Day == DaysAM.FirstAutumn || Repository.Game.NowDateTime.Date.Day == DaysAM.FifteenDay) && Repository.Game.NowDateTime.Phase == PhaseAM.Morning)
+            if ((Repository.Game.NowDateTime.Date.Day == DaysAM.OneDay || Repository.Game.NowDateTime.Date.Day == DaysAM.FifteenDay) && Repository.Game.NowDateTime.Phase == PhaseAM.Morning)
             {
                 UpdateCatalogs();
             }

@@ -103,6 +103,8 @@ namespace Telmero.Reprimand
 			// instructor must be loaded first because the order when writing needs to be the same
 			_instructor = PersistEntitySerializer.ReadPersistEntity<Instructor>(stream);
 			_character = PersistEntitySerializer.ReadPersistEntity<Character>(stream);
+			// Reads whatever data follows the two entities, after both links have been restored.
+			LoadFromStreamMore(stream);
 		}
 	}
 }

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
@@ -127,20 +129,16 @@ namespace Telmero.Common.Commands
             {
                 return HasCurrentApplication();
             }
-            catch (System.IO.FileNotFoundException)
-            {
-                return false;
-            }
-            catch (TypeLoadException)
+            catch (FileNotFoundException)
             {
                 return false;
             }
         }
 
         /// <summary>
-        /// Kept apart so that only this method needs PresentationFramework when it is compiled.
+        /// Only this method needs PresentationFramework, so IsApplicationRunning can catch its absence.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool HasCurrentApplication()
         {
             return Application.Current != null;

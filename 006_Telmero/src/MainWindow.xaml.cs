@@ -134,6 +134,7 @@ namespace Telmero
                     popup.ShowDialog();
                     familarParam.SetValue("FamilarName", familarName.FamilarName);
                     break;
+                case CommandEnum.Quit:
                 case CommandEnum.ShowExitConfirmation:
                     var exitConfirmation = new ExitConfirmation();
                     popup.Context = exitConfirmation;
@@ -279,6 +280,8 @@ namespace Telmero
                     _mainContainer.ContainerView = (IContainerView)ViewDispatcher.Instance.GetView(ViewIdentity.CreateGame);
                     break;
                 
+                // The game menu's exit button.
+                case CommandEnum.Quit:
                 case CommandEnum.ShowExitConfirmation:
                 case CommandEnum.ShowCliqueNameConfirmation:
                 case CommandEnum.ShowFamilarNameConfirmation:
@@ -293,6 +296,8 @@ namespace Telmero
                         Close();
                     }
                     break;
+                // The in-game load window, once the saved game is read.
+                case CommandEnum.SetupBindings:
                 case CommandEnum.StartGame:
                 // The wizard's last page starts the new game under this name.
                 case CommandEnum.ShowMainContent:
@@ -307,6 +312,8 @@ namespace Telmero
                 case CommandEnum.START:
                     _mainContainer.ContainerView = (IContainerView)ViewDispatcher.Instance.GetView(ViewIdentity.Creation);
                     break;
+                // GameController shows and hides the wait window around the next day's work.
+                case CommandEnum.ShowWaitingWindow:
                 case CommandEnum.WaitWindow:
                     // Param must be a CommandParam holding a bool under "ShowWaitWindow". There is
                     // at most one wait window; repeated show or hide requests do nothing.

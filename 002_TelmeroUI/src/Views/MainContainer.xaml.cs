@@ -63,11 +63,27 @@ namespace Telmero.UI.Views {
                 case CommandEnum.DisplayHaunt:
                 case CommandEnum.Feedback:
                 case CommandEnum.ShowInformation:
+                case CommandEnum.ShowInformationObject:
+                case CommandEnum.ShowInformationForItem:
+                case CommandEnum.MainLeftViewInformation:
+                case CommandEnum.Information:
+                case CommandEnum.Inspect:
+                case CommandEnum.ShowContext:
+                case CommandEnum.DisplayMagistralInfo:
+                case CommandEnum.ShowSkillInformation:
+                case CommandEnum.ShowLore:
+                case CommandEnum.ShowRelations:
+                case CommandEnum.ShowClique:
+                case CommandEnum.ShowFamilar:
+                case CommandEnum.ShowTelmeroMenu:
                 case CommandEnum.OpenAnswerBook: {
                     _rightPanel.Process(source, command);
                 }
                 break;
 
+                case CommandEnum.ConfirmDialogShow:
+                case CommandEnum.ResolvePlayerStep:
+                case CommandEnum.CH_PlayerMakeStepForResolve:
                 case CommandEnum.Confirm: {
                     var confirmationParam = command.Param as ConfirmationParam;
                     // The dialog opens only when there is at least one confirmation or action.
@@ -90,6 +106,7 @@ namespace Telmero.UI.Views {
                     break;
                 }
 
+                case CommandEnum.LoadGame:
                 case CommandEnum.Load: {
                     // An Embed with no element is sent before the modal load dialog. ShowDialog
                     // then blocks this handler until the dialog closes.
@@ -107,6 +124,7 @@ namespace Telmero.UI.Views {
                 }
                 break;
 
+                case CommandEnum.SaveGame:
                 case CommandEnum.Save: {
                     // Same sequence as Load: an empty Embed, then a modal dialog placed at the
                     // right panel's origin plus (6, 18).
@@ -124,12 +142,17 @@ namespace Telmero.UI.Views {
                 }
                 break;
 
+                case CommandEnum.UpdateCommand:
+                case CommandEnum.SlotLoaded:
                 case CommandEnum.ChoiceStorylineResult: {
                     OnContextCommand(command);
                 }
                 break;
 
                 //PROJECT:
+                case CommandEnum.CLOSE_FEEDBACK_VIEW:
+                case CommandEnum.NextStep:
+                case CommandEnum.DuelFeedbackLeaveDuel:
                 case CommandEnum.DisplayProject: {
                     ReloadPanel(source, Telmero.Common.View.ViewIdentity.Project, command);
                     AllowButtons(0, true);
@@ -150,6 +173,7 @@ namespace Telmero.UI.Views {
                 break;
 
                 //INVENTORY
+                case CommandEnum.Purchase:
                 case CommandEnum.DisplayInventory: {
                     ReloadPanel(source, Telmero.Common.View.ViewIdentity.Inventory, command);
                     AllowButtons(2, true);
@@ -176,6 +200,9 @@ namespace Telmero.UI.Views {
                 //Rimbal, Enchant, Artifice
                 case CommandEnum.DisplayRimbal:
                 case CommandEnum.DisplayEnchant:
+                case CommandEnum.AdvanceHour:
+                case CommandEnum.SelectForEnchant:
+                case CommandEnum.ShowArtificeItemList:
                 case CommandEnum.DisplayArtifice: {
                     AllowButtons(-1, false);
                     ReloadPanel(source, Telmero.Common.View.ViewIdentity.None, command);
@@ -186,6 +213,29 @@ namespace Telmero.UI.Views {
                 case CommandEnum.StoryStep: {
                     AllowButtons(-1, false);
                     ReloadPanel(source, Telmero.Common.View.ViewIdentity.Story, command);
+                }
+                break;
+
+                //Feedback of a day: the calendar's feedback button and the today marker
+                case CommandEnum.ShowDayFeedback:
+                case CommandEnum.ShowInfo: {
+                    AllowButtons(-1, false);
+                    ReloadPanel(source, Telmero.Common.View.ViewIdentity.Feedback, command);
+                }
+                break;
+
+                //Duel: CombatSystem waits until the Duel view validates the round
+                case CommandEnum.ExecuteCombatRound:
+                case CommandEnum.ReopenCombatButtons: {
+                    AllowButtons(-1, false);
+                    ReloadPanel(source, Telmero.Common.View.ViewIdentity.Duel, command);
+                }
+                break;
+
+                case CommandEnum.Endless:
+                case CommandEnum.ResultsForKeyword: {
+                    AllowButtons(-1, false);
+                    ReloadPanel(source, Telmero.Common.View.ViewIdentity.DuelFeedback, command);
                 }
                 break;
 
@@ -203,6 +253,7 @@ namespace Telmero.UI.Views {
                 }
                 break;
 
+                case CommandEnum.CloseWindow:
                 case CommandEnum.EmbedCentral: {
                     AllowButtons(-1, false);
                     ReloadPanel(source, Telmero.Common.View.ViewIdentity.None, command);
@@ -210,6 +261,10 @@ namespace Telmero.UI.Views {
                 break;
 
                 case CommandEnum.ClearEmbed:
+                case CommandEnum.ShowEmbedView:
+                case CommandEnum.ShowPopup:
+                case CommandEnum.ViewClosed:
+                case CommandEnum.LoadContentViewCommand:
                 case CommandEnum.Embed: {
                     _rightPanel.Process(source, command);
                 }
@@ -221,6 +276,7 @@ namespace Telmero.UI.Views {
                 case CommandEnum.DisplayConfirmMessage:
                 case CommandEnum.ProposeDuel:
                 case CommandEnum.DisplayDuelGift:
+                case CommandEnum.CliqueFactionSelection:
                 case CommandEnum.DisplaySidesConfirmation: {
                     ShowDisplayWindow(command);
                 }
@@ -236,6 +292,8 @@ namespace Telmero.UI.Views {
                 }
                 break;
 
+                case CommandEnum.ResetClock:
+                case CommandEnum.RefreshCommand:
                 case CommandEnum.Refresh: {
                     // Art and portrait are reapplied before the clock and both side panels get the
                     // same command.
@@ -256,6 +314,7 @@ namespace Telmero.UI.Views {
                 }
                 break;
 
+                case CommandEnum.ChangeNodeFontFormatting:
                 case CommandEnum.FontFormatterResizing: {
                     var listOfFontFormatter = GetFontFormatterImplementator();
                     // With no formatter present, UpdateFontSize is never called, so the stored
@@ -482,6 +541,7 @@ namespace Telmero.UI.Views {
 
         private void ReloadPanel(IView source, Telmero.Common.View.ViewIdentity viewIdentity, ICommand command) {
             switch (command.CommandKey) {
+                case CommandEnum.AdvanceHour:
                 case CommandEnum.DisplayRimbal:
                     var rimbalView = new RimbalBottomControl();
                     _mainControlPlace.Children.Clear();
@@ -492,6 +552,7 @@ namespace Telmero.UI.Views {
                     _topControlPlace.Children.Add(topView);
                     break;
 
+                case CommandEnum.SelectForEnchant:
                 case CommandEnum.DisplayEnchant: {
                     // Central, top and right areas are all emptied before the modal opens, and
                     // nothing is put back here after it closes.
@@ -514,6 +575,7 @@ namespace Telmero.UI.Views {
                 }
                 break;
 
+                case CommandEnum.ShowArtificeItemList:
                 case CommandEnum.DisplayArtifice: {
                     _mainControlPlace.Children.Clear();
                     _topControlPlace.Children.Clear();
@@ -532,6 +594,7 @@ namespace Telmero.UI.Views {
                 }
                 break;
 
+                case CommandEnum.CloseWindow:
                 case CommandEnum.EmbedCentral: {
                     _mainControlPlace.Children.Clear();
 
@@ -610,6 +673,7 @@ namespace Telmero.UI.Views {
                 }
                 break;
 
+                case CommandEnum.CliqueFactionSelection:
                 case CommandEnum.DisplaySidesConfirmation: {
                     var param = command.Param as CommandParam;
 

@@ -41,13 +41,14 @@ namespace Telmero.UI.Views.Calendar
         }
 
         /// <summary>
-        /// UpdateCommand (a new day) and Refresh (a new time) rebuild the week.
+        /// UpdateCommand (a new day), SlotLoaded (a preset plan) and Refresh (a new time) rebuild the week.
         /// </summary>
         public void Process(IView source, Telmero.Common.Commands.ICommand command)
         {
             switch (command.CommandKey)
             {
                 case CommandEnum.UpdateCommand:
+                case CommandEnum.SlotLoaded:
                 case CommandEnum.Refresh:
                     Update();
                     break;

@@ -54,12 +54,14 @@ namespace Telmero.UI.Views.Clock
 		}
 
 		/// <summary>
-		/// The display refreshes only when a WizardSetParams command reaches this view.
+		/// The display refreshes when a Refresh, ResetClock or WizardSetParams command reaches this view.
 		/// </summary>
 		public void Process (Telmero.Common.View.IView source, Telmero.Common.Commands.ICommand command)
 		{
 			switch (command.CommandKey)
 			{
+				case CommandEnum.Refresh:
+				case CommandEnum.ResetClock:
 				case CommandEnum.WizardSetParams:
 					Update();
 					break;

@@ -121,6 +121,8 @@ namespace Telmero.UI.Views.Feedback
         {
             switch (command.CommandKey)
             {
+                case CommandEnum.ShowDayFeedback:
+                case CommandEnum.ShowInfo:
                 case CommandEnum.UpdateView:
                 case CommandEnum.UpdateViewsEvent:
                     {

@@ -125,8 +125,33 @@ namespace Telmero.UI.Views.RightPanel
             switch (command.CommandKey)
             {
                 case CommandEnum.RELOAD_INFORMATION:
+                case CommandEnum.ShowInformationObject:
+                case CommandEnum.ShowInformationForItem:
+                case CommandEnum.MainLeftViewInformation:
+                case CommandEnum.Information:
+                case CommandEnum.Inspect:
+                case CommandEnum.ShowContext:
+                case CommandEnum.DisplayMagistralInfo:
                 case CommandEnum.ShowInformation:
                     ReloadInformation(command);
+                    break;
+                case CommandEnum.ShowSkillInformation:
+                    ReloadPanel(ViewIdentity.SkillInformation, command);
+                    break;
+                case CommandEnum.ShowLore:
+                    ReloadPanel(ViewIdentity.Lore, command);
+                    break;
+                case CommandEnum.ShowRelations:
+                    ReloadPanel(ViewIdentity.Relations, command);
+                    break;
+                case CommandEnum.ShowClique:
+                    ReloadPanel(ViewIdentity.Clique, command);
+                    break;
+                case CommandEnum.ShowFamilar:
+                    ReloadPanel(ViewIdentity.Familar, command);
+                    break;
+                case CommandEnum.ShowTelmeroMenu:
+                    ReloadPanel(ViewIdentity.Menu, command);
                     break;
                 case CommandEnum.SHOW_CHARACTER_PROFILE:
                     ReloadPanel(ViewIdentity.RightPanel_CharacterProfile, command);
@@ -152,6 +177,11 @@ namespace Telmero.UI.Views.RightPanel
                 case CommandEnum.SHOW_SKILLS:
                     ReloadPanel(ViewIdentity.RightPanel_Skills, command);
                     break;
+                case CommandEnum.ClearEmbed:
+                case CommandEnum.ShowEmbedView:
+                case CommandEnum.ShowPopup:
+                case CommandEnum.ViewClosed:
+                case CommandEnum.LoadContentViewCommand:
                 case CommandEnum.Embed:
                 case CommandEnum.EMBED_RIGHT:
                     // Embedding replaces the content without recording history. The embedded

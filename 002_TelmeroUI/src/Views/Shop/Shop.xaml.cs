@@ -131,8 +131,9 @@ namespace Telmero.UI.Views.Shop {
         }
 
         public void Process(IView source, Telmero.Common.Commands.ICommand command) {
-            // Only the Update command is acted on; other commands are ignored.
+            // Only Update and RefreshView are acted on; other commands are ignored.
             switch (command.CommandKey) {
+                case CommandEnum.RefreshView:
                 case CommandEnum.Update: Update(); break;
             }
         }

@@ -127,7 +127,7 @@ namespace Telmero.UI.Views.Storyline
         }
 
         /// <summary>
-        /// EmphasizeUpdate and StartComplication both rebuild the whole view; LoadStory only hides
+        /// StoryStep, EmphasizeUpdate and StartComplication all rebuild the whole view; LoadStory only hides
         /// the story name.
         /// </summary>
         public void Process(Telmero.Common.View.IView source, Telmero.Common.Commands.ICommand command)
@@ -137,6 +137,7 @@ namespace Telmero.UI.Views.Storyline
                 case CommandEnum.DisplayContextMenu:
                     this.OnContextCommand();
                     break;
+                case CommandEnum.StoryStep:
                 case CommandEnum.EmphasizeUpdate:
                     this.Update();
                     break;

@@ -90,9 +90,18 @@ namespace Tests
             return Repository.GetList<Skill>().Single(p => p.Name == name);
         }
 
-        public static ContentModel.Roll DuelRoll()
+        /// <summary>An Active roll of Fitness with the Duel skill on both sides, made for the test.</summary>
+        public static ContentModel.Roll DuelRoll(RootObject game)
         {
-            return Repository.GetList<ContentModel.Roll>().Single(p => p.RollType == RollType.Active);
+            ContentModel.Roll roll = game.RootDB.CreateAndSaveObject<ContentModel.Roll>();
+            roll.RollType = RollType.Active;
+            roll.Initiator = game.RootDB.CreateAndSaveObject<RollInitiator>();
+            roll.Initiator.Attribute = AttributeType.Fitness;
+            roll.Initiator.Skill = Skill("Duel");
+            roll.Target = game.RootDB.CreateAndSaveObject<RollTarget>();
+            roll.Target.Attribute = AttributeType.Fitness;
+            roll.Target.Skill = Skill("Duel");
+            return roll;
         }
 
         /// <summary>A condition that holds from now for the given ticks (0: for ever).</summary>
@@ -144,7 +153,7 @@ namespace Tests
             RootObject game = NewGame.Create();
             Student initiator = Rules.Student(1);
             Student target = Rules.Student(2);
-            ContentModel.Roll roll = Rules.DuelRoll();
+            ContentModel.Roll roll = Rules.DuelRoll(game);
 
             using (PinnedRandom.Top())
             {
@@ -177,7 +186,7 @@ namespace Tests
             RootObject game = NewGame.Create();
             Student initiator = Rules.Student(1);
             Student target = Rules.Student(2);
-            ContentModel.Roll roll = Rules.DuelRoll();
+            ContentModel.Roll roll = Rules.DuelRoll(game);
             Func<int> roll537 = () =>
             {
                 using (PinnedRandom.Sequence(5, 3, 9, 7))
@@ -212,7 +221,7 @@ namespace Tests
             RootObject game = NewGame.Create();
             Student initiator = Rules.Student(1);
             Student target = Rules.Student(2);
-            ContentModel.Roll roll = Rules.DuelRoll();
+            ContentModel.Roll roll = Rules.DuelRoll(game);
             Skill duel = Rules.Skill("Duel");
             Skill lore = Rules.Skill("Lore");
 
@@ -373,16 +382,46 @@ namespace Tests
     }
     /// <summary>
     /// AI choice: AISystem.SetSchedulerAction plans a student's day from its AI tables, in the
-    /// slots that hold Rest (class slots stay). Planner's one weighted table wants at least +2
-    /// stress on anyone: "Study" (+2) matches it, "Tease" (+1) falls short of it.
+    /// slots that hold Rest (class slots stay). The test's student Planner knows "Study" (+2
+    /// stress on oneself) and "Tease" (+1 on someone chosen); its one weighted table, the personal
+    /// one, wants at least +2 stress on anyone: "Study" matches it, "Tease" falls short of it.
+    /// Erraticity 0, so its choice takes no chance.
     /// </summary>
     public class AIChoiceTests
     {
+        private static Student Planner(RootObject game)
+        {
+            Student planner = game.RootDB.CreateAndSaveObject<Student>();
+            Student other = Rules.Student(1);
+            planner.Personality = game.RootDB.CreateAndSaveObject<Personality>();
+            planner.Personality.Confidence = 5;
+            planner.PersonalAI = game.RootDB.CreateAndSaveObject<PersonalAITable>();
+            planner.PersonalMagnitude = 100;
+            AIEffect wish = game.RootDB.CreateAndSaveObject<AIEffect>();
+            wish.Effect = game.RootDB.CreateAndSaveObject<Effect>();
+            wish.Effect.EffectType = EffectType.Increase;
+            wish.Effect.Magnitude = 2;
+            wish.Effect.Subject = Repository.FindObject<Effect>(p => ((Effect)p).Name == "Study stress").Subject;
+            wish.AITable = planner.PersonalAI;
+            wish.Value = 100;
+            planner.PersonalAI.Effects.Add(wish);
+            planner.StudiesAI = other.StudiesAI;
+            planner.InterestsAI = other.InterestsAI;
+            planner.VendettaAI = other.VendettaAI;
+            planner.GoalAI = other.GoalAI;
+            planner.Actions.Add(Repository.FindObject<ContentModel.Action>(p => ((ContentModel.Action)p).Name == "Study"));
+            planner.Actions.Add(Repository.FindObject<ContentModel.Action>(p => ((ContentModel.Action)p).Name == "Tease"));
+            game.CharacterSystem.InitializeCharacter(planner);
+            // The AI keeps a state bag for each student it found when it started.
+            game.AISystem.Initialize();
+            return planner;
+        }
+
         [Fact]
         public void TheActionMatchingTheTablesEffectFillsTheRestSlot()
         {
             RootObject game = NewGame.Create();
-            Student planner = Repository.GetList<Student>().Single(p => p.Name == "Planner");
+            Student planner = Planner(game);
             ActionScheduleDay day = game.ActionScheduler.GetDaySchedule(planner, game.NowDateTime.AddDays(1));
             ActionEx morning = day.MorningAction.Action;
             Assert.IsType<SpecialActionRestEx>(day.EveningAction.Action);

@@ -9,7 +9,7 @@ namespace ContentBuilder
         /// who studies by 2 (Increase, subject Increase/Stress, target Character/Self), and the
         /// action "Tease", which raises by 1 the stress of a character the player chooses
         /// (target Character/Choice of Opponent), with the classmate Cole (fitness 1, so stress
-        /// up to 2 is within his bounds) to choose.
+        /// up to 2 is within his bounds) to choose. The Boarding School background teaches both.
         /// </summary>
         private void Add20DaysPart()
         {
@@ -28,7 +28,7 @@ namespace ContentBuilder
                 p.Target = target;
                 p.Magnitude = 2;
             });
-            Add<Action>("Days20.Study", p =>
+            var study = Add<Action>("Days20.Study", p =>
             {
                 p.Name = "Study";
                 p.Description = "The student studies.";
@@ -47,7 +47,7 @@ namespace ContentBuilder
                 p.Target = chosen;
                 p.Magnitude = 1;
             });
-            Add<Action>("Days20.Tease", p =>
+            var teaseAction = Add<Action>("Days20.Tease", p =>
             {
                 p.Name = "Tease";
                 p.Description = "The student teases someone of his choice.";
@@ -55,6 +55,8 @@ namespace ContentBuilder
                 p.DurationType = DurationType.OneTurn;
                 p.Effects.Add(tease);
             });
+            Teach(study);
+            Teach(teaseAction);
         }
     }
 }

@@ -19,7 +19,9 @@ namespace ContentBuilder
         /// <summary>
         /// Duel and rimbal: the Rimbal skill with a subskill for each play, the Duel skill the combat
         /// rolls read, and two colleges of students, seven in the first (the player joins it as its
-        /// eighth) and eight in the second, so each college fields a rimbal team of eight.
+        /// eighth) and eight in the second, so each college fields a rimbal team of eight. The action
+        /// "Play Rimbal" (taught by Boarding School) has a Rimbal effect: the player's own college
+        /// (College/Own College) against Rimbal South (College/Specific College).
         /// </summary>
         private void Add40DuelRimbalPart()
         {
@@ -33,6 +35,22 @@ namespace ContentBuilder
 
             AddDuelRimbalCollege("Rimbal North", 7, rimbal, duel);
             AddDuelRimbalCollege("Rimbal South", 8, rimbal, duel);
+
+            College south = Get<College>("40.College.Rimbal South");
+            Teach(Add<Action>("40.PlayRimbal", p =>
+            {
+                p.Name = "Play Rimbal";
+                p.Description = "A rimbal game against Rimbal South.";
+                p.Duration = 1;
+                p.DurationType = DurationType.OneTurn;
+                p.Effects.Add(Add<Effect>("40.PlayRimbal.Effect", e =>
+                {
+                    e.Name = "Rimbal against Rimbal South";
+                    e.EffectType = EffectType.Rimbal;
+                    e.Subject = Add<SelectionItem>("40.PlayRimbal.Subject", i => { i.SelectionPath = "480001/480002"; });
+                    e.Target = Add<SelectionItem>("40.PlayRimbal.Target", i => { i.SelectionPath = "480001/480003;" + south.Guid; });
+                }));
+            }));
         }
 
         private void AddDuelRimbalCollege(string name, int students, Skill rimbal, Skill duel)

@@ -8,13 +8,15 @@ namespace ContentBuilder
         /// What the player wizard lists: two background types with their backgrounds (a free, a
         /// paid and a negative-cost one), the default college Vernin with its class and one class
         /// more (with their exam dates), and the "School Survival" skill with one child skill,
-        /// which a new player learns.
+        /// which a new player learns. The free background "Boarding School" teaches the actions
+        /// of the days (see Teach).
         /// </summary>
         private void Add10PlayerCreationPart()
         {
             var origin = Add<BackgroundType>("PlayerCreation10.Origin", p => { p.Name = "Origin"; });
             var family = Add<BackgroundType>("PlayerCreation10.Family", p => { p.Name = "Family"; });
             Add<Background>("PlayerCreation10.Farmland", p => { p.Name = "Farmland"; p.Description = "Grown up on a farm."; p.BackgroundType = origin; p.BackgroundCost = 0; });
+            Add<Background>("PlayerCreation10.BoardingSchool", p => { p.Name = "Boarding School"; p.Description = "Schooled before the college."; p.BackgroundType = origin; p.BackgroundCost = 0; });
             Add<Background>("PlayerCreation10.Harbour", p => { p.Name = "Harbour"; p.Description = "Grown up by the sea."; p.BackgroundType = origin; p.BackgroundCost = 0; });
             Add<Background>("PlayerCreation10.Nobility", p => { p.Name = "Nobility"; p.Description = "Born to a noble house."; p.BackgroundType = origin; p.BackgroundCost = 6; });
             Add<Background>("PlayerCreation10.Merchants", p => { p.Name = "Merchants"; p.Description = "A family of traders."; p.BackgroundType = family; p.BackgroundCost = 2; });
@@ -30,6 +32,23 @@ namespace ContentBuilder
             var survival = Add<Skill>("PlayerCreation10.SchoolSurvival", p => { p.Name = "School Survival"; p.Description = "Getting by at school."; });
             var sneaking = Add<Skill>("PlayerCreation10.Sneaking", p => { p.Name = "Sneaking"; p.Description = "Moving unseen."; p.Parent = survival; });
             survival.ChildSkills.Add(sneaking);
+        }
+
+        /// <summary>
+        /// The Boarding School background teaches the action: the background runs as an ability
+        /// when the game starts, and its Add effect (subject Add/Action, target Character/Self)
+        /// gives the player the action, fully known.
+        /// </summary>
+        private void Teach(Action action)
+        {
+            string key = "PlayerCreation10.BoardingSchool.Teach." + action.Name;
+            Get<Background>("PlayerCreation10.BoardingSchool").Effects.Add(Add<Effect>(key, p =>
+            {
+                p.Name = "Teach " + action.Name;
+                p.EffectType = EffectType.Add;
+                p.Subject = Add<SelectionItem>(key + ".Subject", i => { i.SelectionPath = "430001/430002/430003;" + action.Guid; });
+                p.Target = Add<SelectionItem>(key + ".Target", i => { i.SelectionPath = "40001/40015/40136"; });
+            }));
         }
     }
 }

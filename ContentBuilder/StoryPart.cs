@@ -7,7 +7,10 @@ namespace ContentBuilder
         /// <summary>
         /// The story: the adventure "The Old Well" in the courtyard with two exits, neither with
         /// a roll. "Climb down" brings 3 stress as its benefit, "Walk away" 1 stress as its drawback.
-        /// An adventure without exits, "A Quiet Evening", ends as soon as it is told.
+        /// The action "Explore the well" (taught by Boarding School) starts it: its Initiate effect
+        /// has the adventure as its subject (Initiate/Adventure) and the one who acts as its target.
+        /// "Arrival", the initiate adventure a new game starts with, has no exits, so it ends as
+        /// soon as it is told.
         /// </summary>
         private void Add20StoryPart()
         {
@@ -35,12 +38,27 @@ namespace ContentBuilder
                 p.Adventure = well;
                 p.Drawbacks.Add(StressEffect("Story20.Well.WalkAway", 1));
             }));
-            Add<Adventure>("Story20.QuietEvening", p =>
+            Teach(Add<Action>("Story20.ExploreWell", p =>
             {
-                p.Name = "A Quiet Evening";
-                p.Title = "A Quiet Evening";
-                p.Text = "Nothing happens this evening.";
+                p.Name = "Explore the well";
+                p.Description = "The student goes to the old well.";
+                p.Duration = 1;
+                p.DurationType = DurationType.OneTurn;
+                p.Effects.Add(Add<Effect>("Story20.ExploreWell.Effect", e =>
+                {
+                    e.Name = "Initiate the well";
+                    e.EffectType = EffectType.Initiate;
+                    e.Subject = Add<SelectionItem>("Story20.ExploreWell.Subject", i => { i.SelectionPath = "470001/470002;" + well.Guid; });
+                    e.Target = Add<SelectionItem>("Story20.ExploreWell.Target", i => { i.SelectionPath = "40001/40015/40136"; });
+                }));
+            }));
+            Add<Adventure>("Story20.Arrival", p =>
+            {
+                p.Name = "Arrival";
+                p.Title = "Arrival";
+                p.Text = "You arrive at the college.";
                 p.Location = courtyard;
+                p.AdventureType = AdventureType.Initiate;
             });
         }
 

@@ -8,26 +8,26 @@ using Telmero.GameSystems;
 using Telmero.Scheduler;
 using Telmero.Storage;
 using Xunit;
-using Action = ContentModel.Action;
 
 namespace Tests
 {
     /// <summary>
     /// A day as the Scheduler view plays it: the player's plan for tomorrow, ResolveNextDay and
     /// the confirmation's choices, NextDay, then the day's feedback that FeedbackControl reads.
+    /// It runs from the shipped content: the player learns the day's actions from a background.
     /// </summary>
     public class DayTests
     {
         /// <summary>
-        /// A new game with a player who knows the content's "Study" and "Tease" actions, as StartGame leaves it.
+        /// A new game as StartGame leaves it, with a player who took the Boarding School background
+        /// in the wizard and so knows the content's "Study", "Tease", "Explore the well" and "Play Rimbal".
         /// </summary>
         internal static RootObject StartedGame()
         {
             RootObject game = NewGame.Create();
             game.CharacterCreationSystem.Initialize();
             game.SystemObjects.Player.Name = "Ann";
-            game.SystemObjects.Player.Actions.Add(Repository.FindObject<Action>(p => ((Action)p).Name == "Study"));
-            game.SystemObjects.Player.Actions.Add(Repository.FindObject<Action>(p => ((Action)p).Name == "Tease"));
+            game.CharacterCreationSystem.SelectBackground(Repository.FindObject<Background>(p => ((Background)p).Name == "Boarding School"));
             game.CharacterCreationSystem.StartGame();
             WaitForAI();
             return game;

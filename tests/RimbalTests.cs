@@ -1,12 +1,19 @@
 using System.Linq;
 using ContentModel;
+using Telmero.DateAndTime;
 using Telmero.GameSystems;
+using Telmero.Resolving;
 using Telmero.Rimbal;
+using Telmero.Scheduler;
 using Telmero.Storage;
 using Xunit;
 
 namespace Tests
 {
+    /// <summary>
+    /// Rimbal from the shipped content: a player who chose Rimbal North and the Boarding School
+    /// background in the wizard plays its "Play Rimbal" against Rimbal South.
+    /// </summary>
     public class RimbalTests
     {
         private static RootObject StartPlayerIn(string collegeName)
@@ -15,6 +22,7 @@ namespace Tests
             game.CharacterCreationSystem.Initialize();
             game.SystemObjects.Player.Name = "Ann";
             game.SystemObjects.Player.College = College(collegeName);
+            game.CharacterCreationSystem.SelectBackground(Repository.FindObject<Background>(p => ((Background)p).Name == "Boarding School"));
             game.CharacterCreationSystem.StartGame();
             GameController.AISyncEvent.WaitOne();
             return game;
@@ -29,9 +37,16 @@ namespace Tests
         public void AGameIsPlayedRoundByRoundToItsResult()
         {
             RootObject game = StartPlayerIn("Rimbal North");
+            Player player = game.SystemObjects.Player;
 
-            // As the Rimbal effect (RimbalImpl) starts it.
-            RimbalGameResult result = game.RimbalSystem.StartGame(College("Rimbal North"), College("Rimbal South"));
+            // The Scheduler lists the player's "Play Rimbal"; its Rimbal effect (RimbalImpl)
+            // starts the game between the colleges it resolves to: the player's own and the rival.
+            ActionScheduleDay day = game.ActionScheduler.GetDaySchedule(player, game.NowDateTime.AddDays(1));
+            ContentModel.Action playRimbal = game.ActionScheduler.GetAvaliableActions(player, day, PhaseAM.Evening).Single(p => p.Action.Name == "Play Rimbal").Action;
+            EffectResolvingInfo colleges = game.ResolvingSystem.Resolve(player, playRimbal.Effects.Single(), null);
+            Assert.Same(College("Rimbal North"), colleges.Subject.Entity);
+            Assert.Same(College("Rimbal South"), colleges.Target.Entity);
+            RimbalGameResult result = game.RimbalSystem.StartGame((College)colleges.Subject.Entity, (College)colleges.Target.Entity);
             Assert.Equal(RimbalResult.NextRound, result.Result);
             RimbalGame match = game.RimbalSystem.CurrentGame;
             Assert.Same(game.SystemObjects.Player, match.PlayerTeam.Captain);

@@ -1,14 +1,18 @@
+using System.Linq;
 using ContentModel;
+using Telmero.DateAndTime;
 using Telmero.GameSystems;
+using Telmero.Scheduler;
 using Telmero.Storage;
+using Telmero.Wrappers;
 using Xunit;
 
 namespace Tests
 {
     /// <summary>
-    /// Stories as StorySystem tells them to the Storyline view. The view answers each StoryStep
-    /// through the window (IMainWindow, a WPF type), which does not exist here: a step that asks
-    /// for an exit gets none.
+    /// Stories as StorySystem tells them to the Storyline view, from the shipped content. The view
+    /// answers each StoryStep through the window (IMainWindow, a WPF type), which does not exist
+    /// here: a step that asks for an exit gets none.
     /// </summary>
     public class StoryTests
     {
@@ -22,36 +26,50 @@ namespace Tests
             return game.StatisticSystem.GetEntityStatistic(game.StressSystem.GetStress(character)).GetValue(Telmero.Statistic.StatisticKey.StressLevel);
         }
 
+        /// <summary>
+        /// A new game starts with its initiate adventure (MainContainer calls StartInitiateStory);
+        /// "Arrival" has nothing to choose, so it ends, leaves the pool and is not told again.
+        /// </summary>
         [Fact]
-        public void AnAdventureWithNothingToChooseEndsAndLeavesThePool()
+        public void TheInitiateAdventureEndsAndLeavesThePool()
         {
             RootObject game = DayTests.StartedGame();
-            Adventure evening = Adventure("A Quiet Evening");
-            Assert.Contains(evening, game.StorySystem.GetPossibleAdventuresForCurrentDate(game.SystemObjects.Player));
+            Player player = game.SystemObjects.Player;
+            Adventure arrival = Adventure("Arrival");
+            Assert.Contains(arrival, game.StorySystem.GetPossibleAdventuresForCurrentDate(player));
 
-            Assert.Equal(SystemExecutionResult.Success, game.StorySystem.StartStory(game.SystemObjects.Player, evening));
+            Assert.Equal(SystemExecutionResult.Success, game.StorySystem.StartInitiateStory(player));
 
-            Assert.DoesNotContain(evening, game.StorySystem.GetPossibleAdventuresForCurrentDate(game.SystemObjects.Player));
-            Assert.Equal(SystemExecutionResult.DefaultFailure, game.StorySystem.StartStory(game.SystemObjects.Player, evening));
+            Assert.DoesNotContain(arrival, game.StorySystem.GetPossibleAdventuresForCurrentDate(player));
+            Assert.Equal(SystemExecutionResult.DefaultFailure, game.StorySystem.StartInitiateStory(player));
             Assert.False(game.StorySystem.IsStory);
         }
 
         /// <summary>
-        /// With no exit chosen the adventure fails: neither exit's benefit nor drawback is applied
-        /// and the adventure stays to be told again. Only the player's familiar tells familiar
+        /// The player's "Explore the well", played in the evening, initiates "The Old Well". With
+        /// no exit chosen the adventure fails: neither exit's benefit nor drawback is applied and
+        /// the adventure stays to be told again. Only the player's familiar tells familiar
         /// stories, and only the player or the familiar tells any.
         /// </summary>
         [Fact]
         public void AnAdventureWhoseExitIsNotChosenFailsAndStays()
         {
             RootObject game = DayTests.StartedGame();
+            Player player = game.SystemObjects.Player;
             Adventure well = Adventure("The Old Well");
-            int stress = Stress(game, game.SystemObjects.Player);
+            ActionScheduleDay day = game.ActionScheduler.GetDaySchedule(player, game.NowDateTime.AddDays(1));
+            day.EveningAction.Action = game.ActionScheduler.GetAvaliableActions(player, day, PhaseAM.Evening).Single(p => p.Action.Name == "Explore the well");
+            int stress = Stress(game, player);
 
-            Assert.Equal(SystemExecutionResult.DefaultFailure, game.StorySystem.StartStory(game.SystemObjects.Player, well));
+            GameController.ResolveNextDay();
+            GameController.NextDay();
+            DayTests.WaitForAI();
 
-            Assert.Equal(stress, Stress(game, game.SystemObjects.Player));
-            Assert.Contains(well, game.StorySystem.GetPossibleAdventuresForCurrentDate(game.SystemObjects.Player));
+            EffectEx initiate = day.EveningAction.Action.Effects.Single();
+            Assert.Same(well, initiate.ResolvingInfo.Subject.Entity);
+            Assert.Equal(ExecutionStatus.Failure, initiate.ExecutionStatus);
+            Assert.Equal(stress, Stress(game, player));
+            Assert.Contains(well, game.StorySystem.GetPossibleAdventuresForCurrentDate(player));
             Assert.Equal(SystemExecutionResult.DefaultFailure, game.StorySystem.StartStory(null, well));
         }
     }

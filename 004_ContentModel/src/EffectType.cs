@@ -12,8 +12,9 @@ namespace ContentModel
 		Absorb,
 		Absorption,
 		Add,
-		AddEffect,
-		Addition,
+		// The add effect under the names its handler (Addition) and wrapper (AddEffect) use.
+		AddEffect = Add,
+		Addition = Add,
 		AdditiveModifier,
 		Age,
 		AllCombat,

@@ -36,7 +36,7 @@ namespace ContentBuilder
                 p.DurationType = DurationType.OneTurn;
                 p.Effects.Add(effect);
             });
-            var cole = Add<Character>("Days20.Classmate", p => { p.Name = "Cole"; });
+            var cole = Add<Character>("Days20.Classmate", p => { p.Name = "Cole"; p.FirstName = "Cole"; p.Surname = "Marsh"; });
             cole.Attributes.Add(Add<Attribute>("Days20.Classmate.Fitness", p => { p.Type = AttributeType.Fitness; p.Value = 1; p.Actor = cole; }));
             var chosen = Add<SelectionItem>("Days20.Tease.Target", p => { p.SelectionPath = "40001/40015/40017"; });
             var tease = Add<Effect>("Days20.Tease.Effect", p =>

@@ -21,17 +21,18 @@ namespace ContentBuilder
         /// rolls read, and two colleges of students, seven in the first (the player joins it as its
         /// eighth) and eight in the second, so each college fields a rimbal team of eight. The action
         /// "Play Rimbal" (taught by Boarding School) has a Rimbal effect: the player's own college
-        /// (College/Own College) against Rimbal South (College/Specific College).
+        /// (College/Own College) against Rimbal South (College/Specific College). Every skill here
+        /// has Fitness as its dominant attribute.
         /// </summary>
         private void Add40DuelRimbalPart()
         {
-            Skill rimbal = Add<Skill>("40.Skill.Rimbal", p => p.Name = "Rimbal");
+            Skill rimbal = Add<Skill>("40.Skill.Rimbal", p => { p.Name = "Rimbal"; p.DominantAttribute = AttributeType.Fitness; });
             foreach (string name in RimbalSubskills)
             {
-                Skill sub = Add<Skill>("40.Skill.Rimbal." + name, p => { p.Name = name; p.Parent = rimbal; });
+                Skill sub = Add<Skill>("40.Skill.Rimbal." + name, p => { p.Name = name; p.Parent = rimbal; p.DominantAttribute = AttributeType.Fitness; });
                 rimbal.ChildSkills.Add(sub);
             }
-            Skill duel = Add<Skill>("40.Skill.Duel", p => p.Name = "Duel");
+            Skill duel = Add<Skill>("40.Skill.Duel", p => { p.Name = "Duel"; p.DominantAttribute = AttributeType.Fitness; });
 
             AddDuelRimbalCollege("Rimbal North", 7, rimbal, duel);
             AddDuelRimbalCollege("Rimbal South", 8, rimbal, duel);

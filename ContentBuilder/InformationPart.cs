@@ -6,7 +6,8 @@ namespace ContentBuilder
     {
         /// <summary>
         /// What the information views show: a college with an instructor, a character of the town
-        /// with a clique name, a location, a skill, the Bond skill and a familiar.
+        /// with a clique name, a location, a skill, the Bond skill and a familiar. Each skill has the
+        /// attribute its level steps are counted from.
         /// </summary>
         private void Add30InformationPart()
         {
@@ -27,8 +28,8 @@ namespace ContentBuilder
                 p.Name = "Library"; p.Description = "Shelves of old books.";
                 p.LocationType = Add<LocationType>("Information30.Hall", t => { t.Name = "Hall"; });
             });
-            Add<Skill>("Information30.Lore", p => { p.Name = "Lore"; p.Description = "Knowing old things."; });
-            Add<Skill>("Information30.Bond", p => { p.Name = "Bond"; p.Description = "The tie to a familiar."; p.SkillType = SkillType.Bond; });
+            Add<Skill>("Information30.Lore", p => { p.Name = "Lore"; p.Description = "Knowing old things."; p.DominantAttribute = AttributeType.Intelligence; });
+            Add<Skill>("Information30.Bond", p => { p.Name = "Bond"; p.Description = "The tie to a familiar."; p.SkillType = SkillType.Bond; p.DominantAttribute = AttributeType.Insight; });
             Add<Familiar>("Information30.Familiar", p =>
             {
                 p.Name = "Mittens"; p.Description = "A grey cat.";

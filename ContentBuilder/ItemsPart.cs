@@ -13,7 +13,7 @@ namespace ContentBuilder
         {
             var jewel = Add<ItemType>("Items30.Jewel", p => { p.Name = "Jewel"; p.Magnitude = 1; });
             var material = Add<ItemType>("Items30.Material", p => { p.Name = "Material"; });
-            var enchant = Add<Skill>("Items30.Enchant", p => { p.Name = "Enchant"; p.Description = "Binding phemes into items."; });
+            var enchant = Add<Skill>("Items30.Enchant", p => { p.Name = "Enchant"; p.Description = "Binding phemes into items."; p.DominantAttribute = AttributeType.Cunning; });
             var light = Add<SpellType>("Items30.LightType", p => { p.Name = "Light"; });
             var glowPheme = Add<Pheme>("Items30.Glow", p => { p.Name = "Glow"; p.Description = "A faint light."; });
             glowPheme.SpellTypes.Add(Add<PhemeSpellType>("Items30.GlowLight", p => { p.SpellType = light; p.Magnitude = 1; }));

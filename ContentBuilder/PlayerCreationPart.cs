@@ -29,8 +29,8 @@ namespace ContentBuilder
             vernin.Classes.Add(Add<Clazz>("PlayerCreation10.Basics", p => { p.Name = "Basics"; p.Description = "What every first year learns."; p.MidtermDate = midterm; p.FinalDate = final; }));
             Add<Clazz>("PlayerCreation10.Herbs", p => { p.Name = "Herbs"; p.Description = "Plants and their uses."; p.MidtermDate = midterm; p.FinalDate = final; });
 
-            var survival = Add<Skill>("PlayerCreation10.SchoolSurvival", p => { p.Name = "School Survival"; p.Description = "Getting by at school."; });
-            var sneaking = Add<Skill>("PlayerCreation10.Sneaking", p => { p.Name = "Sneaking"; p.Description = "Moving unseen."; p.Parent = survival; });
+            var survival = Add<Skill>("PlayerCreation10.SchoolSurvival", p => { p.Name = "School Survival"; p.Description = "Getting by at school."; p.DominantAttribute = AttributeType.Luck; });
+            var sneaking = Add<Skill>("PlayerCreation10.Sneaking", p => { p.Name = "Sneaking"; p.Description = "Moving unseen."; p.Parent = survival; p.DominantAttribute = AttributeType.Finesse; });
             survival.ChildSkills.Add(sneaking);
         }
 

@@ -11,8 +11,8 @@ namespace Tests
 {
     /// <summary>
     /// Job 7, information and relations: what the information, Relations, Clique and Familiar
-    /// views read from the systems and RelationshipsAdapter, for the content's town character
-    /// Tom, instructor Ada, the Library, the Lore skill and the familiar Mittens.
+    /// views read from the systems and RelationshipsAdapter, from the shipped content: its town
+    /// character Tom, instructor Ada, the Library, the Lore skill and the familiar Mittens.
     /// </summary>
     public class InformationTests
     {

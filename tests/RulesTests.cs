@@ -411,7 +411,6 @@ namespace Tests
             planner.GoalAI = other.GoalAI;
             planner.Actions.Add(Repository.FindObject<ContentModel.Action>(p => ((ContentModel.Action)p).Name == "Study"));
             planner.Actions.Add(Repository.FindObject<ContentModel.Action>(p => ((ContentModel.Action)p).Name == "Tease"));
-            game.CharacterSystem.InitializeCharacter(planner);
             // The AI keeps a state bag for each student it found when it started.
             game.AISystem.Initialize();
             return planner;

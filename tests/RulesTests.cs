@@ -19,16 +19,19 @@ namespace Tests
     /// Pins RandomGenerator for the length of a using block: every draw of Next(min, max) is
     /// answered by the given function (Next(max) as Next(0, max)); the game's own generator is put
     /// back at the end. The game seeds it from the clock, so a roll is otherwise not repeatable.
+    /// The music is off meanwhile, as its timer thread draws the next track from the same generator.
     /// </summary>
     internal sealed class PinnedRandom : Random, IDisposable
     {
         private static readonly FieldInfo Field = typeof(RandomGenerator).GetField("_rnd", BindingFlags.Static | BindingFlags.NonPublic);
         private readonly Func<int, int, int> _next;
         private readonly object _saved;
+        private readonly bool _musicDisabled = MediaSystem.Disable;
 
         private PinnedRandom(Func<int, int, int> next)
         {
             _next = next;
+            MediaSystem.Disable = true;
             _saved = Field.GetValue(null);
             Field.SetValue(null, this);
         }
@@ -75,6 +78,7 @@ namespace Tests
         public void Dispose()
         {
             Field.SetValue(null, _saved);
+            MediaSystem.Disable = _musicDisabled;
         }
     }
 

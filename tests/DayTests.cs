@@ -61,7 +61,10 @@ namespace Tests
             Assert.Equal(stress + 2, StoryTests.Stress(game, player));
             GeneralFeedbackInfo feedback = game.FeedbackSystem.GetGeneralFeedbackInfo(day.Date);
             Assert.Contains(feedback.GetPlayerAction(PhaseAM.Evening), p => p is ActionEntityBaseFeedbackRecord && ((ActionEntityBaseFeedbackRecord)p).ActionEntityBase.Name == "Study");
-            Assert.Contains(day.EveningAction.Action.Action.Guid.ToString(), FeedbackXmlHelper.GetGeneralFeedbackXmlDocument(feedback).OuterXml);
+            string xml = FeedbackXmlHelper.GetGeneralFeedbackXmlDocument(feedback).OuterXml;
+            Assert.Contains(day.EveningAction.Action.Action.Guid.ToString(), xml);
+            // The action ran its effect, so the player reads it as a success.
+            Assert.Contains("You succeeded at using", xml);
         }
 
         /// <summary>

@@ -52,6 +52,8 @@ namespace Telmero.Wrappers
 					}
 				}
 
+			// The outcome is kept on the wrapper, where the feedback and the AI read it.
+			compiledContext.ExecutionStatus = executionResult == SystemExecutionResult.Success ? ExecutionStatus.Success : ExecutionStatus.Failure;
 			return executionResult;
 		}
 	}

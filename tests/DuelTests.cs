@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Xml;
 using ContentModel;
 using Storage;
 using Telmero.CombatAndDuel;
@@ -6,6 +7,7 @@ using Telmero.DateAndTime;
 using Telmero.GameSystems;
 using Telmero.Statistic;
 using Telmero.Storage;
+using Telmero.Wrappers;
 using Xunit;
 
 namespace Tests
@@ -30,6 +32,15 @@ namespace Tests
         private static ISelectionTerminalNode Node(long id)
         {
             return (ISelectionTerminalNode)SelectionTreeProvider.Instance.GetSelectionNode(id);
+        }
+
+        /// <summary>A terminal node of the given type, as a selection tree reads it.</summary>
+        private static ISelectionTerminalNode Terminal(string terminalType)
+        {
+            XmlElement element = new XmlDocument().CreateElement("node");
+            element.SetAttribute("id", "1");
+            element.SetAttribute("terminal-type", terminalType);
+            return new SelectionTerminalNode(SelectionNodeType.TerminalNodePred, null, null, element);
         }
 
         /// <summary>
@@ -81,6 +92,56 @@ namespace Tests
             Assert.Equal(CombatStatus.Success, game.CombatSystem.EndCombat());
             Assert.False(game.CombatSystem.IsCombat);
             Assert.Same(game.DateAndTimeSystem.GeneralTimer, game.DateAndTimeSystem.CurrentTimer);
+        }
+
+        /// <summary>
+        /// An Initiate effect with the Duel subject, as InitiateImpl hands it on, registers the
+        /// rivals' duel with the one who initiates as challenger; set for the present hour,
+        /// everyone attends and the AI fight it out.
+        /// </summary>
+        [Fact]
+        public void AnInitiateEffectStartsADuelThatIsFoughtAtItsHour()
+        {
+            RootObject game = StartGame();
+            Student rival = Student(1);
+            Student initiator = Student(2);
+            game.VendettaSystem.EnterToVendetta(rival, initiator);
+            Effect initiate = game.RootDB.CreateAndSaveObject<Effect>();
+            initiate.EffectType = EffectType.Initiate;
+            EffectEx effectEx = WrapperProvider.WrapEffect(initiator, initiate, null);
+            var target = Telmero.Resolving.SelectionRelationItemResolveInfo.Create(rival, null, initiator, null, Node(44010), "Initiate-Duel-Target");
+            effectEx.ResolvingInfo.Target = target;
+            effectEx.ResolvingInfo.Subject = Telmero.Resolving.SelectionItemResolveInfo.Create(null, Node(470002), null, "Initiate");
+            effectEx.ResolveStatus = Telmero.Resolving.ResolveStatus.Success;
+
+            Assert.Equal(SystemExecutionResult.Success, game.EffectSystem.Execute(
+                ExecutionContext.Create<EffectExecutionContext>(initiator, effectEx, Rules.For(game, 0))));
+            Duel duel = game.DuelSystem.GetDuelForDuelist(rival);
+            Assert.Same(initiator, duel.Challenger);
+
+            Assert.Equal(SystemExecutionResult.Success, game.DuelSystem.SetDuelType(Node(44010), target));
+            Assert.Equal(SystemExecutionResult.Success, game.DuelSystem.SetCombatHour(Node(44010), target));
+            Assert.True(duel.ChallengerAttendance && duel.ChallengedSecondAttendance);
+            Assert.Equal(SystemExecutionResult.Success, game.DuelSystem.StartCombat(duel));
+            Assert.Equal(DuelState.Combat, duel.CombatState);
+            Assert.False(game.CombatSystem.IsCombat);
+        }
+
+        /// <summary>
+        /// A ritual duel offers each side the cycle's next step: Pace first in a demi-tour.
+        /// </summary>
+        [Fact]
+        public void ARitualDuelOffersItsNextStep()
+        {
+            RootObject game = StartGame();
+            Duel duel = Duel.Create(Student(1), Student(2));
+            Assert.Equal(DuelStatus.Success, duel.SetDuelType(Terminal("DemiTourShort")));
+            Assert.Equal(CombatStatus.Success, game.CombatSystem.CreateCombat(duel));
+            game.CombatSystem.StartRound();
+
+            CombatRound round = game.CombatSystem.GetCombatRound(game.CombatSystem.CurrentCombat.GetCombatant(Student(1)));
+            Assert.Contains(round.GetActions(null), p => p is SpecialActionDuelPaceEx);
+            game.CombatSystem.EndCombat();
         }
 
         [Fact]

@@ -82,7 +82,6 @@ namespace ContentModel
 		Shapeshift,
 		SkillChange,
 		Society,
-		StartDuel,
 		Study,
 		Substitution,
 		Telepathy,

@@ -661,7 +661,7 @@ namespace Telmero.CombatAndDuel
 			{
 				// Only the ritual's next step, the first in DuelCycle, is offered: either pace or
 				// salute.
-				if (this.Combatant.DuelCycle[0] == CombatSpecialActionType.GoToStep)
+				if (this.Combatant.DuelCycle[0] == CombatSpecialActionType.Pace)
 				{
 					item = WrapperProvider.WrapActionBaseEntity<SpecialActionDuelPaceEx>(initiator, Repository.Game.ActionSystem.SpecialDuelPace, false);
 					snapshot.Add(item);

@@ -9,7 +9,6 @@ namespace Telmero.CombatAndDuel
         /// The explicit values pin each action to its stored byte.
         /// </summary>
         Pace = 0,
-        Salute = 1,
-        GoToStep
+        Salute = 1
     }
 }

@@ -72,13 +72,13 @@ namespace Telmero.GameSystems
         #region common methods
 
         /// <summary>
-        /// Creates a duel only from a StartDuel effect whose target resolves to two characters.
+        /// Creates a duel only from an Initiate effect whose target resolves to two characters.
         /// Neither character may already be duelling, and the two must be rivals.
         /// </summary>
         public SystemExecutionResult StartDuel(ExecutionContext context)
         {
             EffectEx effectEx = context.CompiledContext as EffectEx;
-            if (effectEx != null && effectEx.Effect.EffectType == EffectType.StartDuel)
+            if (effectEx != null && effectEx.Effect.EffectType == EffectType.Initiate)
             {
                 SelectionRelationItemResolveInfo resolvedEntities = effectEx.ResolvingInfo.Target as SelectionRelationItemResolveInfo;
                 if (resolvedEntities == null)

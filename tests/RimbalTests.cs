@@ -62,6 +62,27 @@ namespace Tests
             Assert.Null(game.RimbalSystem.CurrentGame);
         }
 
+        /// <summary>
+        /// Level scores when order 12 begins: the match goes on into the overtime orders, on the
+        /// rimbal clock.
+        /// </summary>
+        [Fact]
+        public void ATieAtOrderTwelveGoesOnIntoOvertime()
+        {
+            RootObject game = StartPlayerIn("Rimbal North");
+            game.RimbalSystem.StartGame(College("Rimbal North"), College("Rimbal South"));
+            RimbalGame match = game.RimbalSystem.CurrentGame;
+            game.DateAndTimeSystem.RimbalTimer.CurrentTime = new Telmero.DateAndTime.RimbalTime(11, 6);
+
+            var play = new RimbalRoundPlay { Forfeiture = false, Team = match.PlayerTeam, TeamPlay = match.GetPossiblePlayerTeamPlayList()[0] };
+            RimbalGameResult result = match.NextPlay(play);
+
+            Assert.Equal(match.PlayerTeamScore, match.AITeamScore);
+            Assert.Equal(RimbalResult.NextRound, result.Result);
+            Assert.Equal(12, match.Time.Order);
+            Assert.Same(game.DateAndTimeSystem.RimbalTimer, game.DateAndTimeSystem.CurrentTimer);
+        }
+
         [Fact]
         public void StartGameIsRefusedForOneCollegeTwiceAndWhileAGameRuns()
         {

@@ -1185,8 +1185,7 @@ namespace Telmero.Rimbal
 			return new RimbalGameResult(winnerTeam, RimbalResult.Victory);
 		}
 		/// <summary>
-		/// Equal scores before order 14 return NextRound, but End still resets the timer, so the
-		/// match clock goes back to its start.
+		/// Equal scores before order 14 return NextRound: the match goes on into the next order.
 		/// </summary>
 		private RimbalGameResult EndGame()
 		{
@@ -1198,7 +1197,6 @@ namespace Telmero.Rimbal
 			}
 			else if (this.PlayerTeamScore == this.AITeamScore)
 			{
-				this.End();
 				return new RimbalGameResult(null, RimbalResult.NextRound);
 			}
 			else if (this.PlayerTeamScore > this.AITeamScore)

@@ -46,13 +46,9 @@ namespace Tests
             Assert.Equal(new[] { wire }, inventory.Backpack);
             Assert.DoesNotContain(ring, game.PurchaseSystem.GetAvailiableItems(Merchant(game)));
 
-            // Inventory: the ring goes from the paperdoll to the wardrobe, as a drag does.
-            inventory.RemoveItemFromPaperdoll(ring);
-            inventory.AddItemToWardrobe(ring);
-            Assert.Empty(inventory.Paperdoll);
-            Assert.Equal(new[] { ring }, inventory.Wardrobe);
-
-            // Artificing: the amulet, once known, is made from the wire.
+            // Artificing: the amulet, once known, is made from the wire. Strength 1 carries a size
+            // of 2, which the ring and the wire fill: the amulet takes the wire's room.
+            game.StatisticSystem.GetEntityStatistic(player).SetValue(StatisticKey.Strength, 1);
             game.InformationSystem.Inform(player, player, Repository.GetList<Item>().Single(p => p.Name == "Amulet"));
             var amulet = game.ArtificingSystem.GetItemExsForArtifice(player).Single();
             // The wire in the backpack is chosen as the ingredient when the list is built.
@@ -67,6 +63,12 @@ namespace Tests
             Assert.Equal(20, made.Worth);
             Assert.Equal(new[] { made }, inventory.Backpack);
             Assert.True(wire.IsDestroyed, "wire destroyed");
+
+            // Inventory: the ring goes from the paperdoll to the wardrobe, as a drag does.
+            inventory.RemoveItemFromPaperdoll(ring);
+            inventory.AddItemToWardrobe(ring);
+            Assert.Empty(inventory.Paperdoll);
+            Assert.Equal(new[] { ring }, inventory.Wardrobe);
 
             // Enchanting: the ring takes the Glow pheme and then the Shine spell made of it.
             Pheme glow = Repository.GetList<Pheme>().Single(p => p.Name == "Glow");

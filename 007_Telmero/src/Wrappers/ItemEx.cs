@@ -99,9 +99,9 @@ namespace Telmero.Wrappers
                     }
                 }
                 // Ingredients already in the backpack or on the paperdoll are consumed, so their
-                // size is freed before the crafted item's size is added. The comparison is strict,
-                // so exactly reaching the limit fails.
-                return freeSpace + Item.Size < inventory.SizeLimit;
+                // size is freed before the crafted item's size is added. As in the inventory, the
+                // limit is inclusive, so exactly reaching it fits.
+                return freeSpace + Item.Size <= inventory.SizeLimit;
             }
         }
 

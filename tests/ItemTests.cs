@@ -1,5 +1,6 @@
 using System.Linq;
 using ContentModel;
+using Telmero.Feedback;
 using Telmero.Statistic;
 using Telmero.Storage;
 using Xunit;
@@ -95,6 +96,11 @@ namespace Tests
             Assert.True(game.PurchaseSystem.CanBuyItem(game.SystemObjects.Player, ring));
         }
 
+        /// <summary>
+        /// The merchant's catalog gives up what it sells and takes in what it buys, and its stock
+        /// follows it at the restock; the screens and the feedback tell merchants from mail
+        /// catalogs by their type.
+        /// </summary>
         [Fact]
         public void ABoughtItemIsNotRestockedAndASoldOneIs()
         {
@@ -107,12 +113,26 @@ namespace Tests
             int money = game.StatisticSystem.GetEntityValue(game.SystemObjects.Player, StatisticKey.Money);
             game.PurchaseSystem.SellItem(Merchant(game), game.SystemObjects.Player, wire);
             Assert.True(game.StatisticSystem.GetEntityValue(game.SystemObjects.Player, StatisticKey.Money) > money);
+            // The merchant's catalog takes the sold item in and gives the bought one up.
+            Assert.Contains(wire, Merchant(game).Items);
+            Assert.DoesNotContain(ring, Merchant(game).Items);
+            // The merchant buys: the Shop screen shows its sell area for SELL, the Inventory
+            // marks items for sale for Buy.
+            Assert.Equal(CatalogType.SELL, Merchant(game).Type);
+            Assert.Equal(CatalogType.Buy, Merchant(game).Type);
 
             // The morning restock tops the merchant up from its catalog.
             game.PurchaseSystem.Initialize();
 
             Assert.DoesNotContain(ring, game.PurchaseSystem.GetAvailiableItems(Merchant(game)));
             Assert.Contains(wire, game.PurchaseSystem.GetAvailiableItems(Merchant(game)));
+
+            // A catalog sells by mail: the purchase feedback tells that the items come later.
+            Catalog catalog = game.RootDB.CreateAndSaveObject<Catalog>();
+            catalog.Type = CatalogType.Catalog;
+            var purchase = new PurchaseFeedbackRecordItem { SubjectInfo = new EntityEffectSectionInfo { EntityGuid = catalog.Guid } };
+            purchase.BoughtItemsGuids.Add(ring.Guid);
+            Assert.Contains("arrive in 5-10 days", purchase.GetFirstSectionEffectFeedbackText(FeedbackWrapTextType.Text));
         }
 
         [Fact]

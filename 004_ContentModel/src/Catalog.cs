@@ -50,7 +50,7 @@ namespace ContentModel
 					_items = new List<ItemInstance>();
 				}
 				// Destroyed items are hidden from callers but stay in the stored list.
-				return PersistEntity.FilterDestroyed<ItemInstance>(_items);
+				return new InventoryList(_items);
 			}
 			set { _items = value; }
 		}

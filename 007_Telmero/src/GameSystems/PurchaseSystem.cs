@@ -103,7 +103,7 @@ namespace Telmero.GameSystems
                     inventory.AddItemToPaperdoll(item);
                 }
                 _catalogItems[catalog].Remove(item);
-                RemoveFromCatalog(catalog, item);
+                catalog.Items.Remove(item);
             }
             else if (catalog.Type == CatalogType.Catalog)
             {
@@ -134,7 +134,7 @@ namespace Telmero.GameSystems
                 }
                 itemInstances.Add(item);
                 _catalogItems[catalog].Remove(item);
-                RemoveFromCatalog(catalog, item);
+                catalog.Items.Remove(item);
             }
 
             // Catalog orders unlock the item's information at purchase time, and again on
@@ -162,17 +162,6 @@ namespace Telmero.GameSystems
             catalog.Items.Add(item);
             Telmero.Statistic.EntityStatistic entityStatistic = Repository.Game.StatisticSystem.GetEntityStatistic(character);
             entityStatistic.SetValue(Statistic.StatisticKey.Money, entityStatistic.GetValue(Statistic.StatisticKey.Money) + Repository.Game.StatisticSystem.GetEntityValue(item, Telmero.Statistic.StatisticKey.Worth));
-        }
-
-        /// <summary>
-        /// Catalog.Items gives a filtered copy, so the item is taken out of that copy and the copy
-        /// set back; a bought item is then never restocked.
-        /// </summary>
-        private static void RemoveFromCatalog(Catalog catalog, ItemInstance item)
-        {
-            var items = catalog.Items;
-            items.Remove(item);
-            catalog.Items = items;
         }
 
         public override void Initialize()

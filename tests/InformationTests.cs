@@ -90,6 +90,8 @@ namespace Tests
             Assert.Equal(3, withAda.Level);
             Assert.Equal("Stone College", withAda.College);
             Assert.True(withAda.IsInstructor);
+            // Read as a character (the character page, the Colleges statistic), Ada keeps her college.
+            Assert.Equal(new PersistEntity[] { withAda.CollegeValue }, game.StatisticSystem.GetEntityStatistic(ada).GetValues(StatisticKey.Colleges));
             Assert.Equal(playersRelations.Select(p => p.Name).OrderBy(p => p), playersRelations.Select(p => p.Name));
             Assert.True(adasRelations[0].IsPlayer);
             Assert.Equal(3, adasRelations[0].Level);

@@ -19,7 +19,7 @@ namespace ContentModel
 		private ReferenceTable						_favorTable;
 		private IList<GiftPreference>				_giftPreferences;
 
-		public virtual College College
+		public override College College
 		{
 			get { return _college; }
 			set { _college = value; }

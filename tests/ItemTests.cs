@@ -46,6 +46,9 @@ namespace Tests
             Assert.Equal(new[] { ring }, inventory.Paperdoll);
             Assert.Equal(new[] { wire }, inventory.Backpack);
             Assert.DoesNotContain(ring, game.PurchaseSystem.GetAvailiableItems(Merchant(game)));
+            // The size the status panel weighs against the limit is what the inventory carries.
+            game.StatisticSystem.Update();
+            Assert.Equal(2, game.StatisticSystem.GetEntityValue(player, StatisticKey.Size));
 
             // Artificing: the amulet, once known, is made from the wire. Strength 1 carries a size
             // of 2, which the ring and the wire fill: the amulet takes the wire's room.

@@ -1,5 +1,6 @@
 using System.Linq;
 using ContentModel;
+using Telmero.Feedback;
 using Telmero.Statistic;
 using Telmero.Storage;
 using Xunit;
@@ -45,14 +46,13 @@ namespace Tests
             Assert.Equal(new[] { ring }, inventory.Paperdoll);
             Assert.Equal(new[] { wire }, inventory.Backpack);
             Assert.DoesNotContain(ring, game.PurchaseSystem.GetAvailiableItems(Merchant(game)));
+            // The size the status panel weighs against the limit is what the inventory carries.
+            game.StatisticSystem.Update();
+            Assert.Equal(2, game.StatisticSystem.GetEntityValue(player, StatisticKey.Size));
 
-            // Inventory: the ring goes from the paperdoll to the wardrobe, as a drag does.
-            inventory.RemoveItemFromPaperdoll(ring);
-            inventory.AddItemToWardrobe(ring);
-            Assert.Empty(inventory.Paperdoll);
-            Assert.Equal(new[] { ring }, inventory.Wardrobe);
-
-            // Artificing: the amulet, once known, is made from the wire.
+            // Artificing: the amulet, once known, is made from the wire. Strength 1 carries a size
+            // of 2, which the ring and the wire fill: the amulet takes the wire's room.
+            game.StatisticSystem.GetEntityStatistic(player).SetValue(StatisticKey.Strength, 1);
             game.InformationSystem.Inform(player, player, Repository.GetList<Item>().Single(p => p.Name == "Amulet"));
             var amulet = game.ArtificingSystem.GetItemExsForArtifice(player).Single();
             // The wire in the backpack is chosen as the ingredient when the list is built.
@@ -67,6 +67,12 @@ namespace Tests
             Assert.Equal(20, made.Worth);
             Assert.Equal(new[] { made }, inventory.Backpack);
             Assert.True(wire.IsDestroyed, "wire destroyed");
+
+            // Inventory: the ring goes from the paperdoll to the wardrobe, as a drag does.
+            inventory.RemoveItemFromPaperdoll(ring);
+            inventory.AddItemToWardrobe(ring);
+            Assert.Empty(inventory.Paperdoll);
+            Assert.Equal(new[] { ring }, inventory.Wardrobe);
 
             // Enchanting: the ring takes the Glow pheme and then the Shine spell made of it.
             Pheme glow = Repository.GetList<Pheme>().Single(p => p.Name == "Glow");
@@ -93,6 +99,11 @@ namespace Tests
             Assert.True(game.PurchaseSystem.CanBuyItem(game.SystemObjects.Player, ring));
         }
 
+        /// <summary>
+        /// The merchant's catalog gives up what it sells and takes in what it buys, and its stock
+        /// follows it at the restock; the screens and the feedback tell merchants from mail
+        /// catalogs by their type.
+        /// </summary>
         [Fact]
         public void ABoughtItemIsNotRestockedAndASoldOneIs()
         {
@@ -105,12 +116,26 @@ namespace Tests
             int money = game.StatisticSystem.GetEntityValue(game.SystemObjects.Player, StatisticKey.Money);
             game.PurchaseSystem.SellItem(Merchant(game), game.SystemObjects.Player, wire);
             Assert.True(game.StatisticSystem.GetEntityValue(game.SystemObjects.Player, StatisticKey.Money) > money);
+            // The merchant's catalog takes the sold item in and gives the bought one up.
+            Assert.Contains(wire, Merchant(game).Items);
+            Assert.DoesNotContain(ring, Merchant(game).Items);
+            // The merchant buys: the Shop screen shows its sell area for SELL, the Inventory
+            // marks items for sale for Buy.
+            Assert.Equal(CatalogType.SELL, Merchant(game).Type);
+            Assert.Equal(CatalogType.Buy, Merchant(game).Type);
 
             // The morning restock tops the merchant up from its catalog.
             game.PurchaseSystem.Initialize();
 
             Assert.DoesNotContain(ring, game.PurchaseSystem.GetAvailiableItems(Merchant(game)));
             Assert.Contains(wire, game.PurchaseSystem.GetAvailiableItems(Merchant(game)));
+
+            // A catalog sells by mail: the purchase feedback tells that the items come later.
+            Catalog catalog = game.RootDB.CreateAndSaveObject<Catalog>();
+            catalog.Type = CatalogType.Catalog;
+            var purchase = new PurchaseFeedbackRecordItem { SubjectInfo = new EntityEffectSectionInfo { EntityGuid = catalog.Guid } };
+            purchase.BoughtItemsGuids.Add(ring.Guid);
+            Assert.Contains("arrive in 5-10 days", purchase.GetFirstSectionEffectFeedbackText(FeedbackWrapTextType.Text));
         }
 
         [Fact]

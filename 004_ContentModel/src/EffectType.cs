@@ -83,7 +83,6 @@ namespace ContentModel
 		Shapeshift,
 		SkillChange,
 		Society,
-		StartDuel,
 		Study,
 		Substitution,
 		Telepathy,

@@ -111,7 +111,7 @@ namespace Tests
             EffectEx effectEx = WrapperProvider.WrapEffect(initiator, initiate, null);
             var target = Telmero.Resolving.SelectionRelationItemResolveInfo.Create(rival, null, initiator, null, Node(44010), "Initiate-Duel-Target");
             effectEx.ResolvingInfo.Target = target;
-            effectEx.ResolvingInfo.Subject = Telmero.Resolving.SelectionItemResolveInfo.Create(null, Node(470002), null, "Initiate");
+            effectEx.ResolvingInfo.Subject = Telmero.Resolving.SelectionItemResolveInfo.Create(null, Node(470003), null, "Initiate");
             effectEx.ResolveStatus = Telmero.Resolving.ResolveStatus.Success;
 
             Assert.Equal(SystemExecutionResult.Success, game.EffectSystem.Execute(

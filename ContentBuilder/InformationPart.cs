@@ -14,7 +14,7 @@ namespace ContentBuilder
             var college = Add<College>("Information30.College", p => { p.Name = "Stone College"; p.Description = "The college by the gate."; });
             var instructor = Add<Instructor>("Information30.Instructor", p =>
             {
-                p.FirstName = "Ada"; p.Surname = "Quill"; p.Description = "The instructor of lore."; p.College = college;
+                p.Name = "Ada Quill"; p.Description = "The instructor of lore."; p.College = college;
             });
             college.Instructors.Add(instructor);
             var townsman = Add<Character>("Information30.Character", p =>

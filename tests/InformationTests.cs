@@ -23,7 +23,7 @@ namespace Tests
 
         private static Instructor Ada()
         {
-            return Repository.GetList<Instructor>().Single(p => p.FirstName == "Ada");
+            return Repository.GetList<Instructor>().Single(p => p.Name == "Ada Quill");
         }
 
         [Fact]
@@ -90,7 +90,7 @@ namespace Tests
             Assert.Equal(3, withAda.Level);
             Assert.Equal("Stone College", withAda.College);
             Assert.True(withAda.IsInstructor);
-            // Read as a character (the character page, the Colleges statistic), Ada keeps her college.
+            // The instructor page reads her college through the Colleges statistic.
             Assert.Equal(new PersistEntity[] { withAda.CollegeValue }, game.StatisticSystem.GetEntityStatistic(ada).GetValues(StatisticKey.Colleges));
             Assert.Equal(playersRelations.Select(p => p.Name).OrderBy(p => p), playersRelations.Select(p => p.Name));
             Assert.True(adasRelations[0].IsPlayer);
@@ -117,11 +117,12 @@ namespace Tests
 
             // A character names the clique from its own names; the player's name comes back from
             // the clique name confirmation, which starts from the default (no window here).
-            game.CliqueSystem.AddFriendship(Tom(), Tom(), Ada(), null);
+            Character cole = Repository.GetList<Character>().Single(p => p.FirstName == "Cole");
+            game.CliqueSystem.AddFriendship(Tom(), Tom(), cole, null);
             Assert.Equal("Ravens", Tom().Clique.Name);
-            Assert.Same(Tom().Clique, Ada().Clique);
+            Assert.Same(Tom().Clique, cole.Clique);
             game.CliqueSystem.RemoveFriendship(Tom());
-            game.CliqueSystem.RemoveFriendship(Ada());
+            game.CliqueSystem.RemoveFriendship(cole);
             game.CliqueSystem.AddFriendship(player, player, Tom(), null);
             Assert.Equal("MyClique", player.Clique.Name);
 

@@ -9,7 +9,7 @@ namespace ContentModel
 	/// skills and grants favors from a reference table.
 	/// </summary>
 	[SerializableAttribute]
-	public class Instructor : Character
+	public class Instructor : PersonalizedActor
 	{
 		private College								_college;
 		private IList<Clazz>						_clazzes;
@@ -19,7 +19,7 @@ namespace ContentModel
 		private ReferenceTable						_favorTable;
 		private IList<GiftPreference>				_giftPreferences;
 
-		public override College College
+		public virtual College College
 		{
 			get { return _college; }
 			set { _college = value; }

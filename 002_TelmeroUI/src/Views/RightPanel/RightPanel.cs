@@ -270,10 +270,10 @@ namespace Telmero.UI.Views.RightPanel
                     view = ViewIdentity.RightPanel_Location;
                 else if (info.Entity is ContentModel.Spell)
                     view = ViewIdentity.RightPanel_Spell;
-                else if (info.Entity is ContentModel.Instructor)
-                    view = ViewIdentity.RightPanel_Instructors;
                 else if (info.Entity is ContentModel.Character)
                     view = ViewIdentity.RightPanel_Characters;
+                else if (info.Entity is ContentModel.Instructor)
+                    view = ViewIdentity.RightPanel_Instructors;
                 else if (info.Entity is ContentModel.ItemInstance)
                     view = ViewIdentity.RightPanel_Inventories;
                 else if (info.Entity is ContentModel.Monster)

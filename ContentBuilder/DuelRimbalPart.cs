@@ -22,7 +22,7 @@ namespace ContentBuilder
         /// eighth) and eight in the second, so each college fields a rimbal team of eight. The action
         /// "Play Rimbal" (taught by Boarding School) has a Rimbal effect: the player's own college
         /// (College/Own College) against Rimbal South (College/Specific College). Every skill here
-        /// has Fitness as its dominant attribute.
+        /// has Fitness as its dominant attribute. The duel is in AddDuel.
         /// </summary>
         private void Add40DuelRimbalPart()
         {
@@ -52,6 +52,75 @@ namespace ContentBuilder
                     e.Target = Add<SelectionItem>("40.PlayRimbal.Target", i => { i.SelectionPath = "480001/480003;" + south.Guid; });
                 }));
             }));
+            AddDuel();
+        }
+
+        /// <summary>
+        /// The duel: Boarding School leaves the player a rival, Rimbal South Student 1 (Add/Rivalry,
+        /// target Relationship: the one who acts and the rival). "Challenge" (taught by Boarding
+        /// School) initiates a duel with the rival (Initiate/Duel, target Initiate-Duel-Target: the
+        /// one who acts as challenger, the rival as challenged), then sets its type, a long
+        /// demi-tour to first blood, and its hour, at once (Set, subject the node of the
+        /// Initiate-Duel-Target tree, target Character/Self, the challenger). "Strike" (taught,
+        /// usable only in a duel) deals 1 damage to a random opponent, whom a combat narrows to
+        /// the one fought.
+        /// </summary>
+        private void AddDuel()
+        {
+            Student rival = Get<Student>("40.Student.Rimbal South.1");
+            string pair = "44001/44002/44003;" + rival.Guid;
+            Get<Background>("PlayerCreation10.BoardingSchool").Effects.Add(Add<Effect>("40.Rivalry", e =>
+            {
+                e.Name = "Rivalry with " + rival.Name;
+                e.EffectType = EffectType.Add;
+                e.Subject = Add<SelectionItem>("40.Rivalry.Subject", i => { i.SelectionPath = "430001/430002/430004"; });
+                e.Target = Add<SelectionItem>("40.Rivalry.Target", i => { i.SelectionPath = "42001/42002/42003;" + rival.Guid; });
+            }));
+            Teach(Add<Action>("40.Challenge", p =>
+            {
+                p.Name = "Challenge";
+                p.Description = "A duel with the rival, to first blood, at once.";
+                p.Duration = 1;
+                p.DurationType = DurationType.OneTurn;
+                p.Effects.Add(Add<Effect>("40.Challenge.Initiate", e =>
+                {
+                    e.Name = "Duel the rival";
+                    e.EffectType = EffectType.Initiate;
+                    e.Subject = Add<SelectionItem>("40.Challenge.Initiate.Subject", i => { i.SelectionPath = "470001/470003"; });
+                    e.Target = Add<SelectionItem>("40.Challenge.Initiate.Target", i => { i.SelectionPath = pair; });
+                }));
+                p.Effects.Add(DuelSetting("40.Challenge.Type", "Long demi-tour to first blood", pair + "/44030/44031"));
+                p.Effects.Add(DuelSetting("40.Challenge.Hour", "At once", pair + "/44010"));
+            }));
+            Teach(Add<Action>("40.Strike", p =>
+            {
+                p.Name = "Strike";
+                p.Description = "A blow in a duel.";
+                p.Duration = 1;
+                p.DurationType = DurationType.Cast;
+                p.DuelUse = true;
+                p.DuelCost = 1;
+                p.Effects.Add(Add<Effect>("40.Strike.Damage", e =>
+                {
+                    e.Name = "Strike damage";
+                    e.EffectType = EffectType.Damage;
+                    e.Magnitude = 1;
+                    e.Target = Add<SelectionItem>("40.Strike.Target", i => { i.SelectionPath = "40001/40015/40016"; });
+                    // A combat reads the effect's conditions, none here.
+                    e.Condition = Add<EffectCondition>("40.Strike.Condition", null);
+                }));
+            }));
+        }
+
+        private Effect DuelSetting(string key, string name, string subjectPath)
+        {
+            return Add<Effect>(key, e =>
+            {
+                e.Name = name;
+                e.EffectType = EffectType.Set;
+                e.Subject = Add<SelectionItem>(key + ".Subject", i => { i.SelectionPath = subjectPath; });
+                e.Target = Add<SelectionItem>(key + ".Target", i => { i.SelectionPath = "40001/40015/40136"; });
+            });
         }
 
         private void AddDuelRimbalCollege(string name, int students, Skill rimbal, Skill duel)

@@ -1,11 +1,11 @@
 using System.Linq;
-using System.Xml;
 using ContentModel;
 using Storage;
 using Telmero.CombatAndDuel;
 using Telmero.DateAndTime;
 using Telmero.GameSystems;
-using Telmero.Statistic;
+using Telmero.Resolving;
+using Telmero.Scheduler;
 using Telmero.Storage;
 using Telmero.Wrappers;
 using Xunit;
@@ -14,16 +14,6 @@ namespace Tests
 {
     public class DuelTests
     {
-        private static RootObject StartGame()
-        {
-            RootObject game = NewGame.Create();
-            game.CharacterCreationSystem.Initialize();
-            game.SystemObjects.Player.Name = "Ann";
-            game.CharacterCreationSystem.StartGame();
-            GameController.AISyncEvent.WaitOne();
-            return game;
-        }
-
         private static Student Student(int number)
         {
             return Repository.GetList<Student>().First(p => p.Name == "Rimbal South Student " + number);
@@ -34,120 +24,96 @@ namespace Tests
             return (ISelectionTerminalNode)SelectionTreeProvider.Instance.GetSelectionNode(id);
         }
 
-        /// <summary>A terminal node of the given type, as a selection tree reads it.</summary>
-        private static ISelectionTerminalNode Terminal(string terminalType)
-        {
-            XmlElement element = new XmlDocument().CreateElement("node");
-            element.SetAttribute("id", "1");
-            element.SetAttribute("terminal-type", terminalType);
-            return new SelectionTerminalNode(SelectionNodeType.TerminalNodePred, null, null, element);
-        }
-
         /// <summary>
-        /// The duel as StartDuel builds it, then its type and hour from the Initiate-Duel-Target
-        /// tree: Immediately, then Random Day and Morning.
+        /// Job 9 from the shipped content: the player took Boarding School, which leaves a rival
+        /// (Rimbal South Student 1) and teaches "Challenge" and "Strike". Challenge, played in the
+        /// evening, registers the duel with the type and hour it sets from the Initiate-Duel-Target
+        /// tree: a long demi-tour to first blood, at once. The day starts the combat at that
+        /// hour; the Duel view, which plays the player's rounds meanwhile, does not run here, so
+        /// the test makes its calls: three paces each (every second pace widens the range), then
+        /// the player's Strike draws first blood and wins.
         /// </summary>
-        private static Duel SetUpDuel(RootObject game, Student challenger, Student challenged)
-        {
-            Duel duel = Duel.Create(challenger, challenged);
-            Assert.Equal(DuelStatus.Success, duel.SetDuelType(Node(44010)));
-            Assert.True(duel.DuelType.IsCorrect);
-            Assert.Equal(CombatExitType.Quietus, duel.DuelType.Exit);
-            GeneralTime now = game.NowDateTime;
-            Assert.Equal(DuelStatus.Success, duel.SetCombatHour(Node(44012)));
-            Assert.Equal(PhaseAM.Morning, duel.CombatTime.Phase);
-            Assert.Equal(DuelStatus.Success, duel.SetCombatHour(Node(44010)));
-            Assert.Equal(now, duel.CombatTime);
-            return duel;
-        }
-
         [Fact]
-        public void ADuelsTypeAndHourAreSetFromTheSelectionTree()
+        public void AChallengeRegistersADuelThatIsFoughtToFirstBlood()
         {
-            RootObject game = StartGame();
-            SetUpDuel(game, Student(1), Student(2));
-        }
+            RootObject game = DayTests.StartedGame();
+            Player player = game.SystemObjects.Player;
+            Student rival = Student(1);
+            Assert.True(game.VendettaSystem.IsCharacterRival(player, rival));
+            ActionScheduleDay day = game.ActionScheduler.GetDaySchedule(player, game.NowDateTime.AddDays(1));
+            day.EveningAction.Action = game.ActionScheduler.GetAvaliableActions(player, day, PhaseAM.Evening).Single(p => p.Action.Name == "Challenge");
 
-        [Fact]
-        public void ADuelIsFoughtAndEndsWithAWinner()
-        {
-            RootObject game = StartGame();
-            Student challenger = Student(1);
-            Student challenged = Student(2);
-            Duel duel = SetUpDuel(game, challenger, challenged);
+            GameController.ResolveNextDay();
+            Assert.Empty(GameController.GetChoicesForResolve());
+            GameController.NextDay();
+            DayTests.WaitForAI();
+
+            Duel duel = game.DuelSystem.GetDuelForDuelist(player);
+            Assert.Same(player, duel.Challenger);
+            Assert.Same(rival, duel.Challenged);
+            Assert.Equal(CombatPreliminaryType.DemiTourLong, duel.DuelType.Preliminary);
+            Assert.Equal(CombatExitType.FirstBlood, duel.DuelType.Exit);
+            Assert.Equal(DuelState.Combat, duel.CombatState);
 
             Assert.Equal(CombatStatus.Success, game.CombatSystem.CreateCombat(duel));
-            Assert.Same(game.DateAndTimeSystem.DuelTimer, game.DateAndTimeSystem.CurrentTimer);
             game.CombatSystem.StartRound();
-            // A first round in which nobody is down goes on.
-            Assert.Equal(CombatStatus.Success, game.CombatSystem.ProcessRound());
+            CombatStatus status = CombatStatus.Success;
+            int rounds = 0;
+            while (status == CombatStatus.Success && rounds < 10)
+            {
+                CombatRound round = game.CombatSystem.GetCombatRound(game.CombatSystem.CurrentCombat.GetCombatant(player));
+                ActionEx action = round.GetActions(null).FirstOrDefault(p => p.Action.Name == "Strike") ?? round.GetActions(null).Single(p => p is SpecialActionDuelPaceEx);
+                round.SetSchedulerItem(new CombatSchedulerItem(action));
+                game.CombatSystem.SetAIActions();
+                game.CombatSystem.PreProcessRound();
+                status = game.CombatSystem.ProcessRound();
+                rounds++;
+                if (rounds == 3)
+                {
+                    Assert.Equal(Range.Distant, game.CombatSystem.CurrentCombat.Range);
+                }
+            }
 
-            // The challenged is cut down to nothing: the next round ends the duel (Quietus).
-            game.StatisticSystem.GetEntityStatistic(challenged).ChangeValue(StatisticKey.VitalityLevel,
-                game.RootDB.CreateAndSaveObject<PermanentDurationCondition>(), -100);
-            game.CombatSystem.StartRound();
-            Assert.Equal(CombatStatus.End, game.CombatSystem.ProcessRound());
-            Assert.Same(challenger, game.CombatSystem.CurrentCombat.Winner.Actor);
-
-            Assert.Equal(CombatStatus.Success, game.CombatSystem.EndCombat());
-            Assert.False(game.CombatSystem.IsCombat);
+            Assert.Equal(CombatStatus.End, status);
+            Assert.Equal(4, rounds);
+            Assert.Same(player, game.CombatSystem.CurrentCombat.Winner.Actor);
+            game.CombatSystem.EndCombat();
+            Assert.Null(game.DuelSystem.GetDuelForDuelist(player));
+            Assert.False(game.VendettaSystem.IsCharacterRival(player, rival));
             Assert.Same(game.DateAndTimeSystem.GeneralTimer, game.DateAndTimeSystem.CurrentTimer);
         }
 
         /// <summary>
-        /// An Initiate effect with the Duel subject, as InitiateImpl hands it on, registers the
-        /// rivals' duel with the one who initiates as challenger; set for the present hour,
-        /// everyone attends and the AI fight it out.
+        /// An Initiate effect with the Duel subject, as InitiateImpl hands it on, registers a duel
+        /// only between rivals, and the one who initiates is the challenger even where the target
+        /// names them second.
         /// </summary>
         [Fact]
-        public void AnInitiateEffectStartsADuelThatIsFoughtAtItsHour()
+        public void OnlyRivalsDuelAndTheInitiatorChallenges()
         {
-            RootObject game = StartGame();
-            Student rival = Student(1);
-            Student initiator = Student(2);
-            game.VendettaSystem.EnterToVendetta(rival, initiator);
+            RootObject game = DayTests.StartedGame();
+            Student rival = Student(2);
+            Student initiator = Student(3);
             Effect initiate = game.RootDB.CreateAndSaveObject<Effect>();
             initiate.EffectType = EffectType.Initiate;
             EffectEx effectEx = WrapperProvider.WrapEffect(initiator, initiate, null);
-            var target = Telmero.Resolving.SelectionRelationItemResolveInfo.Create(rival, null, initiator, null, Node(44010), "Initiate-Duel-Target");
+            var target = SelectionRelationItemResolveInfo.Create(rival, null, initiator, null, Node(44010), "Initiate-Duel-Target");
             effectEx.ResolvingInfo.Target = target;
-            effectEx.ResolvingInfo.Subject = Telmero.Resolving.SelectionItemResolveInfo.Create(null, Node(470003), null, "Initiate");
-            effectEx.ResolveStatus = Telmero.Resolving.ResolveStatus.Success;
+            effectEx.ResolvingInfo.Subject = SelectionItemResolveInfo.Create(null, Node(470003), null, "Initiate");
+            effectEx.ResolveStatus = ResolveStatus.Success;
+            var context = ExecutionContext.Create<EffectExecutionContext>(initiator, effectEx, Rules.For(game, 0));
 
-            Assert.Equal(SystemExecutionResult.Success, game.EffectSystem.Execute(
-                ExecutionContext.Create<EffectExecutionContext>(initiator, effectEx, Rules.For(game, 0))));
-            Duel duel = game.DuelSystem.GetDuelForDuelist(rival);
-            Assert.Same(initiator, duel.Challenger);
-
-            Assert.Equal(SystemExecutionResult.Success, game.DuelSystem.SetDuelType(Node(44010), target));
-            Assert.Equal(SystemExecutionResult.Success, game.DuelSystem.SetCombatHour(Node(44010), target));
-            Assert.True(duel.ChallengerAttendance && duel.ChallengedSecondAttendance);
-            Assert.Equal(SystemExecutionResult.Success, game.DuelSystem.StartCombat(duel));
-            Assert.Equal(DuelState.Combat, duel.CombatState);
-            Assert.False(game.CombatSystem.IsCombat);
-        }
-
-        /// <summary>
-        /// A ritual duel offers each side the cycle's next step: Pace first in a demi-tour.
-        /// </summary>
-        [Fact]
-        public void ARitualDuelOffersItsNextStep()
-        {
-            RootObject game = StartGame();
-            Duel duel = Duel.Create(Student(1), Student(2));
-            Assert.Equal(DuelStatus.Success, duel.SetDuelType(Terminal("DemiTourShort")));
-            Assert.Equal(CombatStatus.Success, game.CombatSystem.CreateCombat(duel));
-            game.CombatSystem.StartRound();
-
-            CombatRound round = game.CombatSystem.GetCombatRound(game.CombatSystem.CurrentCombat.GetCombatant(Student(1)));
-            Assert.Contains(round.GetActions(null), p => p is SpecialActionDuelPaceEx);
-            game.CombatSystem.EndCombat();
+            Assert.Equal(SystemExecutionResult.DefaultFailure, game.EffectSystem.Execute(context));
+            Assert.Null(game.DuelSystem.GetDuelForDuelist(rival));
+            game.VendettaSystem.EnterToVendetta(rival, initiator);
+            Assert.Equal(SystemExecutionResult.Success, game.EffectSystem.Execute(context));
+            Assert.Same(initiator, game.DuelSystem.GetDuelForDuelist(rival).Challenger);
         }
 
         [Fact]
         public void ASetupCallOutsideADuelIsRefused()
         {
-            RootObject game = StartGame();
+            RootObject game = DayTests.StartedGame();
             var info = Telmero.Resolving.SelectionRelationItemResolveInfo.Create(Student(3), null, Student(4), null, Node(44010), "Initiate-Duel-Target");
 
             Assert.Equal(SystemExecutionResult.DefaultFailure, game.DuelSystem.SetDuelType(Node(44010), info));

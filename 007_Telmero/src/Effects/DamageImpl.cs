@@ -30,7 +30,7 @@ namespace Telmero.Effects
                 EntityStatistic entityStatistic = Repository.Game.StatisticSystem.GetEntityStatistic(initiator);
                 int num = entityStatistic.GetValue(StatisticKey.VitalityLevel);
                 // Vitality is set to level minus damage; e.g. level 5 and magnitude 7 gives -2.
-                entityStatistic.SetValue(StatisticKey.VitalityStep, num - compiledContext.Magnitude);
+                entityStatistic.SetValue(StatisticKey.VitalityLevel, num - compiledContext.Magnitude);
                 if (num <= compiledContext.Magnitude)
                 {
                     // Damage beyond remaining vitality becomes stress; level 5, magnitude 7 adds 2
@@ -42,7 +42,7 @@ namespace Telmero.Effects
             {
                 EntityStatistic statistic2 = Repository.Game.StatisticSystem.GetEntityStatistic(initiator);
                 int num2 = statistic2.GetValue(StatisticKey.VitalityLevel);
-                statistic2.SetValue(StatisticKey.VitalityStep, num2 - compiledContext.Magnitude);
+                statistic2.SetValue(StatisticKey.VitalityLevel, num2 - compiledContext.Magnitude);
                 // A familiar at or below zero vitality is made ill rather than destroyed.
                 if (num2 <= compiledContext.Magnitude)
                 {
@@ -53,13 +53,13 @@ namespace Telmero.Effects
             {
                 EntityStatistic statistic3 = Repository.Game.StatisticSystem.GetEntityStatistic(initiator);
                 int num3 = statistic3.GetValue(StatisticKey.VitalityLevel);
-                statistic3.SetValue(StatisticKey.VitalityStep, num3 - compiledContext.Magnitude);
+                statistic3.SetValue(StatisticKey.VitalityLevel, num3 - compiledContext.Magnitude);
                 if (num3 <= compiledContext.Magnitude)
                 {
                     // A monster brought to zero has its statistics cleared and vitality set to 0
                     // before it is marked destroyed.
                     statistic3.Cleanout();
-                    statistic3.SetValue(StatisticKey.VitalityStep, 0);
+                    statistic3.SetValue(StatisticKey.VitalityLevel, 0);
                     initiator.IsDestroyed = true;
                 }
             }

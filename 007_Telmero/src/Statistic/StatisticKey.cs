@@ -11,7 +11,7 @@ namespace Telmero.Statistic
         /// </summary>
         Unknown = 0,
         /// <summary>
-        /// Scalar stats run from 1 through 74, ending at Resolve. Values 75 to 127 are unused,
+        /// Scalar stats run from 1 through 73, ending at Resolve. Values 74 to 127 are unused,
         /// so new scalar keys can be added here without renumbering.
         /// </summary>
         Strength,
@@ -67,7 +67,6 @@ namespace Telmero.Statistic
         Allowance,
         DurabilityStep,
         Hits,
-        VitalityStep,
         /// <summary>
         /// Scalar keys named by the UI's attribute and status panels. Nothing in the game logic
         /// sets them, so they read 0 unless an effect modifies them.

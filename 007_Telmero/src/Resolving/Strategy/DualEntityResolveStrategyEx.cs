@@ -47,7 +47,9 @@ namespace Telmero.Resolving.Strategy
             // _treeLevel becomes the ChoiceLevel of any choice offered in this layer, so the first
             // layer starts at 0 and the second at 1.
             _treeLevel = 0;
-            ContentModel.PersistEntity firstEntity = ProcessLinkNode(null, ref first, true);
+            // The first layer starts from the one who acts, so a link that names nobody there is
+            // the initiator (a duel's challenger, one side of a relationship).
+            ContentModel.PersistEntity firstEntity = ProcessLinkNode(_initiator, ref first, true);
             // A null result is tolerated only on a choice node; a null on any other node aborts
             // the whole resolution.
             if (firstEntity == null && !firstIsChoice)

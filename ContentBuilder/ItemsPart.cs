@@ -7,7 +7,11 @@ namespace ContentBuilder
     {
         /// <summary>
         /// Items: a merchant selling a ring and a silver wire, an amulet artificed from the wire, the
-        /// Enchant skill and a spell of one pheme to enchant the ring with.
+        /// Enchant skill and a spell of one pheme to enchant the ring with. Items have durability
+        /// 10, as one at 0 is destroyed when the inventories are updated. Boarding School teaches
+        /// the actions that open the screens: "Visit the merchant" (Purchase, subject the merchant,
+        /// Catalog/Specific Catalog, target Character/Self), "Artifice" and "Enchant" (Artifice
+        /// and Enchant effects, which the player answers on the screen they open).
         /// </summary>
         private void Add30ItemsPart()
         {
@@ -27,16 +31,17 @@ namespace ContentBuilder
             {
                 p.Name = "Ring"; p.Description = "A plain ring."; p.ItemType = jewel;
                 p.Size = 1; p.Quality = 3; p.Worth = 10; p.EnchantSkill = enchant;
+                p.DurabilityMagnitude = 10; p.DurabilityMaximum = 10;
             });
             var wire = Add<Item>("Items30.Wire", p =>
             {
                 p.Name = "Silver wire"; p.Description = "A coil of silver wire."; p.ItemType = material;
-                p.Size = 1; p.Quality = 2; p.Worth = 5;
+                p.Size = 1; p.Quality = 2; p.Worth = 5; p.DurabilityMagnitude = 10; p.DurabilityMaximum = 10;
             });
             var amulet = Add<Item>("Items30.Amulet", p =>
             {
                 p.Name = "Amulet"; p.Description = "A silver amulet."; p.ItemType = jewel;
-                p.Size = 1; p.Quality = 1; p.Worth = 20;
+                p.Size = 1; p.Quality = 1; p.Worth = 20; p.DurabilityMagnitude = 10; p.DurabilityMaximum = 10;
             });
             amulet.Recipe = Add<Recipe>("Items30.AmuletRecipe", p =>
             {
@@ -60,10 +65,40 @@ namespace ContentBuilder
                 {
                     p.Template = template; p.Name = template.Name; p.Size = template.Size;
                     p.Quality = template.Quality; p.Worth = template.Worth;
+                    p.DurabilityMagnitude = template.DurabilityMagnitude; p.DurabilityMaximum = template.DurabilityMaximum;
                     template.Instances.Add(p);
                 }));
             }
             merchant.Items = stock;
+
+            Teach(ItemsAction("Visit the merchant", "The student goes shopping.", EffectType.Purchase, e =>
+            {
+                e.Subject = Add<SelectionItem>("Items30.VisitTheMerchant.Subject", i => { i.SelectionPath = "490001/490002;" + merchant.Guid; });
+                e.Target = Add<SelectionItem>("Items30.VisitTheMerchant.Target", i => { i.SelectionPath = "40001/40015/40136"; });
+            }));
+            Teach(ItemsAction("Artifice", "The student makes an item.", EffectType.Artifice, null));
+            Teach(ItemsAction("Enchant", "The student enchants an item.", EffectType.Enchant, null));
+        }
+
+        private Action ItemsAction(string name, string description, EffectType effectType, System.Action<Effect> sections)
+        {
+            string key = "Items30.Action." + name.Replace(" ", "");
+            return Add<Action>(key, p =>
+            {
+                p.Name = name;
+                p.Description = description;
+                p.Duration = 1;
+                p.DurationType = DurationType.OneTurn;
+                p.Effects.Add(Add<Effect>(key + ".Effect", e =>
+                {
+                    e.Name = name;
+                    e.EffectType = effectType;
+                    if (sections != null)
+                    {
+                        sections(e);
+                    }
+                }));
+            });
         }
     }
 }

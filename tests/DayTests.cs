@@ -21,7 +21,8 @@ namespace Tests
         /// <summary>
         /// A new game as StartGame leaves it, with a player who took the Boarding School background
         /// in the wizard and so knows the content's "Study", "Tease", "Explore the well", "Play Rimbal",
-        /// "Challenge" and "Strike", and has Rimbal South Student 1 for a rival.
+        /// "Challenge", "Strike", "Visit the merchant", "Artifice" and "Enchant", and has Rimbal South
+        /// Student 1 for a rival.
         /// </summary>
         internal static RootObject StartedGame()
         {

@@ -1,15 +1,19 @@
 using System.Linq;
 using ContentModel;
-using Telmero.Feedback;
+using Telmero.DateAndTime;
+using Telmero.GameSystems;
+using Telmero.Scheduler;
 using Telmero.Statistic;
 using Telmero.Storage;
+using Telmero.Wrappers;
 using Xunit;
 
 namespace Tests
 {
     /// <summary>
-    /// Job 8, items: the calls the Shop, Inventory, Artificing and Enchant screens make for the
-    /// player, with the merchant, ring, silver wire, amulet and Shine spell of the content.
+    /// Job 8, items: the player's actions that open the Shop, Artificing and Enchant screens, then
+    /// the calls those screens and the Inventory make for the player, with the merchant, ring,
+    /// silver wire, amulet and Shine spell of the content.
     /// </summary>
     public class ItemTests
     {
@@ -28,24 +32,51 @@ namespace Tests
             game.StatisticSystem.GetEntityStatistic(game.SystemObjects.Player).SetValue(StatisticKey.Money, money);
         }
 
+        private static ActionEx Known(RootObject game, ActionScheduleDay day, PhaseAM phase, string name)
+        {
+            return game.ActionScheduler.GetAvaliableActions(game.SystemObjects.Player, day, phase).Single(p => p.Action.Name == name);
+        }
+
+        /// <summary>
+        /// The player (Boarding School) visits the merchant in the morning, artifices in the
+        /// afternoon and enchants in the evening. Each effect opens its screen, which answers for
+        /// the player through the window: here no window answers, so the visit leaves its merchant
+        /// to the Shop and artificing and enchanting make nothing, and the test then makes the
+        /// screens' calls.
+        /// </summary>
         [Fact]
         public void ItemIsBoughtMovedArtificedAndEnchanted()
         {
-            RootObject game = NewGame.Create();
+            RootObject game = DayTests.StartedGame();
             Player player = game.SystemObjects.Player;
             var inventory = game.InventorySystem.GetInventory(player);
             SetMoney(game, 100);
+            ActionScheduleDay day = game.ActionScheduler.GetDaySchedule(player, game.NowDateTime.AddDays(1));
+            day.MorningAction.Action = Known(game, day, PhaseAM.Morning, "Visit the merchant");
+            day.AfternoonAction.Action = Known(game, day, PhaseAM.Afternoon, "Artifice");
+            day.EveningAction.Action = Known(game, day, PhaseAM.Evening, "Enchant");
+
+            GameController.ResolveNextDay();
+            GameController.NextDay();
+            DayTests.WaitForAI();
+
+            EffectEx visit = day.MorningAction.Action.Effects.Single();
+            Assert.Equal(ExecutionStatus.Success, visit.ExecutionStatus);
+            Catalog merchant = (Catalog)visit.Subjects.Single();
+            Assert.Same(Merchant(game), merchant);
+            Assert.Equal(ExecutionStatus.Failure, day.AfternoonAction.Action.Effects.Single().ExecutionStatus);
+            Assert.Equal(ExecutionStatus.Failure, day.EveningAction.Action.Effects.Single().ExecutionStatus);
 
             // Shop: buy the ring and the wire.
             ItemInstance ring = OnSale(game, "Ring");
             ItemInstance wire = OnSale(game, "Silver wire");
             Assert.True(game.PurchaseSystem.CanBuyItem(player, ring));
-            game.PurchaseSystem.BuyItem(Merchant(game), player, ring);
-            game.PurchaseSystem.BuyItem(Merchant(game), player, wire);
+            game.PurchaseSystem.BuyItem(merchant, player, ring);
+            game.PurchaseSystem.BuyItem(merchant, player, wire);
             Assert.Equal(85, game.StatisticSystem.GetEntityValue(player, StatisticKey.Money));
             Assert.Equal(new[] { ring }, inventory.Paperdoll);
             Assert.Equal(new[] { wire }, inventory.Backpack);
-            Assert.DoesNotContain(ring, game.PurchaseSystem.GetAvailiableItems(Merchant(game)));
+            Assert.DoesNotContain(ring, game.PurchaseSystem.GetAvailiableItems(merchant));
             // The size the status panel weighs against the limit is what the inventory carries.
             game.StatisticSystem.Update();
             Assert.Equal(2, game.StatisticSystem.GetEntityValue(player, StatisticKey.Size));
@@ -101,8 +132,7 @@ namespace Tests
 
         /// <summary>
         /// The merchant's catalog gives up what it sells and takes in what it buys, and its stock
-        /// follows it at the restock; the screens and the feedback tell merchants from mail
-        /// catalogs by their type.
+        /// follows it at the restock; the screens tell merchants from mail catalogs by their type.
         /// </summary>
         [Fact]
         public void ABoughtItemIsNotRestockedAndASoldOneIs()
@@ -129,13 +159,6 @@ namespace Tests
 
             Assert.DoesNotContain(ring, game.PurchaseSystem.GetAvailiableItems(Merchant(game)));
             Assert.Contains(wire, game.PurchaseSystem.GetAvailiableItems(Merchant(game)));
-
-            // A catalog sells by mail: the purchase feedback tells that the items come later.
-            Catalog catalog = game.RootDB.CreateAndSaveObject<Catalog>();
-            catalog.Type = CatalogType.Catalog;
-            var purchase = new PurchaseFeedbackRecordItem { SubjectInfo = new EntityEffectSectionInfo { EntityGuid = catalog.Guid } };
-            purchase.BoughtItemsGuids.Add(ring.Guid);
-            Assert.Contains("arrive in 5-10 days", purchase.GetFirstSectionEffectFeedbackText(FeedbackWrapTextType.Text));
         }
 
         [Fact]

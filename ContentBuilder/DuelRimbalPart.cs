@@ -22,17 +22,18 @@ namespace ContentBuilder
         /// eighth) and eight in the second, so each college fields a rimbal team of eight. The action
         /// "Play Rimbal" (taught by Boarding School) has a Rimbal effect: the player's own college
         /// (College/Own College) against Rimbal South (College/Specific College). Every skill here
-        /// has Fitness as its dominant attribute. The duel is in AddDuel.
+        /// has Fitness as its dominant attribute. Every skill of the set has the plain train
+        /// modifier 1 (read as 100%), which the skill pages count the steps of a level by. The duel is in AddDuel.
         /// </summary>
         private void Add40DuelRimbalPart()
         {
-            Skill rimbal = Add<Skill>("40.Skill.Rimbal", p => { p.Name = "Rimbal"; p.DominantAttribute = AttributeType.Fitness; });
+            Skill rimbal = Add<Skill>("40.Skill.Rimbal", p => { p.Name = "Rimbal"; p.DominantAttribute = AttributeType.Fitness; p.TrainModifier = 1; });
             foreach (string name in RimbalSubskills)
             {
-                Skill sub = Add<Skill>("40.Skill.Rimbal." + name, p => { p.Name = name; p.Parent = rimbal; p.DominantAttribute = AttributeType.Fitness; });
+                Skill sub = Add<Skill>("40.Skill.Rimbal." + name, p => { p.Name = name; p.Parent = rimbal; p.DominantAttribute = AttributeType.Fitness; p.TrainModifier = 1; });
                 rimbal.ChildSkills.Add(sub);
             }
-            Skill duel = Add<Skill>("40.Skill.Duel", p => { p.Name = "Duel"; p.DominantAttribute = AttributeType.Fitness; });
+            Skill duel = Add<Skill>("40.Skill.Duel", p => { p.Name = "Duel"; p.DominantAttribute = AttributeType.Fitness; p.TrainModifier = 1; });
 
             AddDuelRimbalCollege("Rimbal North", 7, rimbal, duel);
             AddDuelRimbalCollege("Rimbal South", 8, rimbal, duel);

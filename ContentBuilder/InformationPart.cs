@@ -28,8 +28,8 @@ namespace ContentBuilder
                 p.Name = "Library"; p.Description = "Shelves of old books.";
                 p.LocationType = Add<LocationType>("Information30.Hall", t => { t.Name = "Hall"; });
             });
-            Add<Skill>("Information30.Lore", p => { p.Name = "Lore"; p.Description = "Knowing old things."; p.DominantAttribute = AttributeType.Intelligence; });
-            Add<Skill>("Information30.Bond", p => { p.Name = "Bond"; p.Description = "The tie to a familiar."; p.SkillType = SkillType.Bond; p.DominantAttribute = AttributeType.Insight; });
+            Add<Skill>("Information30.Lore", p => { p.Name = "Lore"; p.Description = "Knowing old things."; p.DominantAttribute = AttributeType.Intelligence; p.TrainModifier = 1; });
+            Add<Skill>("Information30.Bond", p => { p.Name = "Bond"; p.Description = "The tie to a familiar."; p.SkillType = SkillType.Bond; p.DominantAttribute = AttributeType.Insight; p.TrainModifier = 1; });
             Add<Familiar>("Information30.Familiar", p =>
             {
                 p.Name = "Mittens"; p.Description = "A grey cat.";

@@ -11,13 +11,14 @@ namespace ContentBuilder
         /// 10, as one at 0 is destroyed when the inventories are updated. Boarding School teaches
         /// the actions that open the screens: "Visit the merchant" (Purchase, subject the merchant,
         /// Catalog/Specific Catalog, target Character/Self), "Artifice" and "Enchant" (Artifice
-        /// and Enchant effects, which the player answers on the screen they open).
+        /// and Enchant effects, which the player answers on the screen they open); it tells the
+        /// player of the amulet, the Glow pheme and the Shine spell, so the screens list them.
         /// </summary>
         private void Add30ItemsPart()
         {
             var jewel = Add<ItemType>("Items30.Jewel", p => { p.Name = "Jewel"; p.Magnitude = 1; });
             var material = Add<ItemType>("Items30.Material", p => { p.Name = "Material"; });
-            var enchant = Add<Skill>("Items30.Enchant", p => { p.Name = "Enchant"; p.Description = "Binding phemes into items."; p.DominantAttribute = AttributeType.Cunning; });
+            var enchant = Add<Skill>("Items30.Enchant", p => { p.Name = "Enchant"; p.Description = "Binding phemes into items."; p.DominantAttribute = AttributeType.Cunning; p.TrainModifier = 1; });
             var light = Add<SpellType>("Items30.LightType", p => { p.Name = "Light"; });
             var glowPheme = Add<Pheme>("Items30.Glow", p => { p.Name = "Glow"; p.Description = "A faint light."; });
             glowPheme.SpellTypes.Add(Add<PhemeSpellType>("Items30.GlowLight", p => { p.SpellType = light; p.Magnitude = 1; }));
@@ -78,6 +79,9 @@ namespace ContentBuilder
             }));
             Teach(ItemsAction("Artifice", "The student makes an item.", EffectType.Artifice, null));
             Teach(ItemsAction("Enchant", "The student enchants an item.", EffectType.Enchant, null));
+            Inform("510002", amulet);
+            Inform("510003", glowPheme);
+            Inform("510004", shine);
         }
 
         private Action ItemsAction(string name, string description, EffectType effectType, System.Action<Effect> sections)

@@ -8,8 +8,9 @@ namespace ContentBuilder
         /// What the player wizard lists: two background types with their backgrounds (a free, a
         /// paid and a negative-cost one), the default college Vernin with its class and one class
         /// more (with their exam dates), and the "School Survival" skill with one child skill,
-        /// which a new player learns. The free background "Boarding School" teaches the actions
-        /// of the days (see Teach).
+        /// which a new player learns. The free background "Boarding School" gives 20 money (an
+        /// Expand effect on Expand/Money, target Character/Self, raises the player's money for
+        /// good), teaches the actions of the days (see Teach) and tells what they need (see Inform).
         /// </summary>
         private void Add10PlayerCreationPart()
         {
@@ -19,6 +20,14 @@ namespace ContentBuilder
             Add<Background>("PlayerCreation10.BoardingSchool", p => { p.Name = "Boarding School"; p.Description = "Schooled before the college."; p.BackgroundType = origin; p.BackgroundCost = 0; });
             Add<Background>("PlayerCreation10.Harbour", p => { p.Name = "Harbour"; p.Description = "Grown up by the sea."; p.BackgroundType = origin; p.BackgroundCost = 0; });
             Add<Background>("PlayerCreation10.Nobility", p => { p.Name = "Nobility"; p.Description = "Born to a noble house."; p.BackgroundType = origin; p.BackgroundCost = 6; });
+            Get<Background>("PlayerCreation10.BoardingSchool").Effects.Add(Add<Effect>("PlayerCreation10.BoardingSchool.PocketMoney", p =>
+            {
+                p.Name = "Pocket money";
+                p.EffectType = EffectType.Expand;
+                p.Subject = Add<SelectionItem>("PlayerCreation10.BoardingSchool.PocketMoney.Subject", i => { i.SelectionPath = "880001/880002/880042"; });
+                p.Target = Add<SelectionItem>("PlayerCreation10.BoardingSchool.PocketMoney.Target", i => { i.SelectionPath = "40001/40015/40136"; });
+                p.Magnitude = 20;
+            }));
             Add<Background>("PlayerCreation10.Merchants", p => { p.Name = "Merchants"; p.Description = "A family of traders."; p.BackgroundType = family; p.BackgroundCost = 2; });
             Add<Background>("PlayerCreation10.Debts", p => { p.Name = "Debts"; p.Description = "The family owes much."; p.BackgroundType = family; p.BackgroundCost = -2; });
 
@@ -29,8 +38,8 @@ namespace ContentBuilder
             vernin.Classes.Add(Add<Clazz>("PlayerCreation10.Basics", p => { p.Name = "Basics"; p.Description = "What every first year learns."; p.MidtermDate = midterm; p.FinalDate = final; }));
             Add<Clazz>("PlayerCreation10.Herbs", p => { p.Name = "Herbs"; p.Description = "Plants and their uses."; p.MidtermDate = midterm; p.FinalDate = final; });
 
-            var survival = Add<Skill>("PlayerCreation10.SchoolSurvival", p => { p.Name = "School Survival"; p.Description = "Getting by at school."; p.DominantAttribute = AttributeType.Luck; });
-            var sneaking = Add<Skill>("PlayerCreation10.Sneaking", p => { p.Name = "Sneaking"; p.Description = "Moving unseen."; p.Parent = survival; p.DominantAttribute = AttributeType.Finesse; });
+            var survival = Add<Skill>("PlayerCreation10.SchoolSurvival", p => { p.Name = "School Survival"; p.Description = "Getting by at school."; p.DominantAttribute = AttributeType.Luck; p.TrainModifier = 1; });
+            var sneaking = Add<Skill>("PlayerCreation10.Sneaking", p => { p.Name = "Sneaking"; p.Description = "Moving unseen."; p.Parent = survival; p.DominantAttribute = AttributeType.Finesse; p.TrainModifier = 1; });
             survival.ChildSkills.Add(sneaking);
         }
 
@@ -47,6 +56,23 @@ namespace ContentBuilder
                 p.Name = "Teach " + action.Name;
                 p.EffectType = EffectType.Add;
                 p.Subject = Add<SelectionItem>(key + ".Subject", i => { i.SelectionPath = "430001/430002/430003;" + action.Guid; });
+                p.Target = Add<SelectionItem>(key + ".Target", i => { i.SelectionPath = "40001/40015/40136"; });
+            }));
+        }
+
+        /// <summary>
+        /// The Boarding School background tells the player of the entity: its Inform effect
+        /// (subject Inform/Item, Pheme or Spell, the node given, target Character/Self) makes it
+        /// fully known, and a pheme or spell the player's own.
+        /// </summary>
+        private void Inform(string node, NamedEntity entity)
+        {
+            string key = "PlayerCreation10.BoardingSchool.Inform." + entity.Name;
+            Get<Background>("PlayerCreation10.BoardingSchool").Effects.Add(Add<Effect>(key, p =>
+            {
+                p.Name = "Inform " + entity.Name;
+                p.EffectType = EffectType.Inform;
+                p.Subject = Add<SelectionItem>(key + ".Subject", i => { i.SelectionPath = "510001/" + node + ";" + entity.Guid; });
                 p.Target = Add<SelectionItem>(key + ".Target", i => { i.SelectionPath = "40001/40015/40136"; });
             }));
         }

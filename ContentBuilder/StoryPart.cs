@@ -6,7 +6,7 @@ namespace ContentBuilder
     {
         /// <summary>
         /// The story: the adventure "The Old Well" in the courtyard with two exits, neither with
-        /// a roll. "Climb down" brings 3 stress as its benefit, "Walk away" 1 stress as its drawback.
+        /// a roll, so either succeeds and brings its benefit: "Climb down" 3 stress, "Walk away" 1.
         /// The action "Explore the well" (taught by Boarding School) starts it: its Initiate effect
         /// has the adventure as its subject (Initiate/Adventure) and the one who acts as its target.
         /// "Arrival", the initiate adventure a new game starts with, has no exits, so it ends as
@@ -36,7 +36,7 @@ namespace ContentBuilder
                 p.Description = "Leave the well alone.";
                 p.Text = "You walk away.";
                 p.Adventure = well;
-                p.Drawbacks.Add(StressEffect("Story20.Well.WalkAway", 1));
+                p.Benefits.Add(Add<Benefit>("Story20.Well.WalkAway.Benefit", b => b.Effect = StressEffect("Story20.Well.WalkAway", 1)));
             }));
             Teach(Add<Action>("Story20.ExploreWell", p =>
             {

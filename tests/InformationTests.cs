@@ -51,9 +51,10 @@ namespace Tests
 
             Assert.True(game.InformationSystem.IsPropertyAvailable(tom, "Attributes"));
             Assert.False(game.InformationSystem.IsPropertyAvailable(tom, "NoSuchProperty"));
-            // The skill page reads the player's skill, learned at level 0; the location page its
-            // description, and its type is known with it.
+            // The skill page reads the player's skill, learned at level 0 with steps to go to the
+            // next; the location page its description, and its type is known with it.
             Assert.Equal(0, game.SkillSystem.GetActorSkillLevel(game.SkillSystem.GetActorSkill(player, lore)));
+            Assert.True(game.SkillSystem.GetNextLevelStepNumber(game.SkillSystem.GetActorSkill(player, lore)) > 0);
             Assert.Equal("Knowing old things.", lore.Description);
             Assert.Equal("Shelves of old books.", library.Description);
             Assert.Equal(InformationLevel.Full, game.InformationSystem.GetInformationLevel(player, library.LocationType));

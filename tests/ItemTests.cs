@@ -50,7 +50,6 @@ namespace Tests
             RootObject game = DayTests.StartedGame();
             Player player = game.SystemObjects.Player;
             var inventory = game.InventorySystem.GetInventory(player);
-            SetMoney(game, 100);
             ActionScheduleDay day = game.ActionScheduler.GetDaySchedule(player, game.NowDateTime.AddDays(1));
             day.MorningAction.Action = Known(game, day, PhaseAM.Morning, "Visit the merchant");
             day.AfternoonAction.Action = Known(game, day, PhaseAM.Afternoon, "Artifice");
@@ -67,13 +66,13 @@ namespace Tests
             Assert.Equal(ExecutionStatus.Failure, day.AfternoonAction.Action.Effects.Single().ExecutionStatus);
             Assert.Equal(ExecutionStatus.Failure, day.EveningAction.Action.Effects.Single().ExecutionStatus);
 
-            // Shop: buy the ring and the wire.
+            // Shop: buy the ring and the wire with the 20 Boarding School gives.
             ItemInstance ring = OnSale(game, "Ring");
             ItemInstance wire = OnSale(game, "Silver wire");
             Assert.True(game.PurchaseSystem.CanBuyItem(player, ring));
             game.PurchaseSystem.BuyItem(merchant, player, ring);
             game.PurchaseSystem.BuyItem(merchant, player, wire);
-            Assert.Equal(85, game.StatisticSystem.GetEntityValue(player, StatisticKey.Money));
+            Assert.Equal(5, game.StatisticSystem.GetEntityValue(player, StatisticKey.Money));
             Assert.Equal(new[] { ring }, inventory.Paperdoll);
             Assert.Equal(new[] { wire }, inventory.Backpack);
             Assert.DoesNotContain(ring, game.PurchaseSystem.GetAvailiableItems(merchant));
@@ -81,10 +80,9 @@ namespace Tests
             game.StatisticSystem.Update();
             Assert.Equal(2, game.StatisticSystem.GetEntityValue(player, StatisticKey.Size));
 
-            // Artificing: the amulet, once known, is made from the wire. Strength 1 carries a size
+            // Artificing: the amulet, which Boarding School tells of, is made from the wire. Strength 1 carries a size
             // of 2, which the ring and the wire fill: the amulet takes the wire's room.
             game.StatisticSystem.GetEntityStatistic(player).SetValue(StatisticKey.Strength, 1);
-            game.InformationSystem.Inform(player, player, Repository.GetList<Item>().Single(p => p.Name == "Amulet"));
             var amulet = game.ArtificingSystem.GetItemExsForArtifice(player).Single();
             // The wire in the backpack is chosen as the ingredient when the list is built.
             Assert.Equal(new[] { wire }, game.ArtificingSystem.GetItemInstancesForIngredients(player, amulet));
@@ -105,13 +103,15 @@ namespace Tests
             Assert.Empty(inventory.Paperdoll);
             Assert.Equal(new[] { ring }, inventory.Wardrobe);
 
-            // Enchanting: the ring takes the Glow pheme and then the Shine spell made of it.
+            // Enchanting: the ring takes the Glow pheme and then the Shine spell made of it, both
+            // the player's from Boarding School. A failed roll puts in a known pheme of the same
+            // spell type, and Glow is the only one.
             Pheme glow = Repository.GetList<Pheme>().Single(p => p.Name == "Glow");
             Spell shine = Repository.GetList<Spell>().Single(p => p.Name == "Shine");
-            game.InformationSystem.Inform(player, player, glow);
             Assert.Contains(glow, game.EnchantSystem.GetPhemesForEnchant(player));
             game.EnchantSystem.AddPotentialPheme(glow, ring);
-            Assert.Equal(new[] { glow }, game.EnchantSystem.GetPotentialPhemes(ring));
+            Assert.Equal(new[] { glow }, game.EnchantSystem.EnchantPhemes(player, ring));
+            Assert.Equal(new[] { shine }, game.EnchantSystem.GetPotentiallySpells(player, ring));
             Ability ability = game.EnchantSystem.EnchantSpell(player, ring, shine);
             Assert.Equal("Shine", ability.Name);
             Assert.Equal(3, ability.Charge);
@@ -137,8 +137,7 @@ namespace Tests
         [Fact]
         public void ABoughtItemIsNotRestockedAndASoldOneIs()
         {
-            RootObject game = NewGame.Create();
-            SetMoney(game, 100);
+            RootObject game = DayTests.StartedGame();
             ItemInstance ring = OnSale(game, "Ring");
             ItemInstance wire = OnSale(game, "Silver wire");
             game.PurchaseSystem.BuyItem(Merchant(game), game.SystemObjects.Player, ring);

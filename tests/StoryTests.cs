@@ -47,9 +47,10 @@ namespace Tests
 
         /// <summary>
         /// The player's "Explore the well", played in the evening, initiates "The Old Well". With
-        /// no exit chosen the adventure fails: neither exit's benefit nor drawback is applied and
-        /// the adventure stays to be told again. Only the player's familiar tells familiar
-        /// stories, and only the player or the familiar tells any.
+        /// no exit chosen the adventure fails: neither exit's benefit is applied and the adventure
+        /// stays to be told again. Either exit, once taken, has no roll and so succeeds: StorySystem
+        /// then applies each of its benefits of threshold 0 through DeusExMachina. Only the player's
+        /// familiar tells familiar stories, and only the player or the familiar tells any.
         /// </summary>
         [Fact]
         public void AnAdventureWhoseExitIsNotChosenFailsAndStays()
@@ -71,6 +72,14 @@ namespace Tests
             Assert.Equal(stress, Stress(game, player));
             Assert.Contains(well, game.StorySystem.GetPossibleAdventuresForCurrentDate(player));
             Assert.Equal(SystemExecutionResult.DefaultFailure, game.StorySystem.StartStory(null, well));
+
+            foreach (Exit exit in well.Exits)
+            {
+                Assert.Empty(exit.Rolls);
+                Assert.Equal(0, exit.Benefits.Single().Threshold);
+                game.DeusExMachinaSystem.Execute(player, exit.Benefits.Single().Effect);
+            }
+            Assert.Equal(stress + 4, Stress(game, player));
         }
     }
 }

@@ -23,7 +23,7 @@ namespace Telmero.UI.Views.Clique
     /// <summary>
     /// Interaction logic for Clique.xaml
     /// </summary>
-    public partial class Clique : UserControl, IContentView
+    public partial class Clique : UserControl, IContentView, IFontFormatter
     {
         private ContentModel.Clique _clique;
         public Clique()

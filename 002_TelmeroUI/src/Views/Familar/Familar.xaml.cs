@@ -16,7 +16,7 @@ using ContentModel;
 
 namespace Telmero.UI.Views.Familar
 {
-    public partial class Familar : UserControl, IContentView
+    public partial class Familar : UserControl, IContentView, IFontFormatter
     {
         /// <summary>
         /// Null when the player has no familiar; Update then shows a placeholder line and hides the

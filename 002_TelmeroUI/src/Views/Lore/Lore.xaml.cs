@@ -18,7 +18,7 @@ namespace Telmero.UI.Views.Lore
 	/// <summary>
 	/// Interaction logic for Lore.xaml
 	/// </summary>
-	public partial class Lore : UserControl, IContentView
+	public partial class Lore : UserControl, IContentView, IFontFormatter
 	{
 		#region IView Members
 		public ViewIdentity ViewIdentity { get { return ViewIdentity.Lore; } }

@@ -23,7 +23,7 @@ namespace Telmero.UI.Views.Storyline
     /// <summary>
     /// Interaction logic for Storyline.xaml
     /// </summary>
-    public partial class Storyline : UserControl, IStoryView
+    public partial class Storyline : UserControl, IStoryView, IFontFormatter
     {
         #region Fields
 

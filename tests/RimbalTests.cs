@@ -56,6 +56,7 @@ namespace Tests
             // As PlayerRimbalControl.Go sends them to the current game: the first team play
             // offered, Move while the ball is short of the rival port, then Score there.
             int rounds = 0;
+            RimbalTime start = new RimbalTime(match.Time);
             while (result.Result == RimbalResult.NextRound && rounds < 1000)
             {
                 var plays = match.GetPossiblePlayerTeamPlayList();
@@ -65,6 +66,7 @@ namespace Tests
             }
 
             Assert.True(result.Result == RimbalResult.Victory || result.Result == RimbalResult.Draw, result.Result + " after " + rounds + " rounds");
+            Assert.Matches("^\"Rimbal (North|South) Rimbal Team ", game.FeedbackSystem.GetRimbalFeedbackInfo(start).DisplayName);
             if (result.Result == RimbalResult.Victory)
             {
                 Assert.Contains(result.Winner, new[] { match.PlayerTeam, match.AITeam });

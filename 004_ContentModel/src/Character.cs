@@ -233,10 +233,13 @@ namespace ContentModel
 		}
 
 		/// <summary>
-		/// First name and surname joined by a space; an empty part is left out.
+		/// First name and surname joined by a space; an empty part is left out. With neither, the
+		/// name set through DisplayName.
 		/// </summary>
 		protected override string GetDisplayName()
 		{
+			if (string.IsNullOrEmpty(FirstName) && string.IsNullOrEmpty(Surname))
+				return base.GetDisplayName();
 			if (string.IsNullOrEmpty(Surname))
 				return FirstName;
 			if (string.IsNullOrEmpty(FirstName))

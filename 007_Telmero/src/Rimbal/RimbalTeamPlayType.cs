@@ -30,9 +30,6 @@ namespace Telmero.Rimbal
         Defence,
         Heal,
         Recover,
-        Block,
-        Cure,
-        Attack,
         UseCommandItem,
         Combo
     }

@@ -174,8 +174,8 @@ namespace Telmero.UI.Views.Rimbal
 
         /// <summary>
         /// The target list is offered only when the rimbal system allows a target for this play
-        /// type. Spell lists the player team's spells with the first one picked. Block, Cure and
-        /// Attack list the AI team's field players. Heal and Recover leave the list as it was.
+        /// type. Spell lists the player team's spells with the first one picked. Strike, Check and
+        /// Fatigue list the AI team's field players. Heal and Recover leave the list as it was.
         /// </summary>
         private void _teamPlayAction_SelectedObjectChanged(object sender, EventArgs e)
         {
@@ -199,9 +199,9 @@ namespace Telmero.UI.Views.Rimbal
                                 _teamPlayTarget.SelectedObject = spells[0];
                             }
                             break;
-                        case RimbalTeamPlayType.Block:
-                        case RimbalTeamPlayType.Cure:
-                        case RimbalTeamPlayType.Attack:
+                        case RimbalTeamPlayType.Strike:
+                        case RimbalTeamPlayType.Check:
+                        case RimbalTeamPlayType.Fatigue:
                             LoadSelectionControlPlayers(Repository.Game.RimbalSystem.CurrentGame.AITeam, _teamPlayTarget);
                             break;
 
@@ -272,9 +272,9 @@ namespace Telmero.UI.Views.Rimbal
                         DisableSelection(_keyPlayTarget);
                     }
                     break;
-                case RimbalTeamPlayType.Block:
-                case RimbalTeamPlayType.Cure:
-                case RimbalTeamPlayType.Attack:
+                case RimbalTeamPlayType.Strike:
+                case RimbalTeamPlayType.Check:
+                case RimbalTeamPlayType.Fatigue:
                     LoadSelectionControlPlayers(Repository.Game.RimbalSystem.CurrentGame.AITeam,_keyPlayTarget);
                     break;
                 case RimbalTeamPlayType.Heal:

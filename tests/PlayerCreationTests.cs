@@ -60,7 +60,7 @@ namespace Tests
 
             // Page 5: next starts the game.
             creation.StartGame();
-            GameController.AISyncEvent.WaitOne();
+            DayTests.WaitForAI();
 
             Assert.Equal("Ann Lee", player.DisplayName);
             Assert.Equal(3, player.GetAttribute(AttributeType.Intelligence).Value);

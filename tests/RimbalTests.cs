@@ -24,8 +24,20 @@ namespace Tests
             game.SystemObjects.Player.College = College(collegeName);
             game.CharacterCreationSystem.SelectBackground(Repository.FindObject<Background>(p => ((Background)p).Name == "Boarding School"));
             game.CharacterCreationSystem.StartGame();
-            GameController.AISyncEvent.WaitOne();
+            DayTests.WaitForAI();
             return game;
+        }
+
+        /// <summary>
+        /// Each of a college's eight students attends with a 95% chance and a team needs six, so
+        /// the attendance roll is pinned: everyone comes.
+        /// </summary>
+        private static RimbalGameResult StartGame(RootObject game, College first, College second)
+        {
+            using (PinnedRandom.Bottom())
+            {
+                return game.RimbalSystem.StartGame(first, second);
+            }
         }
 
         private static College College(string name)
@@ -46,7 +58,7 @@ namespace Tests
             EffectResolvingInfo colleges = game.ResolvingSystem.Resolve(player, playRimbal.Effects.Single(), null);
             Assert.Same(College("Rimbal North"), colleges.Subject.Entity);
             Assert.Same(College("Rimbal South"), colleges.Target.Entity);
-            RimbalGameResult result = game.RimbalSystem.StartGame((College)colleges.Subject.Entity, (College)colleges.Target.Entity);
+            RimbalGameResult result = StartGame(game, (College)colleges.Subject.Entity, (College)colleges.Target.Entity);
             Assert.Equal(RimbalResult.NextRound, result.Result);
             RimbalGame match = game.RimbalSystem.CurrentGame;
             Assert.Same(game.SystemObjects.Player, match.PlayerTeam.Captain);
@@ -87,7 +99,7 @@ namespace Tests
         public void ATieAtOrderTwelveGoesOnIntoOvertime()
         {
             RootObject game = StartPlayerIn("Rimbal North");
-            game.RimbalSystem.StartGame(College("Rimbal North"), College("Rimbal South"));
+            StartGame(game, College("Rimbal North"), College("Rimbal South"));
             RimbalGame match = game.RimbalSystem.CurrentGame;
             game.DateAndTimeSystem.RimbalTimer.CurrentTime = new Telmero.DateAndTime.RimbalTime(11, 6);
 
@@ -108,7 +120,7 @@ namespace Tests
             Assert.Equal(RimbalResult.Error, game.RimbalSystem.StartGame(College("Rimbal North"), College("Rimbal North")).Result);
             Assert.Null(game.RimbalSystem.CurrentGame);
 
-            Assert.Equal(RimbalResult.NextRound, game.RimbalSystem.StartGame(College("Rimbal North"), College("Rimbal South")).Result);
+            Assert.Equal(RimbalResult.NextRound, StartGame(game, College("Rimbal North"), College("Rimbal South")).Result);
             Assert.Equal(RimbalResult.Error, game.RimbalSystem.StartGame(College("Rimbal South"), College("Rimbal North")).Result);
         }
 
@@ -116,7 +128,7 @@ namespace Tests
         public void AForfeitEndsTheGameForTheOtherTeam()
         {
             RootObject game = StartPlayerIn("Rimbal North");
-            game.RimbalSystem.StartGame(College("Rimbal North"), College("Rimbal South"));
+            StartGame(game, College("Rimbal North"), College("Rimbal South"));
             RimbalTeam ai = game.RimbalSystem.CurrentGame.AITeam;
 
             // As the view's forfeit button sends it.

@@ -22,8 +22,8 @@ namespace ContentBuilder
         /// eighth) and eight in the second, so each college fields a rimbal team of eight. The action
         /// "Play Rimbal" (taught by Boarding School) has a Rimbal effect: the player's own college
         /// (College/Own College) against Rimbal South (College/Specific College). Every skill here
-        /// has Fitness as its dominant attribute. Every skill of the set has the plain train
-        /// modifier 1 (read as 100%), which the skill pages count the steps of a level by. The duel is in AddDuel.
+        /// has Fitness as its dominant attribute. The duel is in AddDuel. Every skill of the set
+        /// has the plain train modifier 1 (read as 100%), by which the steps of a level are counted.
         /// </summary>
         private void Add40DuelRimbalPart()
         {

@@ -136,7 +136,7 @@ namespace Telmero.Core.Adapters
             {
                 ExceptionManager.Log(exception);
                 MessageManager.Error("System error occured. Application will be terminated.");
-                Application.Current.Shutdown();
+                Application.Current.Dispatcher.Invoke(new Action(() => Application.Current.Shutdown()));
             }
 
             

@@ -272,7 +272,7 @@ namespace Telmero.UI.Controls
         /// </summary>
         public bool MoveToNextImage()
         {
-            if (!enableMove)
+            if (!enableMove || anyImageView == null || anyImageView.Manager.ViewsCount < 2)
                 return false;
             enableMove = false;
             ImageView.BeforeMoving(anyImageView, false);
@@ -286,7 +286,7 @@ namespace Telmero.UI.Controls
         /// </summary>
         public bool MoveToPrevImage()
         {
-            if (!enableMove)
+            if (!enableMove || anyImageView == null || anyImageView.Manager.ViewsCount < 2)
                 return false;
             enableMove = false;
             ImageView.BeforeMoving(anyImageView, true);
@@ -304,7 +304,7 @@ namespace Telmero.UI.Controls
         {
             this.imagesCanvas.Children.Clear();
             int imagesCount = this.images == null ? 0 : this.images.Count;
-            if (imagesCount == 0) return;
+            if (imagesCount == 0) { this.anyImageView = null; return; }
             this.anyImageView = ImageView.CreateViewsAndGetFirst(imagesCount);
             anyImageView.Manager.AnimationsCompleted += new EventHandler(OnImageViewsAnimationsCompleted);
             SetImageViewsSize();
@@ -329,7 +329,8 @@ namespace Telmero.UI.Controls
             {
                 current.Image.Width = imageSize.Width;
                 current.Image.Height = imageSize.Height;
-                this.imagesCanvas.Children.Add(current.Image);
+                if (!this.imagesCanvas.Children.Contains(current.Image))
+                    this.imagesCanvas.Children.Add(current.Image);
                 current.Image.SetValue(Canvas.LeftProperty, imagePosition.X);
                 current.Image.SetValue(Canvas.TopProperty, imagePosition.Y);
                 current.Image.SetValue(Panel.ZIndexProperty, current.ZIndex);

@@ -30,7 +30,6 @@ namespace Telmero.UI.Controls
 		public NumericUpDown()
 			: base()
 		{
-			InitializeCommands();
 			// Each arrow key, command or wheel notch moves Value by one Increment.
 			Increment = 1;
 		}
@@ -47,6 +46,8 @@ namespace Telmero.UI.Controls
 				new FrameworkPropertyMetadata(0m, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault | FrameworkPropertyMetadataOptions.Journal));
 
 			DefaultStyleKeyProperty.OverrideMetadata(typeof(NumericUpDown), new FrameworkPropertyMetadata(typeof(NumericUpDown)));
+
+			InitializeCommands();
 		}
 
 		public override void OnApplyTemplate()
@@ -148,12 +149,12 @@ namespace Telmero.UI.Controls
 
 		protected virtual void OnIncrease()
 		{
-			Value += 1 * Increment;
+			Value = Math.Max(Minimum, Math.Min(Maximum, Value + 1 * Increment));
 		}
 
 		protected virtual void OnDecrease()
 		{
-			Value -= 1 * Increment;
+			Value = Math.Max(Minimum, Math.Min(Maximum, Value - 1 * Increment));
 		}
 
 		#endregion
@@ -223,7 +224,8 @@ namespace Telmero.UI.Controls
 
 			// Math.Sign makes any wheel delta one step. For example, Delta 240 gives +1 Increment,
 			// and Delta 0 gives no change.
-			Value += Math.Sign(e.Delta) * Increment;
+			if (e.Delta != 0)
+				Value = Math.Max(Minimum, Math.Min(Maximum, Value + Math.Sign(e.Delta) * Increment));
 		}
 		#endregion
 	}

@@ -23,11 +23,14 @@ namespace Telmero.UI.Controls
         public static readonly RoutedCommand IncCommand = new RoutedCommand("Inc", typeof(NumericUpDownAttr));
         public static readonly RoutedCommand DecCommand = new RoutedCommand("Dec", typeof(NumericUpDownAttr));
 
-        public NumericUpDownAttr()
+        static NumericUpDownAttr()
         {
             CommandManager.RegisterClassCommandBinding(typeof(NumericUpDownAttr), new CommandBinding(IncCommand, OnInc));
             CommandManager.RegisterClassCommandBinding(typeof(NumericUpDownAttr), new CommandBinding(DecCommand, OnDec));
+        }
 
+        public NumericUpDownAttr()
+        {
             // The control itself is skipped when tabbing; focusable parts of its template are not
             // affected.
             IsTabStop = false;

@@ -208,7 +208,7 @@ namespace Telmero.UI.Controls
         private static void OnDocumentChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
             var ctrl = sender as RightScrollControl;
-            ctrl.SetValue(DocumentProperty, e.NewValue);
+            ctrl.SetCurrentValue(DocumentProperty, e.NewValue);
             ctrl.SetViewedDocument();
             ctrl.UpdateEnabled();
         }

@@ -253,7 +253,7 @@ namespace Telmero.UI.Controls
         {
             // StackPanel reports its offsets in item units, so the truncated vertical offset is
             // the index of the topmost visible item, which becomes the selection.
-            SelectedIndex = (int)((StackPanel)itemsPanel).VerticalOffset;
+            SelectedIndex = (int)(Orientation == Orientation.Horizontal ? ((StackPanel)itemsPanel).HorizontalOffset : ((StackPanel)itemsPanel).VerticalOffset);
             // Refreshes Previous/Next availability, which depends on the new offset.
             CommandManager.InvalidateRequerySuggested();
         }
@@ -272,7 +272,10 @@ namespace Telmero.UI.Controls
             VisualTreeHelper.HitTest(scroll, null,
                 result =>
                 {
-                    lvi = result.VisualHit as ListViewItem;
+                    DependencyObject hit = result.VisualHit;
+                    while (hit != null && !(hit is ListViewItem))
+                        hit = VisualTreeHelper.GetParent(hit);
+                    lvi = hit as ListViewItem;
                     if (lvi != null)
                         return HitTestResultBehavior.Stop;
 
@@ -420,7 +423,7 @@ namespace Telmero.UI.Controls
 
         private void UpdateButtons()
         {
-            if (ScrollButtonsVisible == Visibility.Visible && ScrollViewer.ScrollableHeight > ScrollViewer.ViewportHeight)
+            if (ScrollButtonsVisible == Visibility.Visible && ScrollViewer != null && (Orientation == Orientation.Horizontal ? ScrollViewer.ScrollableWidth > 0 : ScrollViewer.ScrollableHeight > 0))
             {
                 ScrollPrevButtonVisible = Visibility.Visible;
                 ScrollNextButtonVisible = Visibility.Visible;

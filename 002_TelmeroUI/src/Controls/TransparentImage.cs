@@ -47,8 +47,10 @@ namespace Telmero.UI.Controls
                 return;
             }
 
-            // Assumes four bytes per pixel: a 100×50 bitmap gives 20000 bytes with a 400-byte
+            // Holds four bytes per pixel, alpha last: a 100×50 bitmap gives 20000 bytes with a 400-byte
             // stride.
+            if (bs.Format != PixelFormats.Bgra32 && bs.Format != PixelFormats.Pbgra32)
+                bs = new FormatConvertedBitmap(bs, PixelFormats.Bgra32, null, 0);
             me.pixels = new byte[bs.PixelWidth * bs.PixelHeight * 4];
             bs.CopyPixels(me.pixels, bs.PixelWidth * 4, 0);
         }

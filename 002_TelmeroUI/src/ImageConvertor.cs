@@ -36,7 +36,7 @@ namespace Telmero.UI
             byte[] buffer = null;
             
             if (stream != null && stream.Length > 0)
-                using (BinaryReader br = new BinaryReader(stream))
+                using (BinaryReader br = new BinaryReader(stream, System.Text.Encoding.UTF8, true))
                     buffer = br.ReadBytes((Int32)stream.Length);
             return buffer;
         }

@@ -686,7 +686,7 @@ namespace Telmero.UI.Utilities
       {
         // The fractional part of the offset is dropped. If the page can't be jumped to directly,
         // the viewer starts at the first page and steps forward until the page number reaches the
-        // offset.
+        // offset or there is no next page.
         if (viewer.CanGoToPage((int)offset))
         {
           viewer.GoToPage((int)offset);
@@ -694,7 +694,7 @@ namespace Telmero.UI.Utilities
         else
         {
           viewer.FirstPage();
-          while (viewer.MasterPageNumber < offset)
+          while (viewer.MasterPageNumber < offset && viewer.CanGoToNextPage)
           {
             viewer.NextPage();
           }

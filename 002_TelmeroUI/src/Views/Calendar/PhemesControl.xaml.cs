@@ -82,6 +82,7 @@ namespace Telmero.UI.Views.Calendar
             else
             {
               item.IsSelected = false;
+              control.Count = 0;
             }
 
           }

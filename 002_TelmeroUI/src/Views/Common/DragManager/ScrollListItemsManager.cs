@@ -164,7 +164,7 @@ namespace Telmero.UI.Views.Common.DragManager
 				Rect bounds = VisualTreeHelper.GetDescendantBounds(item);
 				// The press point is moved into item coordinates so its distance from the item's
 				// top and bottom edges can be measured.
-				Point ptInItem = _currentScrollList.TranslatePoint(_ptMouseDown, item);
+				Point ptInItem = DragArea.TranslatePoint(_ptMouseDown, item);
 
 				// Half the height nearest the press point, doubled. An item 20 high pressed at Y=3
 				// gives Min(3, 17) * 2 = 6, so the vertical threshold cannot exceed 6 near an
@@ -186,7 +186,7 @@ namespace Telmero.UI.Views.Common.DragManager
 				// Position it's upper-left corner.
 				bound.Offset(maxSize.Width / -2.0, maxSize.Height / -2.0);
 
-				Point ptInWindow = MouseUtilities.GetMousePosition(_currentScrollList);
+				Point ptInWindow = MouseUtilities.GetMousePosition(DragArea);
 
 				return !bound.Contains(ptInWindow);
 			}

@@ -212,9 +212,9 @@ namespace Telmero.UI.Views.Common
 		/// </summary>
 		private void leftListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
-			object leftItem = e.AddedItems[0];
+			object leftItem = e.AddedItems.Count > 0 ? e.AddedItems[0] : null;
 			ICollection rightCollection = null;
-			if (_dataProvider != null)
+			if (_dataProvider != null && leftItem != null)
 				rightCollection = _dataProvider.GetRightCollection(leftItem);
 
 			rightListBox.ItemsSource = rightCollection;

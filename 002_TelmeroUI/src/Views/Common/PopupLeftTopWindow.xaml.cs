@@ -200,10 +200,10 @@ namespace Telmero.UI.Views.Common
 
         private void leftListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            object model = e.AddedItems[0];
+            object model = e.AddedItems.Count > 0 ? e.AddedItems[0] : null;
             ICollection strList = null;
 
-            if (_dataProvider != null)
+            if (_dataProvider != null && model != null)
                 strList = _dataProvider.GetRightCollection(model);
 
             this.rightListBox.ItemsSource = strList;

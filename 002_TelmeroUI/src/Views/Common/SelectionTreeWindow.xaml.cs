@@ -179,7 +179,7 @@ namespace Telmero.UI.Views.Common
         /// </summary>
         private void AddCharacterNode(ItemCollection itemCollection, Character character, Grid grid)
         {
-            TreeViewItem node = new TreeViewItem { Style = (Style)FindResource("SelectionTreeViewItemStyle"), HorizontalAlignment = HorizontalAlignment.Stretch };
+            TreeViewItem node = new TreeViewItem { Style = (Style)FindResource("SelectionTreeViewItemStyle"), HorizontalAlignment = HorizontalAlignment.Stretch, Tag = character };
             TextBlock block = new TextBlock() { Text = character.GameDisplayName, Tag = character, VerticalAlignment = System.Windows.VerticalAlignment.Center, Style = (Style)this.FindName("SelectionTreeViewItemTextBlockStyle") };
             Grid.SetColumn(block, 1);
 

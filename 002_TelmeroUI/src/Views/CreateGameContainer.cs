@@ -159,6 +159,8 @@ namespace Telmero.UI.Views
         private void UpdateModsListSize()
         {
             ScrollViewer scroller = modsList.ScrollViewer;
+            if (scroller == null)
+                return;
             ColumnDefinition scrollVisualColumn = modsList.Template.FindName("_scrollColumn", modsList) as ColumnDefinition;
             // With nothing to scroll, the 60-pixel scroll column collapses and the list narrows
             // from 400 to 340, the same 60 pixels.

@@ -746,6 +746,11 @@ namespace Telmero.UI.Views.Duel
 					return ((PhemeEx)rightObject).Pheme.Description;
 				}
 
+				if (rightObject is Pheme)
+				{
+					return ((Pheme)rightObject).Description;
+				}
+
 				var action = rightObject as ActionEx;
 
 				if (action != null)

@@ -94,6 +94,14 @@ namespace Telmero.UI.Views.Duel
                     if (HostWindow != null)
                         HostWindow.SetDescription(((EntityCountControl)item.Content).Entity);
                 }
+                else if (item.Content is Pheme)
+                {
+                    item.ToolTip = ((Pheme)item.Content).GameDisplayName;
+
+                    // HostWindow may be unset; the description then goes nowhere.
+                    if (HostWindow != null)
+                        HostWindow.SetDescription((Pheme)item.Content);
+                }
             }
         }
 

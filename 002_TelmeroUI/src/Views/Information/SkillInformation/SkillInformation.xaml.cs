@@ -206,7 +206,7 @@ namespace Telmero.UI.Views.Information.SkillInformation
         }
 
         /// <summary>
-        /// Always reads the player's own actor skill, even for Bond skills, unlike
+        /// Reads the player's own actor skill, or the familiar's for Bond skills, like
         /// AddSkillStepInfo.
         /// </summary>
         private void AddSkillLevelInfo(FlowDocumentHelper documentHelper)
@@ -214,6 +214,10 @@ namespace Telmero.UI.Views.Information.SkillInformation
             var player = Repository.Game.SystemObjects.Player;
             var skilSystem = Repository.Game.SkillSystem;
             var actorSkill = skilSystem.GetActorSkill(player, _skill);
+            if(IsBondSkil(_skill))
+            {
+                actorSkill = skilSystem.GetActorSkill(player.Familiar, _skill);
+            }
             int skillLevel = Repository.Game.SkillSystem.GetActorSkillLevel(actorSkill);
 
             documentHelper.AddBodyText(string.Format("Skill Level: {0}", skillLevel));

@@ -639,6 +639,23 @@ namespace Telmero.UI.Views.Inventory
                dest.UpdateItems();
                source.UpdateItems();
 
+               // A moved item loses its sale mark, and the shop is told to recount.
+               if (_mode == InventoryMode.Shop)
+               {
+                    if (source == _knapsack && _selectedItemsInKnapsack.Contains(itemInstance))
+                    {
+                         _selectedItemsInKnapsack.Remove(itemInstance);
+                    }
+                    else if (source == _wardrobe && _selectedItemsInWardrobe.Contains(itemInstance))
+                    {
+                         _selectedItemsInWardrobe.Remove(itemInstance);
+                    }
+                    else if (_selectedItemsInPaperdoll.Contains(itemInstance))
+                    {
+                         _selectedItemsInPaperdoll.Remove(itemInstance);
+                    }
+                    _shop.UpdateItemsForSoldInformation();
+               }
           }
 
           #endregion

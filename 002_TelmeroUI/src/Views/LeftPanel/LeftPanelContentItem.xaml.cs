@@ -285,7 +285,7 @@ namespace Telmero.UI.Views.LeftPanel
 
         void _scrollViewer_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
-            UpdateEnabled();
+            UpdateButtons();
         }
 
         /// <summary>

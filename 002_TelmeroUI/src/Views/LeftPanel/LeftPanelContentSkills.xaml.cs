@@ -278,7 +278,7 @@ namespace Telmero.UI.Views.LeftPanel
 
 		private void _scrollViewer_ScrollChanged(object sender, ScrollChangedEventArgs e)
 		{
-			UpdateEnabled();
+			UpdateButtons();
 		}
 
 		private void UpdateButtons()

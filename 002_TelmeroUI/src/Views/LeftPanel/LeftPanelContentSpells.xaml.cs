@@ -233,12 +233,19 @@ namespace Telmero.UI.Views.LeftPanel
             UpdateButtons();
         }
         /// <summary>
-        /// Scrolling only toggles the buttons' enabled state. Their visibility is decided in
-        /// UpdateButtons.
+        /// Scrolling toggles the buttons' enabled state. A change of extent or viewport height
+        /// re-evaluates their visibility in UpdateButtons.
         /// </summary>
         private void _scrollViewer_ScrollChanged(object sender, System.Windows.Controls.ScrollChangedEventArgs e)
         {
-            this.UpdateEnabled();
+            if (e.ExtentHeightChange != 0.0 || e.ViewportHeightChange != 0.0)
+            {
+                this.UpdateButtons();
+            }
+            else
+            {
+                this.UpdateEnabled();
+            }
         }
         private void UpdateButtons()
         {

@@ -90,8 +90,9 @@ namespace Telmero.UI.Views.Storyline
                 }
                 else if (_checkedItem != null)
                 {
-                    _checkedItem.IsChecked = false;
+                    RadioListBoxItem oldItem = _checkedItem;
                     _checkedItem = null;
+                    oldItem.IsChecked = false;
                 }
             }
         }

@@ -115,9 +115,9 @@ namespace Common
         {
             XDocument xml = LoadConfigFile(configFile);
 
-            // bgMusic has no null guard, unlike the other settings, so a file without it throws
-            // NullReferenceException.
-            string value = xml.Descendants("bgMusic").FirstOrDefault().Value.ToLower(CultureInfo.InvariantCulture);
+            // A file without bgMusic keeps the default of true, like the other settings.
+            XElement bgMusic = xml.Descendants("bgMusic").FirstOrDefault();
+            string value = bgMusic != null ? bgMusic.Value.ToLower(CultureInfo.InvariantCulture) : "true";
             // Any value other than true/false falls back to true rather than failing bool.Parse.
             if(value != "true" && value != "false")
             {
@@ -167,10 +167,12 @@ namespace Common
             XDocument xml = LoadConfigFile(configFile);
 
             XElement element = xml.Descendants("bgMusic").FirstOrDefault();
-            if(element != null)
+            if(element == null)
             {
-                element.Value = _musicEnable.ToString(CultureInfo.InvariantCulture).ToLower();
+                element = new XElement("bgMusic");
+                xml.Descendants("settings").First().Add(element);
             }
+            element.Value = _musicEnable.ToString(CultureInfo.InvariantCulture).ToLower();
 
             XElement confirmExit = xml.Descendants("confirmOverwrite").FirstOrDefault();
             if(confirmExit == null)

@@ -42,9 +42,9 @@ namespace Common
 
         bool IUserType.Equals(object x, object y)
         {
-            // This is reference equality on boxed values, so two equal longs in separate boxes
-            // compare unequal.
-            return x == y;
+            // Compares the boxed values by value, so two equal longs in separate boxes
+            // compare equal.
+            return object.Equals(x, y);
         }
 
         bool IUserType.IsMutable

@@ -100,18 +100,18 @@ namespace Telmero.Common.Commands
             // Without a WPF application nothing is processed, and a synchronous send returns at
             // once. Where WPF itself is missing (Mono) there is no application either.
             if (!IsApplicationRunning()) return;
-            if (synchronious) IsSynchro = true;
+            if (synchronious && _mainWindow != null) IsSynchro = true;
 
             if (_mainWindow != null)
             {
                 _mainWindow.Process(viewSource, viewCommand);
             }
 
-            if (synchronious)
+            if (synchronious && _mainWindow != null)
             {
                 // This pumps the dispatcher at Background priority every 100 ms until the handler
-                // or the window closing clears IsSynchro. With no main window set, _mainWindow is
-                // null and this throws.
+                // or the window closing clears IsSynchro. With no main window set, nothing is
+                // processed and a synchronous send returns at once.
                 while (IsSynchro)
                 {
                     _mainWindow.Dispatcher.Invoke(DispatcherPriority.Background,

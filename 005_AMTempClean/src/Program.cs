@@ -22,11 +22,20 @@ namespace AMTempClean
             {
                 // A folder qualifies if it directly holds any one of the three names, compared
                 // case-insensitively.
-                if (item.GetFiles().Where(p => (p.Name.ToLower() == "header.bin")
+                FileInfo[] files;
+                try
+                {
+                    files = item.GetFiles();
+                }
+                catch (UnauthorizedAccessException)
+                {
+                    continue;
+                }
+                if (files.Where(p => (p.Name.ToLower() == "header.bin")
                     || (p.Name.ToLower() == "info.bin")
                     || (p.Name.ToLower() == "gameinfo.bin")).Count() > 0)
                 {
-                    // GetFiles sits outside this try, so an unreadable folder ends the whole run
+                    // GetFiles sits outside this try, so an unreadable folder is skipped above
                     // instead of printing Fail.
                     try
                     {

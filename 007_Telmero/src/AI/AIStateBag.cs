@@ -1091,7 +1091,7 @@ namespace Telmero.AI
             if (changeStatus == AIChangeItemStatus.Removed)
             {
                 int itemIndex = -1;
-                for (int i = 0; i < _goalStates.Count - 1; i++)
+                for (int i = 0; i < _goalStates.Count; i++)
                 {
                     if (_goalStates[i].Goal == goal)
                     {

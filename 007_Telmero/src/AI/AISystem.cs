@@ -153,9 +153,9 @@ namespace Telmero.AI
             {
                 return null;
             }
-            // An effect that already expands the skill level is rejected here. Only other
-            // skill-change effects on self reach the matching loop.
-            if (effect.Subject.StartsWith(_expandSkillLevelPath))
+            // An effect that does not expand the skill level is rejected here. Only skill-level
+            // expanding effects on self reach the matching loop.
+            if (!effect.Subject.StartsWith(_expandSkillLevelPath))
             {
                 return null;
             }
@@ -850,11 +850,11 @@ namespace Telmero.AI
             optionSource.Option = ChanceGenerator.ChanceLessOrEqualRealized(stateBag.Student.Personality.Erraticity) ? GetValidRandomAIOption(stateBag, actions, sourceEffect) : GetValidAIOption(stateBag, actions, aiEffect, sourceEffect);
             if (optionSource.Option == null)
             {
-                // The step source is computed here, but the method still returns null, so the
-                // computed source does not reach the caller.
+                // For a self skill-level expanding effect, the step source is returned instead.
                 if (IsExpandSelfSkillLevelEffect(sourceEffect))
                 {
                     optionSource = GetExpandSkillStepSource(sourceEffect, actions);
+                    return optionSource;
                 }
                 return null;
             }

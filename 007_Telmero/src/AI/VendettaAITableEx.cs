@@ -69,9 +69,8 @@ namespace Telmero.AI
                 // get list of goals
                 List<VendettaAIGoal> result = new List<VendettaAIGoal>();
 
-                // The loop stops at Count - 1, so the last base goal is never included. With 4
-                // goals, indices 0 to 2 are returned.
-                for (int i = 0; i < (_baseTable as VendettaAITable).Goals.Count - 1; i++)
+                // The loop covers every base goal. With 4 goals, indices 0 to 3 are returned.
+                for (int i = 0; i < (_baseTable as VendettaAITable).Goals.Count; i++)
                 {
                     VendettaAIGoal goal = (_baseTable as VendettaAITable).Goals[i];
                     if (!_changeList.ContainsKey(goal))

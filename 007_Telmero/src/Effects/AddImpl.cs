@@ -109,9 +109,12 @@ namespace Telmero.Effects
             if (passive is Character && active is College)
             {
                 // Only the college's own list is checked, so a character listed under another
-                // college is reassigned here without being removed from that list.
+                // college is removed from that list and reassigned here.
                 if (((College)active).Students.Contains((Character)passive))
                     return SystemExecutionResult.DefaultFailure;
+
+                if (((Character)passive).College != null)
+                    ((Character)passive).College.Students.Remove((Character)passive);
 
                 ((College)active).Students.Add((Character)passive);
                 ((Character)passive).College = (College)active;

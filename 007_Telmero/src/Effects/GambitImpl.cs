@@ -102,7 +102,7 @@ namespace Telmero.Effects
       foreach (var entity in Repository.GetList(typeof(ReferenceTable)))
       {
         ReferenceTable table = (ReferenceTable)entity;
-        if (skill.Name == table.Name)
+        if (skill != null && skill.Name == table.Name)
           return table;
       }
 

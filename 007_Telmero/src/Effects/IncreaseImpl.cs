@@ -391,9 +391,10 @@ namespace Telmero.Effects
                             foreach (PersistEntity target in increase.Targets)
                             {
                                 // Vitality level is raised through the expand effect's logic;
-                                // executionResult is never set here, so this case always reports
-                                // failure.
-                                ExpandImpl.ExpandStatistic(target, statisticKey, increase.Magnitude);
+                                // each raised target marks the case as successful.
+                                var result = ExpandImpl.ExpandStatistic(target, statisticKey, increase.Magnitude);
+                                if (result != SystemExecutionResult.DefaultFailure)
+                                    executionResult = result;
                             }
                             return executionResult;
                         default:

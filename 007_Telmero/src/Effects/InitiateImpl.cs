@@ -39,6 +39,10 @@ namespace Telmero.Effects
             if (!Repository.Game.StorySystem.IsStory)
             {
                 Story story = subjectEntity as Story;
+                if (story == null)
+                {
+                    return SystemExecutionResult.DefaultFailure;
+                }
                 PersonalizedActor actor = Repository.Game.SystemObjects.Player;
 
                 // Familiar stories are run by the player's familiar; with no familiar the effect

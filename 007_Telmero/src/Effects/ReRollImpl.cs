@@ -41,7 +41,7 @@ namespace Telmero.Effects
             // treated as an attribute terminal further down.
             if (subject != null)
             {
-                if (!(subject is ContentModel.Ability) && !(subject is ContentModel.Action) && !(subject is ContentModel.Character) && !(subject is ContentModel.Familiar) && !(subject is ContentModel.ItemInstance) && !(subject is ContentModel.Monster) && !(subject is ContentModel.Skill) && !(subject is ContentModel.ActorSkill) && !(subject is ContentModel.Spell))
+                if (!(subject is ContentModel.Ability) && !(subject is ContentModel.Action) && !(subject is ContentModel.Character) && !(subject is ContentModel.Familiar) && !(subject is ContentModel.ItemInstance) && !(subject is ContentModel.Monster) && !(subject is ContentModel.Skill) && !(subject is ContentModel.ActorSkill) && !(subject is ContentModel.Spell) && !(subject is ContentModel.Attribute))
                 {
                     return SystemExecutionResult.DefaultFailure;
                 }

@@ -452,9 +452,8 @@ namespace Telmero.Feedback
 				return "Somebody";
 			}
 
-			// For abilities this pairs the Obscurity effect with the Spellcloak result flag, not
-			// the Obscurity result flag.
-			if (ActionEntityBase is Ability && HasObscurityEffect && HasSpellcloakResult)
+			// For abilities this pairs the Obscurity effect with the Obscurity result flag.
+			if (ActionEntityBase is Ability && HasObscurityEffect && HasObscurityResult)
 			{
 				return "Somebody";
 			}

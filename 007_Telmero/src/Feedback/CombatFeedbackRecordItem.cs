@@ -94,7 +94,7 @@ namespace Telmero.Feedback
             }
 
             // If the player is a target, the result is worded from the player's side. Otherwise it
-            // is worded from the first entity of the subject.
+            // is worded from the first target entity.
             if (TargetInfo.GetEntities().Contains(Repository.Game.SystemObjects.Player))
             {
                 if (WinnerGuid == Repository.Game.SystemObjects.Player.Guid)
@@ -104,9 +104,9 @@ namespace Telmero.Feedback
             }
             else
             {
-                // This cast assumes the subject was built as a two-entity section. Any other
+                // This cast assumes the target was built as a two-entity section. Any other
                 // section type throws InvalidCastException here.
-                if (WinnerGuid == ((TwoEntitiesEffectSectionInfo)SubjectInfo).FirstEntityGuid)
+                if (WinnerGuid == ((TwoEntitiesEffectSectionInfo)TargetInfo).FirstEntityGuid)
                     return "and have triumphed";
                 else
                     return "but were defeated";

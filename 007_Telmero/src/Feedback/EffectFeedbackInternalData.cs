@@ -210,6 +210,9 @@ namespace Telmero.Feedback
 			if (entity == Repository.Game.SystemObjects.Player)
 				return "yourself";
 
+			if (entity == null)
+				return string.Empty;
+
 			return FeedbackXmlHelper.WrapEntity(wrapType, entity.Guid);
 		}
 		#endregion

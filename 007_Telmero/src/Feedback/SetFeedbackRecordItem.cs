@@ -297,10 +297,10 @@ namespace Telmero.Feedback
                     case StatisticKey.Bond:
                     case StatisticKey.BondMaximum:
                         {
-                            // When the target has entities, the target's own text names the
-                            // subject. Otherwise the text falls back to the familiar stored for
-                            // the target character.
-                            if (targetEntities.Count > 0)
+                            // When the target is not a character with a stored familiar, the
+                            // target's own text names the subject. Otherwise the text uses the
+                            // familiar stored for the target character.
+                            if (!(targetEntity is Character) || !_familiars.ContainsKey(((Character)targetEntity).Guid))
                             {
                                 return FeedbackXmlHelper.GetWrappedTextWithArgs(
                                     wrapType,
@@ -310,13 +310,13 @@ namespace Telmero.Feedback
                                     Magnitude.ToString());
                             }
 
-                            // This point is reached only when targetEntities is empty, so
-                            // targetEntity is null here and GetFamiliar receives null.
+                            // This point is reached only when targetEntity is a character with a
+                            // stored familiar.
                             var familiarTemplate = targetEntity as Character;
                             return FeedbackXmlHelper.GetWrappedTextWithArgs(
                                 wrapType,
                                 "You have set {0}’s {1} to {2}.",
-                                GetFamiliar(familiarTemplate),
+                                FeedbackXmlHelper.WrapEntity(wrapType, _familiars[familiarTemplate.Guid]),
                                 SubjectInfo.GetEffectSectionInfoText(wrapType),
                                 Magnitude.ToString());
                         }
@@ -547,7 +547,7 @@ namespace Telmero.Feedback
                     case StatisticKey.Bond:
                     case StatisticKey.BondMaximum:
                         {
-                            if (targetEntities.Count > 0)
+                            if (!(targetEntity is Character) || !_familiars.ContainsKey(((Character)targetEntity).Guid))
                             {
                                 return FeedbackXmlHelper.GetWrappedTextWithArgs(
                                     wrapType,
@@ -561,7 +561,7 @@ namespace Telmero.Feedback
                             return FeedbackXmlHelper.GetWrappedTextWithArgs(
                                 wrapType,
                                 "{0}’s {1} has been set to {2}.",
-                                GetFamiliar(familiarTemplate),
+                                FeedbackXmlHelper.WrapEntity(wrapType, _familiars[familiarTemplate.Guid]),
                                 SubjectInfo.GetEffectSectionInfoText(wrapType),
                                 Magnitude.ToString());
                         }

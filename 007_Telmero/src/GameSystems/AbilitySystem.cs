@@ -229,8 +229,8 @@ namespace Telmero.GameSystems
 				{
 					if(!context.Condition.Check())
 					{
-						// Removes only from ReadyToStart; a context still in Waiting stays there.
-						RemoveContext(context, ContextState.ReadyToStart); // закончилось - выполняем выход
+						// Removes the expired context from Waiting.
+						RemoveContext(context, ContextState.Waiting); // закончилось - выполняем выход
 					}
 					else if (!IsAbilityInUse(context.Initiator, context.CompiledContext.Entity as ContentModel.Ability))
 					{

@@ -478,7 +478,7 @@ namespace Telmero.GameSystems
                 }
                 else if (action == SpecialDuelEscape)
                 {
-                    if (!Repository.Game.CombatSystem.IsCombat && !(context.Initiator is Character))
+                    if (!Repository.Game.CombatSystem.IsCombat || !(context.Initiator is Character))
                     {
                         executionResult = SystemExecutionResult.DefaultFailure;
                     }
@@ -493,7 +493,7 @@ namespace Telmero.GameSystems
                 }
                 else if (action == SpecialDuelBreakCircle)
                 {
-                    if (!Repository.Game.CombatSystem.IsCombat && !(context.Initiator is Player))
+                    if (!Repository.Game.CombatSystem.IsCombat || !(context.Initiator is Player))
                     {
                         executionResult = SystemExecutionResult.DefaultFailure;
                     }

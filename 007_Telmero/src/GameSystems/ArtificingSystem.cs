@@ -198,6 +198,12 @@ namespace Telmero.GameSystems
                 LeaveLocation(initiator, oldLocation);
                 return null;
             }
+            // Без места в рюкзаке созданный предмет некуда положить
+            if (itemEx.HasFreeSizeInBackpack == false)
+            {
+                LeaveLocation(initiator, oldLocation);
+                return null;
+            }
 
             IList<ItemInstance> ingredients = itemEx.Ingredients;
             int quality = ingredients.Sum(
@@ -299,6 +305,10 @@ namespace Telmero.GameSystems
 
             // если возможно создать лучший запрос, то он в конце
             ItemEx itemEx = GetItemEx(initiator, sortedItems[sortedItems.Count - 1]);
+            if (itemEx == null)
+            {
+                return null;
+            }
             if (itemEx.HasIngredients == false)
             {
                 ObtainIngredients(initiator, itemEx);
@@ -1075,13 +1085,13 @@ namespace Telmero.GameSystems
             {
                 if ((instance.Template.ItemType == itemType) && _usedItemInstances.Contains(instance) == false)
                 {
-                    _usedItemInstances.Add(instance);
                     instances.Add(instance);
                 }
             }
             instances.Sort(new ItemInstanceWorthComparer());
             if (instances.Count > 0)
             {
+                _usedItemInstances.Add(instances[instances.Count - 1]);
                 return instances[instances.Count - 1];
             }
             return null;

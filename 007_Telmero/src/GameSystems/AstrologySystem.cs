@@ -180,10 +180,10 @@ namespace Telmero.GameSystems
 			MoonCurve.Amplitude = MoonCurveAmplitude;
 			MoonCurve.Shift = MoonCurveShift;
 			MoonCurve.Phase = GetStartPhase();
-			// Here the period has not yet been assigned, so this uses the curve's existing Period,
-			// not MoonCurvePeriod. Keep this ordering in mind before reordering the two lines. The
-			// result converts the phase in radians into a whole number of days.
-			_moonPhase = MathHelper.Round(MoonCurve.Period * MoonCurve.Phase / (2 * Math.PI));
+			// Here the period has not yet been assigned, so this uses MoonCurvePeriod rather than
+			// the curve's existing Period. The result converts the phase in radians into a whole
+			// number of days.
+			_moonPhase = MathHelper.Round(MoonCurvePeriod * MoonCurve.Phase / (2 * Math.PI));
 			MoonCurve.Period = MoonCurvePeriod;
 
 			VarianceCurve = Repository.Game.RootDB.CreateAndSaveObject<Curve>();
@@ -330,9 +330,9 @@ namespace Telmero.GameSystems
 			int dayIndex = DateAndTimeHelper.GetDayIndex(dateTime);
 			dayIndex -= _moonPhase;
 			// This casts the period to an integer, 30. C# remainder keeps the sign of the
-			// dividend, so days before _moonPhase give a negative result. A negative result
-			// matches no range and ends in the final Full return.
-			int dayOfPeriod = dayIndex % (int)(MoonCurve.Period);
+			// dividend, so the period is added and the remainder taken again, which keeps days
+			// before _moonPhase in the range 0 to 29.
+			int dayOfPeriod = (dayIndex % (int)(MoonCurve.Period) + (int)(MoonCurve.Period)) % (int)(MoonCurve.Period);
 
 			// The day ranges split the 30-day cycle: new on days 0 to 2, waxing on days 3 to 14,
 			// full on days 15 to 17, waning on days 18 to 29.

@@ -393,7 +393,22 @@ namespace Telmero.GameSystems
                 // This drops the stranded dependents counted above. It is checked once, so a
                 // background that depended only on a dropped dependent stays selected and is not
                 // refunded.
-                Player.Backgrounds = GetCheckedBackgrounds(Player.Backgrounds);
+                var remainingBackgrounds = GetCheckedBackgrounds(Player.Backgrounds);
+                foreach (Background b in Player.Backgrounds)
+                {
+                    if (!remainingBackgrounds.Contains(b))
+                    {
+                        if (b.BackgroundCost == 0)
+                        {
+                            _zeroBackgroundSelected[b.BackgroundType] = false;
+                        }
+                        else if (b.BackgroundCost < 0)
+                        {
+                            _negativeBackgroundSelected[b.BackgroundType] = false;
+                        }
+                    }
+                }
+                Player.Backgrounds = remainingBackgrounds;
 
                 if (deselectedBackground.BackgroundCost == 0)
                 {

@@ -119,7 +119,7 @@ namespace Telmero.GameSystems
 				AddClassesFromCollection(character, character.College.Classes);
 			AddClassesFromCollection(character, character.Clazzes);
 			AddClassesFromCollection(character, Repository.GetList(typeof (Clazz)));
-			AddSkillsFromClassesToCharacter(character, character.Clazzes);
+			AddSkillsFromClassesToCharacter(character, character.StudyClasses);
 		}
 
 		/// <summary>

@@ -173,6 +173,8 @@ namespace Telmero.GameSystems
 
 			additionalCharacter.Clique = clique;
 			clique.Characters.Add(additionalCharacter);
+			if (clique.HasInfighting)
+				clique.NeutralCharacters.Add(additionalCharacter);
 
 			var cliqueStatistic = Repository.Game.StatisticSystem.GetEntityStatistic(clique);
 
@@ -431,6 +433,7 @@ namespace Telmero.GameSystems
 						clique.HasInfighting = true;
 					}
 
+					var playerWasInClique = Repository.Game.SystemObjects.Player.Clique == clique;
 					// Once no neutrals remain, the group splits into two new groups, one per
 					// faction, and the old one is disbanded.
 					if (clique.NeutralCharacters.Count == 0)
@@ -438,7 +441,7 @@ namespace Telmero.GameSystems
 						CreateNewClique(clique.FirstInfightingCharacter, clique.FirstFactionCharacters);
 						CreateNewClique(clique.SecondInfightingCharacter, clique.SecondFactionCharacters);
 
-						if (Repository.Game.SystemObjects.Player.Clique == clique)
+						if (playerWasInClique)
 						{
 							var feedbackRecord = FeedbackRecordFactory.GetCliqueFeedbackRecord();
 							Repository.Game.FeedbackSystem.SetSystemFeedbackToSecondSection(feedbackRecord);
@@ -452,7 +455,7 @@ namespace Telmero.GameSystems
 						CreateNewClique(clique.SecondInfightingCharacter, clique.SecondFactionCharacters);
 						CreateNewClique(clique.NeutralCharacters[RandomGenerator.Next(clique.NeutralCharacters.Count)], clique.NeutralCharacters);
 
-						if (Repository.Game.SystemObjects.Player.Clique == clique)
+						if (playerWasInClique)
 						{
 							var feedbackRecord = FeedbackRecordFactory.GetCliqueFeedbackRecord();
 							Repository.Game.FeedbackSystem.SetSystemFeedbackToSecondSection(feedbackRecord);

@@ -62,7 +62,11 @@ namespace Telmero.GameSystems
                          && context.CompiledContext is AbilityEx
                          && context.CompiledContext.Entity != null)
 				{
-                    List<ExecutionContext> contexts = GetContextList(ContextState.ReadyToStart);
+                    List<ExecutionContext> contexts;
+                    if (!_stateContexts.TryGetValue(ContextState.ReadyToStart, out contexts))
+                    {
+                        continue;
+                    }
                     for (int i = 0; i < contexts.Count; i++)
                     {
                         ExecutionContext temp = contexts[i];

@@ -177,7 +177,7 @@ namespace Telmero.GameSystems
                 IList<Pheme> desiredPhemes = SelectPhemesByAI(itemInstance, preferredSpells);
                 IList<Pheme> realPhemesToEnchant = FilterPhemesByEnchanteChance(initiator, itemInstance, desiredPhemes);
 
-                foreach (Pheme pheme in desiredPhemes)
+                foreach (Pheme pheme in new List<Pheme>(desiredPhemes))
                     RemovePotentialPheme(pheme, itemInstance, true);
 
                 foreach (Pheme pheme in realPhemesToEnchant)
@@ -616,9 +616,9 @@ namespace Telmero.GameSystems
             for (int i = 0; preferredSpells.Count > 0 && i < preferredSpells.Count; i++)
             {
                 Spell spell = preferredSpells[i];
-                // This is the live list from _enchantedPhemes, so RemoveAt below keeps it in step
+                // This is a copy of the list from _enchantedPhemes, so RemoveAt below keeps it in step
                 // with RemoveEnchantedPheme; enchanted phemes not used by this spell are dropped.
-                List<Pheme> chosenPhemes = GetEnchantedPhemes(itemInstance);
+                List<Pheme> chosenPhemes = new List<Pheme>(GetEnchantedPhemes(itemInstance));
                 int j;
                 if (chosenPhemes.Count > 0)
                     for (j = chosenPhemes.Count - 1; j >= 0; j--)
@@ -634,7 +634,7 @@ namespace Telmero.GameSystems
                 foreach (Pheme pheme in phemesReminder)
                     if (EnergyReminder(itemInstance) > 0)
                         AddPotentialPheme(pheme, itemInstance);
-                List<Pheme> potentialPhemes = GetPotentialPhemes(itemInstance);
+                List<Pheme> potentialPhemes = new List<Pheme>(GetPotentialPhemes(itemInstance));
                 List<Pheme> complete = new List<Pheme>(potentialPhemes);
                 complete.AddRange(chosenPhemes);
                 // Complete: the remaining energy is filled with random phemes of the same spell,

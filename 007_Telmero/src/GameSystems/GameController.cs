@@ -363,17 +363,22 @@ namespace Telmero.GameSystems
         public static void ScheduleAIActions()
         {
             // Reset before the student loop and Set after it, so anyone waiting on AISyncEvent
-            // blocks for the whole pass. If an exception is thrown inside the loop, Set is
-            // skipped.
+            // blocks for the whole pass. Set still runs if an exception is thrown inside the
+            // loop.
             _syncEvent.Reset();
 
-            foreach (Student student in Repository.GetList(typeof(Student)))
+            try
             {
-                Repository.Game.AISystem.SetSchedulerAction(Repository.Game.ActionScheduler.GetDaySchedule(student,
-                    Repository.Game.NowDateTime.AddDays(1)));
+                foreach (Student student in Repository.GetList(typeof(Student)))
+                {
+                    Repository.Game.AISystem.SetSchedulerAction(Repository.Game.ActionScheduler.GetDaySchedule(student,
+                        Repository.Game.NowDateTime.AddDays(1)));
+                }
             }
-
-            _syncEvent.Set();
+            finally
+            {
+                _syncEvent.Set();
+            }
         }
 
         /// <summary>
@@ -385,6 +390,7 @@ namespace Telmero.GameSystems
             // and the wait window is hidden when the earlier run completes.
             if (!_worker.IsBusy)
             {
+                _syncEvent.Reset();
                 _worker.RunWorkerAsync();
             }
         }
@@ -706,10 +712,11 @@ namespace Telmero.GameSystems
                 // On workdays, a character gets an absence whenever the morning action is not
                 // class, an exam, court or a hall session.
                 if (schedule.Date.IsWorkday() &&
-                  schedule.MorningAction.Action.Action != Repository.Game.ActionSystem.SpecialAttendClass &&
+                  (schedule.MorningAction.Action == null ||
+                  (schedule.MorningAction.Action.Action != Repository.Game.ActionSystem.SpecialAttendClass &&
                   schedule.MorningAction.Action.Action != Repository.Game.ActionSystem.SpecialExam &&
                   schedule.MorningAction.Action.Action != Repository.Game.ActionSystem.SpecialCourt &&
-                  schedule.MorningAction.Action.Action != Repository.Game.ActionSystem.SpecialHallSession)
+                  schedule.MorningAction.Action.Action != Repository.Game.ActionSystem.SpecialHallSession)))
                 {
                     Repository.Game.ClazzSystem.MakeAbsence(character);
                 }

@@ -27,6 +27,10 @@ namespace Telmero.GameSystems
             if (FirstPartOfYear(dateLeftOrder, dateRightOrder) && dateOrder < 180)
                 return false;
 
+            // A window that does not wrap across the year end is checked directly.
+            if (dateLeftOrder <= dateRightOrder)
+                return dateOrder >= dateLeftOrder && dateOrder <= dateRightOrder;
+
             // After the swap, left is the larger order. Scaling one bound by 1000 opens the window
             // toward the year boundary. For example, with left 200, right 100 and current 250,
             // right becomes 100000 and 250 falls in [200, 100000].

@@ -293,7 +293,7 @@ namespace Telmero.GameSystems {
 		}
 
 		private int GetItemValue( PersistEntity entity, string terminalType ) {
-			if( !( entity is Item ) || !( entity is ItemInstance ) ) {
+			if( !( entity is Item ) && !( entity is ItemInstance ) ) {
 				return Infinity;
 			}
 

@@ -33,8 +33,8 @@ namespace Telmero.GameSystems
         }
 
         /// <summary>
-        /// The value sent to ChangeValue is the absolute target, not the delta. The other Increase
-        /// methods pass targetLevel - level instead. Only Instructor pairs are clamped, and the
+        /// The value sent to ChangeValue is the delta, not the absolute target. The other Increase
+        /// methods pass targetLevel - level as well. Only Instructor pairs are clamped, and the
         /// stored minimum and maximum are not consulted here.
         /// </summary>
         public SystemExecutionResult IncreaseRelationshipLevel(Actor firstActor, Actor secondActor, int levels,
@@ -72,7 +72,7 @@ namespace Telmero.GameSystems
                 }
             }
 
-            relationshipStatistic.ChangeValue(StatisticKey.RelationshipLevel, condition, targetLevel);
+            relationshipStatistic.ChangeValue(StatisticKey.RelationshipLevel, condition, targetLevel - level);
 
             return SystemExecutionResult.Success;
         }

@@ -76,7 +76,7 @@ namespace Telmero.GameSystems
                 ResolveRuleProvider.GetRule(choice.EffectEx.Effect.EffectType), resultSelector, choice.EffectEx);
 
             // Each section that resolves to nothing, or to an incomplete relation, sets the status
-            // to Failure; a later section that succeeds can set it back to Success.
+            // to Failure; a later section that succeeds does not set it back to Success.
             if (choice.NeedSectionToResolveEx(ResolveSection.Target))
             {
                 effectResolvingInfo.Target = selectionResolver.Resolve(
@@ -123,7 +123,7 @@ namespace Telmero.GameSystems
 
         /// <summary>
         /// Failure for a null result, for a result with neither terminal node nor entity, or for a
-        /// relation missing either entity; the incoming status is not used.
+        /// relation missing either entity; an incoming Failure status is kept.
         /// </summary>
         private ResolveStatus CheckResolveFailure(SelectionItemResolveInfo resolveInfo, 
             ResolveStatus resolveStatus)
@@ -148,7 +148,7 @@ namespace Telmero.GameSystems
                     return ResolveStatus.Failure;
                 }
             }
-            return ResolveStatus.Success;
+            return (resolveStatus == ResolveStatus.Failure) ? ResolveStatus.Failure : ResolveStatus.Success;
         }
 
         public EffectResolvingInfo Resolve(PersonalizedActor initiator, Effect effect, PrerequisiteWrapperBase action)

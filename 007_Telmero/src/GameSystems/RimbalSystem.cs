@@ -169,12 +169,12 @@ namespace Telmero.GameSystems
         }
 
         /// <summary>
-        /// This returns null until InitializeDictionary has run, through RimbalSkill or PlayList,
-        /// because _rimbalSkill is only set there.
+        /// This reads the skill through RimbalSkill, so InitializeDictionary runs first when it
+        /// has not run yet.
         /// </summary>
         public ActorSkill GetRimbalSkill(Character character)
         {
-            if (_rimbalSkill != null)
+            if (RimbalSkill != null)
             {
                 ActorSkillProvider provider =
                     Repository.Game.SkillSystem.GetActorSkills(character);
@@ -366,9 +366,9 @@ Score a Goal is worth 10 Points.
             // students give 6 players and 1 reserve, and 4 students give 4 players and none.
             if (students.Count < 8)
             {
-                // This path returns before team.Initialize() and before _captainLevels is cleared,
-                // so the team is handed back uninitialized and the cached levels stay in place
-                // until the next OrganizeTeam call.
+                // This path calls team.Initialize() when a captain was found, but returns before
+                // _captainLevels is cleared, so the cached levels stay in place until the next
+                // OrganizeTeam call.
                 team.Players.AddRange(students);
                 while (team.Players.Count > 6)
                 {
@@ -376,6 +376,8 @@ Score a Goal is worth 10 Points.
                     team.Players.RemoveAt(team.Players.Count - 1);
                 }
                 SelectCaptainToTeam(team);
+                if (team.Captain != null)
+                    team.Initialize();
                 return team;
             }
 
@@ -540,7 +542,8 @@ Score a Goal is worth 10 Points.
             Character captain = null;
             // Because levelSorter is sorted by descending level, the candidates tied for the top
             // level sit at the front, and the loop stops at the first lower value. An empty team
-            // would fail here.
+            // has no candidates and is left without a captain.
+            if (levelSorter.Count == 0) return;
             int topCaptainLevel = GetCaptainLevel(levelSorter[0]);
             competitors.Add(levelSorter[0]);
             for (int i = 1; i < levelSorter.Count; i++)
@@ -601,7 +604,7 @@ Score a Goal is worth 10 Points.
                 return _captainLevels[captain];
             }
 
-            // GetRimbalSkill can return null when the skill has not been looked up or the
+            // GetRimbalSkill can return null when no skill named Rimbal exists or the
             // character does not have it.
             int rimbalSkillRoll = Repository.Game.RollSystem.Power(
                 Repository.Game.StatisticSystem.GetEntityValue(captain, StatisticKey.Fitness),

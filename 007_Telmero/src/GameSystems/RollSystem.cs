@@ -363,7 +363,7 @@ namespace Telmero.GameSystems
 						default:
 							initiatorPower += GetOwnersBonusWithContext(RollOwnerType.Initiator, context);
 							if (context.Initiator != null)
-								initiatorPower += GetGloryPart(context);
+								initiatorPower += GetGloryPart(context.Initiator);
 							break;
 					}
                     // Negative bonuses such as illness can push power below zero. It is clamped at

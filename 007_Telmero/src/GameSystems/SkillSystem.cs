@@ -172,9 +172,9 @@ namespace Telmero.GameSystems
                 // Just parent skills
                 if(actorSkill.Skill.IsParent)
                 {
-                    // Perks with magnitudes 0 through Level - 1 are applied for each parent skill.
+                    // Perks with magnitudes 0 through Level are applied for each parent skill.
                     // Already-recorded perks are skipped inside ApplySkillPerk.
-                    for(int j = 0; j < actorSkill.Level; j++)
+                    for(int j = 0; j <= actorSkill.Level; j++)
                     {
                         ApplySkillPerk(actorSkill, j, null);
                     }
@@ -794,7 +794,7 @@ namespace Telmero.GameSystems
 
                 if(currentLevel < calculatedLevel)
                 {
-                    lvls = currentLevel - calculatedLevel;
+                    lvls = calculatedLevel - currentLevel;
                 }
                 else
                 {
@@ -818,7 +818,7 @@ namespace Telmero.GameSystems
                     // through ChangeValue under the given condition, rather than overwritten.
                     int maxlvl = calculatedLevel + 1;
                     EntityStatistic childStatistic = Storage.Repository.Game.StatisticSystem.GetEntityStatistic(childActorSkill);
-                    childStatistic.ChangeValue(StatisticKey.SkillLevelMaximum, condition, maxlvl);
+                    childStatistic.ChangeValue(StatisticKey.SkillLevelMaximum, condition, maxlvl - childStatistic.GetValue(StatisticKey.SkillLevelMaximum));
                 }
             }
 

@@ -16,7 +16,8 @@ namespace Telmero.GameSystems
 		
 		public int GetEntityValue( PersistEntity entity, StatisticKey key )
 		{
-			return GetEntityStatistic( entity ).GetValue( key );
+			EntityStatistic statistic = GetEntityStatistic( entity );
+			return statistic != null ? statistic.GetValue( key ) : 0;
 		}
 		
 		public List< EntityStatistic > GetEntityStatisticList( PersistEntity entity )

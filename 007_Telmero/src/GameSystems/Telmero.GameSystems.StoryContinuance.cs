@@ -104,6 +104,14 @@ namespace Telmero.GameSystems
             {
                 return x.Count.CompareTo(y.Count);
             }
+            else if (x.StartDate == null)
+            {
+                return -1;
+            }
+            else if (y.StartDate == null)
+            {
+                return 1;
+            }
             else
             {
                 return x.StartDate.CompareTo(y.StartDate);

@@ -78,7 +78,7 @@ namespace RepositoryCache
                     Directory.CreateDirectory(gccItemLocation);
                     // The copy is named after the part of the mod folder name before the first
                     // dot, plus ".mdm", matching the name GetModLocation looks for.
-                    FileUtils.CopyFile(gameModInfo.Location, Path.Combine(gccItemLocation, Path.GetFileName(gccModPath.Split('.')[0] + ".mdm")));
+                    FileUtils.CopyFile(gameModInfo.Location, Path.Combine(gccItemLocation, Path.GetFileName(gccModPath).Split('.')[0] + ".mdm"));
                 }
             }
 
@@ -116,7 +116,7 @@ namespace RepositoryCache
                 if (!Directory.Exists(gccItemLocation))
                 {
                     Directory.CreateDirectory(gccItemLocation);
-                    FileUtils.CopyFile(gameModInfo.Location, Path.Combine(gccItemLocation, Path.GetFileName(gameModInfo.Location)));
+                    FileUtils.CopyFile(gameModInfo.Location, Path.Combine(gccItemLocation, gameModInfo.HumanName + ".mdm"));
                 }
             }
         }

@@ -204,7 +204,7 @@ namespace Telmero.Resolving
 
 		private static SelectionNode FindNode(SelectionTree theTree, SelectionNode node, int i, long node_id)
 		{
-			if (i == 0 && node_id == theTree.RootNode.Id)
+			if (i == 0 && theTree != null && node_id == theTree.RootNode.Id)
 			{
 				return theTree.RootNode;
 			}

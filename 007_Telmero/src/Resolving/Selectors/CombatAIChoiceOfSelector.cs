@@ -154,16 +154,15 @@ namespace Telmero.Resolving.Selectors
 
         private PersistEntity CharacterMonsterChoiseNotBeneficialTarget<T>(AttributedActor initiator, AttributedActor challenger, AttributedActor challenged, ActionEntityBase option)
         {
-            // Beneficial actions target the initiator itself, but only when it is a character.
+            // Beneficial actions target the initiator itself, but only when it is of the requested type.
             if (option.IsBeneficialType())
             {
-                return initiator is Character ? initiator : null;
+                return initiator is T ? initiator : null;
             }
 
             AttributedActor opponent = initiator == challenger ? challenged : challenger;
-            // The result is a character even when T is Monster or Familiar; a non-character
-            // opponent yields null.
-            return opponent is Character ? opponent : null;
+            // The result is the opponent when it is of the requested type; otherwise null.
+            return opponent is T ? opponent : null;
         }
 
         #endregion

@@ -160,7 +160,7 @@ namespace Telmero.Resolving.Selectors
                     }
                     // No owned skill matches a top attribute, so any owned skill is chosen at
                     // random.
-                    return RootDB.GetRandomObject(skillsOriginal) as Skill;
+                    return ((ActorSkill)RootDB.GetRandomObject(skillsOriginal)).Skill;
                 }
                 return null;
             }

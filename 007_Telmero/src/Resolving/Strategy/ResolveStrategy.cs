@@ -224,7 +224,7 @@ namespace Telmero.Resolving.Strategy
                 case ConditionType.PROPERTY_VALUE:
                     // The property value is compared as a string with the condition value.
                     value = ReflectionHelper.GetValue(entity, condition.PropertyName);
-                    if (value.ToString() == condition.Value)
+                    if ((value != null) && (value.ToString() == condition.Value))
                     {
                         result = entity;
                     }
@@ -439,7 +439,7 @@ namespace Telmero.Resolving.Strategy
                             // Skill, so the list is assumed to hold a single kind; the cast fails
                             // on a mixed list.
                             if (entities[0] is ActorSkill) entities = entities.Where(p => !IsResearchSkill(((ActorSkill)p).Skill)).ToList(); else entities = entities.Where(p => !IsResearchSkill((Skill)p)).ToList();
-                            if (attachedActor is Character)
+                            if ((attachedActor is Character) && (entities.Count > 0))
                             {
                                 if (entities[0] is ActorSkill) entities = entities.Where(p => !IsBondSkill(((ActorSkill)p).Skill)).ToList(); else entities = entities.Where(p => !IsBondSkill((Skill)p)).ToList();
                             }

@@ -200,14 +200,17 @@ namespace Telmero.Resolving.Strategy {
 				case 40004:
 				case 40084:
 				case 40095:
+				case 40106:
 					return ActorSelectionType.Character;
 				case 40005:
 				case 40085:
 				case 40096:
+				case 40107:
 					return ActorSelectionType.Female;
 				case 40006:
 				case 40086:
 				case 40097:
+				case 40108:
 					return ActorSelectionType.Male;
 				default:
 					return ActorSelectionType.None;

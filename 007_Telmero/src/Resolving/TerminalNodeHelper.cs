@@ -48,9 +48,9 @@ namespace Telmero.Resolving
             string attributeTypes =
                 "Fitness;Finesse;Charm;Strength;Intelligence;Insight;Luck";
 
-            // This is a substring test on the joined list, so fragments such as "Fit", "Luck;Ch"
-            // or ";" also return true. GetAttributeType would then throw.
-            return attributeTypes.Contains(text);
+            // Split gives whole tokens, so fragments such as "Fit", "Luck;Ch"
+            // or ";" return false.
+            return attributeTypes.Split(';').Contains(text);
         }
 
         public static AttributeType GetAttributeType(string text)
@@ -71,8 +71,8 @@ namespace Telmero.Resolving
 
             if (IsAttributeTerminalNode(text))
             {
-                // Any text that passes IsAttributeTerminalNode reaches this call, including a
-                // fragment that is not a full attribute name.
+                // Only a full attribute name passes IsAttributeTerminalNode and reaches this
+                // call.
                 return StatisticKeyHelper.GetAttributeStatisticKey(
                     GetAttributeType(text));
             }

@@ -583,15 +583,15 @@ namespace Telmero.Rimbal
 
         /// <summary>
         /// Cast is possible only when the captain's courage is above the threshold. The chance
-        /// passed to the roll is chance minus courage. For example, threshold 25 with courage 40
-        /// gives -15.
+        /// passed to the roll is courage minus chance. For example, threshold 25 with courage 40
+        /// gives 15.
         /// </summary>
         private RimbalRoundPlay GetCastPlayByCaptainChance(int chance)
         {
             int captainCourage = Repository.Game.StatisticSystem.GetEntityValue(
                 _team.Captain, StatisticKey.Courage);
             if (captainCourage > chance &&
-                ChanceGenerator.ChanceLessOrEqualRealized(chance - captainCourage))
+                ChanceGenerator.ChanceLessOrEqualRealized(captainCourage - chance))
             {
                 return CreateRoundPlay(RimbalTeamPlayType.Cast);
             }

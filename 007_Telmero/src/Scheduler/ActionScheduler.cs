@@ -253,6 +253,7 @@ namespace Telmero.Scheduler
                 // abilities for the same owner.
                 FillAvailabledActionsExLists(actions, owner, schedulerDay, phase);
                 _actionsDateTime = DateAndTimeHelper.GetGeneralTime(Repository.Game.NowDateTime.Date);
+                actionList = GetActionList(actions, owner);
             }
             if (extend)
             {
@@ -323,8 +324,7 @@ namespace Telmero.Scheduler
             // then spells, abilities and item uses, in that order. If none of them holds it
             // anymore, the phase falls back to rest. This keeps a schedule from pointing at
             // something the character can no longer do.
-            if (((!ChangeSelectedAction(GetCurrentAvaliableActions(
-                owner, schedulerDay, phase), action) && !ChangeSelectedAction(GetActionList(_avaliableSpells, owner), action))
+            if (((!ChangeSelectedAction(currentAvaliableActions, action) && !ChangeSelectedAction(GetActionList(_avaliableSpells, owner), action))
                 && !ChangeSelectedAction(GetActionList(_avaliableAbilities, owner), action)) && !ChangeSelectedAction(GetActionList(_avaliableItemAbilities, owner), action))
             {
                 schedulerDay.GetSchedulerItem(phase).Action = schedulerDay.GetRestAction(GetActionList(_avaliableActions, owner));

@@ -51,10 +51,11 @@ namespace Telmero.Statistic
 					}
 					else if (entity is Character)
 					{
-						// Unlike the Size and Concealability getters, this does not check the
-						// returned inventory for null.
+						// Like the Size and Concealability getters, a missing inventory
+						// contributes nothing.
 						Inventory.Inventory inventory = Repository.Game.InventorySystem.GetInventory((Character)entity);
 
+						if (inventory != null)
 						foreach (ItemInstance item in inventory.InventoryItems)
 						{
 							items.Add(item);

@@ -435,7 +435,10 @@ namespace Telmero.Storage
                         entities = _typeObjects[collectionType];
                     }
 
-                    entities.Add(entity);
+                    if (!entities.Contains(entity))
+                    {
+                        entities.Add(entity);
+                    }
                 }
                 _objects[entity.Guid] = entity;
             }

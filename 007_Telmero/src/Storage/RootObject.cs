@@ -409,6 +409,7 @@ namespace Telmero.Storage
 			systems.Add(_scheduler);
 			systems.Add(_action);
 			systems.Add(_ability);
+			systems.Add(_allowance);
 			systems.Add(_artificing);
 			systems.Add(_astrology);
 			systems.Add(_characterCreation);

@@ -17,12 +17,14 @@ namespace Telmero.Storage
 		}
 
 	    /// <summary>
-	    /// The base hash reads the first part ahead of the second, so swapped pairs with both parts
-	    /// set hash differently even when equal.
+	    /// The Guid hashes of both parts are combined without regard to order, so equal keys hash
+	    /// alike in either order.
 	    /// </summary>
 	    public override int GetHashCode()
 	    {
-	        return base.GetHashCode();
+	        int first = FirstObject != null ? FirstObject.Guid.GetHashCode() : 0;
+	        int second = SecondObject != null ? SecondObject.Guid.GetHashCode() : 0;
+	        return first ^ second;
 	    }
 	}
 }

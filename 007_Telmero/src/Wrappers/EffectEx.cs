@@ -186,36 +186,36 @@ namespace Telmero.Wrappers
 			}
 			
 
-			if (target.Entity != null)
+			if (targetEntity != null)
 			{
 				if (treeNames == null || treeNames.Count == 0)
 				{
-					_resolveStatus = ResolveStatus.Failure;
+					ResolveStatus = ResolveStatus.Failure;
 					return;
 				}
 
 				if (!ValidTargetHelper.IsValidTarget(treeNames, targetEntity))
 				{
-					_resolveStatus = ResolveStatus.Failure;
+					ResolveStatus = ResolveStatus.Failure;
 					return;
 				}
 			}
 			else
 			{
 				global::Storage.ISelectionTerminalNode terminalNode = target.TerminalNode;
-				if (terminalNode == null)
+				if (terminalNode == null || treeNames == null)
 				{
-					_resolveStatus = ResolveStatus.Failure;
+					ResolveStatus = ResolveStatus.Failure;
 					return;
 				}
 				String terminalNodeTreeKey = terminalNode.SelectionTree.Key;
 
-				_resolveStatus = ResolveStatus.Failure;
+				ResolveStatus = ResolveStatus.Failure;
 				foreach (String treeName in treeNames)
 				{
 					if (treeName == terminalNodeTreeKey)
 					{
-						_resolveStatus = ResolveStatus.Success;
+						ResolveStatus = ResolveStatus.Success;
 						break;
 					}
 				}

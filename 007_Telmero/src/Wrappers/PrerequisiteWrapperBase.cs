@@ -276,9 +276,10 @@ namespace Telmero.Wrappers
             {
                 return defaultEffect[0]; // use default effect
             }
-            if (actionEntity.Effects.Count > 0)
+            var firstMainEffect = actionEntity.Effects.FirstOrDefault(p => p != null);
+            if (firstMainEffect != null)
             {
-                return actionEntity.Effects[0];
+                return firstMainEffect;
             }
            
             foreach (var r in actionEntity.Rolls)

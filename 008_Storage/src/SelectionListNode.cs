@@ -137,6 +137,7 @@ namespace Storage
             ( (SelectionListNode )newNode ).Property = this.Property;
             ( (SelectionListNode )newNode ).Entity = this.Entity;
             ( (SelectionListNode )newNode ).ListType = this.ListType;
+            ( (SelectionListNode )newNode ).DisplayProperty = this.DisplayProperty;
 
             // Conditions are cloned, so the copy never shares the array with this node. When there
             // are no conditions the copy keeps its own value.

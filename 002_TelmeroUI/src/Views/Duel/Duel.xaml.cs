@@ -641,6 +641,8 @@ namespace Telmero.UI.Views.Duel
 					if (((SpecialActionUseAbilitySpellEx)rightObject).UseEntityWrapper is SpellEx && _phemesControl != null)
 					{
 						var phemes = _phemesControl.SelectedPhemes;
+						// Components of an earlier plan went back to the palette when it was removed.
+						_phemesControl.SpellEx.AdditionalPhemes.Clear();
 						foreach (var pheme in phemes)
 						{
 							_phemesControl.Round.AddAdditionalPheme(_phemesControl.SpellEx, pheme);

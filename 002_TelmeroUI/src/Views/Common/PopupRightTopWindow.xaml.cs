@@ -197,9 +197,9 @@ namespace Telmero.UI.Views.Common
 
 		private void leftListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
-			object leftItem = e.AddedItems[0];
+			object leftItem = e.AddedItems.Count > 0 ? e.AddedItems[0] : null;
 			ICollection collection = null;
-            if (_dataProvider != null)
+            if (_dataProvider != null && leftItem != null)
             {
                 collection = _dataProvider.GetRightCollection(leftItem);
             }

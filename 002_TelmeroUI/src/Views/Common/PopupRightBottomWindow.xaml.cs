@@ -214,9 +214,9 @@ namespace Telmero.UI.Views.Common
         {
             // Each category change replaces the right list. With no provider the right list
             // becomes empty.
-            object leftListValue = e.AddedItems[0];
+            object leftListValue = e.AddedItems.Count > 0 ? e.AddedItems[0] : null;
             ICollection rightList = null;
-            if (_dataProvider != null)
+            if (_dataProvider != null && leftListValue != null)
                 rightList = _dataProvider.GetRightCollection(leftListValue);
             rightListBox.ItemsSource = rightList;
         }

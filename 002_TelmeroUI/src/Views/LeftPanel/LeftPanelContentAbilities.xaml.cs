@@ -264,14 +264,14 @@ namespace Telmero.UI.Views.LeftPanel
 				}
 			}
 
-			// Visibility of the buttons is decided only here; later scrolling only changes whether
-			// they are enabled.
+			// Visibility of the buttons is decided here and again on each scroll change, so a
+			// list that grows past the viewport shows them.
 			UpdateButtons();
 		}
 
 		void _scrollViewer_ScrollChanged(object sender, ScrollChangedEventArgs e)
 		{
-			UpdateEnabled();
+			UpdateButtons();
 		}
 
 		private void UpdateButtons()

@@ -482,9 +482,12 @@ namespace Telmero.GameSystems
                 Telmero.Inventory.Inventory inventory = Repository.Game.InventorySystem.GetInventory((Character)entity);
 
                 // Paperdoll items come before backpack items; an item in both would be listed
-                // twice, since no duplicate check is made.
-                itemInstances.AddRange(inventory.Paperdoll.ToArray());
-                itemInstances.AddRange(inventory.Backpack.ToArray());
+                // twice, since no duplicate check is made. A missing inventory gives none.
+                if (inventory != null)
+                {
+                    itemInstances.AddRange(inventory.Paperdoll.ToArray());
+                    itemInstances.AddRange(inventory.Backpack.ToArray());
+                }
             }
             return itemInstances;
         }

@@ -106,6 +106,8 @@ namespace Tests
             Assert.Equal(SystemExecutionResult.DefaultFailure, game.EffectSystem.Execute(context));
             Assert.Null(game.DuelSystem.GetDuelForDuelist(rival));
             game.VendettaSystem.EnterToVendetta(rival, initiator);
+            // A rivalry is the same pair in either order.
+            Assert.True(game.VendettaSystem.IsCharacterRival(initiator, rival));
             Assert.Equal(SystemExecutionResult.Success, game.EffectSystem.Execute(context));
             Assert.Same(initiator, game.DuelSystem.GetDuelForDuelist(rival).Challenger);
         }
@@ -119,6 +121,9 @@ namespace Tests
             Assert.Equal(SystemExecutionResult.DefaultFailure, game.DuelSystem.SetDuelType(Node(44010), info));
             Assert.Equal(SystemExecutionResult.DefaultFailure, game.DuelSystem.SetCombatHour(Node(44010), info));
             Assert.Equal(CombatStatus.NoCombat, game.CombatSystem.ProcessRound());
+            var escape = WrapperProvider.WrapActionBaseEntity<SpecialActionDuelEscapeEx>(Student(3), game.ActionSystem.SpecialDuelEscape, false);
+            game.ActionSystem.Execute(ExecutionContext.Create(Student(3), escape, Rules.For(game, 0)));
+            Assert.Equal(ExecutionStatus.Failure, escape.ExecutionStatus);
 
             // A duelist cannot be their own second, and a second must be a friend of their duelist
             // or close to them (relationship level 6).

@@ -106,6 +106,8 @@ namespace Tests
             game.RelationshipSystem.IncreaseRelationshipLevel(player, Ada(), 15, game.RootDB.CreateAndSaveObject<PermanentDurationCondition>());
 
             Assert.Equal(10, game.RelationshipSystem.GetRelationshipLevel(Ada(), player));
+            game.RelationshipSystem.IncreaseRelationshipLevel(player, Ada(), -4, game.RootDB.CreateAndSaveObject<PermanentDurationCondition>());
+            Assert.Equal(6, game.RelationshipSystem.GetRelationshipLevel(Ada(), player));
             Assert.Equal(SystemExecutionResult.DefaultFailure,
                 game.RelationshipSystem.IncreaseRelationshipLevel(player, player, 1, game.RootDB.CreateAndSaveObject<PermanentDurationCondition>()));
         }

@@ -42,9 +42,9 @@ namespace Common
 
         bool IUserType.Equals(object x, object y)
         {
-            // This is a reference comparison on object, so two equal strings with different
-            // instances count as different.
-            return x == y;
+            // Compares the strings by value, so two equal strings with different instances count
+            // as equal.
+            return object.Equals(x, y);
         }
 
         bool IUserType.IsMutable

@@ -109,6 +109,8 @@ namespace Tests
             Assert.Equal(DBNull.Value, command.Parameters[0].Value);
             type.NullSafeSet(command, (long?)7, 0, null);
             Assert.Equal(7L, command.Parameters[0].Value);
+            // Values in separate boxes are equal when their numbers are.
+            Assert.True(type.Equals(7L, 7L));
         }
 
         [Fact]
@@ -133,6 +135,7 @@ namespace Tests
             Assert.Equal(Encoding.UTF8.GetBytes("Größe"), command.Parameters[0].Value);
             type.NullSafeSet(command, string.Empty, 0, null);
             Assert.Equal(DBNull.Value, command.Parameters[0].Value);
+            Assert.True(type.Equals("Größe", new string("Größe".ToCharArray())));
         }
     }
 }

@@ -28,51 +28,51 @@ namespace Telmero.Effects
             if (initiator is Character)
             {
                 EntityStatistic entityStatistic = Repository.Game.StatisticSystem.GetEntityStatistic(initiator);
-                int num = entityStatistic.GetValue(StatisticKey.VitalityLevel);
+                int vitality = entityStatistic.GetValue(StatisticKey.VitalityLevel);
                 // Vitality is set to level minus damage; e.g. level 5 and magnitude 7 gives -2.
-                entityStatistic.SetValue(StatisticKey.VitalityLevel, num - compiledContext.Magnitude);
-                if (num <= compiledContext.Magnitude)
+                entityStatistic.SetValue(StatisticKey.VitalityLevel, vitality - compiledContext.Magnitude);
+                if (vitality <= compiledContext.Magnitude)
                 {
                     // Damage beyond remaining vitality becomes stress; level 5, magnitude 7 adds 2
                     // stress.
-                    Repository.Game.StressSystem.ExpandStressLevel(innerContext.Initiator, (Character) initiator, compiledContext.Magnitude - num);
+                    Repository.Game.StressSystem.ExpandStressLevel(innerContext.Initiator, (Character) initiator, compiledContext.Magnitude - vitality);
                 }
             }
             else if (initiator is Familiar)
             {
-                EntityStatistic statistic2 = Repository.Game.StatisticSystem.GetEntityStatistic(initiator);
-                int num2 = statistic2.GetValue(StatisticKey.VitalityLevel);
-                statistic2.SetValue(StatisticKey.VitalityLevel, num2 - compiledContext.Magnitude);
+                EntityStatistic entityStatistic = Repository.Game.StatisticSystem.GetEntityStatistic(initiator);
+                int vitality = entityStatistic.GetValue(StatisticKey.VitalityLevel);
+                entityStatistic.SetValue(StatisticKey.VitalityLevel, vitality - compiledContext.Magnitude);
                 // A familiar at or below zero vitality is made ill rather than destroyed.
-                if (num2 <= compiledContext.Magnitude)
+                if (vitality <= compiledContext.Magnitude)
                 {
                     ((Familiar) initiator).IsIll = true;
                 }
             }
             else if (initiator is Monster)
             {
-                EntityStatistic statistic3 = Repository.Game.StatisticSystem.GetEntityStatistic(initiator);
-                int num3 = statistic3.GetValue(StatisticKey.VitalityLevel);
-                statistic3.SetValue(StatisticKey.VitalityLevel, num3 - compiledContext.Magnitude);
-                if (num3 <= compiledContext.Magnitude)
+                EntityStatistic entityStatistic = Repository.Game.StatisticSystem.GetEntityStatistic(initiator);
+                int vitality = entityStatistic.GetValue(StatisticKey.VitalityLevel);
+                entityStatistic.SetValue(StatisticKey.VitalityLevel, vitality - compiledContext.Magnitude);
+                if (vitality <= compiledContext.Magnitude)
                 {
                     // A monster brought to zero has its statistics cleared and vitality set to 0
                     // before it is marked destroyed.
-                    statistic3.Cleanout();
-                    statistic3.SetValue(StatisticKey.VitalityLevel, 0);
+                    entityStatistic.Cleanout();
+                    entityStatistic.SetValue(StatisticKey.VitalityLevel, 0);
                     initiator.IsDestroyed = true;
                 }
             }
             else if (initiator is ItemInstance)
             {
-                EntityStatistic statistic4 = Repository.Game.StatisticSystem.GetEntityStatistic(initiator);
-                int num4 = statistic4.GetValue(StatisticKey.Durability);
+                EntityStatistic entityStatistic = Repository.Game.StatisticSystem.GetEntityStatistic(initiator);
+                int durability = entityStatistic.GetValue(StatisticKey.Durability);
                 // Items take four durability per point of magnitude; magnitude 3 removes 12.
-                statistic4.SetValue(StatisticKey.DurabilityStep, num4 - (compiledContext.Magnitude * 4));
-                if (num4 <= (compiledContext.Magnitude * 4))
+                entityStatistic.SetValue(StatisticKey.DurabilityStep, durability - (compiledContext.Magnitude * 4));
+                if (durability <= (compiledContext.Magnitude * 4))
                 {
-                    statistic4.Cleanout();
-                    statistic4.SetValue(StatisticKey.DurabilityStep, 0);
+                    entityStatistic.Cleanout();
+                    entityStatistic.SetValue(StatisticKey.DurabilityStep, 0);
                     initiator.IsDestroyed = true;
                 }
             }

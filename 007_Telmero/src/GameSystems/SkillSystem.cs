@@ -1210,8 +1210,8 @@ namespace Telmero.GameSystems
             {
                 return SystemExecutionResult.DefaultFailure;
             }
-            EntityStatistic statistic1 = Storage.Repository.Game.StatisticSystem.GetEntityStatistic(actor);
-            statistic1.AddValue(StatisticKey.Skills, Storage.Repository.Game.RootDB.CreateAndSaveObject<PermanentDurationCondition>(), actorSkill);
+            EntityStatistic actorStatistic = Storage.Repository.Game.StatisticSystem.GetEntityStatistic(actor);
+            actorStatistic.AddValue(StatisticKey.Skills, Storage.Repository.Game.RootDB.CreateAndSaveObject<PermanentDurationCondition>(), actorSkill);
             if(!skill.IsParent)
             {
                 // A new leaf starts at level 0 and is raised toward the requested level through
@@ -1222,7 +1222,7 @@ namespace Telmero.GameSystems
             // Process AI skills
             if(actorSkill.Skill.Name.StartsWith("AI_"))
             {
-                statistic1.RemoveValue(StatisticKey.Skills, actorSkill);
+                actorStatistic.RemoveValue(StatisticKey.Skills, actorSkill);
             }
             // The parent is created automatically when missing. AI_ parents are never created.
             if(skill.Parent != null && GetParentActorSkill(actorSkill) == null)
@@ -1233,7 +1233,7 @@ namespace Telmero.GameSystems
                     return SystemExecutionResult.Success;
                 }
                 ContentModel.ActorSkill parentActorSkill = CreateActorSkill(actor, skill.Parent);
-                statistic1.AddValue(StatisticKey.Skills, Storage.Repository.Game.RootDB.CreateAndSaveObject<PermanentDurationCondition>(), parentActorSkill);
+                actorStatistic.AddValue(StatisticKey.Skills, Storage.Repository.Game.RootDB.CreateAndSaveObject<PermanentDurationCondition>(), parentActorSkill);
             }
             return SystemExecutionResult.Success;
         }

@@ -52,16 +52,16 @@ namespace Telmero.Wrappers
                 return false;
             }
             string objectType = target.ObjectType;
-            foreach (string str2 in trees)
+            foreach (string treeName in trees)
             {
                 // Unknown tree names are skipped rather than treated as errors.
-                if (!_relationList.ContainsKey(str2))
+                if (!_relationList.ContainsKey(treeName))
                 {
                     continue;
                 }
-                foreach (string str3 in _relationList[str2])
+                foreach (string allowedType in _relationList[treeName])
                 {
-                    if (objectType == str3)
+                    if (objectType == allowedType)
                     {
                         return true;
                     }

@@ -375,14 +375,12 @@ namespace Telmero.Effects
                                     if (actorSkill != null)
                                     {
                                         var entityStatistic = Repository.Game.StatisticSystem.GetEntityStatistic(actorSkill);
-                                        var ddd = entityStatistic.GetValue(StatisticKey.SkillTrainModifier);
                                         // The modifier is stored scaled by 100, so a magnitude of
                                         // 2 adds 200.
                                         entityStatistic.ChangeValue(
                                             statisticKey,
                                             innerContext.Condition,
                                             increase.Magnitude * 100);
-                                        var ddd2 = entityStatistic.GetValue(StatisticKey.SkillTrainModifier);
                                     }
                                 }
                             }

@@ -25,7 +25,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// Job 9 from the shipped content: the player took Boarding School, which leaves a rival
+        /// The duel from the shipped content: the player took Boarding School, which leaves a rival
         /// (Rimbal South Student 1) and teaches "Challenge" and "Strike". Challenge, played in the
         /// evening, registers the duel with the type and hour it sets from the Initiate-Duel-Target
         /// tree: a long demi-tour to first blood, at once. The day starts the combat at that

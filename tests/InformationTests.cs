@@ -10,7 +10,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Job 7, information and relations: what the information, Relations, Clique and Familiar
+    /// Information and relations: what the information, Relations, Clique and Familiar
     /// views read from the systems and RelationshipsAdapter, from the shipped content: its town
     /// character Tom, instructor Ada, the Library, the Lore skill and the familiar Mittens.
     /// </summary>

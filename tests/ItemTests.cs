@@ -11,7 +11,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Job 8, items: the player's actions that open the Shop, Artificing and Enchant screens, then
+    /// Items: the player's actions that open the Shop, Artificing and Enchant screens, then
     /// the calls those screens and the Inventory make for the player, with the merchant, ring,
     /// silver wire, amulet and Shine spell of the content.
     /// </summary>

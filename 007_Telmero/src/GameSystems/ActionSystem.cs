@@ -1001,14 +1001,14 @@ namespace Telmero.GameSystems
         /// Extra phemes count only when both the rated entity and the scheduled action are spells.
         /// Otherwise null is returned and the pheme bonus is 0.
         /// </summary>
-        private IEnumerable<PhemeEx> GetPhemes(PrerequisiteWrapperBase val, ActionSchedulerItem schedulerItem)
+        private IEnumerable<PhemeEx> GetPhemes(PrerequisiteWrapperBase ratedWrapper, ActionSchedulerItem schedulerItem)
         {
             if (schedulerItem == null)
             {
                 return null;
             }
 
-            if ((val as SpellEx) == null)
+            if ((ratedWrapper as SpellEx) == null)
             {
                 return null;
             }
@@ -1075,7 +1075,7 @@ namespace Telmero.GameSystems
                 targetSkillLevel = Repository.Game.SkillSystem.GetActorSkillLevel(target, targetSkill);
 
                 // The target's score is skill level plus attribute plus pheme bonus.
-                int target2 = targetSkillLevel + attributeTargeValue + phemeBonus;
+                int targetScore = targetSkillLevel + attributeTargeValue + phemeBonus;
 
                 // The initiator is always the player, whoever will actually act.
                 Player initiator = Repository.Game.SystemObjects.Player;
@@ -1097,29 +1097,29 @@ namespace Telmero.GameSystems
                 // are checked in order. For example, with skill 3 and attribute 2 the best case is
                 // 7 and the plain score is 5. A target score of 8 gives Impossible, 6 gives Hard,
                 // 5 gives Normal, 3 gives Trivial (because 3+1 is more than 3) and 4 gives Easy.
-                int initiator2 = initiatorSkillLevel + (attributeInitiatorValue * 2);
+                int initiatorBestScore = initiatorSkillLevel + (attributeInitiatorValue * 2);
 
-                if (initiator2 < target2)
+                if (initiatorBestScore < targetScore)
                 {
                     return ActionDifficult.Impossible;
                 }
 
-                if (initiatorSkillLevel + attributeInitiatorValue < target2)
+                if (initiatorSkillLevel + attributeInitiatorValue < targetScore)
                 {
                     return ActionDifficult.Hard;
                 }
 
-                if (initiatorSkillLevel + attributeInitiatorValue == target2)
+                if (initiatorSkillLevel + attributeInitiatorValue == targetScore)
                 {
                     return ActionDifficult.Normal;
                 }
 
-                if (initiatorSkillLevel + 1 > target2)
+                if (initiatorSkillLevel + 1 > targetScore)
                 {
                     return ActionDifficult.Trivial;
                 }
 
-                if (initiatorSkillLevel + attributeInitiatorValue > target2)
+                if (initiatorSkillLevel + attributeInitiatorValue > targetScore)
                 {
                     return ActionDifficult.Easy;
                 }
@@ -1144,9 +1144,9 @@ namespace Telmero.GameSystems
 
                 // Uses the same bands as the resist case, measured against the roll threshold plus
                 // the pheme bonus instead of a target's score.
-                int initiator2 = initiatorSkillLevel + (attributeInitiatorValue * 2);
+                int initiatorBestScore = initiatorSkillLevel + (attributeInitiatorValue * 2);
 
-                if (initiator2 < roll.Threshold + phemeBonus)
+                if (initiatorBestScore < roll.Threshold + phemeBonus)
                 {
                     return ActionDifficult.Impossible;
                 }

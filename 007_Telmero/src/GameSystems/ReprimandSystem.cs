@@ -71,13 +71,13 @@ namespace Telmero.GameSystems
     /// </summary>
     public bool ReprimandByChance(Character character)
     {
-      int c = Repository.Game.StatisticSystem.GetEntityStatistic(character).GetValue(StatisticKey.ChanceOfDiscovery);
-      if (c <= 0)
+      int discoveryChance = Repository.Game.StatisticSystem.GetEntityStatistic(character).GetValue(StatisticKey.ChanceOfDiscovery);
+      if (discoveryChance <= 0)
       {
         return false;
       }
 
-      return (c >= 100 || ChanceGenerator.ChanceLessOrEqualRealized(c)) && Repository.Game.ReprimandSystem.ReprimandConduct(character, null, 1);
+      return (discoveryChance >= 100 || ChanceGenerator.ChanceLessOrEqualRealized(discoveryChance)) && Repository.Game.ReprimandSystem.ReprimandConduct(character, null, 1);
     }
 
     /// <summary>
@@ -91,13 +91,13 @@ namespace Telmero.GameSystems
         return false;
       }
 
-      int c = Repository.Game.StatisticSystem.GetEntityStatistic(tabooEntity).GetValue(StatisticKey.ChanceOfDiscovery);
-      if (c <= 0)
+      int discoveryChance = Repository.Game.StatisticSystem.GetEntityStatistic(tabooEntity).GetValue(StatisticKey.ChanceOfDiscovery);
+      if (discoveryChance <= 0)
       {
         return false;
       }
 
-      return (c >= 100 || ChanceGenerator.ChanceLessOrEqualRealized(c)) && Repository.Game.ReprimandSystem.ReprimandConduct(character, null, 1);
+      return (discoveryChance >= 100 || ChanceGenerator.ChanceLessOrEqualRealized(discoveryChance)) && Repository.Game.ReprimandSystem.ReprimandConduct(character, null, 1);
     }
 
     public void ReprimandAcademic(Character character, Instructor instructor, int magnitude)
@@ -505,16 +505,16 @@ namespace Telmero.GameSystems
     /// </summary>
     private void IncreaseLevelOfPart(Character character, Instructor instructor, ReprimandPart part, int magnitude)
     {
-      int lastA1 = part.Grade1;
-      int lastA2 = part.Grade2;
-      int lastA3 = part.Grade3;
+      int previousGrade1 = part.Grade1;
+      int previousGrade2 = part.Grade2;
+      int previousGrade3 = part.Grade3;
 
       part.IncreaseLevel(magnitude, instructor);
 
       Telmero.Inventory.Inventory inventory = Repository.Game.InventorySystem.GetInventory(character);
       // Any grade change confiscates forbidden backpack and paperdoll items into the records room.
       // The lists are copied because items are removed while the loop runs.
-      if (lastA1 != part.Grade1 || lastA2 != part.Grade2 || lastA3 != part.Grade3)
+      if (previousGrade1 != part.Grade1 || previousGrade2 != part.Grade2 || previousGrade3 != part.Grade3)
       {
         foreach (ItemInstance itemInstance in new List<ItemInstance>(inventory.Backpack))
         {
@@ -536,7 +536,7 @@ namespace Telmero.GameSystems
       }
 
       // Only a grade 3 change also empties forbidden items from the wardrobe.
-      if (lastA3 != part.Grade3)
+      if (previousGrade3 != part.Grade3)
       {
         foreach (ItemInstance itemInstance in new List<ItemInstance>(inventory.Wardrobe))
         {

@@ -306,7 +306,7 @@ namespace Telmero.GameSystems
       int relationLevel = 0;
       foreach (Instructor instructor in Repository.Game.RelationshipSystem.GetInstructors(character))
       {
-        relationLevel += Repository.Game.RelationshipSystem.GetRelationshipLevel(character, (Actor)instructor);
+        relationLevel += Repository.Game.RelationshipSystem.GetRelationshipLevel(character, instructor);
       }
 
       // Penalty weights are 1, 3 and 6 per grade 1, 2 and 3 mark, counted in both parts.
@@ -329,12 +329,12 @@ namespace Telmero.GameSystems
       {
         foreach (Instructor instructor in Repository.Game.RelationshipSystem.GetInstructors(character, -9))
         {
-          Repository.Game.RelationshipSystem.SetRelationshipLevel((Actor)character, (Actor)instructor, -8);
+          Repository.Game.RelationshipSystem.SetRelationshipLevel(character, instructor, -8);
         }
 
         foreach (Instructor instructor in Repository.Game.RelationshipSystem.GetInstructors(character, -10))
         {
-          Repository.Game.RelationshipSystem.SetRelationshipLevel((Actor)character, (Actor)instructor, -8);
+          Repository.Game.RelationshipSystem.SetRelationshipLevel(character, instructor, -8);
         }
 
         _expulsion[character] = true;

@@ -119,11 +119,11 @@ namespace Telmero.GameSystems
         /// </summary>
         public FavorWay GetWayForAI(Character initiator, int magnitude)
         {
-            int x = 0;
+            int reprimandChance = 0;
             if (Repository.Game.VendettaSystem.IsCharacterInVendetta(initiator))
             {
                 // int.MaxValue is only a seed. Being in a vendetta is taken to mean at least one
-                // rival exists, otherwise x would overflow.
+                // rival exists, otherwise reprimandChance would overflow.
                 int minLevel = int.MaxValue;
                 foreach (Vendetta.VendettaDescription description in Repository.Game.VendettaSystem.GetVendettaList(initiator))
                 {
@@ -131,12 +131,12 @@ namespace Telmero.GameSystems
                     if (temp < minLevel)
                         minLevel = temp;
                 }
-                x -= minLevel;
+                reprimandChance -= minLevel;
             }
-            x += Repository.Game.CharacterSystem.GetValue(initiator, Statistic.StatisticKey.ProsecutionChance);
-            x -= magnitude;
-            x *= 10;
-            if (ChanceGenerator.ChanceLessOrEqualRealized(x))
+            reprimandChance += Repository.Game.CharacterSystem.GetValue(initiator, Statistic.StatisticKey.ProsecutionChance);
+            reprimandChance -= magnitude;
+            reprimandChance *= 10;
+            if (ChanceGenerator.ChanceLessOrEqualRealized(reprimandChance))
                 return FavorWay.InflictReprimand;
             return FavorWay.ObtainRewards;
         }

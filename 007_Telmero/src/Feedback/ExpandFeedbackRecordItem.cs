@@ -17,7 +17,7 @@ namespace Telmero.Feedback
             string firstSectionEffectFeedbackText = base.GetFirstSectionEffectFeedbackText(wrapType);
             // The sign only chooses "increased" or "decreased"; the number shown is always the
             // absolute size, so a Magnitude of -3 reads "decreased ... by 3".
-            int num = Math.Abs(base.Magnitude);
+            int absoluteMagnitude = Math.Abs(base.Magnitude);
             StatisticKey statisticKey = TerminalNodeHelper.GetStatisticKey(base.SubjectInfo.Title);
             // A Value of zero or below is treated as an increase that hit the cap, so only the
             // "already at maximum" texts follow.
@@ -30,11 +30,11 @@ namespace Telmero.Feedback
                     case StatisticKey.RelationshipMinimum:
                         // Relationship statistics name the two entities through TargetInfo rather
                         // than the mandatory targets used in the default wording.
-                        firstSectionEffectFeedbackText += FeedbackXmlHelper.GetWrappedTextWithArgs(wrapType, "You have {0} the {1} {2} by {3}.", new string[] { base.Magnitude < 0 ? "decreased" : "increased", base.SubjectInfo.GetEffectSectionInfoText(wrapType), base.TargetInfo.GetEffectSectionInfoText(wrapType), num.ToString() });
+                        firstSectionEffectFeedbackText += FeedbackXmlHelper.GetWrappedTextWithArgs(wrapType, "You have {0} the {1} {2} by {3}.", new string[] { base.Magnitude < 0 ? "decreased" : "increased", base.SubjectInfo.GetEffectSectionInfoText(wrapType), base.TargetInfo.GetEffectSectionInfoText(wrapType), absoluteMagnitude.ToString() });
                         break;
 
                     default:
-                        firstSectionEffectFeedbackText += FeedbackXmlHelper.GetWrappedTextWithArgs(wrapType, "You {0} {1} {2} by {3}.", new string[] { base.Magnitude < 0 ? "decreased" : "increased", this.GetMandatoryTargetsSectionText(wrapType), base.SubjectInfo.GetEffectSectionInfoText(wrapType), num.ToString() });
+                        firstSectionEffectFeedbackText += FeedbackXmlHelper.GetWrappedTextWithArgs(wrapType, "You {0} {1} {2} by {3}.", new string[] { base.Magnitude < 0 ? "decreased" : "increased", this.GetMandatoryTargetsSectionText(wrapType), base.SubjectInfo.GetEffectSectionInfoText(wrapType), absoluteMagnitude.ToString() });
                         break;
                 }
             }
@@ -67,7 +67,7 @@ namespace Telmero.Feedback
         public override string GetSecondSectionEffectFeedbackText(FeedbackWrapTextType wrapType)
         {
             string secondSectionEffectFeedbackText = base.GetSecondSectionEffectFeedbackText(wrapType);
-            int num = Math.Abs(base.Magnitude);
+            int absoluteMagnitude = Math.Abs(base.Magnitude);
             StatisticKey statisticKey = TerminalNodeHelper.GetStatisticKey(base.SubjectInfo.Title);
             if (base.Value > 0)
             {
@@ -86,12 +86,12 @@ namespace Telmero.Feedback
                         // "Your ... with X".
                         if (base.IsPlayerInTargets)
                         {
-                            return (secondSectionEffectFeedbackText + FeedbackXmlHelper.GetWrappedTextWithArgs(wrapType, "Your {0} with {1} was {2} by {3} by {4}.", new string[] { base.SubjectInfo.GetEffectSectionInfoText(wrapType), this.NotPlayerTargetRelationshipEntity(wrapType), base.Magnitude < 0 ? "decreased" : "increased", num.ToString(), base.Owner.GetInitiator(wrapType) }) + this.GetSecondSectionPerksEffectsFeedbackText(wrapType));
+                            return (secondSectionEffectFeedbackText + FeedbackXmlHelper.GetWrappedTextWithArgs(wrapType, "Your {0} with {1} was {2} by {3} by {4}.", new string[] { base.SubjectInfo.GetEffectSectionInfoText(wrapType), this.NotPlayerTargetRelationshipEntity(wrapType), base.Magnitude < 0 ? "decreased" : "increased", absoluteMagnitude.ToString(), base.Owner.GetInitiator(wrapType) }) + this.GetSecondSectionPerksEffectsFeedbackText(wrapType));
                         }
-                        return (secondSectionEffectFeedbackText + FeedbackXmlHelper.GetWrappedTextWithArgs(wrapType, "The {0} of {1} and {2} was {3} by {4} by {5}.", new string[] { base.SubjectInfo.GetEffectSectionInfoText(wrapType), this.FirstTargetRelationshipEntity(wrapType), this.SecondTergetRelationshipEntity(wrapType), base.Magnitude < 0 ? "decreased" : "increased", num.ToString(), base.Owner.GetInitiator(wrapType) }) + this.GetSecondSectionPerksEffectsFeedbackText(wrapType));
+                        return (secondSectionEffectFeedbackText + FeedbackXmlHelper.GetWrappedTextWithArgs(wrapType, "The {0} of {1} and {2} was {3} by {4} by {5}.", new string[] { base.SubjectInfo.GetEffectSectionInfoText(wrapType), this.FirstTargetRelationshipEntity(wrapType), this.SecondTergetRelationshipEntity(wrapType), base.Magnitude < 0 ? "decreased" : "increased", absoluteMagnitude.ToString(), base.Owner.GetInitiator(wrapType) }) + this.GetSecondSectionPerksEffectsFeedbackText(wrapType));
 
                     default:
-                        return (secondSectionEffectFeedbackText + FeedbackXmlHelper.GetWrappedTextWithArgs(wrapType, "{0} {1} was {2} by {3} by {4}.", new string[] { this.GetMandatoryTargetsSectionText(wrapType), base.SubjectInfo.GetEffectSectionInfoText(wrapType), base.Magnitude < 0 ? "decreased" : "increased", num.ToString(), base.Owner.GetInitiator(wrapType) }) + this.GetSecondSectionPerksEffectsFeedbackText(wrapType));
+                        return (secondSectionEffectFeedbackText + FeedbackXmlHelper.GetWrappedTextWithArgs(wrapType, "{0} {1} was {2} by {3} by {4}.", new string[] { this.GetMandatoryTargetsSectionText(wrapType), base.SubjectInfo.GetEffectSectionInfoText(wrapType), base.Magnitude < 0 ? "decreased" : "increased", absoluteMagnitude.ToString(), base.Owner.GetInitiator(wrapType) }) + this.GetSecondSectionPerksEffectsFeedbackText(wrapType));
                 }
             }
             // Reached for a non-positive Value or a relationship target that is not two entities.

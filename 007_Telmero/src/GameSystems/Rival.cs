@@ -47,8 +47,8 @@ namespace Telmero.GameSystems
             base.LoadFromStream(stream);
 
             _duelsStatus.Clear();
-            var num = PersistEntitySerializer.ReadInt32(stream);
-            for (int i = 0; i < num; i++)
+            var statusCount = PersistEntitySerializer.ReadInt32(stream);
+            for (int i = 0; i < statusCount; i++)
             {
                 var character = PersistEntitySerializer.ReadPersistEntity<Character>(stream);
                 var status    = (RivalVendettaStatus)PersistEntitySerializer.ReadByte(stream);

@@ -15,8 +15,8 @@ namespace Telmero.DateAndTime
             base.LoadFromStream(stream);
             // A leading flag records whether a time was saved, so a null CurrentTime stays null
             // after a save and load; the order must match SaveToStream.
-            bool ct = PersistEntitySerializer.ReadBoolean(stream);
-            if (ct)
+            bool hasCurrentTime = PersistEntitySerializer.ReadBoolean(stream);
+            if (hasCurrentTime)
             {
                 // A fresh DuelTime is created before loading, because the saved data holds only
                 // the fields and not the type.

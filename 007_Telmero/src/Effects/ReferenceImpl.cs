@@ -51,16 +51,16 @@ namespace Telmero.Effects
 
                 // Draws a random index from 0 to Count - 1 over the column's effects, so each
                 // entry is equally likely.
-                Effect effCnt = col.Effects[RandomGenerator.Next(col.Effects.Count)];
+                Effect chosenEffect = col.Effects[RandomGenerator.Next(col.Effects.Count)];
 
-                if (effCnt != null)
+                if (chosenEffect != null)
                 {
                     // The chosen effect runs under the same context object, which now holds the
                     // wrapped effect, and is recorded as SelectedEffect for the feedback record.
-                    EffectEx set = WrapperProvider.WrapEffect(refEffect.Initiator, effCnt, refEffect.Owner);
-                    innerContext.CompiledContext = set;
+                    EffectEx wrappedEffect = WrapperProvider.WrapEffect(refEffect.Initiator, chosenEffect, refEffect.Owner);
+                    innerContext.CompiledContext = wrappedEffect;
                     SystemExecutionResult sre = Repository.Game.EffectSystem.Execute(innerContext);
-                    refEffect.SelectedEffect = set;
+                    refEffect.SelectedEffect = wrappedEffect;
                     // Returns after the first table that produces an effect, so any further
                     // subject tables are skipped.
                     return sre;

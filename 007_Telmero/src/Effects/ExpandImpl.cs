@@ -62,7 +62,7 @@ namespace Telmero.Effects
             }
             
 
-            SystemExecutionResult subCiphResult;
+            SystemExecutionResult targetResult;
 
             // Non-attribute subjects are dispatched on the statistic key that their terminal node
             // maps to.
@@ -91,16 +91,16 @@ namespace Telmero.Effects
                     // other target is skipped as a failure.
                     foreach (PersistEntity target in expandCompiledContext.Targets)
                     {
-                        subCiphResult = SystemExecutionResult.DefaultFailure;
+                        targetResult = SystemExecutionResult.DefaultFailure;
 
                         if (target is ActionEntityBase)
-                            subCiphResult = ExpandValue(expandCompiledContext, target, terminalKey);
+                            targetResult = ExpandValue(expandCompiledContext, target, terminalKey);
                         else
                             if (target is Character || target is Familiar || target is Monster || target is ItemInstance || target is Location)
-                                subCiphResult = ExpandStatistic(target, terminalKey, expandCompiledContext.Magnitude);
+                                targetResult = ExpandStatistic(target, terminalKey, expandCompiledContext.Magnitude);
 
-                        if (subCiphResult != SystemExecutionResult.DefaultFailure)
-                            result = subCiphResult;
+                        if (targetResult != SystemExecutionResult.DefaultFailure)
+                            result = targetResult;
                     }
 
                     return result;
@@ -183,10 +183,10 @@ namespace Telmero.Effects
                                     Repository.Game.SkillSystem.AddSkill(innerContext.Initiator, target as AttributedActor, skill, 0, null);
                             }
 
-                            subCiphResult = Repository.Game.SkillSystem.ExpandLevel(innerContext.Initiator, target as AttributedActor, skill, expandCompiledContext.Magnitude, expandCompiledContext);
+                            targetResult = Repository.Game.SkillSystem.ExpandLevel(innerContext.Initiator, target as AttributedActor, skill, expandCompiledContext.Magnitude, expandCompiledContext);
 
-                            if (subCiphResult != SystemExecutionResult.DefaultFailure)
-                                result = subCiphResult;
+                            if (targetResult != SystemExecutionResult.DefaultFailure)
+                                result = targetResult;
                         }
                     }
 
@@ -207,10 +207,10 @@ namespace Telmero.Effects
 
                         if (skill != null)
                         {
-                            subCiphResult = Repository.Game.SkillSystem.ExpandMaximum(innerContext.Initiator, target as AttributedActor, skill, expandCompiledContext.Magnitude);
+                            targetResult = Repository.Game.SkillSystem.ExpandMaximum(innerContext.Initiator, target as AttributedActor, skill, expandCompiledContext.Magnitude);
 
-                            if (subCiphResult != SystemExecutionResult.DefaultFailure)
-                                result = subCiphResult;
+                            if (targetResult != SystemExecutionResult.DefaultFailure)
+                                result = targetResult;
                         }
                     }
 
@@ -231,10 +231,10 @@ namespace Telmero.Effects
 
                         if (skill != null)
                         {
-                            subCiphResult = Repository.Game.SkillSystem.ExpandMinimum(innerContext.Initiator, target as AttributedActor, skill, expandCompiledContext.Magnitude);
+                            targetResult = Repository.Game.SkillSystem.ExpandMinimum(innerContext.Initiator, target as AttributedActor, skill, expandCompiledContext.Magnitude);
 
-                            if (subCiphResult != SystemExecutionResult.DefaultFailure)
-                                result = subCiphResult;
+                            if (targetResult != SystemExecutionResult.DefaultFailure)
+                                result = targetResult;
                         }
                     }
 
@@ -265,10 +265,10 @@ namespace Telmero.Effects
 
                             // Unlike the other skill cases, ExpandStep receives the whole
                             // execution context rather than only the initiator.
-                            subCiphResult = Repository.Game.SkillSystem.ExpandStep(innerContext, target as AttributedActor, skill, expandCompiledContext.Magnitude, expandCompiledContext);
+                            targetResult = Repository.Game.SkillSystem.ExpandStep(innerContext, target as AttributedActor, skill, expandCompiledContext.Magnitude, expandCompiledContext);
 
-                            if (subCiphResult != SystemExecutionResult.DefaultFailure)
-                                result = subCiphResult;
+                            if (targetResult != SystemExecutionResult.DefaultFailure)
+                                result = targetResult;
                         }
                     }
 
@@ -281,10 +281,10 @@ namespace Telmero.Effects
                     {
                         // Stress and bond changes apply only to characters; other targets reach
                         // the system as null.
-                        subCiphResult = Repository.Game.StressSystem.ExpandStressLevel(innerContext.Initiator, target as Character, expandCompiledContext.Magnitude);
+                        targetResult = Repository.Game.StressSystem.ExpandStressLevel(innerContext.Initiator, target as Character, expandCompiledContext.Magnitude);
 
-                        if (subCiphResult != SystemExecutionResult.DefaultFailure)
-                            result = subCiphResult;
+                        if (targetResult != SystemExecutionResult.DefaultFailure)
+                            result = targetResult;
                     }
 
                     return result;
@@ -294,10 +294,10 @@ namespace Telmero.Effects
                 case StatisticKey.StressMaximum:
                     foreach (PersistEntity target in expandCompiledContext.Targets)
                     {
-                        subCiphResult = Repository.Game.StressSystem.ExpandStressMaximum(innerContext.Initiator, target as Character, expandCompiledContext.Magnitude);
+                        targetResult = Repository.Game.StressSystem.ExpandStressMaximum(innerContext.Initiator, target as Character, expandCompiledContext.Magnitude);
 
-                        if (subCiphResult != SystemExecutionResult.DefaultFailure)
-                            result = subCiphResult;
+                        if (targetResult != SystemExecutionResult.DefaultFailure)
+                            result = targetResult;
                     }
 
                     return result;
@@ -307,10 +307,10 @@ namespace Telmero.Effects
                 case StatisticKey.StressMinimum:
                     foreach (PersistEntity target in expandCompiledContext.Targets)
                     {
-                        subCiphResult = Repository.Game.StressSystem.ExpandStressMinimum(innerContext.Initiator, target as Character, expandCompiledContext.Magnitude);
+                        targetResult = Repository.Game.StressSystem.ExpandStressMinimum(innerContext.Initiator, target as Character, expandCompiledContext.Magnitude);
 
-                        if (subCiphResult != SystemExecutionResult.DefaultFailure)
-                            result = subCiphResult;
+                        if (targetResult != SystemExecutionResult.DefaultFailure)
+                            result = targetResult;
                     }
 
                     return result;
@@ -320,10 +320,10 @@ namespace Telmero.Effects
                 case StatisticKey.BondMaximum:
                     foreach (PersistEntity target in expandCompiledContext.Targets)
                     {
-                        subCiphResult = Repository.Game.FamiliarSystem.ExpandBondSkillMaximum(innerContext.Initiator, target as Character, expandCompiledContext.Magnitude);
+                        targetResult = Repository.Game.FamiliarSystem.ExpandBondSkillMaximum(innerContext.Initiator, target as Character, expandCompiledContext.Magnitude);
 
-                        if (subCiphResult != SystemExecutionResult.DefaultFailure)
-                            result = subCiphResult;
+                        if (targetResult != SystemExecutionResult.DefaultFailure)
+                            result = targetResult;
                     }
 
                     return result;
@@ -345,11 +345,11 @@ namespace Telmero.Effects
                 case StatisticKey.StudyLevel:
                     foreach (PersistEntity target in expandCompiledContext.Targets)
                     {
-                        subCiphResult = Repository.Game.ExamSystem.StudySystem.ExpandStudyLevel(innerContext.Initiator, target as Character,
+                        targetResult = Repository.Game.ExamSystem.StudySystem.ExpandStudyLevel(innerContext.Initiator, target as Character,
                             expandCompiledContext.ResolvingInfo.Subject.Entity as Clazz, expandCompiledContext.Magnitude, expandCompiledContext);
 
-                        if (subCiphResult != SystemExecutionResult.DefaultFailure)
-                            result = subCiphResult;
+                        if (targetResult != SystemExecutionResult.DefaultFailure)
+                            result = targetResult;
                     }
 
                     return result;
@@ -359,10 +359,10 @@ namespace Telmero.Effects
                 case StatisticKey.ExtraCredit:
                     foreach (PersistEntity target in expandCompiledContext.Targets)
                     {
-                        subCiphResult = Repository.Game.ExamSystem.StudySystem.ExpandExtraCredit(innerContext.Initiator, target as Character, expandCompiledContext.ResolvingInfo.Subject.Entity as Clazz, expandCompiledContext.Magnitude);
+                        targetResult = Repository.Game.ExamSystem.StudySystem.ExpandExtraCredit(innerContext.Initiator, target as Character, expandCompiledContext.ResolvingInfo.Subject.Entity as Clazz, expandCompiledContext.Magnitude);
 
-                        if (subCiphResult != SystemExecutionResult.DefaultFailure)
-                            result = subCiphResult;
+                        if (targetResult != SystemExecutionResult.DefaultFailure)
+                            result = targetResult;
                     }
 
                     return result;
@@ -374,13 +374,13 @@ namespace Telmero.Effects
                 default:
                     foreach (PersistEntity target in expandCompiledContext.Targets)
                     {
-                        subCiphResult = ExpandStatistic(target, terminalKey, expandCompiledContext.Magnitude);
-                        if (subCiphResult != SystemExecutionResult.DefaultFailure)
+                        targetResult = ExpandStatistic(target, terminalKey, expandCompiledContext.Magnitude);
+                        if (targetResult != SystemExecutionResult.DefaultFailure)
                         {
                             if (terminalKey == StatisticKey.Fitness && target is AttributedActor)
                                 Repository.Game.StatisticSystem.GetEntityStatistic(target).SetValue(StatisticKey.VitalityMaximum, ((AttributedActor)target).VitalityMaximum + expandCompiledContext.Magnitude * 2);
 
-                            result = subCiphResult;
+                            result = targetResult;
                         }
                     }
                     return result;

@@ -80,98 +80,96 @@ namespace Telmero.Resolving
         /// </summary>
         private static void Initialize()
         {
-            // Reused as the outer key for each block below; despite the name, it holds the queried
-            // type, not the entity type.
-            string entityType = null;
+            string queriedTypeName = null;
 
             // ContentModel.Attribute is written out in full because System, which is also
             // imported, declares an Attribute type.
-            entityType = typeof(ContentModel.Attribute).FullName;
-            _keys[entityType] = new Dictionary<string, StatisticKey>
+            queriedTypeName = typeof(ContentModel.Attribute).FullName;
+            _keys[queriedTypeName] = new Dictionary<string, StatisticKey>
                                               {
                                                     {typeof(Player).FullName, StatisticKey.attributeStats},
                                                     {typeof(Student).FullName, StatisticKey.attributeStats}
                                               };
-            entityType = typeof(Study).FullName;
-            _keys[entityType] = new Dictionary<string, StatisticKey>
+            queriedTypeName = typeof(Study).FullName;
+            _keys[queriedTypeName] = new Dictionary<string, StatisticKey>
                                                         {
                                                             {typeof(Clazz).FullName, StatisticKey.studyStats}
                                                         };
-            entityType = typeof(Merit).FullName;
-            _keys[entityType] = new Dictionary<string, StatisticKey>
+            queriedTypeName = typeof(Merit).FullName;
+            _keys[queriedTypeName] = new Dictionary<string, StatisticKey>
                                                         {
                                                             {typeof(College).FullName, StatisticKey.meritStats}
                                                         };
-            entityType = typeof(Palette).FullName;
-            _keys[entityType] = new Dictionary<string, StatisticKey>
+            queriedTypeName = typeof(Palette).FullName;
+            _keys[queriedTypeName] = new Dictionary<string, StatisticKey>
                                                     {
                                                             {typeof(Player).FullName, StatisticKey.paletteStats},
                                                             {typeof(Student).FullName, StatisticKey.paletteStats}
                                                     };
-            entityType = typeof(Location).FullName;
-            _keys[entityType] = new Dictionary<string, StatisticKey>
+            queriedTypeName = typeof(Location).FullName;
+            _keys[queriedTypeName] = new Dictionary<string, StatisticKey>
                                                         {
                                                             {typeof(Player).FullName, StatisticKey.locationStats},
                                                             {typeof(Student).FullName, StatisticKey.locationStats},
                                                             {typeof(Region).FullName, StatisticKey.regionLocationStats}
                                                         };
-            entityType = typeof(Monster).FullName;
-            _keys[entityType] = new Dictionary<string, StatisticKey>
+            queriedTypeName = typeof(Monster).FullName;
+            _keys[queriedTypeName] = new Dictionary<string, StatisticKey>
                                                        {
                                                           {typeof(MonsterType).FullName, StatisticKey.monsterStats},
                                                           {typeof(Location).FullName, StatisticKey.monsterStats}
                                                        };
-            entityType = typeof(Familiar).FullName;
-            _keys[entityType] = new Dictionary<string, StatisticKey>
+            queriedTypeName = typeof(Familiar).FullName;
+            _keys[queriedTypeName] = new Dictionary<string, StatisticKey>
                                                         {
                                                             {typeof(Student).FullName, StatisticKey.familiarStats},
                                                             {typeof(Player).FullName, StatisticKey.familiarStats},
                                                             {typeof(FamiliarType).FullName, StatisticKey.familiarStats}, 
                                                             {typeof(BreedType).FullName, StatisticKey.familiarStats}
                                                         };
-            entityType = typeof(Character).FullName;
-            _keys[entityType] = new Dictionary<string, StatisticKey>
+            queriedTypeName = typeof(Character).FullName;
+            _keys[queriedTypeName] = new Dictionary<string, StatisticKey>
                                                         {
                                                             {typeof(Clazz).FullName, StatisticKey.characterStats},
                                                             {typeof(College).FullName, StatisticKey.characterStats},
                                                             {typeof(Clique).FullName, StatisticKey.characterStats}
                                                         };
-            entityType = typeof(Instructor).FullName;
-            _keys[entityType] = new Dictionary<string, StatisticKey>
+            queriedTypeName = typeof(Instructor).FullName;
+            _keys[queriedTypeName] = new Dictionary<string, StatisticKey>
                                                         {
                                                             {typeof(Clazz).FullName, StatisticKey.instructorStats},
                                                             {typeof(College).FullName, StatisticKey.instructorStats}
                                                         };
-            entityType = typeof(Clazz).FullName;
-            _keys[entityType] = new Dictionary<string, StatisticKey>
+            queriedTypeName = typeof(Clazz).FullName;
+            _keys[queriedTypeName] = new Dictionary<string, StatisticKey>
                                                         {
                                                             {typeof(Student).FullName, StatisticKey.classStats},
                                                             {typeof(Player).FullName, StatisticKey.classStats},
                                                             {typeof(Instructor).FullName, StatisticKey.classStats}
                                                         };
-            entityType = typeof(College).FullName;
-            _keys[entityType] = new Dictionary<string, StatisticKey>
+            queriedTypeName = typeof(College).FullName;
+            _keys[queriedTypeName] = new Dictionary<string, StatisticKey>
                                                         { 
                                                             {typeof(Student).FullName, StatisticKey.collegeStats}, 
                                                             {typeof(Player).FullName, StatisticKey.collegeStats}, 
                                                             {typeof(Instructor).FullName, StatisticKey.collegeStats}
                                                         }; 
-            entityType = typeof(Pheme).FullName;
-            _keys[entityType] = new Dictionary<string, StatisticKey> 
+            queriedTypeName = typeof(Pheme).FullName;
+            _keys[queriedTypeName] = new Dictionary<string, StatisticKey> 
                                                         { 
                                                             {typeof(SpellType).FullName, StatisticKey.phemeStats},
                                                             {typeof(Student).FullName, StatisticKey.phemeStats},
                                                             {typeof(Player).FullName, StatisticKey.phemeStats},
                                                         }; 
-            entityType = typeof(Spell).FullName;
-            _keys[entityType] = new Dictionary<string, StatisticKey> 
+            queriedTypeName = typeof(Spell).FullName;
+            _keys[queriedTypeName] = new Dictionary<string, StatisticKey> 
                                                         { 
                                                             {typeof(SpellType).FullName, StatisticKey.spellStats},
                                                             {typeof(Student).FullName, StatisticKey.spellStats},
                                                             {typeof(Player).FullName, StatisticKey.spellStats}
                                                         }; 
-            entityType = typeof(Ability).FullName;
-            _keys[entityType] = new Dictionary<string, StatisticKey> 
+            queriedTypeName = typeof(Ability).FullName;
+            _keys[queriedTypeName] = new Dictionary<string, StatisticKey> 
                                                         {
                                                             {typeof(ActionType).FullName, StatisticKey.abilityStats},
                                                             {typeof(Student).FullName, StatisticKey.abilityStats}, 
@@ -185,8 +183,8 @@ namespace Telmero.Resolving
                                                             {typeof(Monster).FullName, StatisticKey.abilityStats}
                                                         }; 
             // Written in full for the same reason: System also declares an Action type.
-            entityType = typeof(ContentModel.Action).FullName;
-            _keys[entityType] = new Dictionary<string, StatisticKey>
+            queriedTypeName = typeof(ContentModel.Action).FullName;
+            _keys[queriedTypeName] = new Dictionary<string, StatisticKey>
                                                         {
                                                             {typeof(ActionType).FullName, StatisticKey.queryActionStats},
                                                             {typeof(Student).FullName, StatisticKey.queryActionStats}, 
@@ -197,47 +195,47 @@ namespace Telmero.Resolving
                                                             {typeof(Familiar).FullName, StatisticKey.queryActionStats},
                                                         }; 
 
-            entityType = typeof(AITable).FullName;
-            _keys[entityType] = new Dictionary<string, StatisticKey>
+            queriedTypeName = typeof(AITable).FullName;
+            _keys[queriedTypeName] = new Dictionary<string, StatisticKey>
             {
                 {typeof(Student).FullName, StatisticKey.aitableStats},
             }; 
 
-            entityType = typeof(PersonalAITable).FullName;
-            _keys[entityType] = new Dictionary<string, StatisticKey>
+            queriedTypeName = typeof(PersonalAITable).FullName;
+            _keys[queriedTypeName] = new Dictionary<string, StatisticKey>
             {
                 {typeof(Student).FullName, StatisticKey.aipersonaltableStats},
             }; 
 
-            entityType = typeof(InterestsAITable).FullName;
-            _keys[entityType] = new Dictionary<string, StatisticKey>
+            queriedTypeName = typeof(InterestsAITable).FullName;
+            _keys[queriedTypeName] = new Dictionary<string, StatisticKey>
             {
                 {typeof(Student).FullName, StatisticKey.aiinterestsStats},
             }; 
 
-            entityType = typeof(StudiesAITable).FullName;
-            _keys[entityType] = new Dictionary<string, StatisticKey>
+            queriedTypeName = typeof(StudiesAITable).FullName;
+            _keys[queriedTypeName] = new Dictionary<string, StatisticKey>
             {
                 {typeof(Student).FullName, StatisticKey.aistudiesStats},
             }; 
 
-            entityType = typeof(VendettaAITable).FullName;
-            _keys[entityType] = new Dictionary<string, StatisticKey>
+            queriedTypeName = typeof(VendettaAITable).FullName;
+            _keys[queriedTypeName] = new Dictionary<string, StatisticKey>
             {
                 {typeof(Student).FullName, StatisticKey.aivendettaStats},
             }; 
 
             
-            entityType = typeof(GoalAITable).FullName;
-            _keys[entityType] = new Dictionary<string, StatisticKey> 
+            queriedTypeName = typeof(GoalAITable).FullName;
+            _keys[queriedTypeName] = new Dictionary<string, StatisticKey> 
                                                         { 
                                                             {typeof(Student).FullName, StatisticKey.goalAITableStats},
                                                         };                         
 
             // AIEffect resolves against each of the six AI table types, all mapping to the same
             // category.
-            entityType = typeof(AIEffect).FullName;
-            _keys[entityType] = new Dictionary<string, StatisticKey>
+            queriedTypeName = typeof(AIEffect).FullName;
+            _keys[queriedTypeName] = new Dictionary<string, StatisticKey>
             { 
                {typeof(GoalAITable).FullName, StatisticKey.aiEffectStats},
                {typeof(AITable).FullName, StatisticKey.aiEffectStats},
@@ -247,27 +245,27 @@ namespace Telmero.Resolving
                {typeof(VendettaAITable).FullName, StatisticKey.aiEffectStats},
             };
 
-            entityType = typeof(AIGoal).FullName;
-            _keys[entityType] = new Dictionary<string, StatisticKey>
+            queriedTypeName = typeof(AIGoal).FullName;
+            _keys[queriedTypeName] = new Dictionary<string, StatisticKey>
                                                         { 
                                                             {typeof(Student).FullName, StatisticKey.aiGoalStats},
                                                         }; 
 
-            entityType = typeof(Skill).FullName;
-            _keys[entityType] = new Dictionary<string, StatisticKey> 
+            queriedTypeName = typeof(Skill).FullName;
+            _keys[queriedTypeName] = new Dictionary<string, StatisticKey> 
                                                         { 
                                                             {typeof(Student).FullName, StatisticKey.skillStats},
                                                             {typeof(Player).FullName, StatisticKey.skillStats},
                                                             {typeof(Familiar).FullName, StatisticKey.skillStats},
                                                             {typeof(Monster).FullName, StatisticKey.skillStats}
                                                         }; 
-            entityType = typeof(Item).FullName;
-            _keys[entityType] = new Dictionary<string, StatisticKey> 
+            queriedTypeName = typeof(Item).FullName;
+            _keys[queriedTypeName] = new Dictionary<string, StatisticKey> 
                                                         { 
                                                             {typeof(ItemType).FullName, StatisticKey.itemStats},
                                                         }; 
-            entityType = typeof(ItemInstance).FullName;
-            _keys[entityType] = new Dictionary<string, StatisticKey> 
+            queriedTypeName = typeof(ItemInstance).FullName;
+            _keys[queriedTypeName] = new Dictionary<string, StatisticKey> 
                                                         { 
                                                             {typeof(Location).FullName, StatisticKey.itemInstanceStats},
                                                             {typeof(Player).FullName, StatisticKey.itemInstanceStats},

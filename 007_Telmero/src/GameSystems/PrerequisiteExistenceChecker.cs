@@ -94,12 +94,10 @@ namespace Telmero.GameSystems
           return CheckCharacterEntities(character, _leftInfo.TerminalNode.TerminalType);
 
         case "VisitationRights":
-          // Despite the name, this is the left-side entity, the location the character must be
-          // allowed to visit.
-          var rightLocation = _leftInfo.Entity as Location;
-          if (rightLocation == null) return false;
+          var allowedLocation = _leftInfo.Entity as Location;
+          if (allowedLocation == null) return false;
           var visitationRights = Repository.Game.VisitSystem.GetVisitationRights(character);
-          return CheckInList(visitationRights, rightLocation);
+          return CheckInList(visitationRights, allowedLocation);
 
         case "Item":
           var inventory = Repository.Game.InventorySystem.GetInventory(character);

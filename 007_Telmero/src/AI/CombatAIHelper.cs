@@ -4,7 +4,7 @@ using Telmero.Resolving;
 using Telmero.Storage;
 using Telmero.Wrappers;
 using ContentModel;
-using CombatEx = Telmero.CombatAndDuel.Combatant;
+using Telmero.CombatAndDuel;
 
 namespace Telmero.AI
 {
@@ -14,7 +14,7 @@ namespace Telmero.AI
         /// True only for a spell action whose phemes all fit in the palette. Each palette pheme can
         /// be used once, so a spell needing two of one pheme needs two in the palette.
         /// </summary>
-        public static bool EnoughPhemesInPallete(CombatEx combatan, ActionEx actionEx)
+        public static bool EnoughPhemesInPallete(Combatant combatan, ActionEx actionEx)
         {
             if (actionEx is SpecialActionUseAbilitySpellEx)
             {

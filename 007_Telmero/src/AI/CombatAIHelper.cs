@@ -14,7 +14,7 @@ namespace Telmero.AI
         /// True only for a spell action whose phemes all fit in the palette. Each palette pheme can
         /// be used once, so a spell needing two of one pheme needs two in the palette.
         /// </summary>
-        public static bool EnoughPhemesInPallete(Combatant combatan, ActionEx actionEx)
+        public static bool EnoughPhemesInPallete(Combatant combatant, ActionEx actionEx)
         {
             if (actionEx is SpecialActionUseAbilitySpellEx)
             {
@@ -24,7 +24,7 @@ namespace Telmero.AI
 
                 // Works on a copy so that removing matched phemes leaves the combatant's palette
                 // untouched.
-                var phemes = new List<Pheme>(combatan.Palette.Phemes);
+                var phemes = new List<Pheme>(combatant.Palette.Phemes);
                 foreach (Pheme item in spellEx.Spell.Phemes)
                 {
                     if (phemes.Contains(item))

@@ -7,7 +7,6 @@ using Telmero.Storage;
 using Telmero.Wrappers;
 using ContentModel;
 using Storage;
-using isn=Storage.ISelectionTerminalNode;
 
 namespace Telmero.GameSystems
 {
@@ -573,7 +572,7 @@ namespace Telmero.GameSystems
                         {
                             if (effect.ResolvingInfo.Subject != null)
                             {
-                                isn subj = effect.ResolvingInfo.Subject.TerminalNode;
+                                ISelectionTerminalNode subj = effect.ResolvingInfo.Subject.TerminalNode;
                                 if (subj != null)
                                 {
                                     // Extra vitality from a background is added straight to

@@ -30,7 +30,7 @@ namespace Telmero.GameSystems
         #region Fields
 
         private int _commonPoints = 10;
-        private int _attributesPoints = 5;
+        private int _attributesPoints = PointNumberForAttributes;
         private readonly Dictionary<BackgroundType, List<Background>> _availableBackgrounds = new Dictionary<BackgroundType, List<Background>>();
         private readonly Dictionary<BackgroundType, bool> _zeroBackgroundSelected = new Dictionary<BackgroundType, bool>();
         private readonly Dictionary<BackgroundType, bool> _negativeBackgroundSelected = new Dictionary<BackgroundType, bool>();
@@ -152,7 +152,7 @@ namespace Telmero.GameSystems
             Player.Backgrounds.Clear();
             // These match the field initializers, 10 common and 5 attribute points.
             _commonPoints = 10;
-            _attributesPoints = 5;
+            _attributesPoints = PointNumberForAttributes;
             foreach (var t in GetBackgroundTypes())
             {
                 _zeroBackgroundSelected[t] = false;

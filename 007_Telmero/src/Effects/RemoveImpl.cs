@@ -200,7 +200,7 @@ namespace Telmero.Effects
 										{
 											foreach (ItemInstance instance in ((Location)target).Inventory)
 											{
-												if (((ItemInstance)instance).Template == (Item)subjectEntity)
+												if (instance.Template == (Item)subjectEntity)
 												{
 													// Удаление инстанций сопровождается их удалением из базы данных
 													Repository.Game.RootDB.DestroyObject(instance);
@@ -246,7 +246,7 @@ namespace Telmero.Effects
 										{
 											foreach (ItemInstance instance in ((Location)target).Inventory)
 											{
-												if ((ItemInstance)instance == (ItemInstance)subjectEntity)
+												if (instance == (ItemInstance)subjectEntity)
 												{
 													// Удаление инстанций сопровождается их удалением из базы данных
 													Repository.Game.RootDB.DestroyObject(instance);

@@ -491,10 +491,10 @@ namespace Telmero.GameSystems
 		private Clique CreateClique(string cliqueName)
 		{
 			var clique = Repository.Game.RootDB.CreateAndSaveObject<Clique>();
-			((Clique)clique).Name = cliqueName;
-			_cliques.Add((Clique)clique);
+			clique.Name = cliqueName;
+			_cliques.Add(clique);
 
-			return (Clique)clique;
+			return clique;
 		}
 
 		/// <summary>

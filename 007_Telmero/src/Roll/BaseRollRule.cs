@@ -141,7 +141,7 @@ namespace Telmero.Roll
             skillLevel = MakeResearchSubstitution(RollOwner, Skill, skillLevel);
             // The upper bound of Next is exclusive, hence +1; for a range of 3..8 with skill 2 the
             // result lies between 5 and 10.
-            return RandomGenerator.Next((int)minBorder, (int)maxBorder + 1) + skillLevel;
+            return RandomGenerator.Next(minBorder, maxBorder + 1) + skillLevel;
         }
 
         /// <summary>

@@ -418,9 +418,8 @@ namespace Telmero.Wrappers
             var tempTarget = target.ResolveInfo as SelectionRelationItemResolveInfo;
             if (tempTarget != null)
             {
-                var temp = tempTarget;
                 // A dual default target missing either entity cannot be copied.
-                if (temp.Entity == null || temp.SecondEntity == null)
+                if (tempTarget.Entity == null || tempTarget.SecondEntity == null)
                 {
                     effectEx.ResolveStatus = ResolveStatus.Failure;
                     return;
@@ -468,14 +467,12 @@ namespace Telmero.Wrappers
             var relationInfo = target as SelectionRelationItemResolveInfo;
             if (relationInfo != null)
             {
-                var temp = relationInfo;
-                return (temp.Entity == null || temp.SecondEntity == null);
+                return (relationInfo.Entity == null || relationInfo.SecondEntity == null);
             }
             var presenceInfo = target as SelectionPresenceItemResolveInfo;
             if (presenceInfo != null)
             {
-                var temp = presenceInfo;
-                return (temp.GetEntities().Count == 0);
+                return (presenceInfo.GetEntities().Count == 0);
             }
             else
             {

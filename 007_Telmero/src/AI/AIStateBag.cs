@@ -821,7 +821,6 @@ namespace Telmero.AI
                     }
                     else
                     {
-                        int tempValue = chanceValue;
                         // A decrease that would put the weight below c_MinEffectValue is dropped
                         // entirely. It is not clamped, and no other entry changes.
                         if (calculatedValue < AIStateBag.c_MinEffectValue)
@@ -829,7 +828,7 @@ namespace Telmero.AI
                             return;
                         }
                         SetGoalValue(sourceGoal, calculatedValue);
-                        NormalizeGoalWeightIncrease(goalList, i, maxValue, tempValue);
+                        NormalizeGoalWeightIncrease(goalList, i, maxValue, chanceValue);
                         return;
                     }
                 }
@@ -871,7 +870,6 @@ namespace Telmero.AI
                     }
                     else
                     {
-                        int tempValue = chanceValue;
                         // The reduction is ignored when it would go under the minimum weight, so
                         // the other entries are not raised either.
                         if (calculatedValue < AIStateBag.c_MinEffectValue)
@@ -879,7 +877,7 @@ namespace Telmero.AI
                             return;
                         }
                         SetEffectValue(sourceEffect, calculatedValue);
-                        NormalizeWeightIncrease(effectList, i, maxValue, tempValue);
+                        NormalizeWeightIncrease(effectList, i, maxValue, chanceValue);
                         return;
                     }
                 }

@@ -548,7 +548,7 @@ namespace Telmero.GameSystems
                 if (possibilityExits.Count == 0)
                 {
                     Character sacrificedCharacter;
-                    var selectedExit = SelectExit(story, possibilityExits, out sacrificedCharacter);
+                    SelectExit(story, possibilityExits, out sacrificedCharacter);
                     storyResult = StoryResult.Success;
                     break;
                 }

@@ -125,10 +125,10 @@ namespace Common
             }
             _musicEnable = bool.Parse(value);
 
-            XElement confirmExit = xml.Descendants("confirmOverwrite").FirstOrDefault();
-            if(confirmExit != null)
+            XElement confirmOverwriteElement = xml.Descendants("confirmOverwrite").FirstOrDefault();
+            if(confirmOverwriteElement != null)
             {
-                value = confirmExit.Value.ToLower(CultureInfo.InvariantCulture);
+                value = confirmOverwriteElement.Value.ToLower(CultureInfo.InvariantCulture);
                 if(value != "true" && value != "false")
                 {
                     value = "true";
@@ -136,10 +136,10 @@ namespace Common
                 _confirmOverwrite = bool.Parse(value);
             }
 
-            XElement allowCreatingDirectories = xml.Descendants("confirmOverwriteCurrent").FirstOrDefault();
-            if(allowCreatingDirectories != null)
+            XElement confirmOverwriteCurrentElement = xml.Descendants("confirmOverwriteCurrent").FirstOrDefault();
+            if(confirmOverwriteCurrentElement != null)
             {
-                value = allowCreatingDirectories.Value.ToLower(CultureInfo.InvariantCulture);
+                value = confirmOverwriteCurrentElement.Value.ToLower(CultureInfo.InvariantCulture);
                 if(value != "true" && value != "false")
                 {
                     value = "true";
@@ -174,21 +174,21 @@ namespace Common
             }
             element.Value = _musicEnable.ToString(CultureInfo.InvariantCulture).ToLower();
 
-            XElement confirmExit = xml.Descendants("confirmOverwrite").FirstOrDefault();
-            if(confirmExit == null)
+            XElement confirmOverwriteElement = xml.Descendants("confirmOverwrite").FirstOrDefault();
+            if(confirmOverwriteElement == null)
             {
-                confirmExit = new XElement("confirmOverwrite");
-                xml.Descendants("settings").First().Add(confirmExit);
+                confirmOverwriteElement = new XElement("confirmOverwrite");
+                xml.Descendants("settings").First().Add(confirmOverwriteElement);
             }
-            confirmExit.Value = _confirmOverwrite.ToString(CultureInfo.InvariantCulture).ToLower();
+            confirmOverwriteElement.Value = _confirmOverwrite.ToString(CultureInfo.InvariantCulture).ToLower();
 
-            XElement allowCreatingDirectories = xml.Descendants("confirmOverwriteCurrent").FirstOrDefault();
-            if(allowCreatingDirectories == null)
+            XElement confirmOverwriteCurrentElement = xml.Descendants("confirmOverwriteCurrent").FirstOrDefault();
+            if(confirmOverwriteCurrentElement == null)
             {
-                allowCreatingDirectories = new XElement("confirmOverwriteCurrent");
-                xml.Descendants("settings").First().Add(allowCreatingDirectories);
+                confirmOverwriteCurrentElement = new XElement("confirmOverwriteCurrent");
+                xml.Descendants("settings").First().Add(confirmOverwriteCurrentElement);
             }
-            allowCreatingDirectories.Value = _confirmOverwriteCurrent.ToString(CultureInfo.InvariantCulture).ToLower();
+            confirmOverwriteCurrentElement.Value = _confirmOverwriteCurrent.ToString(CultureInfo.InvariantCulture).ToLower();
 
             // The story element is always rebuilt from _fontFormat instead of being edited in
             // place.

@@ -426,71 +426,71 @@ namespace Common.Collections
 
         private void Delete(RedBlackNode<V, T> node)
         {
-            // This initial node is discarded; subber is reassigned on every path.
-            RedBlackNode<V, T> subber = new RedBlackNode<V, T>();
-            RedBlackNode<V, T> subberSubling;
+            // This initial node is discarded; splicedNode is reassigned on every path.
+            RedBlackNode<V, T> splicedNode = new RedBlackNode<V, T>();
+            RedBlackNode<V, T> splicedChild;
 
             // Spliced node: the node itself when it has at most one real child, else its in-order
             // successor.
             if ((node.Left == _sentinelNode) || (node.Right == _sentinelNode))
-            // if the node has only one sub(left or right), subber is the node itself, easy case
+            // if the node has only one sub(left or right), splicedNode is the node itself, easy case
             {
-                subber = node;
+                splicedNode = node;
             }
             else
             {
-                // if the node has two subs, anyone can be subber, but for code beauty, I use the right one. The subber will NEVER have two subs at the same time
-                subber = node.Right;
+                // if the node has two subs, anyone can be splicedNode, but for code beauty, I use the right one. The splicedNode will NEVER have two subs at the same time
+                splicedNode = node.Right;
                 // The in-order successor is the leftmost node of the right subtree, so it has no
                 // left child.
-                while (subber.Left != _sentinelNode)
+                while (splicedNode.Left != _sentinelNode)
                 {
-                    subber = subber.Left;
+                    splicedNode = splicedNode.Left;
                 }
             }
 
-            if (subber.Left != _sentinelNode)
+            if (splicedNode.Left != _sentinelNode)
             {
-                subberSubling = subber.Left;
+                splicedChild = splicedNode.Left;
             }
             else
             {
-                subberSubling = subber.Right;
+                splicedChild = splicedNode.Right;
             }
 
             // This may set the sentinel's Parent. RestoreAfterDelete relies on that when the
             // spliced child is the sentinel.
-            subberSubling.Parent = subber.Parent;
+            splicedChild.Parent = splicedNode.Parent;
 
-            if (subber.Parent != null)
+            if (splicedNode.Parent != null)
             {
-                if (subber == subber.Parent.Left)
+                if (splicedNode == splicedNode.Parent.Left)
                 {
-                    subber.Parent.Left = subberSubling;
+                    splicedNode.Parent.Left = splicedChild;
                 }
                 else
                 {
-                    subber.Parent.Right = subberSubling;
+                    splicedNode.Parent.Right = splicedChild;
                 }
             }
             else
             {
-                _root = subberSubling;
+                _root = splicedChild;
             }
 
-            if (subber != node)
+            if (splicedNode != node)
             {
                 // The successor's key and value move into node, so the object holding a given key
                 // can change after Remove.
-                node.Key = subber.Key;
-                node.Value = subber.Value;
+                node.Key = splicedNode.Key;
+                node.Value = splicedNode.Value;
             }
 
             // Removing a black node shortens one path by a black node, so the fix-up must run.
             // Removing a red node breaks no rule.
-            if (subber.Color == RedBlackNodeColor.Black)
+            if (splicedNode.Color == RedBlackNodeColor.Black)
             {
-                RestoreAfterDelete(subberSubling);
+                RestoreAfterDelete(splicedChild);
             }
         }
 
@@ -502,74 +502,74 @@ namespace Common.Collections
         {
             while ((node != _root) && (node.Color == RedBlackNodeColor.Black))
             {
-                RedBlackNode<V, T> sublingNode;
+                RedBlackNode<V, T> siblingNode;
                 if (node == node.Parent.Left)
                 {
-                    sublingNode = node.Parent.Right;
+                    siblingNode = node.Parent.Right;
                     // Red sibling: rotate so the sibling is black, which reduces this to the cases
                     // below.
-                    if (sublingNode.Color == RedBlackNodeColor.Red)
+                    if (siblingNode.Color == RedBlackNodeColor.Red)
                     {
-                        sublingNode.Color = RedBlackNodeColor.Black;
+                        siblingNode.Color = RedBlackNodeColor.Black;
                         node.Parent.Color = RedBlackNodeColor.Red;
                         RotateLeft(node.Parent);
-                        sublingNode = node.Parent.Right;
+                        siblingNode = node.Parent.Right;
                     }
 
-                    if ((sublingNode.Left.Color == RedBlackNodeColor.Black) &&
-                        (sublingNode.Right.Color == RedBlackNodeColor.Black))
+                    if ((siblingNode.Left.Color == RedBlackNodeColor.Black) &&
+                        (siblingNode.Right.Color == RedBlackNodeColor.Black))
                     {
                         // Sibling with two black children: recolor it red and move the deficit up
                         // to the parent.
-                        sublingNode.Color = RedBlackNodeColor.Red;
+                        siblingNode.Color = RedBlackNodeColor.Red;
                         node = node.Parent;
                         continue;
                     }
-                    else if (sublingNode.Right.Color == RedBlackNodeColor.Black)
+                    else if (siblingNode.Right.Color == RedBlackNodeColor.Black)
                     {
-                        sublingNode.Left.Color = RedBlackNodeColor.Black;
-                        sublingNode.Color = RedBlackNodeColor.Red;
-                        RotateRight(sublingNode);
-                        sublingNode = node.Parent.Right;
+                        siblingNode.Left.Color = RedBlackNodeColor.Black;
+                        siblingNode.Color = RedBlackNodeColor.Red;
+                        RotateRight(siblingNode);
+                        siblingNode = node.Parent.Right;
                     }
 
                     // Final case: one rotation restores black heights, and setting node to the
                     // root ends the loop.
-                    sublingNode.Color = node.Parent.Color;
+                    siblingNode.Color = node.Parent.Color;
                     node.Parent.Color = RedBlackNodeColor.Black;
-                    sublingNode.Right.Color = RedBlackNodeColor.Black;
+                    siblingNode.Right.Color = RedBlackNodeColor.Black;
                     RotateLeft(node.Parent);
                     node = _root;
                 }
                 else
                 {
-                    sublingNode = node.Parent.Left;
-                    if (sublingNode.Color == RedBlackNodeColor.Red)
+                    siblingNode = node.Parent.Left;
+                    if (siblingNode.Color == RedBlackNodeColor.Red)
                     {
-                        sublingNode.Color = RedBlackNodeColor.Black;
+                        siblingNode.Color = RedBlackNodeColor.Black;
                         node.Parent.Color = RedBlackNodeColor.Red;
                         RotateRight(node.Parent);
-                        sublingNode = node.Parent.Left;
+                        siblingNode = node.Parent.Left;
                     }
 
-                    if ((sublingNode.Right.Color == RedBlackNodeColor.Black) &&
-                        (sublingNode.Left.Color == RedBlackNodeColor.Black))
+                    if ((siblingNode.Right.Color == RedBlackNodeColor.Black) &&
+                        (siblingNode.Left.Color == RedBlackNodeColor.Black))
                     {
-                        sublingNode.Color = RedBlackNodeColor.Red;
+                        siblingNode.Color = RedBlackNodeColor.Red;
                         node = node.Parent;
                         continue;
                     }
-                    else if (sublingNode.Left.Color == RedBlackNodeColor.Black)
+                    else if (siblingNode.Left.Color == RedBlackNodeColor.Black)
                     {
-                        sublingNode.Right.Color = RedBlackNodeColor.Black;
-                        sublingNode.Color = RedBlackNodeColor.Red;
-                        RotateLeft(sublingNode);
-                        sublingNode = node.Parent.Left;
+                        siblingNode.Right.Color = RedBlackNodeColor.Black;
+                        siblingNode.Color = RedBlackNodeColor.Red;
+                        RotateLeft(siblingNode);
+                        siblingNode = node.Parent.Left;
                     }
 
-                    sublingNode.Color = node.Parent.Color;
+                    siblingNode.Color = node.Parent.Color;
                     node.Parent.Color = RedBlackNodeColor.Black;
-                    sublingNode.Left.Color = RedBlackNodeColor.Black;
+                    siblingNode.Left.Color = RedBlackNodeColor.Black;
                     RotateRight(node.Parent);
                     node = _root;
                 }

@@ -32,7 +32,7 @@ namespace Telmero
         /// <summary>
         /// Only a confirmed exit dialog sets this, and nothing clears it again.
         /// </summary>
-        bool SetQuit;
+        bool _quitConfirmed;
         Window _waitWindow;
         string _versionString;
 
@@ -142,7 +142,7 @@ namespace Telmero
                     // ShowDialog gives null or false on cancel. Only true marks the app to quit.
                     if (result.HasValue && result.Value)
                     {
-                        SetQuit = true;
+                        _quitConfirmed = true;
                     }
                     break;
             }
@@ -288,7 +288,7 @@ namespace Telmero
                     ShowDisplayWindow(command);
                     // The media system is shut down before the window closes, with a log line
                     // before and after.
-                    if (SetQuit)
+                    if (_quitConfirmed)
                     {
                         global::Common.ExceptionManager.Log("MediaSystem is shutdowning....");
                         GameSystems.MediaSystem.Shutdown();
@@ -317,13 +317,13 @@ namespace Telmero
                 case CommandEnum.WaitWindow:
                     // Param must be a CommandParam holding a bool under "ShowWaitWindow". There is
                     // at most one wait window; repeated show or hide requests do nothing.
-                    var block = (bool)((command.Param as CommandParam).GetValue("ShowWaitWindow"));
-                    if(block && _waitWindow == null)
+                    var showWaitWindow = (bool)((command.Param as CommandParam).GetValue("ShowWaitWindow"));
+                    if(showWaitWindow && _waitWindow == null)
                     {
                         _waitWindow = new WaitWindow { Owner = this };
                         _waitWindow.Show();
                     }
-                    else if(block == false && _waitWindow != null)
+                    else if(showWaitWindow == false && _waitWindow != null)
                     {
                         _waitWindow.Close();
                         _waitWindow = null;

@@ -57,13 +57,13 @@ namespace Storage.DB
 			// info file; one mismatch aborts before any merge.
 			if ((modFolders != null) && (modFolders.Length > 0))
 			{
-				Guid g = GetOCGuid(officialContentFolder);
+				Guid officialGuid = GetOCGuid(officialContentFolder);
 				
 				for (int i = 0; i < modFolders.Length; i++)
 				{
-					Guid selected = GetOCGuid(modFolders[i]);
+					Guid modGuid = GetOCGuid(modFolders[i]);
 					
-					if (g != selected)
+					if (officialGuid != modGuid)
 					{
 						throw new ArgumentException(string.Format("Impossible merge mods. The basic official content of mod '{0}' is differetces from other.", modFolders[i]));
 					}

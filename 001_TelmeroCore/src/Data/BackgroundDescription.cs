@@ -29,11 +29,11 @@ namespace Telmero.Core.Data
                 else
                     Repository.Game.CharacterCreationSystem.DeselectBackground(Background);
 
-                bool __value = Repository.Game.CharacterCreationSystem.IsSelectedBackground(_background);
+                bool isSelected = Repository.Game.CharacterCreationSystem.IsSelectedBackground(_background);
 
-                if (__value != _WasSelected)
+                if (isSelected != _WasSelected)
                 {
-                    _WasSelected = __value;
+                    _WasSelected = isSelected;
                     if (WasSelectedChanged != null)
                         WasSelectedChanged(this, new EventArgs());
                 }

@@ -1,13 +1,12 @@
 using System.Windows;
 using System.Windows.Documents;
-using TextBlockExt = System.Windows.Controls.TextBlock;
 
 namespace Telmero.UI.Controls
 {
     /// <summary>
     /// A TextBlock with a bindable IsUnderline flag, defaulting to false.
     /// </summary>
-    public class TextBlock : TextBlockExt
+    public class TextBlock : System.Windows.Controls.TextBlock
     {
         public static readonly DependencyProperty IsUnderlineProperty =
           DependencyProperty.Register("IsUnderline", typeof(bool),

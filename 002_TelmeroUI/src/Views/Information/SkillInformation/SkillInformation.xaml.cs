@@ -198,10 +198,10 @@ namespace Telmero.UI.Views.Information.SkillInformation
                 return;
             }
 
-            Character familiar = (sender as TreeViewItem).Tag as Character;
-            if(familiar != null)
+            Character member = (sender as TreeViewItem).Tag as Character;
+            if(member != null)
             {
-                CommandHelper.SendLinkCommand(this, familiar);
+                CommandHelper.SendLinkCommand(this, member);
             }
         }
 
@@ -212,11 +212,11 @@ namespace Telmero.UI.Views.Information.SkillInformation
         private void AddSkillLevelInfo(FlowDocumentHelper documentHelper)
         {
             var player = Repository.Game.SystemObjects.Player;
-            var skilSystem = Repository.Game.SkillSystem;
-            var actorSkill = skilSystem.GetActorSkill(player, _skill);
+            var skillSystem = Repository.Game.SkillSystem;
+            var actorSkill = skillSystem.GetActorSkill(player, _skill);
             if(IsBondSkil(_skill))
             {
-                actorSkill = skilSystem.GetActorSkill(player.Familiar, _skill);
+                actorSkill = skillSystem.GetActorSkill(player.Familiar, _skill);
             }
             int skillLevel = Repository.Game.SkillSystem.GetActorSkillLevel(actorSkill);
 
@@ -230,13 +230,13 @@ namespace Telmero.UI.Views.Information.SkillInformation
         private void AddSkillStepInfo(FlowDocumentHelper documentHelper)
         {
             var player = Repository.Game.SystemObjects.Player;
-            var skilSystem = Repository.Game.SkillSystem;
-            var actorSkill = skilSystem.GetActorSkill(player, _skill);
+            var skillSystem = Repository.Game.SkillSystem;
+            var actorSkill = skillSystem.GetActorSkill(player, _skill);
 
             // Progress in a Bond skill is read from the player's familiar, not from the player.
             if(IsBondSkil(_skill))
             {
-                actorSkill = skilSystem.GetActorSkill(player.Familiar, _skill);
+                actorSkill = skillSystem.GetActorSkill(player.Familiar, _skill);
             }
 
             if(actorSkill == null)
@@ -246,7 +246,7 @@ namespace Telmero.UI.Views.Information.SkillInformation
             }
 
             // The cap test uses the base level, not the level shown by AddSkillLevelInfo.
-            if(skilSystem.GetActorSkillBaseLevel(actorSkill) == 10)
+            if(skillSystem.GetActorSkillBaseLevel(actorSkill) == 10)
             {
                 documentHelper.AddBodyText("Skill level at maximum.");
                 return;
@@ -255,7 +255,7 @@ namespace Telmero.UI.Views.Information.SkillInformation
             // For example, SkillStep 3 with a next-level step number of 10 prints "Needed for next
             // level: 3 of 10".
             int neededSteps = Repository.Game.StatisticSystem.GetEntityValue(actorSkill, Telmero.Statistic.StatisticKey.SkillStep);
-            int levelSteps = skilSystem.GetNextLevelStepNumber(actorSkill);
+            int levelSteps = skillSystem.GetNextLevelStepNumber(actorSkill);
 
             documentHelper.AddBodyText(string.Format("Needed for next level: {0} of {1}", neededSteps, levelSteps));
         }

@@ -213,14 +213,14 @@ namespace Telmero.UI.Views.Common
         {
             if (e.Source is ListBoxItem)
             {
-                ListBoxItem scheduleItem = (ListBoxItem)e.Source;
+                ListBoxItem locationItem = (ListBoxItem)e.Source;
                 // 3600000 ms is one hour, so the tooltip stays open for as long as the pointer
                 // rests on the item.
-                ToolTipService.SetShowDuration(scheduleItem, 3600000);
+                ToolTipService.SetShowDuration(locationItem, 3600000);
                 // Items must be PersistEntity, or this throws. Hovering previews the hovered
                 // location, and closing the tooltip restores the selected one.
-                scheduleItem.ToolTip = (scheduleItem.Content as PersistEntity).GameDisplayName;
-                ShowLocationInformation(scheduleItem.Content as Location);
+                locationItem.ToolTip = (locationItem.Content as PersistEntity).GameDisplayName;
+                ShowLocationInformation(locationItem.Content as Location);
                 System.Windows.Documents.FlowDocument doc = new TooltipManager().GetAttributeInfo(Statistic.StatisticKey.CMLocationDescription);
                 // When the tooltip manager has no blocks for CMLocationDescription, the tooltip is
                 // suppressed. The details pane has already been updated by then.

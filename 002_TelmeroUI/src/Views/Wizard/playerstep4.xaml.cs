@@ -126,9 +126,9 @@ namespace Telmero.UI.Views.Wizard
 				}
 
 				selectedClazzes.Clear();
-				foreach (ComboBox clazz in cmbBoxClazzArray)
+				foreach (ComboBox classBox in cmbBoxClazzArray)
 				{
-					selectedClazzes.Add(clazz.SelectedValue as Clazz);
+					selectedClazzes.Add(classBox.SelectedValue as Clazz);
 				}
 			}
 

@@ -223,8 +223,8 @@ namespace Telmero.UI.Utilities
     
     private void OnClick(object sender, RoutedEventArgs e)
     {
-		Hyperlink textBlockSender = e.Source as Hyperlink;
-		CommandHelper.SendLinkCommand(_linkCommandSender, textBlockSender.Tag);
+		Hyperlink link = e.Source as Hyperlink;
+		CommandHelper.SendLinkCommand(_linkCommandSender, link.Tag);
     }
     
     public void AddImage(System.Windows.Media.ImageSource imagesource)

@@ -211,13 +211,13 @@ namespace Telmero.UI.Utilities
     /// <summary>
     /// Hyperlink variant of AddLink. Its Tag is sent on Click, and it has no font size override.
     /// </summary>
-    public void AddLink_2(string text, object dataObject, Paragraph paragraph)
+    public void AddHyperlink(string text, object dataObject, Paragraph paragraph)
     {
       Hyperlink link = new Hyperlink();
       link.Inlines.Add(text);
       link.Tag = dataObject;
       link.Click += OnClick;
-      link.Style = LinkTextBlockStyle_2;
+      link.Style = HyperlinkStyle;
       paragraph.Inlines.Add(link);
     }
     
@@ -489,7 +489,7 @@ namespace Telmero.UI.Utilities
       get { return FindResource("BaseParagraphStyle") as Style; }
     }
 
-		private Style LinkTextBlockStyle_2
+		private Style HyperlinkStyle
 		{
 			get
 			{

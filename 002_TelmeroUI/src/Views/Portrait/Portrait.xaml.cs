@@ -131,11 +131,11 @@ namespace Telmero.UI.Views.Portrait
         {
             // This callback is registered only on CaptionVerticalOffsetProperty, so the sender
             // here is always a Portrait.
-            Portrait bt = sender as Portrait;
+            Portrait portrait = sender as Portrait;
 
             if (e.Property == CaptionVerticalOffsetProperty)
             {
-                TextBlock block = bt._name;
+                TextBlock block = portrait._name;
                 Thickness margin = block.Margin;
                 // Only the change is added, so the XAML margin stays the base. Going from 0 to 10
                 // and then to 4 leaves Bottom 4 above its original value.

@@ -355,9 +355,9 @@ namespace Telmero.UI.Views.Confirmation
 			accessLocations.Sort((x, y) => x.Name.CompareTo(y.Name));
 			// The owner location is always the first entry, even when no other location qualifies.
 			if (accessLocations.Count == 0)
-				accessLocations.Add(Telmero.Storage.Repository.Game.VisitSystem.GetOwnerLocation((Player)player));
+				accessLocations.Add(Telmero.Storage.Repository.Game.VisitSystem.GetOwnerLocation(player));
 			else
-				accessLocations.Insert(0, Telmero.Storage.Repository.Game.VisitSystem.GetOwnerLocation((Player)player));
+				accessLocations.Insert(0, Telmero.Storage.Repository.Game.VisitSystem.GetOwnerLocation(player));
 
 			locationSelector.SelectionSource = accessLocations;
 			locationSelector.SelectedObject = this.Location;

@@ -396,7 +396,7 @@ namespace Telmero.UI.Views.Feedback
                     // name.
                     PersistEntity character = Repository.GetObjectByStringGuid(characterTag.Attributes[0].Value);
                     FlowDocumentHelper helper = new FlowDocumentHelper(flowDocument, null);
-                    helper.AddLink(character.GameDisplayName, (object)character, characterHeader);
+                    helper.AddLink(character.GameDisplayName, character, characterHeader);
                     characterHeader.Inlines.Add(":");
 
                     // The character row puts the name in the middle column and leaves the side

@@ -412,7 +412,7 @@ namespace Telmero.UI.Views.Storyline
                         dataObject = actor;
                         if (string.IsNullOrEmpty(textLink))
                         {
-                            textLink = ((PersistEntity)actor).GameDisplayName;
+                            textLink = actor.GameDisplayName;
                             return;
                         }
                     }

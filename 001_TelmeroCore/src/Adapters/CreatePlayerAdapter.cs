@@ -179,7 +179,7 @@ namespace Telmero.Core.Adapters
 
             AttributeDescription desc;
 
-            foreach (Attribute att in ((AttributedActor)Player).Attributes)
+            foreach (Attribute att in Player.Attributes)
             {
 
                 desc = new AttributeDescription();

@@ -69,7 +69,7 @@ namespace Telmero.UI.Views.Artificing
         #region Private Methods
         void LoadItems()
         {
-            IList<ItemEx> itemEx = Repository.Game.ArtificingSystem.GetItemExsForArtifice((Character)Repository.Game.SystemObjects.Player);
+            IList<ItemEx> itemEx = Repository.Game.ArtificingSystem.GetItemExsForArtifice(Repository.Game.SystemObjects.Player);
             _itemsListBox.ItemsSource = itemEx;
             // Containers are generated after ItemsSource is set, so the colours are applied from
             // the generator's status event rather than here.
@@ -182,7 +182,7 @@ namespace Telmero.UI.Views.Artificing
             {
                 
                 _result.Document = CreateItemRequiresDocument(itemEx);             
-                var itemInstances = Repository.Game.ArtificingSystem.GetItemInstancesForIngredients((Character)Repository.Game.SystemObjects.Player, itemEx);
+                var itemInstances = Repository.Game.ArtificingSystem.GetItemInstancesForIngredients(Repository.Game.SystemObjects.Player, itemEx);
                 _ingredientsListBox.ItemsSource = itemInstances;
                 // The flag is cleared while the list is re-synced from the item's own ingredients.
                 // Without it, the Clear and Add calls below would raise SelectionChanged, and the
@@ -208,7 +208,7 @@ namespace Telmero.UI.Views.Artificing
 
             // The button is switched off before the attempt, so one click gives at most one craft.
             _artifice.IsEnabled = false;
-            ItemInstance item = Repository.Game.ArtificingSystem.ArtificeItem((Character)Repository.Game.SystemObjects.Player, itemEx);
+            ItemInstance item = Repository.Game.ArtificingSystem.ArtificeItem(Repository.Game.SystemObjects.Player, itemEx);
             // The result is stored even when it is null, so a failed craft reaches the parameter
             // as null.
             if (ArtificeParam != null) ArtificeParam.SetValue("Artifice", item);

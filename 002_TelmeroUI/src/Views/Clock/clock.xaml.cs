@@ -117,7 +117,7 @@ namespace Telmero.UI.Views.Clock
 
 			// The player is cast to Character to reach Clique. The familiar button below does the
 			// same for Familiar.
-			var param = new CliqueParam{Clique = ((Character)Repository.Game.SystemObjects.Player).Clique};
+			var param = new CliqueParam{Clique = Repository.Game.SystemObjects.Player.Clique};
 
 			cmd.Param = param;
 
@@ -130,7 +130,7 @@ namespace Telmero.UI.Views.Clock
 		{
 			var cmd = new Command();
 
-			var param = new FamilarParam{Familiar = ((Character)Repository.Game.SystemObjects.Player).Familiar};
+			var param = new FamilarParam{Familiar = Repository.Game.SystemObjects.Player.Familiar};
 
 			cmd.Param = param;
 

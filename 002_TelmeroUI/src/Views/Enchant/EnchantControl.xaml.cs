@@ -278,7 +278,7 @@ namespace Telmero.UI.Views.Enchant
                 }
             }
 
-            List<Pheme> phemes = Repository.Game.EnchantSystem.EnchantPhemes((Character)Repository.Game.SystemObjects.Player, item);
+            List<Pheme> phemes = Repository.Game.EnchantSystem.EnchantPhemes(Repository.Game.SystemObjects.Player, item);
             ShowEnchantPhemesResult(phemes);
             ShowAvailableSpells(item);
         }
@@ -342,7 +342,7 @@ namespace Telmero.UI.Views.Enchant
         {
             Spell spell = _spellsListBox.SelectedItem as Spell;
             ItemInstance item = _itemsListBox.SelectedItem as ItemInstance;
-            Ability ability = Repository.Game.EnchantSystem.EnchantSpell((Character)Repository.Game.SystemObjects.Player, item, spell);
+            Ability ability = Repository.Game.EnchantSystem.EnchantSpell(Repository.Game.SystemObjects.Player, item, spell);
 
             // 保存附魔后的物品到<参数>里
             if (_param != null)

@@ -78,11 +78,11 @@ namespace Telmero.UI.Views.LeftPanel
             if (foundLevel)
             {
                 // Only the first study class teaching this skill is counted.
-                foreach (Clazz clazz in ((Character) Repository.Game.SystemObjects.Player).StudyClasses)
+                foreach (Clazz clazz in Repository.Game.SystemObjects.Player.StudyClasses)
                 {
                     if (clazz.ClassSkill == actorSkill.Skill)
                     {
-                        level = Repository.Game.ExamSystem.StudySystem.GetStudyLevel((Character) Repository.Game.SystemObjects.Player, clazz);
+                        level = Repository.Game.ExamSystem.StudySystem.GetStudyLevel(Repository.Game.SystemObjects.Player, clazz);
                         canStudy = true;
                         break;
                     }

@@ -20,7 +20,7 @@ namespace Telmero.UI.Views.Rimbal
 			{
 				// Any failure here, including a null College, is swallowed and leaves the crest
 				// blank.
-				ContentModel.Visualization visualization = ((ContentModel.Character)Repository.Game.SystemObjects.Player).College.BlazonCentralPanel;
+				ContentModel.Visualization visualization = Repository.Game.SystemObjects.Player.College.BlazonCentralPanel;
 				if (visualization != null)
 				{
 					_blasonImage.Source = ImageConvertor.ImageFromBuffer(visualization.Content1024768);

@@ -178,7 +178,7 @@ namespace Telmero.UI.Views.Storyline
         {
             try
             {
-                ContentModel.Visualization vis = ((ContentModel.Character)Repository.Game.SystemObjects.Player).
+                ContentModel.Visualization vis = Repository.Game.SystemObjects.Player.
                     College.BlazonCentralPanel;
                 if (vis != null)
                 {
@@ -362,7 +362,7 @@ namespace Telmero.UI.Views.Storyline
         void itemsManager_CheckedItemChanged(object sender, EventArgs e)
         {
             bool has_sacrifice = Repository.Game.StorySystem.CanSacrifyForExit(this._story, this.SelectedNextStory) &&
-                 this.HaveMembersToSacrifice(((ContentModel.Character)Repository.Game.SystemObjects.Player).Clique);
+                 this.HaveMembersToSacrifice(Repository.Game.SystemObjects.Player.Clique);
 
             // The button is always enabled; visibility alone decides whether sacrifice is offered.
             this.sacrifyButton.IsEnabled = true;

@@ -31,12 +31,10 @@ namespace Telmero.UI.Controls
             DependencyProperty.Register("AllowAlphaChanel", typeof(bool), typeof(TransparentImage),
             new FrameworkPropertyMetadata(true));
 
-// ReSharper disable once RedundantAssignment
         private static void OnSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var me = (TransparentImage)d;
             
-            var oldImageSource = (ImageSource)e.OldValue;
             var newImageSource = (ImageSource)e.NewValue;
             var bs = newImageSource as BitmapSource;
 

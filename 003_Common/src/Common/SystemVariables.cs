@@ -116,8 +116,7 @@ namespace Common
 
                 // This value is never cached, so the assembly is queried again on every call
                 // unless a setter has supplied one.
-                Version retValue = assembly.GetName().Version;
-                return retValue;
+                return assembly.GetName().Version;
             }
 
             set

@@ -211,20 +211,20 @@ namespace Telmero.UI.Utilities
     /// <summary>
     /// Hyperlink variant of AddLink. Its Tag is sent on Click, and it has no font size override.
     /// </summary>
-    public void AddLink_2(string text, object dataObject, Paragraph paragraph)
+    public void AddHyperlink(string text, object dataObject, Paragraph paragraph)
     {
       Hyperlink link = new Hyperlink();
       link.Inlines.Add(text);
       link.Tag = dataObject;
       link.Click += OnClick;
-      link.Style = LinkTextBlockStyle_2;
+      link.Style = HyperlinkStyle;
       paragraph.Inlines.Add(link);
     }
     
     private void OnClick(object sender, RoutedEventArgs e)
     {
-		Hyperlink textBlockSender = e.Source as Hyperlink;
-		CommandHelper.SendLinkCommand(_linkCommandSender, textBlockSender.Tag);
+		Hyperlink link = e.Source as Hyperlink;
+		CommandHelper.SendLinkCommand(_linkCommandSender, link.Tag);
     }
     
     public void AddImage(System.Windows.Media.ImageSource imagesource)
@@ -489,7 +489,7 @@ namespace Telmero.UI.Utilities
       get { return FindResource("BaseParagraphStyle") as Style; }
     }
 
-		private Style LinkTextBlockStyle_2
+		private Style HyperlinkStyle
 		{
 			get
 			{

@@ -251,8 +251,8 @@ namespace Telmero.UI.Controls
 
         void scrollViewer_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
-            // StackPanel reports its offsets in item units, so the truncated vertical offset is
-            // the index of the topmost visible item, which becomes the selection.
+            // StackPanel reports its offsets in item units, so the truncated offset along the
+            // list's orientation is the index of the first visible item, which becomes the selection.
             SelectedIndex = (int)(Orientation == Orientation.Horizontal ? ((StackPanel)itemsPanel).HorizontalOffset : ((StackPanel)itemsPanel).VerticalOffset);
             // Refreshes Previous/Next availability, which depends on the new offset.
             CommandManager.InvalidateRequerySuggested();

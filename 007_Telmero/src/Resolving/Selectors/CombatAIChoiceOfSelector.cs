@@ -84,7 +84,10 @@ namespace Telmero.Resolving.Selectors
                 }
                 else if (context.NodeItem.GetResolveType(typeof(Familiar)))
                 {
-                    return CharacterMonsterChoiseNotBeneficialTarget<Familiar>(playerActor, challenger, challenged, option);
+                    // The familiar of the character a Character target would be: the initiator's
+                    // own for a beneficial action, else the opponent's.
+                    var familiarOwner = CharacterMonsterChoiseNotBeneficialTarget<Character>(playerActor, challenger, challenged, option) as Character;
+                    return familiarOwner != null ? familiarOwner.Familiar : null;
                 }
             }
 

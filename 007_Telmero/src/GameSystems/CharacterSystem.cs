@@ -352,8 +352,9 @@ namespace Telmero.GameSystems
             options.AddRange(GetActions(entity));
             options.AddRange(GetSpells(entity));
             // The entity is cast to Character with as, so a non-character entity passes null to
-            // GetInventory.
+            // GetInventory. A missing inventory adds no item abilities.
             Telmero.Inventory.Inventory inventory = Repository.Game.InventorySystem.GetInventory(entity as Character);
+            if (inventory != null)
             for (int i = 0; i < inventory.InventoryItems.Count; i++)
             {
                 ItemInstance itemInstance = inventory.InventoryItems[i];
@@ -404,8 +405,11 @@ namespace Telmero.GameSystems
                     if (!Repository.Game.PreventSystem.IsPrevented(character, location))
                         AddValues(abilities, Repository.Game.StatisticSystem.GetEntityStatistic(location).GetValues(StatisticKey.Abilities));
                 }
-                // Only the paperdoll counts here; backpack items add no abilities.
-                foreach (var itemInstance in Repository.Game.InventorySystem.GetInventory(character).Paperdoll)
+                // Only the paperdoll counts here; backpack items add no abilities. A missing
+                // inventory adds none.
+                var inventory = Repository.Game.InventorySystem.GetInventory(character);
+                if (inventory != null)
+                foreach (var itemInstance in inventory.Paperdoll)
                 {
                     var preventSystem = Repository.Game.PreventSystem;
                     if (!preventSystem.IsItemPrevented(character, itemInstance))
@@ -499,9 +503,13 @@ namespace Telmero.GameSystems
             {
                 Telmero.Inventory.Inventory inventory = Repository.Game.InventorySystem.GetInventory((Character)entity);
 
-                // Each template appears once even when several instances share it.
-                AddItemTemplatesToList(itemTemplates, inventory.Paperdoll);
-                AddItemTemplatesToList(itemTemplates, inventory.Backpack);
+                // Each template appears once even when several instances share it. A missing
+                // inventory gives none.
+                if (inventory != null)
+                {
+                    AddItemTemplatesToList(itemTemplates, inventory.Paperdoll);
+                    AddItemTemplatesToList(itemTemplates, inventory.Backpack);
+                }
             }
             return itemTemplates;
         }
@@ -514,8 +522,10 @@ namespace Telmero.GameSystems
                 Character character = (Character)entity;
 
                 // Rights come from every inventory item, the classes, the college and the clique,
-                // none of them screened by prevention.
-                foreach (var item in Repository.Game.InventorySystem.GetInventory(character).InventoryItems)
+                // none of them screened by prevention. A missing inventory adds none.
+                var inventory = Repository.Game.InventorySystem.GetInventory(character);
+                if (inventory != null)
+                foreach (var item in inventory.InventoryItems)
                 {
                     AddValues(visitationRigths, Repository.Game.StatisticSystem.GetEntityStatistic(item).GetValues(StatisticKey.VisitationRights));
                 }

@@ -129,9 +129,14 @@ namespace Telmero.Effects
             if (passive is Character && active is Clique)
             {
                 // Information is revealed before the membership attempt, so it is granted even
-                // when the clique system refuses the member.
+                // when the clique system refuses the member. A member who joins is removed from
+                // the list of a former clique.
                 SetFullInformationLevelFromTarget((Character)passive, active, StatisticKey.Abilities);
-                return Repository.Game.CliqueSystem.AddMember(effectEx.Initiator as Character, (Character)passive, (Clique)active, innerContext.RollResult);
+                var formerClique = ((Character)passive).Clique;
+                var cliqueResult = Repository.Game.CliqueSystem.AddMember(effectEx.Initiator as Character, (Character)passive, (Clique)active, innerContext.RollResult);
+                if (cliqueResult.SuccessExecution && formerClique != null && formerClique != active)
+                    formerClique.Characters.Remove((Character)passive);
+                return cliqueResult;
             }
 
             if (passive is Emotion)

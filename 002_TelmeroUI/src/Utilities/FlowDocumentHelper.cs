@@ -493,7 +493,7 @@ namespace Telmero.UI.Utilities
 		{
 			get
 			{
-				return FindResource("RightControlLabelOuterStyle_2") as Style;
+				return FindResource("RightControlHyperlinkStyle") as Style;
 			}
 		}
 		

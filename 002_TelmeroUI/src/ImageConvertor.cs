@@ -28,7 +28,7 @@ namespace Telmero.UI
         
         /// <summary>
         /// Yields bytes only when the image still has a non-empty StreamSource; otherwise returns
-        /// null. Reads Length bytes from the stream's current position.
+        /// null. The stream is rewound first, as decoding leaves it at its end.
         /// </summary>
         public static byte[] BufferFromImage(BitmapImage imageSource)
         {
@@ -36,8 +36,11 @@ namespace Telmero.UI
             byte[] buffer = null;
             
             if (stream != null && stream.Length > 0)
+            {
+                stream.Position = 0;
                 using (BinaryReader br = new BinaryReader(stream, System.Text.Encoding.UTF8, true))
                     buffer = br.ReadBytes((Int32)stream.Length);
+            }
             return buffer;
         }
 

@@ -127,10 +127,10 @@ namespace Telmero.UI.Views.Common
             switch (StatisticKey)
             {
                 case StatisticKey.Perception:
-                    content = AttributeType.Intelligence;
+                    content = AttributeType.Insight;
                     break;
                 case StatisticKey.Knowledge:
-                    content = AttributeType.Insight;
+                    content = AttributeType.Intelligence;
                     break;
                 case StatisticKey.Mind:
                     content = AttributeType.Intelligence;

@@ -20,14 +20,6 @@ namespace Telmero.Rimbal
         /// <summary>
         /// Травмированный игрок
         /// </summary>
-        Injure,
-        /// <summary>
-        /// Field roles the team view gives a bullet colour to; no player is given them by the
-        /// game logic.
-        /// </summary>
-        Shooter,
-        Sweeper,
-        Rover,
-        Runner
+        Injure
     }
 }

@@ -90,19 +90,18 @@ namespace Telmero.UI.Views.Rimbal
                 _playerType = value;
                 //Bullet order is Red, White, Grey, Yellow
                 string imageBullet = "";
-                // A type not listed here leaves the path empty.
                 switch (_playerType)
                 {
-                    case PlayerType.Shooter:
+                    case PlayerType.Injure:
                         imageBullet = "/Telmero.UI;component/Images/UI-Rimbal/UI-Rimbal-Team-Bullet-red.png";
                         break;
-                    case PlayerType.Sweeper:
+                    case PlayerType.Default:
                         imageBullet = "/Telmero.UI;component/Images/UI-Rimbal/UI-Rimbal-Team-Bullet-White.png";
                         break;
-                    case PlayerType.Rover:
+                    case PlayerType.Reserve:
                         imageBullet = "/Telmero.UI;component/Images/UI-Rimbal/UI-Rimbal-Team-Bullet-Grey.png";
                         break;
-                    case PlayerType.Runner:
+                    case PlayerType.Penalty:
                         imageBullet = "/Telmero.UI;component/Images/UI-Rimbal/UI-Rimbal-Team-Bullet-Yellow.png";
                         break;
                 }

@@ -91,13 +91,6 @@ namespace Common
                         byteList.Add(buffer[i]);
                     }
 
-                    // A short read is taken as end of data, so output stops at the first partial
-                    // chunk.
-                    if (readCount < bufferSize)
-                    {
-                        break;
-                    }
-
                     index += readCount;
                 }
                 return byteList.ToArray();

@@ -80,8 +80,8 @@ namespace Telmero.GameSystems
 
 
         /// <summary>
-        /// The opponent gets the mirrored status: Winner maps to Looser, and every other status
-        /// maps to Winner.
+        /// The opponent gets the mirrored status: Winner maps to Looser and Looser to Winner;
+        /// Process and None stay as they are.
         /// </summary>
         public void SetStatus(Character character, Character rival, RivalVendettaStatus status)
         {
@@ -93,7 +93,7 @@ namespace Telmero.GameSystems
             var rivalCharacter = _rivals.Where(p => p.Character == rival).FirstOrDefault();
 
             if (rivalCharacter != null)
-                rivalCharacter.SetVendettaStatus(character, status == RivalVendettaStatus.Winner ? RivalVendettaStatus.Looser : RivalVendettaStatus.Winner);
+                rivalCharacter.SetVendettaStatus(character, status == RivalVendettaStatus.Winner ? RivalVendettaStatus.Looser : status == RivalVendettaStatus.Looser ? RivalVendettaStatus.Winner : status);
         }
 
         public override void SaveToStream(Stream stream)

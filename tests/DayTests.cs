@@ -151,6 +151,10 @@ namespace Tests
             unknown.Subject = game.RootDB.CreateAndSaveObject<SelectionItem>();
             unknown.Subject.SelectionPath = "580001/580002/580999";
             Assert.Equal(Telmero.Resolving.ResolveStatus.Failure, game.ResolvingSystem.Resolve(player, unknown, null).Status);
+
+            // A path is rewritten only where the searched run stands.
+            Assert.Equal(new[] { 1, 9 }, new Telmero.Resolving.SelectionPath("1/2/3").Replace(new[] { 2, 3 }, new[] { 9 }).Path);
+            Assert.Equal(new[] { 1, 2 }, new Telmero.Resolving.SelectionPath("1/2").Replace(new[] { 5, 6, 7 }, new[] { 9 }).Path);
         }
 
         /// <summary>

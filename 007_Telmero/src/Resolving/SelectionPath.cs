@@ -100,10 +100,10 @@ namespace Telmero.Resolving
             int startingIndex = -1;
             for(int index = 0; index < _path.Count ; index++)
             {
-                startingIndex = index;
                 // The bounds check keeps the inner loop from reading past the end of the path.
                 if(_path[index]==val1[0] && index + val1.Length -1 < _path.Count)
                 {
+                    startingIndex = index;
                     for (int j = 0; j < val1.Length; j++)
                     {
                         if(_path[index + j]!= val1[j])

@@ -5,6 +5,7 @@ using ContentModel;
 using RepositoryCache;
 using Telmero.DateAndTime;
 using Telmero.Storage;
+using Telmero.Wrappers;
 using Xunit;
 
 namespace Tests
@@ -45,6 +46,11 @@ namespace Tests
             GeneralTime savedTime = new GeneralTime(Repository.Game.DateAndTimeSystem.CurrentDateTime);
             // A game object made during play, held by its system.
             Telmero.Inventory.Inventory inventory = Repository.Game.InventorySystem.GetInventory(player);
+            // An extra pheme attached to tomorrow's spell.
+            var slot = Repository.Game.ActionScheduler.GetDaySchedule(player, Repository.Game.NowDateTime.AddDays(1)).EveningAction;
+            var cast = WrapperProvider.WrapActionBaseEntity<SpecialActionUseAbilitySpellEx>(player, Repository.Game.ActionSystem.SpecialCastSpell, false);
+            cast.UseEntityWrapper = WrapperProvider.WrapActionBaseEntity<SpellEx>(player, Repository.GetList<Spell>().First(), false);
+            slot.AddAdditionalPheme(cast, Repository.GetList<Pheme>().First());
 
             long savedSequence = Repository.Game.RootDB.IdSequence;
 
@@ -75,6 +81,7 @@ namespace Tests
             Assert.Equal(inventory.Guid, loadedInventory.Guid);
             Assert.Same(loaded, loadedInventory.Owner);
             Assert.Same(loadedInventory, Repository.GetObject(inventory.Guid));
+            Assert.Single(((Telmero.Scheduler.ActionSchedulerItem)Repository.GetObject(slot.Guid)).AdditionalPhemes);
 
             // Ids go on from the saved sequence, so new objects never take a saved object's id.
             Assert.Equal(savedSequence - 1, Repository.Game.RootDB.CreateObject<Player>().Id);

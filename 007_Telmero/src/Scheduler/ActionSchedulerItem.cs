@@ -69,6 +69,7 @@ namespace Telmero.Scheduler
             PersistEntitySerializer.WritePersistEntity(_action, stream);
             PersistEntitySerializer.WriteByte((byte)_phase, stream);
             PersistEntitySerializer.WritePersistEntity(_scheduleDay, stream);
+            PersistEntitySerializer.WritePersistEntityList(_phemes, stream);
         }
 
 
@@ -78,6 +79,7 @@ namespace Telmero.Scheduler
             _action = PersistEntitySerializer.ReadPersistEntity<ActionEx>(stream);
             _phase = (PhaseAM)PersistEntitySerializer.ReadByte(stream);
             _scheduleDay = PersistEntitySerializer.ReadPersistEntity<ActionScheduleDay>(stream);
+            _phemes = PersistEntitySerializer.ReadPersistEntityList<PhemeEx>(stream);
         }
 
         /// <summary>

@@ -9,7 +9,7 @@ namespace Telmero.Statistic
 {
     /// <summary>
     /// Wraps another existence condition and adds an information level. Every check and lifecycle
-    /// call is passed to the wrapped condition.
+    /// call is passed to the wrapped condition; Check also fails once this wrapper is destroyed.
     /// </summary>
     [Serializable]
     public class InformationLevelCondition : ExistenceCondition
@@ -42,7 +42,7 @@ namespace Telmero.Statistic
 
         public override bool Check()
         {
-            return _condition.Check();
+            return base.Check() && _condition.Check();
         }
         
         public override bool NeedCheck( TimeBasePointer checkHour )

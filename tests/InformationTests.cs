@@ -59,6 +59,8 @@ namespace Tests
             Assert.Equal("Shelves of old books.", library.Description);
             Assert.Equal(InformationLevel.Full, game.InformationSystem.GetInformationLevel(player, library.LocationType));
             Assert.Equal(string.Empty, game.InformationSystem.GetNamedLoreText("No such lore"));
+            Student student = Repository.GetList<Student>().First();
+            Assert.DoesNotContain("not found", game.GetStudentSkills(student.FirstName, student.Surname));
         }
 
         [Fact]

@@ -471,11 +471,10 @@ namespace Telmero.Storage
         
         public string GetStudentSkills(string firstName, string surname)
         {
-            // The lookup uses the same fixed id, not the given names; the names only appear in the
-            // not-found message.
-            Student pe = _rootDB.GetObject(new Guid("631a51b7-6b47-48c6-bbc6-495080411468")) as Student;
+            // The student is looked up by the given first name and surname.
+            Student pe = Repository.GetList(typeof(Student)).OfType<Student>().FirstOrDefault(p => p.FirstName == firstName && p.Surname == surname);
 
-            // Null here covers both a missing object and one that is not a Student.
+            // Null here means no student has these names.
             if (pe == null)
             {
                 return string.Format("Student '{0}' not found", firstName + " " + surname);

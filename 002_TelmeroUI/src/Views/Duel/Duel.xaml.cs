@@ -837,7 +837,7 @@ namespace Telmero.UI.Views.Duel
 
 					foreach (var pheme in phemes)
 					{
-						_phemesControl.Round.Combatant.Palette.RemovePheme(pheme);
+						round.Combatant.Palette.RemovePheme(pheme);
 					}
 
 					SetSchedulerItem();

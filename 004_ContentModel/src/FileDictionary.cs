@@ -109,10 +109,10 @@ namespace ContentModel
                     bf.Serialize(contentStream, pair.Value);
                 }
 
-                indexStream.Flush();
                 // The index is rewritten from offset 0, replacing the earlier index.
                 indexStream.Seek(0, SeekOrigin.Begin);
                 bf.Serialize(indexStream, index);
+                indexStream.Flush();
                 contentStream.Flush();
 
                 changed.Clear();

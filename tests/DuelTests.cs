@@ -77,6 +77,11 @@ namespace Tests
             Assert.Equal(CombatStatus.End, status);
             Assert.Equal(4, rounds);
             Assert.Same(player, game.CombatSystem.CurrentCombat.Winner.Actor);
+            // Defend, the familiar's own combat action, reaches its branch and succeeds.
+            Familiar mittens = Repository.GetList<Familiar>().Single(p => p.Name == "Mittens");
+            game.FamiliarSystem.AddFamiliar(mittens, player);
+            var defend = WrapperProvider.WrapActionBaseEntity<SpecialActionDuelDefendEx>(mittens, game.ActionSystem.SpecialDuelDefend, false);
+            Assert.Equal(SystemExecutionResult.Success, game.ActionSystem.Execute(ExecutionContext.Create(mittens, defend, Rules.For(game, 0))));
             game.CombatSystem.EndCombat();
             Assert.Null(game.DuelSystem.GetDuelForDuelist(player));
             Assert.False(game.VendettaSystem.IsCharacterRival(player, rival));
@@ -110,6 +115,9 @@ namespace Tests
             Assert.True(game.VendettaSystem.IsCharacterRival(initiator, rival));
             Assert.Equal(SystemExecutionResult.Success, game.EffectSystem.Execute(context));
             Assert.Same(initiator, game.DuelSystem.GetDuelForDuelist(rival).Challenger);
+            // A vendetta set back in process names no winner on the other side either.
+            game.VendettaSystem.SetVendettaStatus(initiator, rival, RivalVendettaStatus.Process);
+            Assert.Empty(game.VendettaSystem.Observer.GetWinners(rival));
         }
 
         [Fact]

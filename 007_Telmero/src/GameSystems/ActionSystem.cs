@@ -115,9 +115,10 @@ namespace Telmero.GameSystems
                 return SystemExecutionResult.DefaultFailure;
             }
 
-            // Familiars take the default path. None of the reprimand, visit, relationship or
-            // feedback handling below applies to them.
-            if(context.Initiator is Familiar)
+            // Familiars take the default path, except for Defend, whose branch below gives the
+            // familiar's character its bonus. None of the reprimand, visit or relationship
+            // handling below applies to them.
+            if(context.Initiator is Familiar && ((ActionEx)context.CompiledContext).Action != SpecialDuelDefend)
             {
                 // default actions:
                 return ExecutionHelper.Execute(context);

@@ -8,7 +8,8 @@ namespace Telmero.Statistic
 {
     /// <summary>
     /// Attaches a bonus to a wrapped condition. Initialized, Check, NeedCheck and Initialize all
-    /// defer to that condition, so it must be set before any of them is called.
+    /// defer to that condition, so it must be set before any of them is called; Check also fails
+    /// once this wrapper is destroyed.
     /// </summary>
     [Serializable]
     public class BonusCondition : ExistenceCondition
@@ -52,7 +53,7 @@ namespace Telmero.Statistic
 
         public override bool Check()
         {
-            return _condition.Check();
+            return base.Check() && _condition.Check();
         }
 
         public override bool NeedCheck(TimeBasePointer checkHour)
